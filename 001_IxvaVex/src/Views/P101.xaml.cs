@@ -1,0 +1,140 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using IxvaVex.ViewModels;
+using MCManager.Models;
+using MCManager.ViewModels.ViewHelpers;
+
+namespace IxvaVex.Views
+{
+    public partial class P101
+    {
+        private IOConfigurationViewModel _ioConfigurationViewModel;
+        private P101ViewModel _p101ViewModel;        
+        private MonitoringViewModel monitoringViewModel;
+
+        public P101()
+        {
+            InitializeComponent();
+
+            mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+
+            DataContextChanged += Valve4Positions_DataContextChanged;
+        }
+
+        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (DataContext is ProgramViewModel)
+            {
+                MotionController motionController = ((ProgramViewModel)DataContext).MotionController;
+
+                if (monitoringViewModel == null)
+                {
+                    monitoringViewModel = new MonitoringViewModel(motionController);
+                }
+                else
+                {
+                    monitoringViewModel.MotionController = motionController;
+                }
+
+                ((Monitoring)RightStackPanel.Children[1]).DataContext = monitoringViewModel;
+
+                _p101ViewModel = (P101ViewModel)DataContext;
+
+                ((UserControl)outputsTabItem.Content).DataContext = _p101ViewModel.OutputsViewModel;
+
+                _p101ViewModel.OutputsViewModel.PropertyChanged += outputsViewModel_PropertyChanged;
+
+                _ioConfigurationViewModel = new IOConfigurationViewModel(motionController);
+
+                _ioConfigurationViewModel.IN1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.IN2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.IN3ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.IN4ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.IN5ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.IN6ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.OUT3ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.OUT4ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+
+                UpdateOutputConfigurationImages();
+
+                ((GroupBox)RightStackPanel.Children[0]).DataContext = _ioConfigurationViewModel;
+            }
+        }
+
+        private void outputsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            UpdateOutputConfigurationImages();
+        }
+
+        private void UpdateOutputConfigurationImages()
+        {
+            if (_p101ViewModel.OutputsViewModel.IsType5Checked)
+            {
+                _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _p101ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/PositionP100/PositionP101/Outputs5.png";                
+            }
+            else if (_p101ViewModel.OutputsViewModel.IsType6Checked)
+            {
+                _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _p101ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/PositionP100/PositionP101/Outputs6.png";
+            }
+            else if (_p101ViewModel.OutputsViewModel.IsType7Checked)
+            {
+                _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";
+                _p101ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/PositionP100/PositionP101/Outputs7.png";
+            }
+            else if (_p101ViewModel.OutputsViewModel.IsType8Checked)
+            {
+                _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";
+                _p101ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/PositionP100/PositionP101/Outputs8.png";
+            }
+            else if (_p101ViewModel.OutputsViewModel.IsType9Checked)
+            {
+                _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pulse.png";
+                _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _p101ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/PositionP100/PositionP101/Outputs9.png";
+            }
+        }
+
+        private void tabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (tabControl.SelectedItem == outputsTabItem)
+            {
+                mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            }
+            else
+            {
+                mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+            }
+        }
+
+        private void ControlMouseEnter(object sender, MouseEventArgs e)
+        {
+            if (sender is FrameworkElement)
+            {
+                TextBox informationText = UIHelper.FindChild<TextBox>(Window.GetWindow(this), "InformationText");
+
+                if (informationText != null)
+                {
+                    informationText.Text = ((FrameworkElement)sender).Tag.ToString();
+                }
+            }
+        }
+
+        private void LoadProgramButton_Click(object sender, RoutedEventArgs e)
+        {
+            _p101ViewModel.LoadProgram();
+        }
+
+        private void StopButton_Click(object sender, RoutedEventArgs e)
+        {
+            _p101ViewModel.StopProgram(true);
+        }
+    }
+}

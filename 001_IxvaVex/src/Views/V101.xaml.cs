@@ -1,0 +1,254 @@
+using IxvaVex.ViewModels;
+using MCManager.Models;
+using MCManager.ViewModels.ViewHelpers;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace IxvaVex.Views
+{
+    /// <summary>
+    /// Interaction logic for V101.xaml
+    /// </summary>
+    public partial class V101 : UserControl
+    {
+        #region Attributes
+        private IOConfigurationViewModel _ioConfigurationViewModel;
+        private V101ViewModel _v101ViewModel;
+        private MonitoringViewModel monitoringViewModel;
+        #endregion
+
+        #region Constructor
+        /// <summary>
+        /// Initializes a new instance of the <see cref="V101"/> class.
+        /// </summary>
+        public V101()
+        {
+            this.InitializeComponent();
+            // This matches the state tabControl_SelectionChanged sets for every tab other than
+            // Outputs.
+            this.mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+
+            // Wiring happens on every DataContext change rather than once at construction, because
+            // the monitoring, output and I/O panels all depend on the view model's motion
+            // controller.
+            this.DataContextChanged += Valve4Positions_DataContextChanged;
+        }
+        #endregion
+
+        #region Events
+        /// <summary>
+        /// Handles the DataContextChanged event of the control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
+        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // Only a ProgramViewModel context is wired. Any other context, null included, leaves
+            // the panels bound to whatever they had before.
+            if (this.DataContext is ProgramViewModel)
+            {
+                MotionController mc = ((ProgramViewModel)this.DataContext).MotionController;
+
+                // The monitoring view model is created once and kept across context changes. Later
+                // changes only point it at the new controller.
+                if (this.monitoringViewModel == null)
+                {
+                    this.monitoringViewModel = new MonitoringViewModel(mc);
+                }
+                else
+                {
+                    this.monitoringViewModel.MotionController = mc;
+                }
+
+                // This variant has selectable modes on both IN5 and IN6, so both appear in
+                // monitoring.
+                this.monitoringViewModel.IsIN5Visible = true;
+                this.monitoringViewModel.IsIN6Visible = true;
+
+                // Index 1 relies on the XAML order of RightStackPanel: the I/O group box first,
+                // the Monitoring control second. Reordering those children breaks this cast and
+                // the one below.
+                Monitoring _monitoring = (Monitoring)this.RightStackPanel.Children[1];
+                _monitoring.DataContext = this.monitoringViewModel;
+
+                // The context must also be a V101ViewModel, because the cast throws for any other
+                // ProgramViewModel.
+                _v101ViewModel = (V101ViewModel)this.DataContext;
+                _v101ViewModel.PropertyChanged += _v101ViewModel_PropertyChanged;
+
+                UserControl _outputUserControl = (UserControl)this.outputsTabItem.Content;
+                _outputUserControl.DataContext = _v101ViewModel.OutputsViewModel;
+                _v101ViewModel.OutputsViewModel.PropertyChanged += outputsViewModel_PropertyChanged;
+
+                // A fresh I/O view model is built for each context, so the fixed digital images
+                // for IN1-IN4 and OUT3-OUT4 are set again here. IN5, IN6, OUT1 and OUT2 depend on
+                // the chosen modes.
+                _ioConfigurationViewModel = new IOConfigurationViewModel(mc);
+                _ioConfigurationViewModel.IN1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.IN2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.IN3ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.IN4ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.OUT3ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                _ioConfigurationViewModel.OUT4ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
+                // Both updates need _ioConfigurationViewModel assigned first. The change handlers
+                // subscribed above call them as well.
+                UpdateOutputConfigurationImages();
+                UpdateInputConfigurationImages();
+
+                // The group box is bound only after every image path is set, so it first reads a
+                // fully filled view model.
+                GroupBox _ioConfigurationGroupBox = (GroupBox)this.RightStackPanel.Children[0];
+                _ioConfigurationGroupBox.DataContext = this._ioConfigurationViewModel;
+            }
+        }
+
+
+        /// <summary>
+        /// Handles the PropertyChanged event of the V101ViewModel control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="PropertyChangedEventArgs"/> instance containing the event data.</param>
+        private void _v101ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // Any property change on the screen view model refreshes the input images, not only
+            // changes to the input mode flags.
+            UpdateInputConfigurationImages(); 
+        }
+
+        /// <summary>
+        /// Handles the PropertyChanged event of the OutputsViewModel control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="PropertyChangedEventArgs"/> instance containing the event data.</param>
+        private void outputsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            UpdateOutputConfigurationImages();
+        }
+        #endregion
+
+        #region Method
+        
+        /// <summary>
+        /// Updates the input configuration images.
+        /// </summary>
+        private void UpdateInputConfigurationImages()
+        {
+
+            // Both voltage ranges share the analog image. If no mode is set for an input, its
+            // image is left as it was.
+            if (this._v101ViewModel.IsInput5_010V || this._v101ViewModel.IsInput5_05V)
+            {
+                _ioConfigurationViewModel.IN5ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/analog.png";   
+            }
+            else if (this._v101ViewModel.IsInput5_PWM)
+            {
+                _ioConfigurationViewModel.IN5ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";              
+            }
+
+            if (this._v101ViewModel.IsInput6_010V || this._v101ViewModel.IsInput6_05V)
+            {
+                _ioConfigurationViewModel.IN6ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/analog.png";   
+            }
+            else if (this._v101ViewModel.IsInput6_PWM)
+            {
+                _ioConfigurationViewModel.IN6ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";              
+            }
+        }
+
+        /// <summary>
+        /// Updates the output configuration images.
+        /// </summary>
+        private void UpdateOutputConfigurationImages()
+        {
+            // Types are tested in order 1 to 4 and the first checked one wins. With none checked,
+            // all three images stay unchanged. OutputImageSource points into this variant's own
+            // image folder.
+            if (this._v101ViewModel.OutputsViewModel.IsType1Checked)
+            {
+                _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pulse.png";    // Pulse
+                _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";   // PWM                
+                _v101ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V101/Outputs1.png";
+            }
+            else if (this._v101ViewModel.OutputsViewModel.IsType2Checked)
+            {
+                _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";   // PWM
+                _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";   // PWM
+                _v101ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V101/Outputs2.png";
+            }
+            else if (this._v101ViewModel.OutputsViewModel.IsType3Checked)
+            {
+                _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/freq.png";    // Frequency
+                _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png"; // Digital
+                _v101ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V101/Outputs3.png";
+            }
+            else if (this._v101ViewModel.OutputsViewModel.IsType4Checked)
+            {
+                _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";   // PWM
+                _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";   // PWM
+                _v101ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V101/Outputs4.png";
+            }
+        }
+
+
+
+        #endregion
+
+        private void tabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // On the Outputs tab the horizontal scrollbar is disabled, so the outputs control is
+            // measured to the viewport width instead of an unlimited width. Other tabs scroll
+            // sideways as needed.
+            if (this.tabControl.SelectedItem == this.outputsTabItem)
+            {
+                this.mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            }
+            else
+            {
+                this.mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+            }        
+        }
+
+        /// <summary>
+        /// Controls the mouse enter event control.
+        /// </summary>
+        /// <param name="sender">The sender.</param>
+        /// <param name="e">The <see cref="System.Windows.Input.MouseEventArgs"/> instance containing the event data.</param>
+        private void ControlMouseEnter(object sender, MouseEventArgs e)
+        {
+            // Shows the hovered element's Tag in the window's InformationText box, if one is
+            // found. Every element wired to this handler needs a Tag, since the Tag is read with
+            // ToString.
+            if (sender is FrameworkElement)
+            {
+                var information = UIHelper.FindChild<TextBox>(Window.GetWindow(this), "InformationText");
+
+                if (information != null)
+                {
+                    information.Text = ((FrameworkElement)sender).Tag.ToString();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Handles the Click event of the LoadProgramButton control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
+        private void LoadProgramButton_Click(object sender, RoutedEventArgs e)
+        {
+            this._v101ViewModel.LoadProgram();
+        }
+
+        /// <summary>
+        /// Handles the Click event of the StopButton control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
+        private void StopButton_Click(object sender, RoutedEventArgs e)
+        {
+            this._v101ViewModel.StopProgram(true);
+        }
+    }
+}
