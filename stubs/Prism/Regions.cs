@@ -200,12 +200,13 @@ namespace Microsoft.Practices.Prism.Regions
     /// <summary>A region shown by a ContentControl: one active view at a time, the first view added becomes active.</summary>
     internal class Region : IRegion
     {
-        private readonly ContentControl _host;
+        // Typed DependencyObject (not ContentControl) so that registering views loads without PresentationFramework.
+        private readonly DependencyObject _host;
         // Each view with the navigation key it was made for (null for views registered with the region).
         private readonly List<KeyValuePair<object, string>> _views = new List<KeyValuePair<object, string>>();
         private object _activeView;
 
-        internal Region(ContentControl host)
+        internal Region(DependencyObject host)
         {
             _host = host;
         }
@@ -255,7 +256,7 @@ namespace Microsoft.Practices.Prism.Regions
                 return;
             object previous = _activeView;
             _activeView = view;
-            _host.Content = view;
+            _host.SetValue(ContentControl.ContentProperty, view);
             if (previous != null && !KeepAlive(previous))
                 _views.RemoveAll(v => v.Key == previous);
         }
