@@ -2,6 +2,7 @@ namespace MCManager.Models
 {
     /// <summary>
     /// The drive's setting categories: one tree node, one settings page and one read/write group each.
+    /// GenericMCObjects holds the drive objects of no settings page.
     /// </summary>
     public enum Category
     {
@@ -29,6 +30,8 @@ namespace MCManager.Models
         Profiler,
         PDO,
         Homing,
-        FrictionCompensation
+        FrictionCompensation,
+        Shunt,
+        GenericMCObjects
     }
 }

@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using MCManager.Models;
+using MCManager.Models.Enums;
+using Xunit;
+
+namespace Tests
+{
+    public class SettingsTests
+    {
+        private static MotionController NewDrive()
+        {
+            return new MotionController("Drive S", MotionControllerType.MC7X, true);
+        }
+
+        [Fact]
+        public void EveryRegisteredPageIsReachedFromItsCategory()
+        {
+            String sDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(sDirectory, "005_MCSettings")))
+            {
+                sDirectory = Path.GetDirectoryName(sDirectory.TrimEnd('/', '\\'));
+            }
+            String sModule = File.ReadAllText(Path.Combine(sDirectory, "005_MCSettings", "src", "MCSettingsModule.cs"));
+            String[] keys = Regex.Matches(sModule, @"RegisterType<Object, \w+>\(""(\w+)""\)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            String[] pages = Enum.GetValues(typeof(Category)).Cast<Category>().Select(CategoryHelper.GetPageURIFromCategory).ToArray();
+
+            Assert.Equal(25, keys.Length);
+            Assert.All(keys, key => Assert.Contains(key, pages));
+            Assert.Equal("SensorAnalogSignalView", CategoryHelper.GetPageURIFromCategory(Category.AnalogSignal));
+            Assert.Equal("Drives/Drive S/Motion/Profiler", CategoryHelper.GetNodeCategoryPath(Category.Profiler, NewDrive()));
+        }
+
+        [Fact]
+        public void ModelsAndObjectsConvertBothWays()
+        {
+            MotionController mc = NewDrive();
+            SettingsMotor motor = mc.ConfigHelper.MotorSettings;
+            motor.MotorRatedCurrent = 2000;
+            motor.PeakCurrent = 5000;
+            mc.ConfigHelper.MotionLimitsSettings.MinimumTorque = -1500;
+            mc.ConfigHelper.BrakeSettings.IsBrakeAvailable = "Yes";
+            CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Motor, mc);
+            CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.MotionLimits, mc);
+            CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Brake, mc);
+
+            // Peak current is kept in mA and sent as per mille of the rated current.
+            Assert.Equal("2500", mc.getObjectByIndex("0x2702", "0x01").Value);
+            Assert.Equal("1500", mc.getObjectByIndex("0x60E1", "0x00").Value);
+            Assert.Equal("1", mc.getObjectByIndex("0x2307", "0x00").Value);
+
+            mc.getObjectByIndex("0x2702", "0x01").Value = "0x0FA0";
+            CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Motor, mc);
+            Assert.Equal(8000, motor.PeakCurrent);
+            // The Sync copy still holds the drive's values.
+            Assert.Equal(3000u * 2000 / 1000, (uint)mc.ConfigHelperSync.MotorSettings.PeakCurrent);
+        }
+
+        [Fact]
+        public void AnEditedValueIsModifiedAgainstTheDrive()
+        {
+            MotionController mc = NewDrive();
+            Assert.Equal(mc.ConfigHelperSync.ProfilerSettings.ProfileVelocity, mc.ConfigHelper.ProfilerSettings.ProfileVelocity);
+
+            mc.ConfigHelper.ProfilerSettings.ProfileVelocity = 777;
+            CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Profiler, mc);
+            MCObject obj = mc.getObjectByIndex("0x6081", "0x00");
+            Assert.Equal("777", obj.Value);
+            Assert.NotEqual(obj.Value, obj.SyncValue);
+            Assert.Equal(Category.Profiler, CategoryHelper.GetCategory(obj));
+
+            ReviewParameterInfo profiler = CategoryHelper.GetMotionParametersInfo(mc).Single(c => c.Category == Category.Profiler);
+            Assert.Equal("Profile velocity", profiler.ParametersInfoValues.Single().Name);
+            Assert.DoesNotContain(CategoryHelper.GetMotionParametersInfo(mc), c => c.Category == Category.PositionLoop && c.ParametersInfoValues.Count > 0);
+        }
+
+        [Fact]
+        public void InputFunctionsAreStoredPerInputAndDriveTheWarnings()
+        {
+            MotionController mc = NewDrive();
+            mc.ConfigHelper.HomingSettings.HomingMethod = HomingMethods.HomeSwitchNegativeSpeedPositiveSwitchOnly;
+            Assert.Contains(mc.ConfigHelper.Warnings, w => w.MessageContent == MessageContent.HomeSwitchNotConfiguredToAnyGPI && w.RelatedCategory == Category.Homing);
+
+            mc.ConfigHelper.IOSettings.HomeSwitch = "GPI 3";
+            CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.IO, mc);
+            Assert.Equal("3", mc.getObjectByIndex("0x2A10", "0x03").Value);
+            CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.IO, mc);
+            Assert.Equal(3, SettingsIO.GetGPIMappingParameterIndex(mc, GPIMappingParameter.HomeSwitch));
+            Assert.Equal(0, SettingsIO.GetGPIMappingParameterSyncIndex(mc, GPIMappingParameter.HomeSwitch));
+            Assert.DoesNotContain(mc.ConfigHelper.Warnings, w => w.MessageContent == MessageContent.HomeSwitchNotConfiguredToAnyGPI);
+
+            mc.ConfigHelper.SystemProtectionSettings.MaxCurrent = mc.ConfigHelper.MotorSettings.PeakCurrent;
+            Assert.DoesNotContain(mc.ConfigHelper.Warnings, w => w.MessageContent == MessageContent.MAX_CURRENT_LESS_PEAK_CURRENT);
+            mc.ConfigHelper.SystemProtectionSettings.MaxCurrent = mc.ConfigHelper.MotorSettings.PeakCurrent - 1;
+            Assert.Contains(mc.ConfigHelper.Warnings, w => w.MessageContent == MessageContent.MAX_CURRENT_LESS_PEAK_CURRENT);
+        }
+
+        [Fact]
+        public void PdosTakeTheirCommunicationAndMappingObjects()
+        {
+            MotionController mc = NewDrive();
+            SettingsPDO tpdo1 = mc.ConfigHelper.PDOsSettings.SettingPDOCollection[0];
+            Assert.True(tpdo1.IsActive);
+            Assert.Equal(0x181, tpdo1.COB_ID);
+            Assert.Equal(PDOTransmissionType.EventDriven, tpdo1.TransmissionType);
+            Assert.Equal("Statusword", tpdo1.MappedObjects.Single().Name);
+
+            tpdo1.IsActive = false;
+            tpdo1.MappedObjects.Add(new MCObject(mc.getObjectByIndex("0x6064", "0x00")));
+            CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.PDO, mc);
+            Assert.Equal("0x80000181", mc.getObjectByIndex("0x1800", "0x01").Value);
+            Assert.Equal("0x60640020", mc.getObjectByIndex("0x1A00", "0x02").Value);
+            Assert.Equal("2", mc.getObjectByIndex("0x1A00", "0x00").Value);
+        }
+
+        [Fact]
+        public void WhatIsConfigurableFollowsTheModeOfOperation()
+        {
+            MotionController mc = NewDrive();
+            mc.ConfigHelper.MotionSettings.OperationMode = OperationMode.ProfileTorque;
+            Assert.True(MotionParametersHelper.IsTorqueSlopeConfigurable(mc));
+            Assert.False(MotionParametersHelper.IsPositionLoopConfigurable(mc));
+            mc.ConfigHelper.MotionSettings.OperationMode = OperationMode.ProfileVelocity;
+            mc.ConfigHelper.LoopsConfigSettings.VelocityModeUsePositionLoopValue = "Yes";
+            Assert.True(MotionParametersHelper.IsPositionLoopConfigurable(mc));
+            Assert.Contains(OperationMode.OpenLoopVector, mc.ConfigHelper.MotionSettings.OperationModeValues);
+        }
+    }
+}
