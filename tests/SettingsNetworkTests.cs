@@ -25,8 +25,8 @@ namespace Tests
             Assert.Equal(0u, node.WriteObject(0x6081, 0, 4, 12345));
 
             CategoryHelper.ReadParametersFromCategory(Category.Profiler, mc);
-            Assert.Equal(12345u, mc.ConfigHelper.ProfilerSettings.ProfileVelocity);
-            Assert.Equal(12345u, mc.ConfigHelperSync.ProfilerSettings.ProfileVelocity);
+            Assert.Equal(12345.0, mc.ConfigHelper.ProfilerSettings.ProfileVelocity);
+            Assert.Equal(12345.0, mc.ConfigHelperSync.ProfilerSettings.ProfileVelocity);
         }
 
         [Fact]
@@ -43,7 +43,7 @@ namespace Tests
             long i64Data;
             Assert.Equal(0u, node.ReadObject(0x6081, 0, out i64Data));
             Assert.Equal(777, i64Data);
-            Assert.Equal(777u, mc.ConfigHelperSync.ProfilerSettings.ProfileVelocity);
+            Assert.Equal(777.0, mc.ConfigHelperSync.ProfilerSettings.ProfileVelocity);
             Assert.Equal(obj.Value.getNumericValueU32(), obj.SyncValue.getNumericValueU32());
         }
     }

@@ -28,11 +28,11 @@ namespace MCManager.Models
 
         public HomingMethods HomingMethod { get { return Get<HomingMethods>(); } set { Set(value); } }
         public double HomingOffset { get { return Get<double>(); } set { Set(value); } }
-        public uint SpeedSwitchSearch { get { return Get<uint>(); } set { Set(value); } }
-        public uint SpeedIndexSearch { get { return Get<uint>(); } set { Set(value); } }
-        public uint HomingAcceleration { get { return Get<uint>(); } set { Set(value); } }
+        public double SpeedSwitchSearch { get { return Get<double>(); } set { Set(value); } }
+        public double SpeedIndexSearch { get { return Get<double>(); } set { Set(value); } }
+        public double HomingAcceleration { get { return Get<double>(); } set { Set(value); } }
         public uint HomingTimeout { get { return Get<uint>(); } set { Set(value); } }
-        public Int16 TorqueLimit { get { return Get<Int16>(); } set { Set(value); } }
+        public double TorqueLimit { get { return Get<double>(); } set { Set(value); } }
 
         #region Methods
         private static bool Between(HomingMethods method, int iFirst, int iLast)

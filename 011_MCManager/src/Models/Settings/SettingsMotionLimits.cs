@@ -27,11 +27,11 @@ namespace MCManager.Models
 
         public double MinimumPosition { get { return Get<double>(); } set { Set(value); } }
         public double MaximumPosition { get { return Get<double>(); } set { Set(value); } }
-        public uint MaximumProfilerVelocity { get { return Get<uint>(); } set { Set(value); } }
+        public double MaximumProfilerVelocity { get { return Get<double>(); } set { Set(value); } }
         public uint MaximumProfilerAcceleration { get { return Get<uint>(); } set { Set(value); } }
         public uint MaximumProfilerDeceleration { get { return Get<uint>(); } set { Set(value); } }
-        public Int16 MaximumTorque { get { return Get<Int16>(); } set { Set(value); } }
-        public Int16 MinimumTorque { get { return Get<Int16>(); } set { Set(value); } }
+        public double MaximumTorque { get { return Get<double>(); } set { Set(value); } }
+        public double MinimumTorque { get { return Get<double>(); } set { Set(value); } }
         public Int16 MaxTorqueCtSpeed { get { return Get<Int16>(); } set { Set(value); } }
 
         public Int16 MaximumTorqueMinValue { get { return (Int16)MinOf("0x60e0"); } }

@@ -20,10 +20,10 @@ namespace MCManager.Models
             get { return _bindings; }
         }
 
-        public uint ProfileVelocity { get { return Get<uint>(); } set { Set(value); } }
-        public uint ProfileAcceleration { get { return Get<uint>(); } set { Set(value); } }
-        public uint ProfileDeceleration { get { return Get<uint>(); } set { Set(value); } }
-        public Int16 TorqueSlope { get { return Get<Int16>(); } set { Set(value); } }
+        public double ProfileVelocity { get { return Get<double>(); } set { Set(value); } }
+        public double ProfileAcceleration { get { return Get<double>(); } set { Set(value); } }
+        public double ProfileDeceleration { get { return Get<double>(); } set { Set(value); } }
+        public double TorqueSlope { get { return Get<double>(); } set { Set(value); } }
 
         public String TorqueSlopeUnits
         {

@@ -28,11 +28,11 @@ namespace MCManager.Models
         public UInt16 ErrorTimeout { get { return Get<UInt16>(); } set { Set(value); } }
         public double PositionWindow { get { return Get<double>(); } set { Set(value); } }
         public UInt16 PositionWindowTime { get { return Get<UInt16>(); } set { Set(value); } }
-        public uint VelocityWindow { get { return Get<uint>(); } set { Set(value); } }
+        public double VelocityWindow { get { return Get<double>(); } set { Set(value); } }
         public UInt16 VelocityWindowTime { get { return Get<UInt16>(); } set { Set(value); } }
-        public uint VelocityThreshold { get { return Get<uint>(); } set { Set(value); } }
+        public double VelocityThreshold { get { return Get<double>(); } set { Set(value); } }
         public UInt16 VelocityThresholdTime { get { return Get<UInt16>(); } set { Set(value); } }
-        public Int16 TorqueWindow { get { return Get<Int16>(); } set { Set(value); } }
+        public double TorqueWindow { get { return Get<double>(); } set { Set(value); } }
         public UInt16 TorqueWindowTime { get { return Get<UInt16>(); } set { Set(value); } }
 
         #region Limits
