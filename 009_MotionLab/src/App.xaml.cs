@@ -3,7 +3,7 @@ using MCManager.Models;
 using MCManager.Views;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.UnityExtensions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Mindscape.Raygun4Net;
 using System;
 using System.Diagnostics;
@@ -211,8 +211,9 @@ namespace MotionLab
 
             #endregion Nested Block Calls to LogCrash() Fix - End
 
-            // Assume a cleaner location of the Log
+            // Assume a cleaner location of the Log; its folder is made on the first crash
             string pathFileLog = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "log", "crash.log");
+            Directory.CreateDirectory(Path.GetDirectoryName(pathFileLog));
 
             // Get the Old Crash Log Content - if there is any...
             string OldCrashLogContent = String.Empty;

@@ -3,7 +3,7 @@ namespace NavigationManager
 	using System;
 	using Microsoft.Practices.Prism.Modularity;
 	using Microsoft.Practices.Prism.Regions;
-	using Microsoft.Practices.Unity;
+	using Unity;
 	using NavigationManager.Views;
 
 	/// <summary>

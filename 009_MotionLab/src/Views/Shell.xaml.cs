@@ -68,7 +68,7 @@ namespace MotionLab.Views
             string button_left_text = "";
             string button_right_text = "";
 
-            UserInteractionWindow win = new UserInteractionWindow(UserWindowType.QUESTION, title, message, button_left_text, button_right_text);
+            UserInteractionWindow win = new UserInteractionWindow(UserWindowType.Question, title, message, button_left_text, button_right_text);
             win.Owner = App.Current.MainWindow;
             win.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             // The handler is attached before ShowDialog. ShowDialog blocks, so the flag is already

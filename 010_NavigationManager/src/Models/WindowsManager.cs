@@ -51,10 +51,11 @@ namespace NavigationManager.Models
         public void createWindow(string type, string name)
         {
             string key=type+name;
-            // The key "CUSTOMAPP1N/A" always goes into the switch even when tracked, so the
-            // CUSTOMAPP1 branch can test IsOpen itself and open a new window if the tracked one
-            // was closed.
-            if (!_windows.ContainsKey(key) || key == "CUSTOMAPP1N/A")
+            // The keys "CUSTOMAPP1N/A" and "GUIDEDTUNINGN/A" (opened with no drive, so no drive
+            // removes them on close) always go into the switch even when tracked, so their
+            // branches can test IsOpen themselves and open a new window if the tracked one was
+            // closed.
+            if (!_windows.ContainsKey(key) || key == "CUSTOMAPP1N/A" || key == "GUIDEDTUNINGN/A")
             {
                 switch (type)
                 {
@@ -148,7 +149,7 @@ namespace NavigationManager.Models
                         }
                         catch (Exception err)
                         {
-                            MCManagerClass.ShowError("Unable to open Custom App window 1: " + err.Message);
+                            MCManagerClass.ShowError("Unable to open Guided Tuning window: " + err.Message);
                         }
                         break;
                     case "COMPOSER":
@@ -317,8 +318,7 @@ namespace NavigationManager.Models
 
         /// <summary>
         /// Moves every tracked window of the renamed controller to its new key, for example
-        /// "MOTIONDrive1" to "MOTIONDrive2". Types not listed here, such as UNITSCONVERTER, keep
-        /// the old key.
+        /// "MOTIONDrive1" to "MOTIONDrive2".
         /// </summary>
         private void onDriveNameChanged(string current_name, string future_name)
         {
@@ -337,6 +337,11 @@ namespace NavigationManager.Models
             if (_windows.ContainsKey(key))
             {
                 changeWindowName("COMPOSER", current_name, future_name);
+            }
+            key = "UNITSCONVERTER" + current_name;
+            if (_windows.ContainsKey(key))
+            {
+                changeWindowName("UNITSCONVERTER", current_name, future_name);
             }
             key = "OPTIONS" + current_name;
             if (_windows.ContainsKey(key))

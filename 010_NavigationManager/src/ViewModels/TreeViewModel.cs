@@ -8,9 +8,8 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Prism.Logging;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using MCManager.Models;
 using NavigationManager.ViewModels;
 

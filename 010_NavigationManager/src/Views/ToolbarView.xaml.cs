@@ -1,8 +1,8 @@
 namespace NavigationManager.Views
 {
     using Microsoft.Practices.Prism.Regions;
-    using Microsoft.Practices.ServiceLocation;
-    using Microsoft.Practices.Unity;
+    using CommonServiceLocator;
+    using Unity;
     using MCManager.Models;
     using System;
     using System.Windows;

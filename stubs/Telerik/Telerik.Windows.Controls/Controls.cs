@@ -102,10 +102,31 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(
             "CommandParameter", typeof(object), typeof(RadTreeViewItem), new PropertyMetadata(null));
 
+        /// <summary>Executed with CommandParameter when the item is clicked.</summary>
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
+            "Command", typeof(ICommand), typeof(RadTreeViewItem), new PropertyMetadata(null));
+
         public object CommandParameter
         {
             get { return GetValue(CommandParameterProperty); }
             set { SetValue(CommandParameterProperty, value); }
+        }
+
+        public ICommand Command
+        {
+            get { return (ICommand)GetValue(CommandProperty); }
+            set { SetValue(CommandProperty, value); }
+        }
+
+        // A click inside a child item is handled there, so only the clicked item runs its command.
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            if (!e.Handled && Command != null && Command.CanExecute(CommandParameter))
+            {
+                Command.Execute(CommandParameter);
+                e.Handled = true;
+            }
         }
 
         protected override DependencyObject GetContainerForItemOverride() { return new RadTreeViewItem(); }
@@ -224,10 +245,16 @@ namespace Telerik.Windows.Controls
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             "Value", typeof(double?), typeof(RadNumericUpDown),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged, CoerceValue));
 
         public static readonly DependencyProperty ContentTextProperty = DependencyProperty.Register(
             "ContentText", typeof(string), typeof(RadNumericUpDown), new PropertyMetadata(""));
+
+        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
+            "Minimum", typeof(double), typeof(RadNumericUpDown), new PropertyMetadata(double.MinValue, OnRangeChanged));
+
+        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
+            "Maximum", typeof(double), typeof(RadNumericUpDown), new PropertyMetadata(double.MaxValue, OnRangeChanged));
 
         private static readonly ControlTemplate TextBoxTemplate = CreateTemplate();
 
@@ -248,6 +275,19 @@ namespace Telerik.Windows.Controls
             set { SetValue(ContentTextProperty, value); }
         }
 
+        /// <summary>Value is kept between Minimum and Maximum.</summary>
+        public double Minimum
+        {
+            get { return (double)GetValue(MinimumProperty); }
+            set { SetValue(MinimumProperty, value); }
+        }
+
+        public double Maximum
+        {
+            get { return (double)GetValue(MaximumProperty); }
+            set { SetValue(MaximumProperty, value); }
+        }
+
         protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnIsKeyboardFocusWithinChanged(e);
@@ -260,6 +300,18 @@ namespace Telerik.Windows.Controls
                 Value = value;
             else
                 ShowValue();
+        }
+
+        private static object CoerceValue(DependencyObject d, object value)
+        {
+            RadNumericUpDown box = (RadNumericUpDown)d;
+            double? number = (double?)value;
+            return number.HasValue ? Math.Max(box.Minimum, Math.Min(box.Maximum, number.Value)) : number;
+        }
+
+        private static void OnRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            d.CoerceValue(ValueProperty);
         }
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using MCLocalization.Resources;
+using MCManager.Views;
+using Microsoft.Practices.Prism.Commands;
+
+namespace MCManager.Models
+{
+    /// <summary>
+    /// The main toolbar: the buttons of the tool windows (the toolbar's view opens the window of a
+    /// button by its Name), the lower row a page fills with its own items, and the commands the
+    /// pages and windows share. The buttons are made when the toolbar is first used, after the
+    /// application parameters and user settings are read.
+    /// </summary>
+    public class Toolbar
+    {
+        public const String SCOPE_BUTTON = "ScopeButton";
+        public const String MOTION_BUTTON = "MotionButton";
+        public const String COMPOSER_BUTTON = "ComposerButton";
+        public const String UNITS_BUTTON = "UnitsButton";
+        public const String GUIDED_TUNING_BUTTON = "GuidedTuningButton";
+        public const String OPTIONS_BUTTON = "OptionsButton";
+        public const String PARAMETERS_BUTTON = "ParametersButton";
+        public const String CUSTOM_APP_1_BUTTON = "CustomApp1Button";
+        public const String CUSTOM_APP_2_BUTTON = "CustomApp2Button";
+        public const String ABOUT_BUTTON = "AboutButton";
+
+        private static readonly Lazy<Toolbar> _instance = new Lazy<Toolbar>(() => new Toolbar());
+        private List<IToolbarElement> _backupLowerItems = new List<IToolbarElement>();
+        private Action<ToolbarButton> _simulateToolbarItemClick;
+
+        private Toolbar()
+        {
+            LowerItems = new ObservableCollection<IToolbarElement>();
+            DocumentationCommand = new DelegateCommand<object>(OnDocumentation);
+            Buttons = new ObservableCollection<ToolbarButton>
+            {
+                new ToolbarButton(SCOPE_BUTTON, "SCOPE", Image("chart_24.png"), "Open Scope for Current Drive", null),
+                new ToolbarButton(MOTION_BUTTON, "MOTION", Image("motion_24.png"), "Open Motion for Current Drive", null),
+                new ToolbarButton(COMPOSER_BUTTON, "COMPOSER", null, "Open Composer for Current Drive", null),
+                new ToolbarButton(UNITS_BUTTON, "Units converter", null, "Convert values between different units", null),
+                new ToolbarButton(PARAMETERS_BUTTON, "PARAMETERS", null, "Show all objects of the Current Drive", null)
+            };
+            if (true.Equals(ConfigurationManager.Instance.GetValue("GTUNING_ENABLED")))
+            {
+                Buttons.Add(new ToolbarButton(GUIDED_TUNING_BUTTON, "GUIDED TUNING", null, "Open Guided Tuning", null));
+            }
+            AddCustomAppButton(CUSTOM_APP_1_BUTTON, "custom_app_1");
+            AddCustomAppButton(CUSTOM_APP_2_BUTTON, "custom_app_2");
+            Buttons.Add(new ToolbarButton(OPTIONS_BUTTON, "OPTIONS", null, "Application options", null));
+            Buttons.Add(new ToolbarButton(ABOUT_BUTTON, "ABOUT", Image("info_32.png"), ResourceTexts.AboutWindowHeaderText, new DelegateCommand<object>(OnAbout)));
+        }
+
+        public static Toolbar Instance
+        {
+            get { return _instance.Value; }
+        }
+
+        #region Properties
+        public ObservableCollection<ToolbarButton> Buttons { get; private set; }
+
+        /// <summary>
+        /// The row under the buttons, filled by the page shown (BackupLowerItems first,
+        /// RestoreLowerItems when it leaves).
+        /// </summary>
+        public ObservableCollection<IToolbarElement> LowerItems { get; private set; }
+
+        /// <summary>
+        /// The drive the tool windows open for: the current drive.
+        /// </summary>
+        public String CurrentDrive
+        {
+            get { return MCManagerClass.Instance.CurrentDriveInfo.Name; }
+        }
+
+        /// <summary>
+        /// Set by the page shown; called after all parameters are read from or written to the drive.
+        /// </summary>
+        public AfterReadParametersDelegate AfterReadParametersDelegate { get; set; }
+        public AfterWriteParametersDelegate AfterWriteParametersDelegate { get; set; }
+
+        public ICommand DocumentationCommand { get; private set; }
+
+        /// <summary>
+        /// Load a configuration file into the current drive / save the current drive's
+        /// configuration to a file; the parameter is the file's path.
+        /// </summary>
+        public ICommand LoadFileCommand { get; set; }
+        public ICommand SaveFileCommand { get; set; }
+        #endregion
+
+        #region Lower items
+        public void BackupLowerItems()
+        {
+            _backupLowerItems = LowerItems.ToList();
+            LowerItems.Clear();
+        }
+
+        public void RestoreLowerItems()
+        {
+            LowerItems.Clear();
+            foreach (IToolbarElement element in _backupLowerItems)
+            {
+                LowerItems.Add(element);
+            }
+        }
+        #endregion
+
+        #region Simulated clicks (keyboard shortcuts)
+        /// <summary>
+        /// The toolbar's view gives the action of a click, so a shortcut does what the click does.
+        /// </summary>
+        public void SetSimulateToolbarItemClickCallback(Action<ToolbarButton> clickAction)
+        {
+            _simulateToolbarItemClick = clickAction;
+        }
+
+        public void SimulateScopeToolbarItemClick() { SimulateClick(SCOPE_BUTTON); }
+        public void SimulateMotionToolbarItemClick() { SimulateClick(MOTION_BUTTON); }
+        public void SimulateComposerToolbarItemClick() { SimulateClick(COMPOSER_BUTTON); }
+        public void SimulateUnitsToolbarItemClick() { SimulateClick(UNITS_BUTTON); }
+        public void SimulateOptionsToolbarItemClick() { SimulateClick(OPTIONS_BUTTON); }
+        public void SimulateAboutToolbarItemClick() { SimulateClick(ABOUT_BUTTON); }
+
+        private void SimulateClick(String sButtonName)
+        {
+            ToolbarButton button = Buttons.FirstOrDefault(b => b.Name == sButtonName);
+            if (button != null && _simulateToolbarItemClick != null)
+            {
+                _simulateToolbarItemClick(button);
+            }
+        }
+        #endregion
+
+        #region Commands
+        /// <summary>
+        /// F1: the program's documentation, when it is installed.
+        /// </summary>
+        private void OnDocumentation(object arg)
+        {
+            if (MCManager.DocumentationLinks.AreSectionLinksAvailable)
+            {
+                Process.Start(MCManager.DocumentationLinks.sCGenericAppDocumentation);
+            }
+        }
+
+        private void OnAbout(object arg)
+        {
+            String sAppName = (String)ConfigParametersManager.Instance.GetValue("app_name_text");
+            UserInteractionWindow window = new UserInteractionWindow(UserWindowType.OkCancel, ResourceTexts.AboutWindowHeaderText + " " + sAppName,
+                sAppName + Environment.NewLine + "Version " + CommonValues.sCSoftwareVersion, "", "");
+            window.Owner = Application.Current.MainWindow;
+            window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            window.ShowDialog();
+        }
+        #endregion
+
+        /// <summary>
+        /// A button for the plug-in the parameter names; none when it names no plug-in.
+        /// </summary>
+        private void AddCustomAppButton(String sButtonName, String sParameterKey)
+        {
+            String sAppKey = ConfigParametersManager.Instance.GetValue(sParameterKey) as String;
+            if (!String.IsNullOrEmpty(sAppKey))
+            {
+                Buttons.Add(new ToolbarButton(sButtonName, sAppKey.ToUpperInvariant(), null, "Open " + sAppKey, null));
+            }
+        }
+
+        private static String Image(String sFileName)
+        {
+            return (String)MCManager.ResourceNames.ImageConverter.Convert(null, null, sFileName, null);
+        }
+    }
+}
