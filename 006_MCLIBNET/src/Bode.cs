@@ -54,6 +54,39 @@ namespace MCLIB_NET
 
         //======================= Functions =======================
 
+        /// <summary>
+        /// Frequencies of the plot (Hz).
+        /// </summary>
+        unsafe public List<Double> GetFrequencies()
+        {
+            return MCLIB.BodePrimitivesWrapper.getFrequencies(_bode);
+        }
+
+        /// <summary>
+        /// Gains (dB), one per frequency.
+        /// </summary>
+        unsafe public List<Double> GetGains()
+        {
+            return MCLIB.BodePrimitivesWrapper.getGains(_bode);
+        }
+
+        /// <summary>
+        /// Phases (degrees, unwrapped), one per frequency.
+        /// </summary>
+        unsafe public List<Double> GetPhases()
+        {
+            return MCLIB.BodePrimitivesWrapper.getPhases(_bode);
+        }
+
+        private void CloseAllGCHandle()
+        {
+            foreach (GCHandle gcHandle in _dGCHandles.Values)
+            {
+                gcHandle.Free();
+            }
+            _dGCHandles.Clear();
+        }
+
         #region IDisposable Support
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)

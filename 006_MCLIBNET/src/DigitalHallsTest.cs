@@ -114,6 +114,22 @@ namespace MCLIB_NET
             return MCLIB.DigitalHallsTestPrimitivesWrapper.getRatedVoltagePercentageUsed(_digitalHallsTest);
         }
 
+        /// <summary>
+        /// Method that sets Test Duration
+        /// </summary>
+        unsafe public void SetTestDuration(UInt32 u32TestDuration)
+        {
+            MCLIB.DigitalHallsTestPrimitivesWrapper.setTestDuration(_digitalHallsTest, u32TestDuration);
+        }
+
+        /// <summary>
+        /// Method that sets Rated Voltage Percentage Used
+        /// </summary>
+        unsafe public void SetRatedVoltagePercentageUsed(Byte u8RatedVoltagePercentageUsed)
+        {
+            MCLIB.DigitalHallsTestPrimitivesWrapper.setRatedVoltagePercentageUsed(_digitalHallsTest, u8RatedVoltagePercentageUsed);
+        }
+
         //======================= PrivateCallbacks_getter_setter =======================
 
         //======================= PrivateDataMembers_getter_setter =======================

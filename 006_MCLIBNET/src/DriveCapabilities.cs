@@ -19,8 +19,7 @@ namespace MCLIB_NET
         unsafe private MCLIB.DriveCapabilities* _driveCapabilities;
 
         /// <summary>
-        /// No constructor is shown that fills these lists. A getter returns null until a field is
-        /// assigned.
+        /// The constructor fills these lists from the native capabilities.
         /// </summary>
         private List<EFeedbacksManaged> _supportedFeedbacks;
         private List<ECommunicationInterfacesManaged> _supportedCommunicationInterfaces;
@@ -33,6 +32,16 @@ namespace MCLIB_NET
         //======================= protected =======================
 
         //======================= internal =======================
+        unsafe internal DriveCapabilities(MCLIB.DriveCapabilities** driveCapabilities)
+        {
+            this._driveCapabilities = *driveCapabilities;
+
+            _supportedFeedbacks = MCLIB.DriveCapabilitiesPrimitivesWrapper.getSupportedFeedbacks(_driveCapabilities).Select(i => (EFeedbacksManaged)i).ToList();
+            _supportedCommunicationInterfaces = MCLIB.DriveCapabilitiesPrimitivesWrapper.getSupportedCommunicationInterfaces(_driveCapabilities).Select(i => (ECommunicationInterfacesManaged)i).ToList();
+            _supportedDriveModes = MCLIB.DriveCapabilitiesPrimitivesWrapper.getSupportedDriveModes(_driveCapabilities).Select(i => (EDriveModesManaged)i).ToList();
+            _supportedCommandSources = MCLIB.DriveCapabilitiesPrimitivesWrapper.getSupportedCommandSources(_driveCapabilities).Select(i => (ECommandSourcesManaged)i).ToList();
+            _supportedMotorTypes = MCLIB.DriveCapabilitiesPrimitivesWrapper.getSupportedMotorTypes(_driveCapabilities).Select(i => (EMotorTypesManaged)i).ToList();
+        }
 
         //======================= Properties =======================
 

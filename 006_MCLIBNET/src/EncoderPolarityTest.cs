@@ -114,6 +114,22 @@ namespace MCLIB_NET
             return MCLIB.EncoderPolarityTestPrimitivesWrapper.getRatedVoltagePercentageUsed(_encoderPolarityTest);
         }
 
+        /// <summary>
+        /// Method that sets Test Duration
+        /// </summary>
+        unsafe public void SetTestDuration(UInt32 u32TestDuration)
+        {
+            MCLIB.EncoderPolarityTestPrimitivesWrapper.setTestDuration(_encoderPolarityTest, u32TestDuration);
+        }
+
+        /// <summary>
+        /// Method that sets Rated Voltage Percentage Used
+        /// </summary>
+        unsafe public void SetRatedVoltagePercentageUsed(Byte u8RatedVoltagePercentageUsed)
+        {
+            MCLIB.EncoderPolarityTestPrimitivesWrapper.setRatedVoltagePercentageUsed(_encoderPolarityTest, u8RatedVoltagePercentageUsed);
+        }
+
         //======================= PrivateCallbacks_getter_setter =======================
 
         //======================= PrivateDataMembers_getter_setter =======================

@@ -77,7 +77,32 @@ namespace MCLIB_NET
 
         //======================= Functions =======================
 
-        public abstract void Stop();
+        /// <summary>
+        /// Asks the running test to stop; its Run then throws TEST_STOPPED_BY_USER.
+        /// </summary>
+        unsafe public void Stop()
+        {
+            MCLIB.ITestPrimitivesWrapper.stop(_iTest);
+        }
+
+        /// <summary>
+        /// Runs the test. It blocks until the test ends, raising the status events meanwhile; a failure or a stop is
+        /// thrown as an exception whose message is the library's error name.
+        /// </summary>
+        unsafe public void Run()
+        {
+            MCLIB.ITestPrimitivesWrapper.run(_iTest);
+        }
+
+        /// <summary>
+        /// Sets the handler of the test status events, replacing the one set before.
+        /// </summary>
+        unsafe public void AttachTestStatusEventHandler(TestStatusEventHandlerDelegate testStatusEventHandler)
+        {
+            MCLIB.TestStatusCallback callback = new MCLIB.TestStatusCallback(testStatusEventHandler);
+            SetGCHandle(TEST_STATUS_CALLBACK_ID, callback);
+            MCLIB.ITestPrimitivesWrapper.attachTestStatusCallback(_iTest, callback);
+        }
 
         /// <summary>
         /// Checks whether the test can be run.
@@ -91,6 +116,33 @@ namespace MCLIB_NET
         }
 
         //======================= PrivateCallbacks_getter_setter =======================
+
+        /// <summary>
+        /// Id of the status callback in _dGCHandles; derived tests key their own callbacks from 1 up.
+        /// </summary>
+        private const UInt32 TEST_STATUS_CALLBACK_ID = 0;
+
+        /// <summary>
+        /// Keeps a callback handed to the native test alive under its id, freeing the one it replaces.
+        /// </summary>
+        internal void SetGCHandle(UInt32 u32CallbackID, Object callback)
+        {
+            GCHandle gcHandle;
+            if (_dGCHandles.TryGetValue(u32CallbackID, out gcHandle))
+            {
+                gcHandle.Free();
+            }
+            _dGCHandles[u32CallbackID] = GCHandle.Alloc(callback);
+        }
+
+        private void CloseAllGCHandle()
+        {
+            foreach (GCHandle gcHandle in _dGCHandles.Values)
+            {
+                gcHandle.Free();
+            }
+            _dGCHandles.Clear();
+        }
 
         //======================= PrivateDataMembers_getter_setter =======================
 
@@ -182,6 +234,26 @@ namespace MCLIB_NET
         //======================= Events =======================
 
         //======================= Properties =======================
+
+        /// <summary>
+        /// The objects the last run proposes from its results, as index, subindex and value.
+        /// </summary>
+        unsafe public List<tProposedObjectManaged> ProposedObjects
+        {
+            get
+            {
+                List<tProposedObjectManaged> lstProposedObjects = new List<tProposedObjectManaged>();
+                foreach (Int64[] proposedObject in MCLIB.IObjectsTestPrimitivesWrapper.getProposedObjects(_iObjectsTest))
+                {
+                    tProposedObjectManaged tProposedObject;
+                    tProposedObject.u32ObjectIndex = (UInt32)proposedObject[0];
+                    tProposedObject.u8ObjectSubindex = (Byte)proposedObject[1];
+                    tProposedObject.i64ObjectValue = proposedObject[2];
+                    lstProposedObjects.Add(tProposedObject);
+                }
+                return lstProposedObjects;
+            }
+        }
 
         //======================= Functions =======================
 

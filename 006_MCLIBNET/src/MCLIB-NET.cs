@@ -413,8 +413,93 @@ namespace MCLIB_NET
 
         #region PROCEDURES
 
-        
+        /// <summary>
+        /// Prepares the recorder: stops a running acquisition and unmaps every entry.
+        /// </summary>
+        public unsafe void Init()
+        {
+            MCLIBPrivateInterface.Monitoring_Init( _monitoring);
+        }
 
+        /// <summary>
+        /// Starts an acquisition and returns at once: State is Preparing on return and goes through WaitingTrigger,
+        /// FillingEntries and CollectingData back to IDLE when the samples are complete. Throws when no enabled entry
+        /// is mapped or an acquisition is running.
+        /// </summary>
+        public unsafe void RunAsync()
+        {
+            MCLIBPrivateInterface.Monitoring_RunAsync( _monitoring);
+        }
+
+        public unsafe void Stop()
+        {
+            MCLIBPrivateInterface.Monitoring_Stop( _monitoring);
+        }
+
+        /// <summary>
+        /// Records the register in the entry (1 to 4); its samples are stored with the register's data size.
+        /// </summary>
+        public unsafe void MapRegisterToEntry(Byte u8Entry, Register register)
+        {
+            MCLIBPrivateInterface.Monitoring_MapRegisterToEntry( _monitoring, u8Entry, register.address.index, register.address.subIndex, (Int32) register.dataSize);
+        }
+
+        public unsafe void UnmapRegisterFromEntry(Byte u8Entry)
+        {
+            MCLIBPrivateInterface.Monitoring_UnmapRegisterFromEntry( _monitoring, u8Entry);
+        }
+
+        /// <summary>
+        /// Limits the samples the entry keeps; 0 keeps as many as the acquisition takes.
+        /// </summary>
+        public unsafe void SetNumberOfSamplesForEntry(Byte u8Entry, UInt16 u16NumberOfSamples)
+        {
+            MCLIBPrivateInterface.Monitoring_SetNumberOfSamplesForEntry( _monitoring, u8Entry, u16NumberOfSamples);
+        }
+
+        public unsafe void SetEnableForEntry(Byte u8Entry, [MarshalAs(UnmanagedType.U1)] Boolean isEnabled)
+        {
+            MCLIBPrivateInterface.Monitoring_SetEnableForEntry( _monitoring, u8Entry, isEnabled);
+        }
+
+        /// <summary>
+        /// The times (ms from the start of the recording) of the samples of the last acquisition.
+        /// </summary>
+        public unsafe List<Double> GetTimeValues()
+        {
+            return MCLIBPrivateInterface.Monitoring_GetTimeValues( _monitoring);
+        }
+
+        public unsafe List<Int32> GetSamplesForEntry(Byte u8Entry)
+        {
+            return MCLIBPrivateInterface.Monitoring_GetSamplesForEntry( _monitoring, u8Entry);
+        }
+
+        /// <summary>
+        /// Sets the handler raised, off the calling thread, while new samples are being recorded.
+        /// </summary>
+        public unsafe void AttachNewSamplesCollectedEventHandler(NewSamplesCollectedEventHandlerDelegate newSamplesCollectedEventHandler)
+        {
+            MCLIB.EventCallback callback = new MCLIB.EventCallback(newSamplesCollectedEventHandler);
+            GCHandle gcHandle;
+            if (_dGCHandles.TryGetValue(NEW_SAMPLES_COLLECTED_CALLBACK_ID, out gcHandle))
+            {
+                gcHandle.Free();
+            }
+            _dGCHandles[NEW_SAMPLES_COLLECTED_CALLBACK_ID] = GCHandle.Alloc(callback);
+            MCLIBPrivateInterface.Monitoring_AttachNewSamplesCollectedCallback( _monitoring, callback);
+        }
+
+        private void CloseAllGCHandle()
+        {
+            foreach (GCHandle gcHandle in _dGCHandles.Values)
+            {
+                gcHandle.Free();
+            }
+            _dGCHandles.Clear();
+        }
+
+        private const UInt32 NEW_SAMPLES_COLLECTED_CALLBACK_ID = 0;
 
         #endregion
 
@@ -472,11 +557,11 @@ namespace MCLIB_NET
     {
         /// <summary>
         /// The test, monitoring and actuator wrappers below are only returned by their properties.
-        /// Nothing in the code shown assigns them, so the properties can return null.
+        /// The constructor builds them from the native node; a test the drive lacks stays null.
         /// </summary>
         private unsafe MCLIB.INode* _iNode;
         private DriveCapabilities _driveCapabilities;
-        private MotionController _motionController;
+        private NodeMotionController _motionController;
         private SinCosCalibrationTest _sinCosCalibrationTest;
         private EncoderPolarityTest _encoderPolarityTest;
         private ResolverCommutationTest _resolverCommutationTest;
@@ -528,9 +613,79 @@ namespace MCLIB_NET
 
         public abstract ENodeTypeManaged NodeTypeGet();
 
+        /// <summary>
+        /// The wrapper copies the native node pointer and builds the wrappers of the node's sub-objects.
+        /// </summary>
+        internal unsafe INode(MCLIB.INode** iNode)
+        {
+            _iNode = (MCLIB.INode *)* iNode;
+            _dGCHandles = new Dictionary<UInt32, GCHandle>();
+
+            MCLIB.ITest* iTest;
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.SinCosCalibration);
+            _sinCosCalibrationTest = (iTest == null) ? null : new SinCosCalibrationTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.EncoderPolarity);
+            _encoderPolarityTest = (iTest == null) ? null : new EncoderPolarityTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.ResolverCommutation);
+            _resolverCommutationTest = (iTest == null) ? null : new ResolverCommutationTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.DigitalHalls);
+            _digitalHallsTest = (iTest == null) ? null : new DigitalHallsTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.OnlineIdentificationMultisinus);
+            _onlineIdentificationMultisinusTest = (iTest == null) ? null : new OnlineIdentificationMultisinusTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.TorqueTuning);
+            _torqueTuningTest = (iTest == null) ? null : new TorqueTuningTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.PositionTuning);
+            _positionTuningTest = (iTest == null) ? null : new PositionTuningTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.PositionAutoTuning);
+            _positionAutoTuningTest = (iTest == null) ? null : new PositionAutoTuningTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.VelocityTuning);
+            _velocityTuningTest = (iTest == null) ? null : new VelocityTuningTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.VelocityAutoTuning);
+            _velocityAutoTuningTest = (iTest == null) ? null : new VelocityAutoTuningTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.IdentificationMechanical);
+            _identificationMechanicalTest = (iTest == null) ? null : new IdentificationMechanicalTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.IdentificationElectrical);
+            _identificationElectricalTest = (iTest == null) ? null : new IdentificationElectricalTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.ElectricalVerification);
+            _electricalVerificationTest = (iTest == null) ? null : new ElectricalVerificationTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.SystemPolarityCheck);
+            _systemPolarityCheckTest = (iTest == null) ? null : new SystemPolarityCheckTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.PowerSupplyCheck);
+            _powerSupplyCheckTest = (iTest == null) ? null : new PowerSupplyCheckTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.FeedbackPolarity);
+            _feedbackPolarityTest = (iTest == null) ? null : new FeedbackPolarityTest(&iTest);
+            iTest = MCLIBPrivateInterface.Node_GetTest( _iNode, MCLIB.ETestType.CalibrateReferenceSensor);
+            _calibrateReferenceSensorTest = (iTest == null) ? null : new CalibrateReferenceSensorTest(&iTest);
+
+            MCLIB.Monitoring* monitoring = MCLIBPrivateInterface.Node_GetMonitoring( _iNode);
+            _monitoring = new Monitoring(&monitoring);
+            MCLIB.DriveCapabilities* driveCapabilities = MCLIBPrivateInterface.Node_GetDriveCapabilities( _iNode);
+            _driveCapabilities = new DriveCapabilities(&driveCapabilities);
+            MCLIB.MotionController* motionController = MCLIBPrivateInterface.Node_GetMotionController( _iNode);
+            _motionController = new NodeMotionController(&motionController);
+            MCLIB.Actuator* actuator = MCLIBPrivateInterface.Node_GetActuator( _iNode);
+            _actuator = new Actuator(&actuator);
+        }
+
         private void DestructorLogic()
         {
             CloseAllGCHandle();
+        }
+
+        /// <summary>
+        /// Detaches the node event handlers from the native node and frees their handles.
+        /// </summary>
+        private unsafe void CloseAllGCHandle()
+        {
+            lock (_dGCHandles)
+            {
+                foreach (KeyValuePair<UInt32, GCHandle> kvpGCHandle in _dGCHandles)
+                {
+                    MCLIBPrivateInterface.Node_DetachEventHandler( _iNode, kvpGCHandle.Key);
+                    kvpGCHandle.Value.Free();
+                }
+                _dGCHandles.Clear();
+            }
         }
         #endregion
 
@@ -550,7 +705,7 @@ namespace MCLIB_NET
             }
         }
 
-        public MotionController MotionController
+        public NodeMotionController MotionController
         {
             get
             {
@@ -721,7 +876,60 @@ namespace MCLIB_NET
             // begin with or derive from that base for this call to work.
             MCLIBPrivateInterface.Device_SetCommunicationTimeout( (MCLIB.CommunicationDelegate*) _iNode, u32CommunicationTimeout);;
         }
-        
+
+        /// <summary>
+        /// Reads an object of the node's dictionary. Returns 0 on success, else the CANopen SDO abort code.
+        /// </summary>
+        public unsafe UInt32 ReadObject(UInt32 u32Index, Byte u8SubIndex, out Int64 i64Data)
+        {
+            return MCLIBPrivateInterface.Node_ReadObject( _iNode, u32Index, u8SubIndex, out i64Data);
+        }
+
+        /// <summary>
+        /// Writes an object of dwObjSize bytes. Returns 0 on success, else the CANopen SDO abort code.
+        /// </summary>
+        public unsafe UInt32 WriteObject(UInt32 u32Index, Byte u8SubIndex, UInt32 dwObjSize, Int64 i64Data)
+        {
+            return MCLIBPrivateInterface.Node_WriteObject( _iNode, u32Index, u8SubIndex, dwObjSize, i64Data);
+        }
+
+        /// <summary>
+        /// Reads a VISIBLE_STRING object. Returns 0 on success, else the CANopen SDO abort code.
+        /// </summary>
+        public unsafe UInt32 ReadStringObject(UInt32 u32Index, Byte u8SubIndex, out String strData)
+        {
+            return MCLIBPrivateInterface.Node_ReadStringObject( _iNode, u32Index, u8SubIndex, out strData);
+        }
+
+        /// <summary>
+        /// Adds a handler raised on every object read or write of this node, on the thread doing it.
+        /// </summary>
+        public unsafe void AttachNodeEventHandler(NodeEventHandlerDelegate nodeEventHandler)
+        {
+            MCLIB.NodeEventCallback callback = new MCLIB.NodeEventCallback(nodeEventHandler);
+            lock (_dGCHandles)
+            {
+                _dGCHandles[MCLIBPrivateInterface.Node_AttachEventHandler( _iNode, callback)] = GCHandle.Alloc(callback);
+            }
+        }
+
+        public unsafe void DetachNodeEventHandler(NodeEventHandlerDelegate nodeEventHandler)
+        {
+            lock (_dGCHandles)
+            {
+                foreach (KeyValuePair<UInt32, GCHandle> kvpGCHandle in _dGCHandles)
+                {
+                    if (nodeEventHandler.Equals(((MCLIB.NodeEventCallback) kvpGCHandle.Value.Target).Target))
+                    {
+                        MCLIBPrivateInterface.Node_DetachEventHandler( _iNode, kvpGCHandle.Key);
+                        kvpGCHandle.Value.Free();
+                        _dGCHandles.Remove(kvpGCHandle.Key);
+                        break;
+                    }
+                }
+            }
+        }
+
 
 
         #endregion
@@ -870,6 +1078,63 @@ namespace MCLIB_NET
 
         #region PROCEDURES
 
+        /// <summary>
+        /// The node with this id on the channel, or null when there is none.
+        /// </summary>
+        public unsafe INode GetNodeByID(Byte u8NodeID)
+        {
+            MCLIB.INode* iNode = MCLIBPrivateInterface.Channel_GetNodeByID( _iChannel, u8NodeID);
+            return (iNode == null) ? null : NodeGet(iNode);
+        }
+
+        /// <summary>
+        /// The nodes found on the channel by the last scan.
+        /// </summary>
+        public unsafe List<INode> NodesGet()
+        {
+            List<INode> lstNodes = new List<INode>();
+            UInt32 u32NodesCount = MCLIBPrivateInterface.Channel_GetNodesCount( _iChannel);
+            for (UInt32 u32Position = 0; u32Position < u32NodesCount; u32Position++)
+            {
+                lstNodes.Add(NodeGet(MCLIBPrivateInterface.Channel_GetNode( _iChannel, u32Position)));
+            }
+            return lstNodes;
+        }
+
+        /// <summary>
+        /// One wrapper per native node, of the node's type, so its sub-objects and handlers are shared.
+        /// </summary>
+        private unsafe INode NodeGet(MCLIB.INode* iNode)
+        {
+            lock (_dNodes)
+            {
+                INode node;
+                if (!_dNodes.TryGetValue((IntPtr) iNode, out node))
+                {
+                    switch ((ENodeTypeManaged) MCLIBPrivateInterface.Node_GetType(iNode))
+                    {
+                        case ENodeTypeManaged.Serial: node = new SerialNode(&iNode); break;
+                        case ENodeTypeManaged.CAN: node = new CANNode(&iNode); break;
+                        case ENodeTypeManaged.ECAT: node = new ECATNode(&iNode); break;
+                        default: node = new VirtualNode(&iNode); break;
+                    }
+                    _dNodes[(IntPtr) iNode] = node;
+                }
+                return node;
+            }
+        }
+
+        private void CloseAllGCHandle()
+        {
+            foreach (GCHandle gcHandle in _dGCHandles.Values)
+            {
+                gcHandle.Free();
+            }
+            _dGCHandles.Clear();
+        }
+
+        private readonly Dictionary<IntPtr, INode> _dNodes = new Dictionary<IntPtr, INode>();
+
         #endregion
 
         #region MARSHALING FUNCTIONS
@@ -917,10 +1182,45 @@ namespace MCLIB_NET
     public class Device
     {
         private unsafe MCLIB.IDevice* _iDevice;
+        private List<Channel> _lstChannels;
 
         internal unsafe Device(MCLIB.IDevice** iDevice)
         {
             _iDevice = (MCLIB.IDevice *)* iDevice;
+        }
+
+        /// <summary>
+        /// The device itself.
+        /// </summary>
+        public Device Instance
+        {
+            get { return this; }
+        }
+
+        /// <summary>
+        /// The device's channels; the wrappers are built once and shared.
+        /// </summary>
+        public unsafe List<Channel> ChannelsGet()
+        {
+            if (_lstChannels == null)
+            {
+                List<Channel> lstChannels = new List<Channel>();
+                UInt32 u32ChannelsCount = MCLIBPrivateInterface.Device_GetChannelsCount( _iDevice);
+                for (UInt32 u32Position = 0; u32Position < u32ChannelsCount; u32Position++)
+                {
+                    MCLIB.IChannel* iChannel = MCLIBPrivateInterface.Device_GetChannel( _iDevice, u32Position);
+                    lstChannels.Add(new Channel(&iChannel));
+                }
+                _lstChannels = lstChannels;
+            }
+            return new List<Channel>(_lstChannels);
+        }
+
+        public unsafe sDeviceInfo DeviceInfoGet()
+        {
+            sDeviceInfo deviceInfo;
+            MCLIBPrivateInterface.Device_GetInfo( _iDevice, out deviceInfo.strDriverVersion, out deviceInfo.strFriendlyName, out deviceInfo.strHardwareID, out deviceInfo.strManufacturer);
+            return deviceInfo;
         }
     }
 
@@ -966,6 +1266,37 @@ namespace MCLIB_NET
         }
 
         /// <summary>
+        /// Looks for the devices (adapters) and the nodes on their channels.
+        /// </summary>
+        public void ScanDevices()
+        {
+            MCLIBPrivateInterface.MCLIB_ScanDevices();
+        }
+
+        /// <summary>
+        /// The devices found by the last scan; one wrapper per native device.
+        /// </summary>
+        public unsafe List<Device> DevicesGet()
+        {
+            List<Device> lstDevices = new List<Device>();
+            lock (_dDevices)
+            {
+                UInt32 u32DevicesCount = MCLIBPrivateInterface.MCLIB_GetDevicesCount();
+                for (UInt32 u32Position = 0; u32Position < u32DevicesCount; u32Position++)
+                {
+                    MCLIB.IDevice* iDevice = MCLIBPrivateInterface.MCLIB_GetDevice(u32Position);
+                    Device device;
+                    if (!_dDevices.TryGetValue((IntPtr) iDevice, out device))
+                    {
+                        _dDevices[(IntPtr) iDevice] = device = new Device(&iDevice);
+                    }
+                    lstDevices.Add(device);
+                }
+            }
+            return lstDevices;
+        }
+
+        /// <summary>
         /// The return value and each mustCheck flag are one-byte booleans. When a flag is false,
         /// the required value paired with it is passed but whether it is ignored is up to the
         /// native check.
@@ -1000,6 +1331,8 @@ namespace MCLIB_NET
         #endregion
 
         #region CLASS INTERNAL DATA
+
+        private readonly Dictionary<IntPtr, Device> _dDevices = new Dictionary<IntPtr, Device>();
 
         #endregion
     }
@@ -1130,6 +1463,92 @@ namespace MCLIB_NET
         #endregion
 
         #region PROCEDURES
+
+        /// <summary>
+        /// Phase margin (degrees) of a second-order loop with this damping rate.
+        /// </summary>
+        public Double GetPhaseMarginFromDampingRate(Double dDampingRate)
+        {
+            return MCLIB.TuningUtilsPrimitivesWrapper.getPhaseMarginFromDampingRate(dDampingRate);
+        }
+
+        /// <summary>
+        /// The drive's fixed-point values of a PI controller (Kp, and Ki per sample of dSamplingTime).
+        /// </summary>
+        public CurrentLoopControlDriveValues GetCurrentLoopControlDriveValuesFromEMCLValues(Double dKp, Double dKi, Double dSamplingTime)
+        {
+            CurrentLoopControlDriveValues currentLoopControlDriveValues;
+            MCLIB.TuningUtilsPrimitivesWrapper.getCurrentLoopControlDriveValuesFromEMCLValues(dKp, dKi, dSamplingTime,
+                out currentLoopControlDriveValues.u8Scale, out currentLoopControlDriveValues.u16Kp, out currentLoopControlDriveValues.u16Ki);
+            return currentLoopControlDriveValues;
+        }
+
+        /// <summary>
+        /// The discrete PI controller that places the closed-loop poles of the first-order system at the damping
+        /// rate and bandwidth (Hz).
+        /// </summary>
+        public unsafe PIController GetPIControllerUsingCurrentLoopTuningDiscretePolePlacement(TransferFunction transferFunction, Double dDampingRate, Double dBandwidth)
+        {
+            PIController piController;
+            MCLIB.TuningUtilsPrimitivesWrapper.getPIControllerUsingCurrentLoopTuningDiscretePolePlacement(transferFunction.GetTransferFunctionRawPointer(),
+                dDampingRate, dBandwidth, out piController.dKp, out piController.dKi);
+            return piController;
+        }
+
+        /// <summary>
+        /// The open loop (controller times system). The result is overwritten by the next call.
+        /// </summary>
+        public unsafe TransferFunction GetOpenLoopTransferFunction(TransferFunction transferFunction, Double dKp, Double dKi)
+        {
+            MCLIB.TransferFunction* openLoopTransferFunction = MCLIB.TuningUtilsPrimitivesWrapper.getOpenLoopTransferFunction(transferFunction.GetTransferFunctionRawPointer(), dKp, dKi);
+            return new TransferFunction(&openLoopTransferFunction);
+        }
+
+        /// <summary>
+        /// The closed loop of the system under the PI controller. The result is overwritten by the next call.
+        /// </summary>
+        public unsafe TransferFunction GetCloseLoopTransferFunction(TransferFunction transferFunction, Double dKp, Double dKi)
+        {
+            MCLIB.TransferFunction* closeLoopTransferFunction = MCLIB.TuningUtilsPrimitivesWrapper.getCloseLoopTransferFunction(transferFunction.GetTransferFunctionRawPointer(), dKp, dKi);
+            return new TransferFunction(&closeLoopTransferFunction);
+        }
+
+        /// <summary>
+        /// The discrete PI controller. The result is overwritten by the next call.
+        /// </summary>
+        public unsafe TransferFunction GetControllerTransferFunction(Double dKp, Double dKi, Double dSamplingTime)
+        {
+            MCLIB.TransferFunction* controllerTransferFunction = MCLIB.TuningUtilsPrimitivesWrapper.getControllerTransferFunction(dKp, dKi, dSamplingTime);
+            return new TransferFunction(&controllerTransferFunction);
+        }
+
+        /// <summary>
+        /// i32NumberOfPoints values from dMinimum to dMaximum, equally spaced on a logarithmic scale.
+        /// </summary>
+        public List<Double> GetLogEquidistantPoints(Double dMinimum, Double dMaximum, Int32 i32NumberOfPoints)
+        {
+            return MCLIB.TuningUtilsPrimitivesWrapper.getLogEquidistantPoints(dMinimum, dMaximum, i32NumberOfPoints);
+        }
+
+        /// <summary>
+        /// The closed-loop gain (dB) and phase (degrees) at the frequency from the system's measured gain and phase.
+        /// </summary>
+        public void CalculateCloseLoopResponseFromSystemAndController(Double dSystemGain, Double dSystemPhase, Double dKp, Double dKi, Double dSamplingTime,
+            Double dFrequency, ref Double dResponseGain, ref Double dResponsePhase)
+        {
+            MCLIB.TuningUtilsPrimitivesWrapper.calculateLoopResponseFromSystemAndController(dSystemGain, dSystemPhase, dKp, dKi, dSamplingTime, dFrequency,
+                true, out dResponseGain, out dResponsePhase);
+        }
+
+        /// <summary>
+        /// The open-loop gain (dB) and phase (degrees) at the frequency from the system's measured gain and phase.
+        /// </summary>
+        public void CalculateOpenLoopResponseFromSystemAndController(Double dSystemGain, Double dSystemPhase, Double dKp, Double dKi, Double dSamplingTime,
+            Double dFrequency, ref Double dResponseGain, ref Double dResponsePhase)
+        {
+            MCLIB.TuningUtilsPrimitivesWrapper.calculateLoopResponseFromSystemAndController(dSystemGain, dSystemPhase, dKp, dKi, dSamplingTime, dFrequency,
+                false, out dResponseGain, out dResponsePhase);
+        }
 
         #endregion
 

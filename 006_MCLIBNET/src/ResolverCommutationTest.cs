@@ -148,6 +148,30 @@ namespace MCLIB_NET
             return MCLIB.ResolverCommutationTestPrimitivesWrapper.getTestTolerance(_resolverCommutationTest);
         }
 
+        /// <summary>
+        /// Method that sets Test Duration
+        /// </summary>
+        unsafe public void SetTestDuration(UInt32 u32TestDuration)
+        {
+            MCLIB.ResolverCommutationTestPrimitivesWrapper.setTestDuration(_resolverCommutationTest, u32TestDuration);
+        }
+
+        /// <summary>
+        /// Method that sets Rated Current Used
+        /// </summary>
+        unsafe public void SetRatedCurrentUsed(UInt16 u16RatedCurrentUsed)
+        {
+            MCLIB.ResolverCommutationTestPrimitivesWrapper.setRatedCurrentUsed(_resolverCommutationTest, u16RatedCurrentUsed);
+        }
+
+        /// <summary>
+        /// Method that sets Test Tolerance
+        /// </summary>
+        unsafe public void SetTestTolerance(Byte u8TestTolerance)
+        {
+            MCLIB.ResolverCommutationTestPrimitivesWrapper.setTestTolerance(_resolverCommutationTest, u8TestTolerance);
+        }
+
         //======================= PrivateCallbacks_getter_setter =======================
 
         //======================= PrivateDataMembers_getter_setter =======================

@@ -155,7 +155,57 @@ namespace MCLIB_NET
             return MCLIB.SinCosCalibrationTestPrimitivesWrapper.getRatedVoltagePercentageUsed(_sinCosCalibrationTest);
         }
 
+        /// <summary>
+        /// Method that sets Test Duration
+        /// </summary>
+        unsafe public void SetTestDuration(UInt32 u32TestDuration)
+        {
+            MCLIB.SinCosCalibrationTestPrimitivesWrapper.setTestDuration(_sinCosCalibrationTest, u32TestDuration);
+        }
+
+        /// <summary>
+        /// Method that sets Rated Voltage Percentage Used
+        /// </summary>
+        unsafe public void SetRatedVoltagePercentageUsed(Byte u8RatedVoltagePercentageUsed)
+        {
+            MCLIB.SinCosCalibrationTestPrimitivesWrapper.setRatedVoltagePercentageUsed(_sinCosCalibrationTest, u8RatedVoltagePercentageUsed);
+        }
+
+        /// <summary>
+        /// Sets the handler of the sensor samples collected while the test runs.
+        /// </summary>
+        unsafe public void AttachRealSinCosDataReceivedEventHandler(RealSinCosDataReceivedEventHandlerDelegate realSinCosDataReceivedEventHandler)
+        {
+            MCLIB.SinCosDataCallback callback = new MCLIB.SinCosDataCallback(realSinCosDataReceivedEventHandler);
+            SetGCHandle(REAL_SINCOS_DATA_CALLBACK_ID, callback);
+            MCLIB.SinCosCalibrationTestPrimitivesWrapper.attachRealSinCosDataReceivedCallback(_sinCosCalibrationTest, callback);
+        }
+
+        /// <summary>
+        /// Sets the handler of the ideal amplitude and offset, raised once they are calculated.
+        /// </summary>
+        unsafe public void AttachIdealSinCosParametersCalculatedEventHandlerDelegate(IdealSinCosParametersCalculatedEventHandlerDelegate idealSinCosParametersCalculatedEventHandler)
+        {
+            MCLIB.SinCosIdealCallback callback = new MCLIB.SinCosIdealCallback(idealSinCosParametersCalculatedEventHandler);
+            SetGCHandle(IDEAL_SINCOS_PARAMETERS_CALLBACK_ID, callback);
+            MCLIB.SinCosCalibrationTestPrimitivesWrapper.attachIdealSinCosParametersCalculatedCallback(_sinCosCalibrationTest, callback);
+        }
+
+        /// <summary>
+        /// Sets the handler of the estimated gains and offsets (a sample is corrected as value * gain - offset).
+        /// </summary>
+        unsafe public void AttachEstimatedSinCosParametersCalculatedEventHandlerDelegate(EstimatedSinCosParametersCalculatedEventHandlerDelegate estimatedSinCosParametersCalculatedEventHandler)
+        {
+            MCLIB.SinCosEstimatedCallback callback = new MCLIB.SinCosEstimatedCallback(estimatedSinCosParametersCalculatedEventHandler);
+            SetGCHandle(ESTIMATED_SINCOS_PARAMETERS_CALLBACK_ID, callback);
+            MCLIB.SinCosCalibrationTestPrimitivesWrapper.attachEstimatedSinCosParametersCalculatedCallback(_sinCosCalibrationTest, callback);
+        }
+
         //======================= PrivateCallbacks_getter_setter =======================
+
+        private const UInt32 REAL_SINCOS_DATA_CALLBACK_ID = 1;
+        private const UInt32 IDEAL_SINCOS_PARAMETERS_CALLBACK_ID = 2;
+        private const UInt32 ESTIMATED_SINCOS_PARAMETERS_CALLBACK_ID = 3;
 
         //======================= PrivateDataMembers_getter_setter =======================
     }

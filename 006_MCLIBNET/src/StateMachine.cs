@@ -5,9 +5,10 @@ using System.Runtime.InteropServices;
 namespace MCLIB_NET
 {
     /// <summary>
-    /// Wrapper over the native drive state machine. It holds the pointer only and never frees it.
+    /// Wrapper over the native drive state machine. It holds the pointer only and never frees it. Named apart from
+    /// the core's StateMachine enum; it is reached as INode.MotionController.StateMachine.
     /// </summary>
-    public class StateMachine
+    public class NodeStateMachine
     {
         unsafe private MCLIB.StateMachine* _stateMachine;
 
@@ -16,7 +17,7 @@ namespace MCLIB_NET
         //======================= protected =======================
 
         //======================= internal =======================
-        unsafe internal StateMachine(MCLIB.StateMachine** stateMachine)
+        unsafe internal NodeStateMachine(MCLIB.StateMachine** stateMachine)
         {
             // Copied once from the double pointer. Later changes to *stateMachine are not picked
             // up.

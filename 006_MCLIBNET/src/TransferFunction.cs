@@ -67,6 +67,17 @@ namespace MCLIB_NET
         }
 
         /// <summary>
+        /// Pole getter: for a first-order system, the magnitude of its pole (rad/s when continuous).
+        /// </summary>
+        unsafe public Double Pole
+        {
+            get
+            {
+                return MCLIB.TransferFunctionPrimitivesWrapper.getPole(_transferFunction);
+            }
+        }
+
+        /// <summary>
         /// Hands out the internal pointer to other code in this assembly. It stays valid only as
         /// long as the native object does.
         /// </summary>
@@ -95,6 +106,25 @@ namespace MCLIB_NET
             // Takes no sampling time, so the native side must already hold one from a previous
             // conversion or setup.
             MCLIB.TransferFunctionPrimitivesWrapper.vDiscreteToContinuous(_transferFunction);
+        }
+
+        /// <summary> 
+        /// Computes the frequency response at the frequencies (Hz). The Bode belongs to this transfer function and
+        /// is overwritten by its next computation.
+        /// </summary>
+        unsafe public Bode ComputeBode(List<Double> lfFrequencies)
+        {
+            MCLIB.Bode* bode = MCLIB.TransferFunctionPrimitivesWrapper.computeBode(_transferFunction, lfFrequencies);
+            return new Bode(&bode);
+        }
+
+        private void CloseAllGCHandle()
+        {
+            foreach (GCHandle gcHandle in _dGCHandles.Values)
+            {
+                gcHandle.Free();
+            }
+            _dGCHandles.Clear();
         }
         #region IDisposable Support
         [HandleProcessCorruptedStateExceptions]

@@ -142,7 +142,48 @@ namespace MCLIB_NET
             // Marshalled as a one-byte boolean.
             MCLIB.VelocityTuningTestPrimitivesWrapper.setIsHighFrequency(_velocityTuningTest, IsHighFrequency);
         }
+        /// <summary>
+        /// Sets the handler raised when the response collected from the motor is ready (GetCollectedDataBode).
+        /// </summary>
+        unsafe public void AttachCollectedDataBodeReadyEventHandler(CollectedDataBodeReadyEventHandlerDelegate collectedDataBodeReadyEventHandler)
+        {
+            MCLIB.EventCallback callback = new MCLIB.EventCallback(collectedDataBodeReadyEventHandler);
+            SetGCHandle(COLLECTED_DATA_BODE_READY_CALLBACK_ID, callback);
+            MCLIB.VelocityTuningTestPrimitivesWrapper.attachCollectedDataBodeReadyCallback(_velocityTuningTest, callback);
+        }
+
+        /// <summary>
+        /// Sets the handler raised when the transfer function estimated from the response is ready.
+        /// </summary>
+        unsafe public void AttachEstimatedTransferFunctionReadyEventHandler(EstimatedTransferFunctionReadyEventHandlerDelegate estimatedTransferFunctionReadyEventHandler)
+        {
+            MCLIB.EventCallback callback = new MCLIB.EventCallback(estimatedTransferFunctionReadyEventHandler);
+            SetGCHandle(ESTIMATED_TRANSFER_FUNCTION_READY_CALLBACK_ID, callback);
+            MCLIB.VelocityTuningTestPrimitivesWrapper.attachEstimatedTransferFunctionReadyCallback(_velocityTuningTest, callback);
+        }
+
+        /// <summary>
+        /// Method that returns the Bode of the response collected by the last run
+        /// </summary>
+        unsafe public Bode GetCollectedDataBode()
+        {
+            MCLIB.Bode* bode = MCLIB.VelocityTuningTestPrimitivesWrapper.getCollectedDataBode(_velocityTuningTest);
+            return new Bode(&bode);
+        }
+
+        /// <summary>
+        /// Method that returns the transfer function estimated by the last identification (in discrete form)
+        /// </summary>
+        unsafe public TransferFunction GetEstimatedTransferFunction()
+        {
+            MCLIB.TransferFunction* transferFunction = MCLIB.VelocityTuningTestPrimitivesWrapper.getEstimatedTransferFunction(_velocityTuningTest);
+            return new TransferFunction(&transferFunction);
+        }
+
         //======================= PrivateCallbacks_getter_setter =======================
+
+        private const UInt32 COLLECTED_DATA_BODE_READY_CALLBACK_ID = 1;
+        private const UInt32 ESTIMATED_TRANSFER_FUNCTION_READY_CALLBACK_ID = 2;
 
         //======================= PrivateDataMembers_getter_setter =======================
     }
