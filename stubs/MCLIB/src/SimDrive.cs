@@ -359,7 +359,7 @@ namespace MCLIB
                 case 0x6074: case 0x6077: return (Int64)Math.Round(Torque / RatedTorque * 1000);
                 case 0x6078: return (Int64)Math.Round(Torque / SimMotor.TorqueConstant / (Get(0x6075, 0) / 1000.0) * 1000);
                 case 0x6079: return (Int64)(SimMotor.BusVoltage * 1000);
-                case 0x60FD: return (HomeSwitch ? 4 : 0) | (_outputs & 0xFFFF0000);
+                case 0x60FD: return (HomeSwitch ? 4u : 0u) | (_outputs & 0xFFFF0000);
             }
             return o.Value;
         }

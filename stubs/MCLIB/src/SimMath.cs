@@ -61,22 +61,36 @@ namespace MCLIB
             return Poly.Eval(Num, x) / Poly.Eval(Den, x);
         }
 
-        /// <summary>Tustin: s = 2/Ts (z-1)/(z+1); from discrete form the transform is undone first.</summary>
+        /// <summary>A first-order plant K/(s + a) by zero-order hold (b/(z - p), p = exp(-a Ts)), any other system by
+        /// Tustin (s = 2/Ts (z-1)/(z+1)); from discrete form the transform is undone first.</summary>
         internal void ToDiscrete(Double ts)
         {
             if (Discrete && ts == Ts) return;
             ToContinuous();
-            Double c = 2 / ts;
-            Substitute(new[] { -c, c }, new[] { 1.0, 1.0 });
+            Double[] num = Poly.Trim(Num), den = Poly.Trim(Den);
+            if (num.Length == 1 && den.Length == 2)
+            {
+                Double a = den[0] / den[1], k = num[0] / den[1], p = Math.Exp(-a * ts);
+                Num = new[] { a == 0 ? k * ts : k * (1 - p) / a };
+                Den = new[] { -p, 1 };
+            }
+            else Substitute(new[] { -2 / ts, 2 / ts }, new[] { 1.0, 1.0 });
             Discrete = true;
             Ts = ts;
         }
 
-        /// <summary>Inverse Tustin: z = (1 + s Ts/2)/(1 - s Ts/2); the sampling time is kept for later discretization.</summary>
+        /// <summary>The inverse of ToDiscrete; the sampling time is kept for later discretization.</summary>
         internal void ToContinuous()
         {
             if (!Discrete) return;
-            Substitute(new[] { 1, Ts / 2 }, new[] { 1, -Ts / 2 });
+            Double[] num = Poly.Trim(Num), den = Poly.Trim(Den);
+            if (num.Length == 1 && den.Length == 2)
+            {
+                Double p = -den[0] / den[1], b = num[0] / den[1], a = -Math.Log(p) / Ts;
+                Num = new[] { a == 0 ? b / Ts : b * a / (1 - p) };
+                Den = new[] { a, 1 };
+            }
+            else Substitute(new[] { 1, Ts / 2 }, new[] { 1, -Ts / 2 });
             Discrete = false;
         }
 

@@ -14,7 +14,7 @@ namespace MCLIB
             SINCOS_VERIFYING = 0x20000003, MULTISINUS_MONITORING = 0x30000001, MULTISINUS_COLLECTING = 0x30000002, MULTISINUS_PROCESSING = 0x30000003;
         private static readonly Int32[] Harmonics = { 1, 2, 3, 5, 7, 10, 15, 20, 30, 50, 70, 100, 150, 200 };
         private const Double BASE_FREQUENCY = 10, SPEED = 200, DT = SimNode.DT;   // Hz; rad/s; s
-        private const Int32 SETTLE = 2000, WINDOW = 1000;                         // steps
+        private const Int32 SETTLE = 4000, WINDOW = 1000;                         // steps
         internal const Double AMPLITUDE_MIN = 1, AMPLITUDE_MAX = 100;
 
         internal readonly ETestType Kind;
