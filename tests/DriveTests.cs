@@ -123,7 +123,7 @@ namespace Tests
             monitoring.AttachNewSamplesCollectedEventHandler(() => events++);
             monitoring.RunAsync();
             Assert.Equal(EMonitoringStateManaged.Preparing, monitoring.State);
-            WaitFor(() => monitoring.State == EMonitoringStateManaged.IDLE);
+            WaitFor(() => monitoring.State == EMonitoringStateManaged.Complete);
             Assert.Equal(20, monitoring.GetTimeValues().Count);
             Assert.Equal(19.0, monitoring.GetTimeValues().Last(), 6);
             Assert.All(monitoring.GetSamplesForEntry(1), sample => Assert.Equal(Read(node, 0x6064), sample));

@@ -423,7 +423,7 @@ namespace MCLIB_NET
 
         /// <summary>
         /// Starts an acquisition and returns at once: State is Preparing on return and goes through WaitingTrigger,
-        /// FillingEntries and CollectingData back to IDLE when the samples are complete. Throws when no enabled entry
+        /// FillingEntries and CollectingData to Complete when the samples can be read. Throws when no enabled entry
         /// is mapped or an acquisition is running.
         /// </summary>
         public unsafe void RunAsync()
@@ -1689,7 +1689,11 @@ namespace MCLIB_NET
         /// cyclic mode numbers.
         /// </summary>
         OpenLoopScalar = -1,
-        OpenLoopVector = -2
+        OpenLoopVector = -2,
+        /// <summary>
+        /// Voltage mode (the oscillation motion), also negative and apart from the open-loop modes.
+        /// </summary>
+        Voltage = -3
     };
 
     public enum EMotorTypesManaged
@@ -1720,10 +1724,15 @@ namespace MCLIB_NET
         INT16,
         INT32,
         INT64,
+        /// <summary>
+        /// Objects without a numeric size (no data, or text), which the monitoring cannot record as numbers.
+        /// </summary>
+        VOID,
+        VISIBLESTRING,
     };
     
     /// <summary>
-    /// This has the same members and values as EDataSizeManaged, but the two are separate types, so
+    /// This has the same members and values as EDataSizeManaged up to INT64, but the two are separate types, so
     /// code must cast explicitly to move between them.
     /// </summary>
     public enum EDataTypeManaged
@@ -1864,7 +1873,11 @@ namespace MCLIB_NET
         /// enum, not the order in which they are read.
         /// </summary>
         WaitingTrigger = 2,
-        CollectingData = 4
+        CollectingData = 4,
+        /// <summary>
+        /// The acquisition has ended and its samples can be read; IDLE is the state before a run and after Stop.
+        /// </summary>
+        Complete = 5
     };  
     
     public struct sDeviceInfo

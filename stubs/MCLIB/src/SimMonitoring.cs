@@ -21,7 +21,7 @@ namespace MCLIB
             internal readonly List<Int32> Data = new List<Int32>();
         }
 
-        internal enum St { IDLE = 0, Preparing = 1, WaitingTrigger = 2, FillingEntries = 3, CollectingData = 4 }
+        internal enum St { IDLE = 0, Preparing = 1, WaitingTrigger = 2, FillingEntries = 3, CollectingData = 4, Complete = 5 }
 
         private readonly SimNode _node;
         private readonly Entry[] _entries = new Entry[ENTRIES];
@@ -71,7 +71,8 @@ namespace MCLIB
         {
             lock (_node)
             {
-                if (!_node.Objects.ContainsKey(SimCatalog.Key(u32Index, u8SubIndex))) throw new Exception("MCE_MCINVALIDPARAM");
+                SimObject o;
+                if (!_node.Objects.TryGetValue(SimCatalog.Key(u32Index, u8SubIndex), out o) || o.Size == 0 || i32DataSize > 7) throw new Exception("MCE_MCINVALIDPARAM");
                 Entry e = EntryAt(u8Entry);
                 e.Mapped = true;
                 e.Index = u32Index;
@@ -90,7 +91,7 @@ namespace MCLIB
             Int32 run;
             lock (_node)
             {
-                if (State != St.IDLE) throw new Exception("MONITORING_ERROR_RUNNING");
+                if (State != St.IDLE && State != St.Complete) throw new Exception("MONITORING_ERROR_RUNNING");
                 Boolean any = false;
                 foreach (Entry e in _entries) { any |= e.Mapped && e.Enabled; e.Data.Clear(); }
                 if (!any) throw new Exception("MONITORING_NO_ENTRIES");
@@ -135,7 +136,7 @@ namespace MCLIB
             }
             lock (_node) { if (run != _run) return; State = St.CollectingData; }
             Thread.Sleep(2);
-            lock (_node) { if (run == _run) State = St.IDLE; }
+            lock (_node) { if (run == _run) State = St.Complete; }
         }
 
         /// <summary>Called by the node in each loop step while filling.</summary>
