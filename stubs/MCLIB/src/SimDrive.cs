@@ -205,7 +205,12 @@ namespace MCLIB
             }
             else { _vd = _ad = 0; }
             Double error = _pd - Counts;
-            if (Math.Abs(error) < 1e-3 && Math.Abs(Omega) < 1e-6 && _vd == 0) { Theta = _pd * k; Omega = 0; return 0; }
+            if (_vd == 0 && Math.Abs(Omega) < 1e-6 && (mode == 3 || Math.Abs(error) < 1e-3))
+            {
+                if (mode != 3) Theta = _pd * k;
+                Omega = 0;
+                return 0;
+            }
             Double wd = _vd * k + (mode == 3 ? 0 : KPP * error * k);
             Double alpha = _ad * k + (wd - Omega) / TAU_V;
             Double torque = SimMotor.Inertia * alpha + SimMotor.ViscousFriction * Omega
