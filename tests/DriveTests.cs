@@ -187,8 +187,10 @@ namespace Tests
             Assert.Equal("DIGITAL_HALLS_TEST_HALL_SEQUENCE_ERROR", Assert.Throws<Exception>(() => test.Run()).Message);
             test.SetRatedVoltagePercentageUsed(10);
             test.SetTestDuration(5000);
+            var running = new System.Threading.ManualResetEventSlim();
+            test.AttachTestStatusEventHandler(status => running.Set());
             System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() => test.Run());
-            System.Threading.Thread.Sleep(50);
+            Assert.True(running.Wait(5000));
             test.Stop();
             Assert.Equal("TEST_STOPPED_BY_USER", Assert.Throws<AggregateException>(() => run.Wait()).InnerException.Message);
         }
