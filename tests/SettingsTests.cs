@@ -30,7 +30,31 @@ namespace Tests
             Assert.Equal(25, keys.Length);
             Assert.All(keys, key => Assert.Contains(key, pages));
             Assert.Equal("SensorAnalogSignalView", CategoryHelper.GetPageURIFromCategory(Category.AnalogSignal));
-            Assert.Equal("Drives/Drive S/Motion/Profiler", CategoryHelper.GetNodeCategoryPath(Category.Profiler, NewDrive()));
+
+            // The drive's tree node holds a node at each category's path, opening its page.
+            MotionController mc = NewDrive();
+            Tree.Instance.AddMotionController(mc);
+            try
+            {
+                TreeNode[] nodes = Tree.GetDescendants(mc).OfType<TreeNode>().ToArray();
+                foreach (Category category in Enum.GetValues(typeof(Category)).Cast<Category>().Where(c => c != Category.GenericMCObjects))
+                {
+                    TreeNode node = nodes.Single(n => n.Path == CategoryHelper.GetNodeCategoryPath(category, mc));
+                    Assert.Equal(CategoryHelper.GetPageURIFromCategory(category), node.PageUrl);
+                }
+                Assert.Equal("Drives/Drive S/Motion/Profiler", CategoryHelper.GetNodeCategoryPath(Category.Profiler, mc));
+
+                // A category that does not apply shows once the settings use it.
+                TreeNode brake = nodes.Single(n => n.AssociatedCategory == Category.Brake);
+                Assert.Equal("Collapsed", typeof(TreeNode).GetProperty("NodeVisibility").GetValue(brake).ToString());
+                mc.ConfigHelper.BrakeSettings.IsBrakeAvailable = "Yes";
+                CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Actuator, mc);
+                Assert.Equal("Visible", typeof(TreeNode).GetProperty("NodeVisibility").GetValue(brake).ToString());
+            }
+            finally
+            {
+                Tree.Instance.RemoveMotionController(mc);
+            }
         }
 
         [Fact]

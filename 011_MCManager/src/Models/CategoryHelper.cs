@@ -167,11 +167,13 @@ namespace MCManager.Models
         }
 
         /// <summary>
-        /// Puts the category's edited settings (ConfigHelper) into its objects' Value.
+        /// Puts the category's edited settings (ConfigHelper) into its objects' Value; the tree
+        /// then shows the categories that apply to the settings as they are now.
         /// </summary>
         public static void UpdateDictionaryFromApplicationModelFromCategory(Category category, MotionController motionController)
         {
             motionController.ConfigHelper.Store(GetModels(category, motionController.ConfigHelper));
+            motionController.setTreeNodesVisibility();
         }
 
         internal static SettingsBase[] GetModels(Category category, ConfigHelper configHelper)

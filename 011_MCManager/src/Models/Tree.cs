@@ -40,6 +40,10 @@ namespace MCManager.Models
         {
             if (!Items.Contains(mc))
             {
+                if (mc.Children.Count == 0)
+                {
+                    CategoryHelper.CreateCategoryNodes(mc);
+                }
                 Items.Add(mc);
             }
         }
