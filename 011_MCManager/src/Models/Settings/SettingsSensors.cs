@@ -9,7 +9,7 @@ namespace MCManager.Models
     /// The feedback sensors: digital encoder (swap mode 0x2311, type 0x2312, resolution 0x608F:
     /// increments per motor revolutions), digital halls (0x2321: polarity, step offset), analog
     /// halls (offsets 0x2341, gains 0x2342), analog signal (input 0x2345), SinCos encoder
-    /// (offsets 0x2351 around 32768, gains 0x2352 in % of 65535, interpolation factor 0x2354,
+    /// (offsets 0x2351 and gains 0x2352 in % of 65535, interpolation factor 0x2354,
     /// periods per revolution 0x2355) and tachometer (0x2346: mV per rpm, input, offset mV).
     /// </summary>
     public class SettingsSensors : SettingsBase
@@ -21,8 +21,11 @@ namespace MCManager.Models
         private static readonly ObservableCollection<String> _multipliers =
             new ObservableCollection<String>(Enumerable.Range(0, 11).Select(i => (1 << i).ToString()));
 
-        private static double FromCentered(SettingsBase model, double dValue) { return dValue - 32768; }
-        private static double ToCentered(SettingsBase model, double dValue) { return dValue + 32768; }
+        /// <summary>
+        /// SinCos offsets and gains are shown in % of the object's full range, with one decimal.
+        /// </summary>
+        private static double ToPercent(SettingsBase model, double dValue) { return Math.Round(dValue * 1000.0 / UInt16.MaxValue) / 10.0; }
+        private static double FromPercent(SettingsBase model, double dPercent) { return dPercent * UInt16.MaxValue / 100.0; }
 
         private static readonly ObjectBinding[] _bindings =
         {
@@ -34,9 +37,10 @@ namespace MCManager.Models
             B("LinearHall1Offset", "0x2341", "0x01"), B("LinearHall2Offset", "0x2341", "0x02"), B("LinearHall3Offset", "0x2341", "0x03"),
             B("LinearGain1", "0x2342", "0x01"), B("LinearGain2", "0x2342", "0x02"), B("LinearGain3", "0x2342", "0x03"),
             B("ASignalInputUsed", "0x2345").List(m => m.Owner.IOSettings.AnalogInputNameValues),
-            B("SinusOffset", "0x2351", "0x01").Converted(FromCentered, ToCentered),
-            B("CosinusOffset", "0x2351", "0x02").Converted(FromCentered, ToCentered),
-            B("SinusGain", "0x2352", "0x01").Per(655.35), B("CosinusGain", "0x2352", "0x02").Per(655.35),
+            B("SinusOffset", "0x2351", "0x01").Converted(ToPercent, FromPercent),
+            B("CosinusOffset", "0x2351", "0x02").Converted(ToPercent, FromPercent),
+            B("SinusGain", "0x2352", "0x01").Converted(ToPercent, FromPercent),
+            B("CosinusGain", "0x2352", "0x02").Converted(ToPercent, FromPercent),
             B("SinCosMultiplierFactor", "0x2354").List(m => _multipliers),
             B("SinCosResolution", "0x2355"),
             B("VoltagePerRpm", "0x2346", "0x01"),
