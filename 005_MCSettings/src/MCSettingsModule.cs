@@ -1,12 +1,10 @@
 using System;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using MCSettings.ViewModels;
 using MCSettings.Views;
-using MCSettings.ViewModels.Info;
 using System.Windows;
-using MCSettings.ViewModels.GetStarted;
 
 namespace MCSettings
 {

@@ -13,7 +13,7 @@ using MCManager.ResourceNames;
 using MCManager.ViewModels.ViewHelpers;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Controls;
 
 namespace MCSettings.ViewModels
@@ -188,10 +188,10 @@ namespace MCSettings.ViewModels
                 else if (_feedbacks.PositionSensor ==  PositionFeedbacks.Incremental) x = (string)ImageConverter.Convert(null, null, "encoder_digital_24.png", null);
                 else if (_feedbacks.PositionSensor ==  PositionFeedbacks.LVDT) x = (string)ImageConverter.Convert(null, null, "analog_sensor_24.png", null);
                 else if (_feedbacks.PositionSensor ==  PositionFeedbacks.AnalogLC) x = (string)ImageConverter.Convert(null, null, "analog_sensor_24.png", null);
-                else if (_feedbacks.PositionSensor ==  PositionFeedbacks.AnalogICEM) x = (string)ImageConverter.Convert(null, null, "sincos_24.png", null);
+                else if (_feedbacks.PositionSensor ==  PositionFeedbacks.SINCOS) x = (string)ImageConverter.Convert(null, null, "sincos_24.png", null);
                 else if (_feedbacks.PositionSensor ==  PositionFeedbacks.EmulatedEncoder) x = (string)ImageConverter.Convert(null, null, "encoder_digital_24.png", null);
                 else if (_feedbacks.PositionSensor ==  PositionFeedbacks.LastFeedback) {}
-                else if (_feedbacks.PositionSensor ==  PositionFeedbacks.PositionFromHall) {}
+                else if (_feedbacks.PositionSensor ==  PositionFeedbacks.RelativeDigitalHall) {}
                 else if (_feedbacks.PositionSensor ==  PositionFeedbacks.AbsoluteFeedback) {}
 
                 return x;
@@ -200,23 +200,23 @@ namespace MCSettings.ViewModels
 
         /// <summary>
         /// Uses the same sensor-to-category mapping as OnPositionSensorNavigate. Sensors without
-        /// their own category show the summary for Category.None.
+        /// their own category show the summary for Category.GenericMCObjects.
         /// </summary>
         public String PositionSensorResume
         {
             get
             {
                 String x = String.Empty;
-                                if (_feedbacks.PositionSensor == PositionFeedbacks.None) x = CategoryHelper.GetResumeCategoryInfo(Category.None, _myMC);
-                else if (_feedbacks.PositionSensor == PositionFeedbacks.Incremental) x = CategoryHelper.GetResumeCategoryInfo(Category.Incremental, _myMC);
-                else if (_feedbacks.PositionSensor == PositionFeedbacks.LVDT) x = CategoryHelper.GetResumeCategoryInfo(Category.AnalogInterpolated, _myMC);
+                                if (_feedbacks.PositionSensor == PositionFeedbacks.None) x = CategoryHelper.GetResumeCategoryInfo(Category.GenericMCObjects, _myMC);
+                else if (_feedbacks.PositionSensor == PositionFeedbacks.Incremental) x = CategoryHelper.GetResumeCategoryInfo(Category.DigitalEncoder, _myMC);
+                else if (_feedbacks.PositionSensor == PositionFeedbacks.LVDT) x = CategoryHelper.GetResumeCategoryInfo(Category.AnalogSignal, _myMC);
                 else if (_feedbacks.PositionSensor == PositionFeedbacks.AnalogLC) x = CategoryHelper.GetResumeCategoryInfo(Category.AnalogHalls, _myMC);
-                else if (_feedbacks.PositionSensor == PositionFeedbacks.AnalogICEM) x = CategoryHelper.GetResumeCategoryInfo(Category.AnalogIcem, _myMC);
-                else if (_feedbacks.PositionSensor == PositionFeedbacks.EmulatedEncoder) x = CategoryHelper.GetResumeCategoryInfo(Category.EmulatedEncoder, _myMC);
-                else if (_feedbacks.PositionSensor == PositionFeedbacks.LastFeedback) x = CategoryHelper.GetResumeCategoryInfo(Category.None, _myMC);
-                else if (_feedbacks.PositionSensor == PositionFeedbacks.PositionFromHall) x = CategoryHelper.GetResumeCategoryInfo(Category.None, _myMC);
-                else if (_feedbacks.PositionSensor == PositionFeedbacks.AbsoluteFeedback) x = CategoryHelper.GetResumeCategoryInfo(Category.None, _myMC);
-                else x = CategoryHelper.GetResumeCategoryInfo(Category.None, _myMC);
+                else if (_feedbacks.PositionSensor == PositionFeedbacks.SINCOS) x = CategoryHelper.GetResumeCategoryInfo(Category.SinCosEncoder, _myMC);
+                else if (_feedbacks.PositionSensor == PositionFeedbacks.EmulatedEncoder) x = CategoryHelper.GetResumeCategoryInfo(Category.GenericMCObjects, _myMC);
+                else if (_feedbacks.PositionSensor == PositionFeedbacks.LastFeedback) x = CategoryHelper.GetResumeCategoryInfo(Category.GenericMCObjects, _myMC);
+                else if (_feedbacks.PositionSensor == PositionFeedbacks.RelativeDigitalHall) x = CategoryHelper.GetResumeCategoryInfo(Category.GenericMCObjects, _myMC);
+                else if (_feedbacks.PositionSensor == PositionFeedbacks.AbsoluteFeedback) x = CategoryHelper.GetResumeCategoryInfo(Category.GenericMCObjects, _myMC);
+                else x = CategoryHelper.GetResumeCategoryInfo(Category.GenericMCObjects, _myMC);
 
                 return x;
             }
@@ -241,7 +241,7 @@ namespace MCSettings.ViewModels
             get
             {
                 String x = String.Empty;
-                                if (_feedbacks.VelocitySensor == VelocityFeedbacks.DerivativeOfFeedback) x = CategoryHelper.GetResumeCategoryInfo(Category.VelocityCalculated, _myMC);
+                                if (_feedbacks.VelocitySensor == VelocityFeedbacks.DerivativeOfFeedback) x = CategoryHelper.GetResumeCategoryInfo(Category.GenericMCObjects, _myMC);
                 else if (_feedbacks.VelocitySensor == VelocityFeedbacks.Velocity) {}
                 else if (_feedbacks.VelocitySensor == VelocityFeedbacks.Tachometer) {}
                 return x;
@@ -303,7 +303,7 @@ namespace MCSettings.ViewModels
                     case PositionFeedbacks.Incremental:
                     case PositionFeedbacks.LVDT:
                     case PositionFeedbacks.AnalogLC:
-                    case PositionFeedbacks.AnalogICEM:
+                    case PositionFeedbacks.SINCOS:
                     case PositionFeedbacks.EmulatedEncoder:
                         visible = Visibility.Visible;
                         break;
@@ -445,7 +445,7 @@ namespace MCSettings.ViewModels
                 // was navigated to last owns them. OnNavigatedFrom clears them again.
                 Toolbar.Instance.AfterReadParametersDelegate = new AfterReadParametersDelegate(AfterReadWriteParameters);
                 Toolbar.Instance.AfterWriteParametersDelegate = new AfterWriteParametersDelegate(AfterReadWriteParameters);
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Header, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Actuator, _myMC);
                 AfterReadWriteParameters();
             }
         }
@@ -462,8 +462,8 @@ namespace MCSettings.ViewModels
             {
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Header, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Header, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Actuator, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Actuator, _myMC), _myMC);
                 }
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
             }
@@ -604,7 +604,7 @@ namespace MCSettings.ViewModels
         /// <summary>
         /// Maps the selected position sensor to its detail page. Sensors without a page
         /// (LastFeedback, PositionFromHall, AbsoluteFeedback, unknown) fall through with
-        /// Category.Error. ConfigurePositionSensorVisibility hides the link for exactly those, so
+        /// Category.GenericMCObjects. ConfigurePositionSensorVisibility hides the link for exactly those, so
         /// this should only be reached for mapped sensors.
         /// </summary>
         public void OnPositionSensorNavigate(object arg)
@@ -614,30 +614,30 @@ namespace MCSettings.ViewModels
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
             };
-            Category category = Category.Error;
+            Category category = Category.GenericMCObjects;
             switch (_feedbacks.PositionSensor)
             {
                 case PositionFeedbacks.None:
-                    category = Category.None;
+                    category = Category.GenericMCObjects;
                     break;
                 case PositionFeedbacks.Incremental:
-                    category = Category.Incremental;
+                    category = Category.DigitalEncoder;
                     break;
                 case PositionFeedbacks.LVDT:
-                    category = Category.AnalogInterpolated;
+                    category = Category.AnalogSignal;
                     break;
                 case PositionFeedbacks.AnalogLC:
                     category = Category.AnalogHalls;
                     break;
-                case PositionFeedbacks.AnalogICEM:
-                    category = Category.AnalogIcem;
+                case PositionFeedbacks.SINCOS:
+                    category = Category.SinCosEncoder;
                     break;
                 case PositionFeedbacks.EmulatedEncoder:
-                    category = Category.EmulatedEncoder;
+                    category = Category.GenericMCObjects;
                     break;
                 case PositionFeedbacks.LastFeedback:
                     break;
-                case PositionFeedbacks.PositionFromHall:
+                case PositionFeedbacks.RelativeDigitalHall:
                     break;
                 case PositionFeedbacks.AbsoluteFeedback:
                     break;
@@ -652,7 +652,7 @@ namespace MCSettings.ViewModels
         public ICommand VelocitySensorNavigationCommand { get; set; }
         /// <summary>
         /// Only DerivativeOfFeedback has a detail page, which matches
-        /// ConfigureVelocitySensorVisibility. Every other value leaves Category.Error.
+        /// ConfigureVelocitySensorVisibility. Every other value leaves Category.GenericMCObjects.
         /// </summary>
         public void OnVelocitySensorNavigate(object arg)
         {
@@ -661,11 +661,11 @@ namespace MCSettings.ViewModels
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
             };
-            Category category = Category.Error;
+            Category category = Category.GenericMCObjects;
             switch (_feedbacks.VelocitySensor)
             {
                 case VelocityFeedbacks.DerivativeOfFeedback:
-                    category = Category.VelocityCalculated;
+                    category = Category.GenericMCObjects;
                     break;
                 case VelocityFeedbacks.Velocity:
                     break;

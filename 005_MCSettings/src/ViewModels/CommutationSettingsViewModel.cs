@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Navigation;
 using MCManager;
@@ -17,6 +17,7 @@ using MCManager.Models.Enums;
 using NavigationManager;
 using MCManager.ViewModels.ViewHelpers;
 using MCSettings.Views;
+using ResourceNames = MCManager.ResourceNames;
 
 
 namespace MCSettings.ViewModels
@@ -75,7 +76,7 @@ namespace MCSettings.ViewModels
                     case PositionFeedbacks.EXTINCREMENTAL_AND_HALL:
                         path = (String)ResourceNames.ImageConverter.Convert(null, null, "encoder_digital_24.png", null);
                         break;
-                    case PositionFeedbacks.INTINCREMENTAL:
+                    case PositionFeedbacks.Incremental:
                         path = (String)ResourceNames.ImageConverter.Convert(null, null, "encoder_digital_24.png", null);
                         break;
                     case PositionFeedbacks.EXTABSOLUTE:
@@ -87,7 +88,7 @@ namespace MCSettings.ViewModels
                     case PositionFeedbacks.SINCOS:
                         path = (String)ResourceNames.ImageConverter.Convert(null, null, "sincos_24.png", null);
                         break;
-                    case PositionFeedbacks.SSI:
+                    case PositionFeedbacks.AbsoluteFeedback:
                         break;
                     case PositionFeedbacks.ENDAT:
                         break;
@@ -386,7 +387,7 @@ namespace MCSettings.ViewModels
                 switch (_commutation.CommutationSensor)
                 {
                     case PositionFeedbacks.EXTINCREMENTAL:
-                    case PositionFeedbacks.INTINCREMENTAL:
+                    case PositionFeedbacks.Incremental:
                     case PositionFeedbacks.EXTABSOLUTE:
                     case PositionFeedbacks.INTABSOLUTE:
                     case PositionFeedbacks.SINCOS:
@@ -411,22 +412,22 @@ namespace MCSettings.ViewModels
                 switch (_commutation.CommutationSensor)
                 {
                     case PositionFeedbacks.EXTINCREMENTAL:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.EXTENCODER, _myMC);
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.DigitalEncoder, _myMC);
                         break;
                     case PositionFeedbacks.EXTINCREMENTAL_AND_HALL:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.EXTENCODERHALL, _myMC);
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.DigitalHalls, _myMC);
                         break;
-                    case PositionFeedbacks.INTINCREMENTAL:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.INTENCODER, _myMC);
+                    case PositionFeedbacks.Incremental:
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.DigitalEncoder, _myMC);
                         break;
                     case PositionFeedbacks.EXTABSOLUTE:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.SINCOS, _myMC);
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.SinCosEncoder, _myMC);
                         break;
                     case PositionFeedbacks.INTABSOLUTE:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.SINCOS1, _myMC);
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.SinCosEncoder, _myMC);
                         break;
                     case PositionFeedbacks.SINCOS:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.RESOLVER, _myMC);
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.SinCosEncoder, _myMC);
                         break;
                     default:
                         resume = String.Empty;
@@ -464,7 +465,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterReadParametersDelegate = AfterReadWriteParameters;
                 Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
 
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.COMMUTATIONSETTINGS, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Commutation, _myMC);
                 AfterReadWriteParameters(); 
             }
         }
@@ -477,8 +478,8 @@ namespace MCSettings.ViewModels
             {
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.COMMUTATIONSETTINGS, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.COMMUTATIONSETTINGS, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Commutation, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Commutation, _myMC), _myMC);
                 }
                 // This handler is detached even after a lost connection, so the old controller no
                 // longer refreshes a discarded page.
@@ -569,30 +570,30 @@ namespace MCSettings.ViewModels
                 object_id = _myMC.NavInfo.object_id,
             };
 
-            // Sensors without a setup page keep Category.Undefined, and the URI and tree node are
+            // Sensors without a setup page keep Category.GenericMCObjects, and the URI and tree node are
             // still requested for that category.
-            Category category = Category.Undefined;
+            Category category = Category.GenericMCObjects;
             switch (_commutation.CommutationSensor)
             {
                 case PositionFeedbacks.EXTINCREMENTAL:
-                    category = Category.EXTENCODER;
+                    category = Category.DigitalEncoder;
                     break;
                 case PositionFeedbacks.EXTINCREMENTAL_AND_HALL:
-                    category = Category.EXTENCODERHALL;
+                    category = Category.DigitalHalls;
                     break;
-                case PositionFeedbacks.INTINCREMENTAL:
-                    category = Category.INTENCODER;
+                case PositionFeedbacks.Incremental:
+                    category = Category.DigitalEncoder;
                     break;
                 case PositionFeedbacks.EXTABSOLUTE:
-                    category = Category.SINCOS;
+                    category = Category.SinCosEncoder;
                     break;
                 case PositionFeedbacks.INTABSOLUTE:
-                    category = Category.SINCOS1;
+                    category = Category.SinCosEncoder;
                     break;
                 case PositionFeedbacks.SINCOS:
-                    category = Category.RESOLVER;
+                    category = Category.SinCosEncoder;
                     break;
-                case PositionFeedbacks.SSI:
+                case PositionFeedbacks.AbsoluteFeedback:
                     break;
                 case PositionFeedbacks.ENDAT:
                     break;

@@ -5,11 +5,12 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCManager;
 using MCManager.Models;
 using MCManager.ViewModels.ViewHelpers;
 using Telerik.Windows.Controls;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -103,9 +104,9 @@ namespace MCSettings.ViewModels
 
         public void OnIONavigate(object arg)
         {
-            var navigationInfo = new NavigationInfo { type = _myMC.NavInfo.type, object_id = _myMC.NavInfo.object_id, page_url = CategoryHelper.GetPageURIFromCategory(Category.GPIOSettings) };
+            var navigationInfo = new NavigationInfo { type = _myMC.NavInfo.type, object_id = _myMC.NavInfo.object_id, page_url = CategoryHelper.GetPageURIFromCategory(Category.IO) };
             Tree.Instance.RequestNavigate(navigationInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.GPIOSettings, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.IO, _myMC));
         }
         #endregion
 
@@ -141,7 +142,7 @@ namespace MCSettings.ViewModels
                 // colors follow the device after either operation.
                 Toolbar.Instance.AfterReadParametersDelegate = AfterReadWriteParameters;
                 Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.EnableDisableSettings, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.EnableDisable, _myMC);
 
                 AfterReadWriteParameters();
             }
@@ -157,8 +158,8 @@ namespace MCSettings.ViewModels
             {
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.EnableDisableSettings, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.EnableDisableSettings, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.EnableDisable, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.EnableDisable, _myMC), _myMC);
                 }
 
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;

@@ -5,10 +5,11 @@ using System.Windows.Media;
 using System.Windows;
 using System.ComponentModel;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCManager;
 using MCManager.Models;
 using Telerik.Windows.Controls;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {

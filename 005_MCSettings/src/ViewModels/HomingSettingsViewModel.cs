@@ -8,7 +8,7 @@ using System.Windows.Media;
 using MCManager;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCManager.Models;
 using MCManager.Models.Enums;
 using MCManager.ResourceNames;
@@ -94,7 +94,7 @@ namespace MCSettings.ViewModels
         {
             get { return         
                         "Applies to all homing methods except:" + Environment.NewLine + Environment.NewLine                     
-                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentPositionNoIndex); }
+                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HomePosition); }
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace MCSettings.ViewModels
         {
             get     { return
                         "Applies to all homing methods except:" + Environment.NewLine + Environment.NewLine 
-                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentPositionNoIndex); }
+                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HomePosition); }
         }
 
         public double SpeedSwitchSearch
@@ -130,9 +130,9 @@ namespace MCSettings.ViewModels
         {
             get { return 
                         "Applies to all homing methods except:" + Environment.NewLine + Environment.NewLine
-                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.IndexPulsePositiveSearch) + Environment.NewLine
-                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.IndexPulseNegativeSearch) + Environment.NewLine
-                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentPositionNoIndex); }
+                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.IndexPulsePositive) + Environment.NewLine
+                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.IndexPulseNegative) + Environment.NewLine
+                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HomePosition); }
         }
 
         public double SpeedIndexSearch
@@ -150,11 +150,11 @@ namespace MCSettings.ViewModels
             {
                 return
                     "Applies to all homing methods except:" + Environment.NewLine + Environment.NewLine
-                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.LimitSwitchPositiveFeakerNoIndex) + Environment.NewLine
-                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.LimitSwitchNegativeFeakerNoIndex) + Environment.NewLine
-                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HardStopPositive) + Environment.NewLine
-                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HardStopNegative) + Environment.NewLine
-                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentPositionNoIndex);
+                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.FollowingErrorPositiveSpeed) + Environment.NewLine
+                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.FollowingErrorNegativeSpeed) + Environment.NewLine
+                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentThresholdPositiveSpeed) + Environment.NewLine
+                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentThresholdNegativeSpeed) + Environment.NewLine
+                    + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HomePosition);
             }
         }
 
@@ -170,10 +170,10 @@ namespace MCSettings.ViewModels
         public string TorqueThresholdTooltipText
         {
             get { return "Only applies to the following homing methods:" + Environment.NewLine + Environment.NewLine
-                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HardStopPositive) + Environment.NewLine
-                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HardStopNegative) + Environment.NewLine
-                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HardStopPositiveIndex) + Environment.NewLine
-                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.HardStopNegativeIndex); }
+                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentThresholdPositiveSpeed) + Environment.NewLine
+                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentThresholdNegativeSpeed) + Environment.NewLine
+                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentThresholdPositiveSpeedIndexPulse) + Environment.NewLine
+                        + MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MCManager.Models.Enums.HomingMethods.CurrentThresholdNegativeSpeedIndexPulse); }
         }
 
         public string HomingImage
@@ -196,44 +196,44 @@ namespace MCSettings.ViewModels
 
                 switch (HomingMethod)
                 {
-                    case HomingMethods.LimitSwitchPositiveFeakerNoIndex:
+                    case HomingMethods.FollowingErrorPositiveSpeed:
                         break;
-                    case HomingMethods.LimitSwitchNegativeFeakerNoIndex:
+                    case HomingMethods.FollowingErrorNegativeSpeed:
                         break;
-                    case HomingMethods.LimitSwitchPositiveFeaker:
+                    case HomingMethods.FollowingErrorPositiveSpeedIndexPulse:
                         break;
-                    case HomingMethods.LimitSwitchNegativeFeaker:
+                    case HomingMethods.FollowingErrorNegativeSpeedIndexPulse:
                         break;
-                    case HomingMethods.HardStopPositive:
+                    case HomingMethods.CurrentThresholdPositiveSpeed:
                         aux = "This method starts the movement in a positive direction (to the right n the figure) until a mechanical limit is detected. The system considers that a mechanical limit has been reached when the Torque actual value exceed the Torque limit of the Homing extra parameters register.\nThe whole homing process should be done within the time specified by the Homing timeout register, otherwise the Homing process is aborted, the statusword error bit is raised and an emergency message is sent.";
                         break;
-                    case HomingMethods.HardStopNegative:
+                    case HomingMethods.CurrentThresholdNegativeSpeed:
                         aux = "This method starts the movement in a negative direction (to the left in the figure) until a mechanical limit is detected. The system considers that a mechanical limit has been reached when the Torque actual value exceed the Torque limit of the Homing extra parameters register.\nThe whole homing process should be done within the time specified by the Homing timeout register, otherwise the Homing processis aborted, the statusword error bit is raised and an emergency message is sent.";
                         break;
-                    case HomingMethods.HardStopPositiveIndex:
+                    case HomingMethods.CurrentThresholdPositiveSpeedIndexPulse:
                         aux = "This method starts the movement in a positive direction (to the right in the figure) until a mechanical limit is detected. The home position is the first index pulse to the left of this position. The system considers that a mechanical limit has been reached when the Torque actual value exceed the Torque limit of the Homing extra parameters register.\nThe whole homing process should be done within the time specified by the Homing timeout register, otherwise the Homing process is aborted, the statusword error bit is raised and an emergency message is sent.";
                         break;
-                    case HomingMethods.HardStopNegativeIndex:
+                    case HomingMethods.CurrentThresholdNegativeSpeedIndexPulse:
                         aux = "This method starts the movement in a negative direction (to the left in the figure) until a mechanical limit is detected. The home position is the first index pulse to the right of this position. The system considers that a mechanical limit has been reached when the Torque actual value exceed the Torque limit of the Homing extra parameters register.\nThe whole homing process should be done within the time specified by the Homing timeout register, otherwise the Homing process is aborted, the statusword error bit is raised and an emergency message is sent.";
                         break;
                     case HomingMethods.NoHoming:
                         break;
-                    case HomingMethods.LimitSwitchNegative:
+                    case HomingMethods.NegativeLimitSwitch:
                         aux = "This method starts the movement in a negative direction (to the left in the figure). The home position is the first index pulse to the right of the position where the negative limit switch is inactive.";
                         break;
-                    case HomingMethods.LimitSwitchPositive:
+                    case HomingMethods.PositiveLimitSwitch:
                         aux = "This method starts the movement in a positive direction (to the right in the figure). The home position is the first index pulse to the left of the position where the positive limit switch is inactive.";
                         break;
-                    case HomingMethods.HomeSwitchPositive:
+                    case HomingMethods.HomeSwitchNegativeSpeedPositiveSwitch:
                         aux = "By using these methods, the initial movement direction depends on the state of the home switch. The home position is the first index pulse to the left or right of the position where the home switch changes status.";
                         break;
-                    case HomingMethods.HomeSwitchPositiveInverted:
+                    case HomingMethods.HomeSwitchPositiveSpeedPositiveSwitch:
                         aux = "By using these methods, the initial movement direction depends on the state of the home switch. The home position is the first index pulse to the left or right of the position where the home switch changes status.";
                         break;
-                    case HomingMethods.HomeSwitchNegative:
+                    case HomingMethods.HomeSwitchPositiveSpeedNegativeSwitch:
                         aux = "By using these methods, the initial movement direction depends on the state of the home switch. The home position is the first index pulse to the left or right of the position where the home switch changes status.";
                         break;
-                    case HomingMethods.HomeSwitchNegativeInverted:
+                    case HomingMethods.HomeSwitchNegativeSpeedNegativeSwitch:
                         aux = "By using these methods, the initial movement direction depends on the state of the home switch. The home position is the first index pulse to the left or right of the position where the home switch changes status.";
                         break;
                     case HomingMethods.HomeSwitchPositiveLimit1:
@@ -256,22 +256,22 @@ namespace MCSettings.ViewModels
                         break;
                     case HomingMethods.Reserved16:
                         break;
-                    case HomingMethods.LimitSwitchNegativeNoIndex:
+                    case HomingMethods.NegativeLimitSwitchOnly:
                         aux = "This method is similar to method 1, except that the home position does not depend on the index pulse, rather simply on the switch transitions.";
                         break;
-                    case HomingMethods.LimitSwitchPositiveNoIndex:
+                    case HomingMethods.PositiveLimitSwitchOnly:
                         aux = "This method is similar to method 2, except that the home position does not depend on the index pulse, rather simply on the switch transitions.";
                         break;
-                    case HomingMethods.HomeSwitchPositiveNoIndex:
+                    case HomingMethods.HomeSwitchNegativeSpeedPositiveSwitchOnly:
                         aux = "These methods are similar to methods 3 and 4, except that the home position does not depend on the index pulse, rather simply on the switch transitions.";
                         break;
-                    case HomingMethods.HomeSwitchPositiveInvertedNoIndex:
+                    case HomingMethods.HomeSwitchPositiveSpeedPositiveSwitchOnly:
                         aux = "These methods are similar to methods 3 and 4, except that the home position does not depend on the index pulse, rather simply on the switch transitions.";
                         break;
-                    case HomingMethods.HomeSwitchNegativeNoIndex:
+                    case HomingMethods.HomeSwitchPositiveSpeedNegativeSwitchOnly:
                         aux = "These methods are similar to methods 5 and 6, except that the home position does not depend on the index pulse, rather simply on the switch transitions.";
                         break;
-                    case HomingMethods.HomeSwitchNegativeInvertedNoIndex:
+                    case HomingMethods.HomeSwitchNegativeSpeedNegativeSwitchOnly:
                         aux = "These methods are similar to methods 5 and 6, except that the home position does not depend on the index pulse, rather simply on the switch transitions.";
                         break;
                     case HomingMethods.HomeSwitchPositiveLimit1NoIndex:
@@ -294,13 +294,13 @@ namespace MCSettings.ViewModels
                         break;
                     case HomingMethods.Reserved32:
                         break;
-                    case HomingMethods.IndexPulseNegativeSearch:
+                    case HomingMethods.IndexPulseNegative:
                         aux = "By using methods 33 and 34, the homing direction is negative or positive respectively. The home position will be the first index pulse found in the selected direction.\nThe homing process should be done within the time specified by the Homing timeout register, otherwise the Homing process is aborted, the statusword error bit is raised and an emergency message is sent.";
                         break;
-                    case HomingMethods.IndexPulsePositiveSearch:
+                    case HomingMethods.IndexPulsePositive:
                         aux = "By using methods 33 and 34, the homing direction is negative or positive respectively. The home position will be the first index pulse found in the selected direction.\nThe homing process should be done within the time specified by the Homing timeout register, otherwise the Homing process is aborted, the statusword error bit is raised and an emergency message is sent.";
                         break;
-                    case HomingMethods.CurrentPositionNoIndex:
+                    case HomingMethods.HomePosition:
                         aux = "In method 35, the current position will be used as home position.";
                         break;
                 }
@@ -356,20 +356,20 @@ namespace MCSettings.ViewModels
             {
                 // Visible when no "positive limit not configured" warning exists; the negative and
                 // home switch properties below apply the same rule to their own warnings.
-                return _myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MessagePositiveLimitNotConfigured).Count() == 0 ? Visibility.Visible : Visibility.Collapsed;
+                return _myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.PositiveSwitchNotConfiguredToAnyGPI).Count() == 0 ? Visibility.Visible : Visibility.Collapsed;
             }
         }
         public string PositiveSwitchWarningMessage
         {
-            get { return MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MessageContent.MessagePositiveLimitNotConfigured); }
+            get { return MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MessageContent.PositiveSwitchNotConfiguredToAnyGPI); }
         }
         public string PositiveSwitchWarningImage
         {
-            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MessagePositiveLimitNotConfigured); }
+            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.PositiveSwitchNotConfiguredToAnyGPI); }
         }
         public string PositiveSwitch
         {
-            get { return SettingsIO.GetSwitchValueFromIndex(SettingsIO.GetGPIMappingParameterIndex(_myMC, GPIMappingParameter.GPIPositiveLimit)); }
+            get { return SettingsIO.GetSwitchValueFromIndex(SettingsIO.GetGPIMappingParameterIndex(_myMC, GPIMappingParameter.PositiveSwitch)); }
         }
        
         public Visibility IsNegativeModeVisibility
@@ -380,20 +380,20 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return _myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MessageNegativeLimitNotConfigured).Count() == 0 ? Visibility.Visible : Visibility.Collapsed;
+                return _myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.NegativeSwitchNotConfiguredToAnyGPI).Count() == 0 ? Visibility.Visible : Visibility.Collapsed;
             }
         }
         public string NegativeSwitchWarningMessage
         {
-            get { return MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MessageContent.MessageNegativeLimitNotConfigured); }
+            get { return MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MessageContent.NegativeSwitchNotConfiguredToAnyGPI); }
         }
         public string NegativeSwitchWarningImage
         {
-            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MessageNegativeLimitNotConfigured); }
+            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.NegativeSwitchNotConfiguredToAnyGPI); }
         }
         public string NegativeSwitch
         {
-            get { return SettingsIO.GetSwitchValueFromIndex(SettingsIO.GetGPIMappingParameterIndex(_myMC, GPIMappingParameter.GPINegativeLimit)); }
+            get { return SettingsIO.GetSwitchValueFromIndex(SettingsIO.GetGPIMappingParameterIndex(_myMC, GPIMappingParameter.NegativeSwitch)); }
         }
 
         public Visibility IsHomeModeVisibility
@@ -404,20 +404,20 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return _myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MessageHomeLimitNotConfigured).Count() == 0 ? Visibility.Visible : Visibility.Collapsed;
+                return _myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.HomeSwitchNotConfiguredToAnyGPI).Count() == 0 ? Visibility.Visible : Visibility.Collapsed;
             }
         }
         public string HomeSwitchWarningMessage
         {
-            get { return MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MessageContent.MessageHomeLimitNotConfigured); }
+            get { return MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MessageContent.HomeSwitchNotConfiguredToAnyGPI); }
         }
         public string HomeSwitchWarningImage
         {
-            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MessageHomeLimitNotConfigured); }
+            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.HomeSwitchNotConfiguredToAnyGPI); }
         }
         public string HomeSwitch
         {
-            get { return SettingsIO.GetSwitchValueFromIndex(SettingsIO.GetGPIMappingParameterIndex(_myMC, GPIMappingParameter.GPIHome)); }
+            get { return SettingsIO.GetSwitchValueFromIndex(SettingsIO.GetGPIMappingParameterIndex(_myMC, GPIMappingParameter.HomeSwitch)); }
         }
 
         public Visibility IsHomingIndexPulseWarningVisibility
@@ -426,16 +426,16 @@ namespace MCSettings.ViewModels
             {
                 // Opposite sense to the switch checks: this one is visible only when an index
                 // pulse warning is present.
-                return _myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MessageIndexPulseNotConnected).Count() > 0 ? Visibility.Visible : Visibility.Collapsed;
+                return _myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.NoDigitalEncoderWithIndexPulseConfigured).Count() > 0 ? Visibility.Visible : Visibility.Collapsed;
             }
         }
         public string HomingIndexPulseWarningMessage
         {
-            get { return MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MessageContent.MessageIndexPulseNotConnected); }
+            get { return MCManager.ViewModels.ViewHelpers.EnumExtender.GetLocalizedDescription(MessageContent.NoDigitalEncoderWithIndexPulseConfigured); }
         }
         public string HomingIndexPulseWarningImage
         {
-            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MessageIndexPulseNotConnected); }
+            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.NoDigitalEncoderWithIndexPulseConfigured); }
         }
         #endregion
 
@@ -446,7 +446,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(MCManager.Models.Category.CatGPIOMapping_Grid, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(MCManager.Models.Category.IO, _myMC);
             }
         }
         public string IOImage
@@ -458,7 +458,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(MCManager.Models.Category.CatActuator_Grid, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(MCManager.Models.Category.Actuator, _myMC);
             }
         }
         public string ActuatorImage
@@ -509,7 +509,7 @@ namespace MCSettings.ViewModels
                 // The model is refreshed from the dictionary after the toolbar delegates are set,
                 // then AfterReadWriteParameters raises every notification again, so bindings see
                 // the values produced by this update and not the ones read inside GetParameters.
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(MCManager.Models.Category.CatHoming_Grid, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(MCManager.Models.Category.Homing, _myMC);
                 
                 AfterReadWriteParameters();
             }
@@ -525,8 +525,8 @@ namespace MCSettings.ViewModels
                 // is refreshed only while the connection is up.
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(MCManager.Models.Category.CatHoming_Grid, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(MCManager.Models.Category.CatHoming_Grid, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(MCManager.Models.Category.Homing, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(MCManager.Models.Category.Homing, _myMC), _myMC);
                 }
 
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;                
@@ -622,11 +622,11 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(MCManager.Models.Category.CatGPIOMapping_Grid)
+                page_url = CategoryHelper.GetPageURIFromCategory(MCManager.Models.Category.IO)
             };
 
             MCManager.Models.Tree.Instance.RequestNavigate(newnavInfo);
-            MCManager.Models.Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(MCManager.Models.Category.CatGPIOMapping_Grid, _myMC));
+            MCManager.Models.Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(MCManager.Models.Category.IO, _myMC));
         }
 
         public ICommand ActuatorNavigationCommand { set; get; }
@@ -637,11 +637,11 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(MCManager.Models.Category.CatActuator_Grid)
+                page_url = CategoryHelper.GetPageURIFromCategory(MCManager.Models.Category.Actuator)
             };
 
             MCManager.Models.Tree.Instance.RequestNavigate(newnavInfo);
-            MCManager.Models.Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(MCManager.Models.Category.CatActuator_Grid, _myMC));
+            MCManager.Models.Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(MCManager.Models.Category.Actuator, _myMC));
         }
 
         #endregion

@@ -9,9 +9,10 @@ using Microsoft.Practices.Prism.Regions;
 using MCManager;
 using MCManager.Models;
 using Telerik.Windows.Controls;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using System.Windows;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -277,7 +278,7 @@ namespace MCSettings.ViewModels
             set
             {
                 // Check boundaries and write the value back in order to update the UI string input.
-                uint checked_value = (uint)DataConverter.checkBoundaries(value,DataTypeValue.DEC_TYPE_32);
+                uint checked_value = (uint)DataConverter.checkBoundaries(value,DataTypeValue.INTEGER32);
                 _io.MaxRepresentedValue = checked_value;
                 OnPropertyChanged("MaxRepresentedValue");
                 OnPropertyChanged("MaxRepresentedValueColor");
@@ -367,7 +368,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterWriteParametersDelegate = new AfterWriteParametersDelegate(AfterReadWriteParameters);
 
                 // From the MC object and the Category, update all the viewmodel models (dictionary) with the new MC model
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Category_IOSettings, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.IO, _myMC);
 
                 // Update synch models
                 AfterReadWriteParameters();
@@ -395,8 +396,8 @@ namespace MCSettings.ViewModels
                 {
                     // This copies the view models back into the motion controller models and
                     // refreshes the tree's not-synced marker for this category.
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Category_IOSettings, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Category_IOSettings, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.IO, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.IO, _myMC), _myMC);
                 }
 
                 _myMC.UnitsConverter.PropertyChanged -= new PropertyChangedEventHandler(UnitsConverter_PropertyChanged);
@@ -438,7 +439,7 @@ namespace MCSettings.ViewModels
         /// </summary>
         private void AfterReadWriteParameters()
         {
-            CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Category_IOSettings, _myMC);
+            CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.IO, _myMC);
 
             // Force readding
             if (!_bWorkerIO.IsBusy)

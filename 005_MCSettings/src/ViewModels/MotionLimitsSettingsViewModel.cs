@@ -7,7 +7,7 @@ using System.Windows.Media;
 using MCManager;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Controls;
 using MCManager.ViewModels.ViewHelpers;
 using MCManager.ResourceNames;
@@ -262,7 +262,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.maximum_velocity);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MaxPermissibleSpeedIsAboveMaxMotorSpeed);
             }
         }
 
@@ -273,7 +273,7 @@ namespace MCSettings.ViewModels
                 // A warning shows while at least one configuration message of this kind exists;
                 // the list is re-read only when UpdateVisibilities or a related change raises the
                 // property.
-                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.maximum_velocity).Count() > 0)
+                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MaxPermissibleSpeedIsAboveMaxMotorSpeed).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -288,7 +288,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return MessageContent.maximum_velocity.GetLocalizedDescription();
+                return MessageContent.MaxPermissibleSpeedIsAboveMaxMotorSpeed.GetLocalizedDescription();
             }
         }
 
@@ -511,7 +511,7 @@ namespace MCSettings.ViewModels
             {
                 // Stepper motors get a lower torque bound of zero, which matches the warning that
                 // negative torque is not allowed for steppers.
-                if (this._myMC.ConfigHelper.MotorSettings.MotorType == MotorTypes.steppers)
+                if (this._myMC.ConfigHelper.MotorSettings.MotorType == MotorTypes.Stepper_Motor)
                 {
                     return 0.0;
                 }
@@ -600,7 +600,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.positive_torque_limit);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MaxTorqueLimitIsAboveMaxMotorTorque);
             }
         }
 
@@ -608,7 +608,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.positive_torque_limit).Count() > 0)
+                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MaxTorqueLimitIsAboveMaxMotorTorque).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -623,7 +623,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return MessageContent.positive_torque_limit.GetLocalizedDescription();
+                return MessageContent.MaxTorqueLimitIsAboveMaxMotorTorque.GetLocalizedDescription();
             }
         }
 
@@ -631,7 +631,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.negative_torque_limit);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MinTorqueLimitIsBelowMaxMotorTorque);
             }
         }
 
@@ -639,7 +639,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.negative_torque_limit).Count() > 0)
+                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MinTorqueLimitIsBelowMaxMotorTorque).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -654,7 +654,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return MessageContent.negative_torque_limit.GetLocalizedDescription();
+                return MessageContent.MinTorqueLimitIsBelowMaxMotorTorque.GetLocalizedDescription();
             }
         }
 
@@ -662,7 +662,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.negative_torque_steppers_not_allowed);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.TorqueMustBePositiveForSteppers);
             }
         }
 
@@ -670,7 +670,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.negative_torque_steppers_not_allowed).Count() > 0)
+                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.TorqueMustBePositiveForSteppers).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -685,7 +685,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return MessageContent.negative_torque_steppers_not_allowed.GetLocalizedDescription();
+                return MessageContent.TorqueMustBePositiveForSteppers.GetLocalizedDescription();
             }
         }
 
@@ -729,7 +729,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.position_units).Count() > 0)
+                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.PositionUnitsCannotBeEstimatedFromFeedback).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -744,7 +744,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return MessageContent.position_units.GetLocalizedDescription();
+                return MessageContent.PositionUnitsCannotBeEstimatedFromFeedback.GetLocalizedDescription();
             }
         }
 
@@ -752,7 +752,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.position_units);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.PositionUnitsCannotBeEstimatedFromFeedback);
             }
         }
 
@@ -760,7 +760,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.velocity_units).Count() > 0)
+                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.VelocityUnitsCannotBeEstimatedFromFeedback).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -775,7 +775,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return MessageContent.velocity_units.GetLocalizedDescription();
+                return MessageContent.VelocityUnitsCannotBeEstimatedFromFeedback.GetLocalizedDescription();
             }
         }
 
@@ -783,7 +783,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.velocity_units);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.VelocityUnitsCannotBeEstimatedFromFeedback);
             }
         }
 
@@ -791,7 +791,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.acceleration_units).Count() > 0)
+                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.AccelerationUnitsCannotBeEstimatedFromFeedback).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -806,7 +806,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return MessageContent.acceleration_units.GetLocalizedDescription();
+                return MessageContent.AccelerationUnitsCannotBeEstimatedFromFeedback.GetLocalizedDescription();
             }
         }
         #endregion Units Warning
@@ -879,7 +879,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.MotorSettings, this._myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.Motor, this._myMC);
             }
         }
 
@@ -901,12 +901,12 @@ namespace MCSettings.ViewModels
             {
                 type = this._myMC.NavInfo.type,
                 object_id = this._myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.MotorSettings)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.Motor)
             };
 
             Tree.Instance.RequestNavigate(navigationInfo);
             // Selects the matching tree node so the tree stays in step with the page just opened.
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.MotorSettings, this._myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.Motor, this._myMC));
         }
 
         #endregion Motor Info
@@ -947,7 +947,7 @@ namespace MCSettings.ViewModels
 
                 // Loads the stored parameter values into the models, then refreshes every binding
                 // once more so the page shows them.
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.MotionLimitsSettings, this._myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.MotionLimits, this._myMC);
                 AfterReadWriteParameters();
             }
         }
@@ -960,8 +960,8 @@ namespace MCSettings.ViewModels
                 // or update the tree's not-synchronized marker.
                 if (this._myMC.ConnectionLost == false)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.MotionLimitsSettings, this._myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.MotionLimitsSettings, this._myMC), this._myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.MotionLimits, this._myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.MotionLimits, this._myMC), this._myMC);
                 }
                 this._myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
                 this._myMC.ConfigHelper.MotionSettings.PropertyChanged -= MotionSettings_PropertyChanged;

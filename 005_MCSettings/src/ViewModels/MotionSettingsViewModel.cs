@@ -14,8 +14,9 @@ using MCManager.Models.Enums;
 using MCManager.ViewModels.ViewHelpers;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Controls;
+using ResourceNames = MCManager.ResourceNames;
 
 #endregion // Using Directives
 
@@ -205,7 +206,7 @@ namespace MCSettings.ViewModels
             get {
                 // Shows the commutation block only in TARGET_VOLTAGE with a brushless motor.
                 // MotorSettings_PropertyChanged re-raises this when the motor type changes.
-                return (_motion.OperationMode == OperationMode.TARGET_VOLTAGE) && SettingsMotor.IsBrushless(_myMC.ConfigHelper.MotorSettings.MotorType);
+                return (_motion.OperationMode == OperationMode.OpenLoopVector) && SettingsMotor.IsBrushless(_myMC.ConfigHelper.MotorSettings.MotorType);
             }
         }
 
@@ -213,7 +214,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return (_motion.OperationMode == OperationMode.VOLTAGE_DEMAND) && SettingsMotor.IsBrushless(_myMC.ConfigHelper.MotorSettings.MotorType);
+                return (_motion.OperationMode == OperationMode.OpenLoopScalar) && SettingsMotor.IsBrushless(_myMC.ConfigHelper.MotorSettings.MotorType);
             }
         }
 
@@ -239,7 +240,7 @@ namespace MCSettings.ViewModels
             get {
                 // In TARGET_VELOCITY the thresholds are drawn as taking another input rather than
                 // the motion demand.
-                return MotionParametersHelper.AreThresholdsConfigurable(_myMC) && _myMC.ConfigHelper.MotionSettings.OperationMode != OperationMode.TARGET_VELOCITY;
+                return MotionParametersHelper.AreThresholdsConfigurable(_myMC) && _myMC.ConfigHelper.MotionSettings.OperationMode != OperationMode.ProfileVelocity;
             }
         }
 
@@ -274,7 +275,7 @@ namespace MCSettings.ViewModels
         public string TargetSourceResume
         {
             get {
-                return CategoryHelper.GetResumeCategoryInfo(Category.TARGET_SOURCE, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.CommandSource, _myMC);
             }
         }
 
@@ -282,7 +283,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.ELECTRICAL_LIMITS, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.MotionLimits, _myMC);
             }
         }
 
@@ -290,7 +291,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.THRESHOLDS, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.MotionThresholds, _myMC);
             }
         }
 
@@ -298,7 +299,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.COMMUTATION, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.Commutation, _myMC);
             }
         }
 
@@ -306,7 +307,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.PROFILER, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.Profiler, _myMC);
             }
         }
 
@@ -314,7 +315,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.TORQUE_CONTROL, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.CurrentLoop, _myMC);
             }
         }
 
@@ -322,7 +323,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.POSITION_CONTROL, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.PositionLoop, _myMC);
             }
         }
 
@@ -330,7 +331,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.VELOCITY_CONTROL, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.VelocityLoop, _myMC);
             }
         }
 
@@ -338,7 +339,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.FEEDBACK_SELECTORS, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.Actuator, _myMC);
             }
         }
         #endregion //Resumes
@@ -355,18 +356,18 @@ namespace MCSettings.ViewModels
             {
                 switch (_motion.OperationMode)
                 {
-                    case OperationMode.TARGET_VOLTAGE:                   
+                    case OperationMode.OpenLoopVector:                   
                         return "motion demand";
-                    case OperationMode.TARGET_POSITION:
-                    case OperationMode.INTERPOLATED_POSITION:                    
-                    case OperationMode.CYCLIC_SYNC_POSITION:
+                    case OperationMode.ProfilePosition:
+                    case OperationMode.InterpolatedPosition:                    
+                    case OperationMode.CyclicSyncPosition:
                         return "position demand";                 
-                    case OperationMode.TARGET_VELOCITY:   
-                    case OperationMode.VELOCITY_DEMAND:
-                    case OperationMode.CYCLIC_SYNC_VELOCITY:
+                    case OperationMode.ProfileVelocity:   
+                    case OperationMode.Velocity:
+                    case OperationMode.CyclicSyncVelocity:
                          return "velocity demand";
-                    case OperationMode.TARGET_TORQUE:
-                    case OperationMode.CURRENT_DEMAND:
+                    case OperationMode.ProfileTorque:
+                    case OperationMode.CyclicSyncTorque:
                         return "torque demand";
                     default:  //For VOLTAGE_DEMAND
                         return "motion demand";
@@ -380,18 +381,18 @@ namespace MCSettings.ViewModels
             {
                 switch (_motion.OperationMode)
                 {
-                    case OperationMode.TARGET_VOLTAGE:
+                    case OperationMode.OpenLoopVector:
                         return "target voltage";
-                    case OperationMode.TARGET_POSITION:
-                    case OperationMode.INTERPOLATED_POSITION:
-                    case OperationMode.CYCLIC_SYNC_POSITION:
+                    case OperationMode.ProfilePosition:
+                    case OperationMode.InterpolatedPosition:
+                    case OperationMode.CyclicSyncPosition:
                         return "target position";                  
-                    case OperationMode.TARGET_VELOCITY:
-                    case OperationMode.VELOCITY_DEMAND:
-                    case OperationMode.CYCLIC_SYNC_VELOCITY:
+                    case OperationMode.ProfileVelocity:
+                    case OperationMode.Velocity:
+                    case OperationMode.CyclicSyncVelocity:
                         return "target velocity";
-                    case OperationMode.TARGET_TORQUE:
-                    case OperationMode.CURRENT_DEMAND:
+                    case OperationMode.ProfileTorque:
+                    case OperationMode.CyclicSyncTorque:
                         return "target torque";                   
                     default:  //For VOLTAGE_DEMAND
                         return "target voltage";
@@ -409,15 +410,15 @@ namespace MCSettings.ViewModels
             {
                 switch (_motion.OperationMode)
                 {
-                    case OperationMode.TARGET_VOLTAGE:
+                    case OperationMode.OpenLoopVector:
                         return "motion demand";
-                    case OperationMode.TARGET_POSITION:
-                    case OperationMode.INTERPOLATED_POSITION:
-                    case OperationMode.CYCLIC_SYNC_POSITION:
+                    case OperationMode.ProfilePosition:
+                    case OperationMode.InterpolatedPosition:
+                    case OperationMode.CyclicSyncPosition:
                         return "position demand";
-                    case OperationMode.TARGET_VELOCITY:
-                    case OperationMode.VELOCITY_DEMAND:
-                    case OperationMode.CYCLIC_SYNC_VELOCITY:
+                    case OperationMode.ProfileVelocity:
+                    case OperationMode.Velocity:
+                    case OperationMode.CyclicSyncVelocity:
                         // Compares against the literal "Yes", which must match the entry in
                         // VelocityModeUsePositionLoopValues exactly. When the position loop is
                         // used in velocity modes, the demand entering the selector is a position
@@ -430,8 +431,8 @@ namespace MCSettings.ViewModels
                         {
                             return "velocity demand";
                         }
-                    case OperationMode.TARGET_TORQUE:
-                    case OperationMode.CURRENT_DEMAND:
+                    case OperationMode.ProfileTorque:
+                    case OperationMode.CyclicSyncTorque:
                         return "torque demand";
                     default:  //For VOLTAGE_DEMAND
                         return "motion demand";
@@ -448,18 +449,18 @@ namespace MCSettings.ViewModels
             {
                 switch (_motion.OperationMode)
                 {
-                    case OperationMode.TARGET_VOLTAGE:
+                    case OperationMode.OpenLoopVector:
                        return "motion actual";
-                    case OperationMode.TARGET_POSITION:
-                    case OperationMode.INTERPOLATED_POSITION:
-                    case OperationMode.CYCLIC_SYNC_POSITION:
+                    case OperationMode.ProfilePosition:
+                    case OperationMode.InterpolatedPosition:
+                    case OperationMode.CyclicSyncPosition:
                         return "position actual";
-                    case OperationMode.TARGET_VELOCITY:
-                    case OperationMode.VELOCITY_DEMAND:
-                    case OperationMode.CYCLIC_SYNC_VELOCITY:
+                    case OperationMode.ProfileVelocity:
+                    case OperationMode.Velocity:
+                    case OperationMode.CyclicSyncVelocity:
                         return "velocity actual";
-                    case OperationMode.TARGET_TORQUE:
-                    case OperationMode.CURRENT_DEMAND:
+                    case OperationMode.ProfileTorque:
+                    case OperationMode.CyclicSyncTorque:
                         return "torque actual";
                     default: //For VOLTAGE_DEMAND
                         return "motion actual";
@@ -839,7 +840,7 @@ namespace MCSettings.ViewModels
                 // Copies stored values into the edited model. Values that differ from the drive
                 // then show with the modified brush once AfterReadWriteParameters raises the
                 // colour properties.
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.MOTION, _myMC);             //Loads from ApplicationModel to UI
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Motion, _myMC);             //Loads from ApplicationModel to UI
                 AfterReadWriteParameters();
             }
         }
@@ -857,10 +858,10 @@ namespace MCSettings.ViewModels
                  */
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.MOTION, _myMC);    //Store from UI to application model
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Motion, _myMC);    //Store from UI to application model
                     // Runs after the store so the tree's not-synchronised marker reflects the
                     // values just written to the application model.
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.MOTION, _myMC), _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Motion, _myMC), _myMC);
                 }
 
                 _myMC.UnitsConverter.PropertyChanged -= new PropertyChangedEventHandler(UnitsConverter_PropertyChanged);
@@ -896,10 +897,10 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.ELECTRICAL_LIMITS)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.MotionLimits)
             };
             Tree.Instance.RequestNavigate(NavInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.ELECTRICAL_LIMITS, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.MotionLimits, _myMC));
         }
 
         public ICommand NavigateTargetsSource { get; set; }
@@ -909,10 +910,10 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.TARGET_SOURCE)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.CommandSource)
             };
             Tree.Instance.RequestNavigate(NavInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.TARGET_SOURCE, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.CommandSource, _myMC));
         }
 
         public ICommand NavigateProfiler { get; set; }
@@ -922,10 +923,10 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.PROFILER)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.Profiler)
             };
             Tree.Instance.RequestNavigate(NavInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.PROFILER, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.Profiler, _myMC));
         }
 
         public ICommand NavigateThresholds { get; set; }
@@ -935,10 +936,10 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.THRESHOLDS)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.MotionThresholds)
             };
             Tree.Instance.RequestNavigate(NavInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.THRESHOLDS, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.MotionThresholds, _myMC));
         }
 
         public ICommand NavigatePositionControl { get; set; }
@@ -948,10 +949,10 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.POSITION_CONTROL)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.PositionLoop)
             };
             Tree.Instance.RequestNavigate(NavInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.POSITION_CONTROL, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.PositionLoop, _myMC));
         }
 
         public ICommand NavigateVelocityControl { get; set; }
@@ -961,10 +962,10 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.VELOCITY_CONTROL)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.VelocityLoop)
             };
             Tree.Instance.RequestNavigate(NavInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.VELOCITY_CONTROL, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.VelocityLoop, _myMC));
         }
 
         public ICommand NavigateTorqueControl { get; set; }
@@ -974,10 +975,10 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.TORQUE_CONTROL)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.CurrentLoop)
             };
             Tree.Instance.RequestNavigate(NavInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.TORQUE_CONTROL, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.CurrentLoop, _myMC));
         }
          
         public ICommand NavigateFeedbacks { get; set; }
@@ -987,10 +988,10 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.FEEDBACK_SELECTORS)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.Actuator)
             };
             Tree.Instance.RequestNavigate(NavInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.FEEDBACK_SELECTORS, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.Actuator, _myMC));
         }
        
         public ICommand NavigateCommutation { get; set; }
@@ -1000,10 +1001,10 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.COMMUTATION)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.Commutation)
             };
             Tree.Instance.RequestNavigate(NavInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.COMMUTATION, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.Commutation, _myMC));
         }
         #endregion
 

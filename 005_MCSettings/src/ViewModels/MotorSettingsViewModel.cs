@@ -5,17 +5,19 @@ using System.Windows;
 using System.Windows.Media;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Windows.Input;
 using MCManager;
 using MCManager.Models;
 using MCManager.Models.Enums;
 using MCSettings.Views;
+using MCSettings.Views.Wizards;
 using Telerik.Windows.Controls;
 using Category = MCManager.Models.Category;
 using System.ComponentModel;
 using MCManager.Models.Chart;
 using MCManager.ViewModels.ViewHelpers;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -898,7 +900,7 @@ namespace MCSettings.ViewModels
         public Visibility IsStepper
         {
             // Only the LinearStep type counts as a stepper here.
-            get { return (_motor.MotorType != MotorTypes.LinearStep) ? Visibility.Collapsed : Visibility.Visible; }
+            get { return (_motor.MotorType != MotorTypes.Stepper_Motor) ? Visibility.Collapsed : Visibility.Visible; }
         }
 
         public string PositionUnits
@@ -979,7 +981,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
 
                 // Get control values from dictionary
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.MotorSettings, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Motor, _myMC);
 
                 // Update parameter values
                 AfterReadWriteParameters();
@@ -1020,9 +1022,9 @@ namespace MCSettings.ViewModels
                 if (!_myMC.ConnectionLost)
                 {
                     // Commit Changes to dictionary
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.MotorSettings, _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Motor, _myMC);
                     // Update tree node modified image
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.MotorSettings, _myMC), _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Motor, _myMC), _myMC);
                 }
 
                 // Unregister event

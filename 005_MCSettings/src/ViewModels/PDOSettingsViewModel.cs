@@ -7,14 +7,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
 using Telerik.Windows.Controls;
 using MCLIB_NET;
 using MCLocalization;
 using MCLocalization.Resources;
 using MCManager;
 using MCManager.Models;
+using Enums = MCManager.Models.Enums;
+using ResourceNames = MCManager.ResourceNames;
 namespace MCSettings.ViewModels
 {
     public class PDOSettingsViewModel : ViewModelBase, INavigationAware, IRegionMemberLifetime
@@ -690,7 +691,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
 
                 //Update the view
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.PDOSettings, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.PDO, _myMC);
                 AfterReadWriteParameters();
             }
         }
@@ -707,8 +708,8 @@ namespace MCSettings.ViewModels
             {
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.PDOSettings, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.PDOSettings, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.PDO, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.PDO, _myMC), _myMC);
                 }
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
             }
@@ -1045,7 +1046,7 @@ namespace MCSettings.ViewModels
             _mappedObjects.Clear();
 
             //Don't find a better way to do this, the items wont be addeda because there's something similar in the ObservableCollection
-            MCObject Dummy = new MCObject { Index = "", SubIndex = "", Name = "", DataType = DataTypeValue.INTEGER32_DEC };
+            MCObject Dummy = new MCObject { Index = "", SubIndex = "", Name = "", DataType = DataTypeValue.INTEGER32 };
 
             //FOR SE 8 MAPPABLE OBJECTS
             _mappedObjects.Add(Dummy);

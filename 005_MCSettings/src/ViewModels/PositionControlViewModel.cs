@@ -1,16 +1,14 @@
 using System;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCManager;
 using System.Windows;
-using MCManager.Models.Services;
 using Telerik.Windows.Controls;
-using MCManager.ViewModels.Internal;
 using MCManager.ViewModels.ViewHelpers;
-using MCManager.PagesJSON;
 using MCManager.Models;
 using System.Windows.Media;
+using ResourceNames = MCManager.ResourceNames;
 
 
 namespace MCSettings.ViewModels
@@ -55,7 +53,7 @@ namespace MCSettings.ViewModels
         {
             get 
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.TorqueControlLoop, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.CurrentLoop, _myMC);
             }
            
         }
@@ -77,12 +75,12 @@ namespace MCSettings.ViewModels
 
                 switch (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor)
                 {
-                    case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder1:
+                    case MCManager.Models.Enums.PositionFeedbacks.Incremental:
                     {
                         image = (string)ResourceNames.ImageConverter.Convert(null, null, "encoder_digital_24.png", null);
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder2:
+                    case MCManager.Models.Enums.PositionFeedbacks.EXTINCREMENTAL:
                     {
                         image = (string)ResourceNames.ImageConverter.Convert(null, null, "encoder_digital_24.png", null);
                         break;
@@ -92,7 +90,7 @@ namespace MCSettings.ViewModels
                         image = (string)ResourceNames.ImageConverter.Convert(null, null, "encoder_digital_24.png", null);
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.Analog1:
+                    case MCManager.Models.Enums.PositionFeedbacks.LVDT:
                     {
                         image = (string)ResourceNames.ImageConverter.Convert(null, null, "analog_sensor_24.png", null);
                         break;
@@ -102,7 +100,7 @@ namespace MCSettings.ViewModels
                         image = (string)ResourceNames.ImageConverter.Convert(null, null, "analog_sensor_24.png", null);
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.SinCosEncoder1:
+                    case MCManager.Models.Enums.PositionFeedbacks.SINCOS:
                     {
                         image = (string)ResourceNames.ImageConverter.Convert(null, null, "sincos_24.png", null);
                         break;
@@ -115,7 +113,7 @@ namespace MCSettings.ViewModels
                     {
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.VirtualIncrementalEncoder:
+                    case MCManager.Models.Enums.PositionFeedbacks.EmulatedEncoder:
                     {
                         break;
                     }
@@ -135,34 +133,34 @@ namespace MCSettings.ViewModels
                 string parameterName = string.Empty;
                 switch (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor)
                 {
-                    case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder1:
+                    case MCManager.Models.Enums.PositionFeedbacks.Incremental:
                     {
-                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.Encoder1Cofigurations, _myMC);
+                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.DigitalEncoder, _myMC);
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder2:
+                    case MCManager.Models.Enums.PositionFeedbacks.EXTINCREMENTAL:
                     {
-                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.Encoder2Cofigurations, _myMC);
+                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.DigitalEncoder, _myMC);
                         break;
                     }
                     case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder2Expansion :
                     {
-                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.Encoder2ExpansionCofigurations, _myMC);
+                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.DigitalEncoder, _myMC);
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.Analog1:
+                    case MCManager.Models.Enums.PositionFeedbacks.LVDT:
                     {
-                       parameterName = CategoryHelper.GetResumeCategoryInfo(Category.Analog1Cofigurations, _myMC);
+                       parameterName = CategoryHelper.GetResumeCategoryInfo(Category.AnalogSignal, _myMC);
                         break;
                     }
                     case MCManager.Models.Enums.PositionFeedbacks.Analog1Expansion:
                     {
-                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.Analog1ExpansionCofigurations, _myMC);
+                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.AnalogSignal, _myMC);
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.SinCosEncoder1:
+                    case MCManager.Models.Enums.PositionFeedbacks.SINCOS:
                     {
-                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.SinusCosine1Cofigurations, _myMC);
+                        parameterName = CategoryHelper.GetResumeCategoryInfo(Category.SinCosEncoder, _myMC);
                         break;
                     }
                     case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder1Expansion:
@@ -173,7 +171,7 @@ namespace MCSettings.ViewModels
                     {
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.VirtualIncrementalEncoder:
+                    case MCManager.Models.Enums.PositionFeedbacks.EmulatedEncoder:
                     {
                         break;
                     }
@@ -186,13 +184,13 @@ namespace MCSettings.ViewModels
          /// <summary>
          /// Disables sensor navigation for sensors that have no configuration page here.
          /// IncrementalEncoder1Expansion is not excluded, even though OnPositionSensorNavigate maps
-         /// it to Category.None.
+         /// it to Category.GenericMCObjects.
          /// </summary>
          public bool CanConfigurePositionSensor
          {
              get
              {
-                 return (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor != MCManager.Models.Enums.PositionFeedbacks.VirtualIncrementalEncoder) &&
+                 return (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor != MCManager.Models.Enums.PositionFeedbacks.EmulatedEncoder) &&
                         (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor != MCManager.Models.Enums.PositionFeedbacks.None) &&
                         (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor != MCManager.Models.Enums.PositionFeedbacks.AccEncoder) &&
                         (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor != MCManager.Models.Enums.PositionFeedbacks.RelativeDigitalHall);
@@ -374,7 +372,7 @@ namespace MCSettings.ViewModels
 
                 // The local model is refreshed from the stored parameter dictionary for this
                 // category, and the bindings are then updated with the new values.
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.PositionControlLoop, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.PositionLoop, _myMC);
                 AfterReadWriteParameters();
             }
         }
@@ -388,8 +386,8 @@ namespace MCSettings.ViewModels
                 // dictionary untouched.
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.PositionControlLoop, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.PositionControlLoop, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.PositionLoop, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.PositionLoop, _myMC), _myMC);
                 }
 
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
@@ -464,13 +462,13 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.TorqueControlLoop)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.CurrentLoop)
             };
 
             // The page is navigated first and the matching tree node is selected afterwards, so
             // the tree highlight follows the shown page.
             Tree.Instance.RequestNavigate(navInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.TorqueControlLoop, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.CurrentLoop, _myMC));
         }
 
         public System.Windows.Input.ICommand PositionSensorNavigationCommand { get; set; }
@@ -487,38 +485,38 @@ namespace MCSettings.ViewModels
              // Sensors without a case, including IncrementalEncoder1Expansion and
              // RelativeDigitalHall, leave the category as None, and that None category is what
              // gets passed to the page and node lookups.
-             Category ctgr = Category.None;
+             Category ctgr = Category.GenericMCObjects;
 
              switch (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor)
                 {
-                    case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder1:
+                    case MCManager.Models.Enums.PositionFeedbacks.Incremental:
                     {
-                        ctgr = Category.Encoder1Cofigurations;
+                        ctgr = Category.DigitalEncoder;
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder2:
+                    case MCManager.Models.Enums.PositionFeedbacks.EXTINCREMENTAL:
                     {
-                        ctgr = Category.Encoder2Cofigurations;
+                        ctgr = Category.DigitalEncoder;
                         break;
                     }
                     case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder2Expansion:
                     {
-                        ctgr = Category.Encoder2ExpansionCofigurations;
+                        ctgr = Category.DigitalEncoder;
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.Analog1:
+                    case MCManager.Models.Enums.PositionFeedbacks.LVDT:
                     {
-                        ctgr = Category.Analog1Cofigurations;
+                        ctgr = Category.AnalogSignal;
                         break;
                     }
                     case MCManager.Models.Enums.PositionFeedbacks.Analog1Expansion:
                     {
-                        ctgr = Category.Analog1ExpansionCofigurations;
+                        ctgr = Category.AnalogSignal;
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.SinCosEncoder1:
+                    case MCManager.Models.Enums.PositionFeedbacks.SINCOS:
                     {
-                        ctgr = Category.SinusCosine1Cofigurations;
+                        ctgr = Category.SinCosEncoder;
                         break;
                     }
                     case MCManager.Models.Enums.PositionFeedbacks.IncrementalEncoder1Expansion:
@@ -529,7 +527,7 @@ namespace MCSettings.ViewModels
                     {
                         break;
                     }
-                    case MCManager.Models.Enums.PositionFeedbacks.VirtualIncrementalEncoder:
+                    case MCManager.Models.Enums.PositionFeedbacks.EmulatedEncoder:
                     {
                         break;
                     }

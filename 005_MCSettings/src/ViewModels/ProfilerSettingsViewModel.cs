@@ -2,10 +2,11 @@ using MCManager;
 using MCManager.Models;
 using MCManager.ViewModels.ViewHelpers;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Linq;
 using System.Text;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Controls;
 using System.Windows.Media;
 using MCManager;
@@ -257,7 +257,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
                 // The models are refreshed from the parameter dictionary after they are bound, so
                 // the final AfterReadWriteParameters call raises the values as loaded.
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.GeneralSensors, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.AnalogHalls, _myMC);
 
                 AfterReadWriteParameters();
             }
@@ -270,8 +270,8 @@ namespace MCSettings.ViewModels
                 // updated only while the drive is still connected.
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.GeneralSensors, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.GeneralSensors, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.AnalogHalls, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.AnalogHalls, _myMC), _myMC);
                 }
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
             }

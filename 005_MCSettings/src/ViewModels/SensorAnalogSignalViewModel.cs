@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Telerik.Windows.Controls;
@@ -202,7 +202,7 @@ namespace MCSettings.ViewModels
                 GetParameters();
                 Toolbar.Instance.AfterReadParametersDelegate = AfterReadWriteParameters;
                 Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.SignalSensor, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.AnalogSignal, _myMC);
 
                 AfterReadWriteParameters();
 
@@ -224,8 +224,8 @@ namespace MCSettings.ViewModels
             {
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.SignalSensor, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.SignalSensor, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.AnalogSignal, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.AnalogSignal, _myMC), _myMC);
                 }
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
             }

@@ -8,7 +8,7 @@ using MCManager.Models;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Windows;
 using System.Threading;
 using Microsoft.Practices.Prism.Commands;
@@ -16,6 +16,7 @@ using System.Windows.Input;
 using MCManager.ViewModels.ViewHelpers;
 using MCSettings.Views;
 using System.Windows.Controls;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -397,7 +398,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterReadParametersDelegate = AfterReadWriteParameters;
                 Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
 
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Sensor, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.DigitalEncoder, _myMC);
 
                 AfterReadWriteParameters();
 
@@ -422,10 +423,10 @@ namespace MCSettings.ViewModels
             {
                 if (_myMC.ConnectionLost == false)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Sensor, _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.DigitalEncoder, _myMC);
 
                     // Call UpdateNodeNotSyncImageVisibility function to update the sync icons of the Sensors category and subcategroies (Encoder and Analog input)
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Sensor, _myMC), _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.DigitalEncoder, _myMC), _myMC);
                 }
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
             }

@@ -8,7 +8,7 @@ using System.Windows.Media;
 using MCManager.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCManager;
 using System.Windows.Threading;
 using System.Collections.ObjectModel;
@@ -16,6 +16,7 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 using MCSettings.Views;
 using MCSettings.Models;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -230,7 +231,7 @@ namespace MCSettings.ViewModels
                 MCManager.Models.Toolbar.Instance.AfterReadParametersDelegate = AfterReadWriteParameters;
                 MCManager.Models.Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
 
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Sensors, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.DigitalHalls, _myMC);
 
                 AfterReadWriteParameters();
 
@@ -254,8 +255,8 @@ namespace MCSettings.ViewModels
                 // tree's not-synced marker is left alone.
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Sensors, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Sensors, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.DigitalHalls, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.DigitalHalls, _myMC), _myMC);
                 }
                 _myMC.UnitsConverter.PropertyChanged -= new PropertyChangedEventHandler(UnitsConverter_PropertyChanged);
             }
@@ -326,7 +327,7 @@ namespace MCSettings.ViewModels
                 Device dev = _myMC.OnlineInfo.Device;
                 // Only the first channel of the device is searched for the node.
                 Channel ch = dev.Instance.ChannelsGet()[0];
-                Node nd = ch.GetNodeByID(_myMC.OnlineInfo.NodeID);
+                INode nd = ch.GetNodeByID(_myMC.OnlineInfo.NodeID);
                 DigitalHallsTest test = nd.DigitalHallsTest;
 
                 // A missing test object or one that cannot run is reported as unsupported

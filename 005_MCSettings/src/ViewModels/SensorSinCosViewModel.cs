@@ -1,6 +1,6 @@
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCLIB_NET;
 using MCManager;
 using MCManager.Models;
@@ -734,7 +734,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterWriteParametersDelegate = new AfterWriteParametersDelegate(AfterReadWriteParameters);
 
                 //update the classes fields from the MCManager division dictionaries
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.MotionSensors, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.SinCosEncoder, _myMC);
 
                 AfterReadWriteParameters();
 
@@ -754,8 +754,8 @@ namespace MCSettings.ViewModels
                 if (!_myMC.ConnectionLost)
                 {
                     //Update the classes fields to the MCManager division dictionaries
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.MotionSensors, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.MotionSensors, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.SinCosEncoder, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.SinCosEncoder, _myMC), _myMC);
                 }
                 
                 this._myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;

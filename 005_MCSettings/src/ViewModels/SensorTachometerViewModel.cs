@@ -1,5 +1,5 @@
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCLocalization;
 using MCManager;
 using MCManager.Models;
@@ -16,6 +16,7 @@ using MCManager.ViewModels.ViewHelpers;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -234,7 +235,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterReadParametersDelegate = this.AfterReadWriteParameters;
                 Toolbar.Instance.AfterWriteParametersDelegate = this.AfterReadWriteParameters;
 
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.SENSORS_SENSOR_TYPE_TACHOMETER, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Tachometer, _myMC);
 
                 AfterReadWriteParameters();
 
@@ -259,9 +260,9 @@ namespace MCSettings.ViewModels
                     // Local edits are pushed back into the parameter dictionary only while the
                     // connection is up, and then the tree node's not-synchronised marker is
                     // refreshed.
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.SENSORS_SENSOR_TYPE_TACHOMETER, _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Tachometer, _myMC);
 
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.SENSORS_SENSOR_TYPE_TACHOMETER,
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Tachometer,
                         _myMC), _myMC);
                 }
 

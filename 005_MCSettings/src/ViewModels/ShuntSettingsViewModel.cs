@@ -2,12 +2,13 @@ using MCManager;
 using MCManager.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using Telerik.Windows.Controls;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -196,7 +197,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterReadParametersDelegate = new AfterReadParametersDelegate(this.AfterReadWriteParameters);
                 Toolbar.Instance.AfterWriteParametersDelegate = new AfterWriteParametersDelegate(this.AfterReadWriteParameters);
 
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.SHUNT_SETTINGS, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Shunt, _myMC);
 
                 AfterReadWriteParameters();
             }
@@ -210,8 +211,8 @@ namespace MCSettings.ViewModels
                 // and only the handlers are detached.
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.SHUNT_SETTINGS, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.SHUNT_SETTINGS, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Shunt, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Shunt, _myMC), _myMC);
                 }
 
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
@@ -263,10 +264,10 @@ namespace MCSettings.ViewModels
             {
                 type = this._myMC.NavInfo.type,
                 object_id = this._myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.IO_SETTINGS)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.IO)
             };
             Tree.Instance.RequestNavigate(navInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.IO_SETTINGS, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.IO, _myMC));
         }
 
         #region [Private Methods]

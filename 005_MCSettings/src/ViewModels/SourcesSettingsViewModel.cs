@@ -13,7 +13,7 @@ namespace MCSettings.ViewModels
 
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.Regions;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using MCManager;
     using MCManager.Models;
@@ -24,6 +24,7 @@ namespace MCSettings.ViewModels
 
     using Telerik.Windows.Controls;
     using Telerik.Windows.Data;
+    using ResourceNames = MCManager.ResourceNames;
 
     /// <summary>
     /// View model for the sources settings
@@ -249,7 +250,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.GearMotion, this._myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.Motion, this._myMC);
             }
         }
 
@@ -260,7 +261,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.GearIO, this._myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.IO, this._myMC);
             }
         }
 
@@ -991,7 +992,7 @@ namespace MCSettings.ViewModels
                     if (this.AnalogInputMotionOffset - (long)this.AnalogInputMotionRange < this.MotionMinSystemLimit)
                     {
                         result = Visibility.Visible;
-                        this._myMC.ConfigHelper.AddWarning(MessageContent.ExcessiveReferenceLimited, Category.Sources);
+                        this._myMC.ConfigHelper.AddWarning(MessageContent.ExcessiveReferenceLimited, Category.CommandSource);
                     }
                 }
                 else
@@ -999,7 +1000,7 @@ namespace MCSettings.ViewModels
                     if (this.AnalogInputMotionOffset + (long)this.AnalogInputMotionRange > this.MotionMaxSystemLimit)
                     {
                         result = Visibility.Visible;
-                        this._myMC.ConfigHelper.AddWarning(MessageContent.ExcessiveReferenceLimited, Category.Sources);
+                        this._myMC.ConfigHelper.AddWarning(MessageContent.ExcessiveReferenceLimited, Category.CommandSource);
                     }
                 }
 
@@ -1055,7 +1056,7 @@ namespace MCSettings.ViewModels
                     if (this.PWMMotionOffset - this.PWMMotionRange < this.MotionMinSystemLimit)
                     {
                         result = Visibility.Visible;
-                        this._myMC.ConfigHelper.AddWarning(MessageContent.ExcessiveReferenceLimited, Category.Sources);
+                        this._myMC.ConfigHelper.AddWarning(MessageContent.ExcessiveReferenceLimited, Category.CommandSource);
                     }
                 }
                 else
@@ -1063,7 +1064,7 @@ namespace MCSettings.ViewModels
                     if (this.PWMMotionOffset + this.PWMMotionRange > this.MotionMaxSystemLimit)
                     {
                         result = Visibility.Visible;
-                        this._myMC.ConfigHelper.AddWarning(MessageContent.ExcessiveReferenceLimited, Category.Sources);
+                        this._myMC.ConfigHelper.AddWarning(MessageContent.ExcessiveReferenceLimited, Category.CommandSource);
                     }
                 }
 
@@ -2130,7 +2131,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterWriteParametersDelegate = new AfterWriteParametersDelegate(this.AfterReadWriteParameters);
 
                 // create empty warnings
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Sources, this._myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.CommandSource, this._myMC);
 
                 // This refreshes again after CategoryHelper has rebuilt the models, so the
                 // bindings see the updated values and warnings.
@@ -2154,11 +2155,11 @@ namespace MCSettings.ViewModels
                 if (!this._myMC.ConnectionLost)
                 {
                     // update drive dictionary
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Sources, this._myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.CommandSource, this._myMC);
 
                     // check if parameters are synchronized
                     Tree.Instance.UpdateNodeNotSyncImageVisibility(
-                        CategoryHelper.GetNodeCategoryPath(Category.Sources, this._myMC), this._myMC);
+                        CategoryHelper.GetNodeCategoryPath(Category.CommandSource, this._myMC), this._myMC);
                 }
 
                 this._myMC.UnitsConverter.PropertyChanged -= new PropertyChangedEventHandler(this.UnitsConverter_PropertyChanged);
@@ -2215,14 +2216,14 @@ namespace MCSettings.ViewModels
             {
                 type = this._myMC.NavInfo.type,
                 object_id = this._myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.GearIO)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.IO)
             };
 
             Tree.Instance.RequestNavigate(info);
 
             // set selected node
             Tree.Instance.SelectNode(
-                CategoryHelper.GetNodeCategoryPath(Category.GearIO, this._myMC));
+                CategoryHelper.GetNodeCategoryPath(Category.IO, this._myMC));
         }
 
         /// <summary>
@@ -2244,14 +2245,14 @@ namespace MCSettings.ViewModels
             {
                 type = this._myMC.NavInfo.type,
                 object_id = this._myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.GearMotion)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.Motion)
             };
 
             Tree.Instance.RequestNavigate(info);
 
             // set selected node
             Tree.Instance.SelectNode(
-                CategoryHelper.GetNodeCategoryPath(Category.GearMotion, this._myMC));
+                CategoryHelper.GetNodeCategoryPath(Category.Motion, this._myMC));
         }
 
         /// <summary>
@@ -2273,14 +2274,14 @@ namespace MCSettings.ViewModels
             {
                 type = this._myMC.NavInfo.type,
                 object_id = this._myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.System_Limits)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.MotionLimits)
             };
 
             Tree.Instance.RequestNavigate(info);
 
             // set selected node
             Tree.Instance.SelectNode(
-                CategoryHelper.GetNodeCategoryPath(Category.System_Limits, this._myMC));
+                CategoryHelper.GetNodeCategoryPath(Category.MotionLimits, this._myMC));
         }
 
         /// <summary>

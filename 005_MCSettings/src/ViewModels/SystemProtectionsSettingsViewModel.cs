@@ -7,11 +7,12 @@ using System.Windows.Media;
 using MCManager.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCLIB_NET;
 
 using MCManager;
 using MCManager.ViewModels.ViewHelpers;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -488,7 +489,7 @@ namespace MCSettings.ViewModels
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.MOTOR, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.Motor, _myMC);
             }
         }
         #endregion   // Properties
@@ -509,11 +510,11 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(Category.MOTOR)
+                page_url = CategoryHelper.GetPageURIFromCategory(Category.Motor)
             };
 
             Tree.Instance.RequestNavigate(navInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.MOTOR, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.Motor, _myMC));
         }
 
 
@@ -564,7 +565,7 @@ namespace MCSettings.ViewModels
 
                 // Loads the category values from the dictionary into the models, then raises all
                 // bindings so the page shows them.
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.SYSTEM_PROTECTIONS, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.SystemProtections, _myMC);
                 AfterReadWriteParameters();
 
                 #endregion   // Local model settings
@@ -582,8 +583,8 @@ namespace MCSettings.ViewModels
                 #region Local model settings
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.SYSTEM_PROTECTIONS, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.SYSTEM_PROTECTIONS, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.SystemProtections, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.SystemProtections, _myMC), _myMC);
                 }
                 #endregion    // Local model settings
                 // Detaching here avoids the converter keeping this discarded page alive and

@@ -6,7 +6,7 @@ using MCManager.ResourceNames;
 using MCSettings.Views;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -367,7 +367,7 @@ namespace MCSettings.ViewModels
             {
                 // The warning is shown while the drive configuration holds at least one
                 // position-unit warning message.
-                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.UnitPositionWarning).Count() > 0)
+                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.PositionUnitsCannotBeEstimatedFromFeedback).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -377,19 +377,19 @@ namespace MCSettings.ViewModels
 
         public string PositionUnitsWarningMessage
         {
-            get { return (MessageContent.UnitPositionWarning as Enum).GetLocalizedDescription(); }
+            get { return (MessageContent.PositionUnitsCannotBeEstimatedFromFeedback as Enum).GetLocalizedDescription(); }
         }
 
         public string PositionUnitsWarningImage
         {
-            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.UnitPositionWarning); }
+            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.PositionUnitsCannotBeEstimatedFromFeedback); }
         }
 
         public Visibility VelocityUnitsWarningVisibility
         {
             get
             {
-                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.UnitVelocityWarning).Count() > 0)
+                if (_myMC.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.VelocityUnitsCannotBeEstimatedFromFeedback).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -399,12 +399,12 @@ namespace MCSettings.ViewModels
 
         public string VelocityUnitsWarningMessage
         {
-            get { return (MessageContent.UnitVelocityWarning as Enum).GetLocalizedDescription(); }
+            get { return (MessageContent.VelocityUnitsCannotBeEstimatedFromFeedback as Enum).GetLocalizedDescription(); }
         }
 
         public string VelocityUnitsWarningImage
         {
-            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.UnitVelocityWarning); }
+            get { return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.VelocityUnitsCannotBeEstimatedFromFeedback); }
         }
 
         #endregion ConfigurationMessages

@@ -2,10 +2,11 @@ using System;
 using System.Windows;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCManager.Models;
 using MCManager;
 using MCSettings.Views;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCSettings.ViewModels
 {
@@ -61,7 +62,7 @@ namespace MCSettings.ViewModels
         /// </summary>
         public string LimitsResume
         {
-            get { return CategoryHelper.GetResumeCategoryInfo(Category.Limits, _myMC); }
+            get { return CategoryHelper.GetResumeCategoryInfo(Category.MotionLimits, _myMC); }
         }
         #endregion
         /// <summary>
@@ -270,7 +271,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterReadParametersDelegate = new AfterReadParametersDelegate(AfterReadWriteParameters);
                 Toolbar.Instance.AfterWriteParametersDelegate = new AfterWriteParametersDelegate(AfterReadWriteParameters);
                 // Update model
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.TorqueLoop, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.CurrentLoop, _myMC);
                 AfterReadWriteParameters();
             }
         }
@@ -285,8 +286,8 @@ namespace MCSettings.ViewModels
                     // Writes the GUI values back to the stored values and updates the tree's
                     // not-in-sync marker. This is skipped when the connection is lost, so a
                     // dropped drive leaves the stored values untouched.
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.TorqueLoop, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.TorqueLoop, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.CurrentLoop, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.CurrentLoop, _myMC), _myMC);
                 }
 
                 _myMC.UnitsConverter.PropertyChanged -= this.UnitsConverter_PropertyChanged;
@@ -409,9 +410,9 @@ namespace MCSettings.ViewModels
             NavigationInfo nav = new NavigationInfo();
             nav.type = _myMC.NavInfo.type;
             nav.object_id = _myMC.NavInfo.object_id;
-            nav.page_url = CategoryHelper.GetPageURIFromCategory(Category.Limits);
+            nav.page_url = CategoryHelper.GetPageURIFromCategory(Category.MotionLimits);
             Tree.Instance.RequestNavigate(nav);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.Limits, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(Category.MotionLimits, _myMC));
         }
 
         /// <summary>

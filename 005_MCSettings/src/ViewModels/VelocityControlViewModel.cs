@@ -7,7 +7,7 @@ using MCManager.ViewModels.ViewHelpers;
 using MCSettings.Views;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -56,13 +56,13 @@ namespace MCSettings.ViewModels
         /// </summary>
         public bool IsTorqueControlLoopEnabled { get { return _myMC.ConfigHelper.LoopsConfigSettings.EnableTorqueLoopValue == "Yes"; } }
 
-        public bool IsPositionSensorUsed { get { return _myMC.ConfigHelper.FeedbacksSettings.VelocitySensor == VelocityFeedbacks.Position; } }
+        public bool IsPositionSensorUsed { get { return _myMC.ConfigHelper.FeedbacksSettings.VelocitySensor == VelocityFeedbacks.DerivativeOfFeedback; } }
 
         public string TorqueControlResume
         {
             get
             {
-                return CategoryHelper.GetResumeCategoryInfo(Category.Control_Torque, _myMC);
+                return CategoryHelper.GetResumeCategoryInfo(Category.CurrentLoop, _myMC);
             }
         }
 
@@ -82,22 +82,22 @@ namespace MCSettings.ViewModels
                 var image = string.Empty;
                 switch (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor)
                 {
-                    case PositionFeedbacks.EncoderDigitalFeedback1:
+                    case PositionFeedbacks.EXTINCREMENTAL:
                         image = ImageConverter.Convert(null, null, "encoder_digital_24.png", null) as string;
                         break;
                     case PositionFeedbacks.EncoderDigitalFeedback2:
                         image = ImageConverter.Convert(null, null, "encoder_digital_24.png", null) as string;
                         break;
-                    case PositionFeedbacks.EncoderDigitalMotor:
+                    case PositionFeedbacks.Incremental:
                         image = ImageConverter.Convert(null, null, "encoder_digital_24.png", null) as string;
                         break;
-                    case PositionFeedbacks.AnalogSensor1:
+                    case PositionFeedbacks.LVDT:
                         image = ImageConverter.Convert(null, null, "analog_sensor_24.png", null) as string;
                         break;
                     case PositionFeedbacks.AnalogSensor2:
                         image = ImageConverter.Convert(null, null, "analog_sensor_24.png", null) as string;
                         break;
-                    case PositionFeedbacks.EncoderAnalogMotor:
+                    case PositionFeedbacks.SINCOS:
                         image = ImageConverter.Convert(null, null, "sincos_24.png", null) as string;
                         break;
 
@@ -118,23 +118,23 @@ namespace MCSettings.ViewModels
                 var resume = string.Empty;
                 switch (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor)
                 {
-                    case PositionFeedbacks.EncoderDigitalFeedback1:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.Fbk_EncDigFbk1_General, _myMC);
+                    case PositionFeedbacks.EXTINCREMENTAL:
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.DigitalEncoder, _myMC);
                         break;
                     case PositionFeedbacks.EncoderDigitalFeedback2:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.Fbk_EncDigFbk2_General, _myMC);
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.DigitalEncoder, _myMC);
                         break;
-                    case PositionFeedbacks.EncoderDigitalMotor:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.Fbk_MotEnc_General, _myMC);
+                    case PositionFeedbacks.Incremental:
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.DigitalEncoder, _myMC);
                         break;
-                    case PositionFeedbacks.AnalogSensor1:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.Fbk_AnalogAux1, _myMC);
+                    case PositionFeedbacks.LVDT:
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.AnalogSignal, _myMC);
                         break;
                     case PositionFeedbacks.AnalogSensor2:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.Fbk_AnalogAux2, _myMC);
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.AnalogSignal, _myMC);
                         break;
-                    case PositionFeedbacks.EncoderAnalogMotor:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.Fbk_MotAnalog, _myMC);
+                    case PositionFeedbacks.SINCOS:
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.AnalogSignal, _myMC);
                         break;
 
                 }
@@ -180,7 +180,7 @@ namespace MCSettings.ViewModels
                 switch (_myMC.ConfigHelper.FeedbacksSettings.VelocitySensor)
                 {
                     case VelocityFeedbacks.EncoderAnalogMotorPlus:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.Fbk_MotAnalogPlus, _myMC);
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.AnalogSignal, _myMC);
                         break;
                 }
 
@@ -193,13 +193,13 @@ namespace MCSettings.ViewModels
             // The sensor link is offered only for an active sensor other than Position; in the
             // Position case IsPositionSensorUsed is true.
             get { return _myMC.ConfigHelper.FeedbacksSettings.VelocitySensor != VelocityFeedbacks.DeactivatedFeedback &&
-                            _myMC.ConfigHelper.FeedbacksSettings.VelocitySensor != VelocityFeedbacks.Position; }
+                            _myMC.ConfigHelper.FeedbacksSettings.VelocitySensor != VelocityFeedbacks.DerivativeOfFeedback; }
         }
 
         public bool CanConfigurePositionSensor
         {
             // No page is offered for an absent sensor or for any of the remote position sources.
-            get { return _myMC.ConfigHelper.FeedbacksSettings.PositionSensor != PositionFeedbacks.NoSensor &&
+            get { return _myMC.ConfigHelper.FeedbacksSettings.PositionSensor != PositionFeedbacks.None &&
                             _myMC.ConfigHelper.FeedbacksSettings.PositionSensor != PositionFeedbacks.Remote1 &&
                             _myMC.ConfigHelper.FeedbacksSettings.PositionSensor != PositionFeedbacks.Remote2 &&
                             _myMC.ConfigHelper.FeedbacksSettings.PositionSensor != PositionFeedbacks.RemotePlus; }
@@ -352,7 +352,7 @@ namespace MCSettings.ViewModels
                 Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
                 // Pushes the stored dictionary values into the editable model; the refresh that
                 // follows then redraws values and colours against the drive copy.
-                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.Fbk_VelocityLoop, _myMC);
+                CategoryHelper.UpdateModelsFromDictionaryFromCategory(Category.VelocityLoop, _myMC);
                 AfterReadWriteParameters();
 
             }
@@ -368,8 +368,8 @@ namespace MCSettings.ViewModels
                 // detached.
                 if (!_myMC.ConnectionLost)
                 {
-                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Fbk_VelocityLoop, _myMC);
-                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.Fbk_VelocityLoop, _myMC), _myMC);
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.VelocityLoop, _myMC);
+                    Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(Category.VelocityLoop, _myMC), _myMC);
                 }
                 _myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
                 _myMC.ConfigHelper.MotionSettings.PropertyChanged -= MotionSettings_PropertyChanged;
@@ -438,11 +438,11 @@ namespace MCSettings.ViewModels
             {
                 type = _myMC.NavInfo.type,
                 object_id = _myMC.NavInfo.object_id,
-                page_url = CategoryHelper.GetPageURIFromCategory(MCManager.Models.Category.Control_Torque)
+                page_url = CategoryHelper.GetPageURIFromCategory(MCManager.Models.Category.CurrentLoop)
             };
 
             Tree.Instance.RequestNavigate(nodeInfo);
-            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(MCManager.Models.Category.Control_Torque, _myMC));
+            Tree.Instance.SelectNode(CategoryHelper.GetNodeCategoryPath(MCManager.Models.Category.CurrentLoop, _myMC));
 
         }
 
@@ -458,12 +458,12 @@ namespace MCSettings.ViewModels
 
             // Stays Not_Defined for any sensor other than EncoderAnalogMotorPlus; that value is
             // then passed on to page lookup and node selection as is.
-            Category newCategory = Category.Not_Defined;
+            Category newCategory = Category.GenericMCObjects;
 
             switch (_myMC.ConfigHelper.FeedbacksSettings.VelocitySensor)
             {
                 case VelocityFeedbacks.EncoderAnalogMotorPlus:
-                    newCategory = Category.Fbk_MotAnalogPlus;
+                    newCategory = Category.AnalogSignal;
                     break;
             }
 
@@ -485,27 +485,27 @@ namespace MCSettings.ViewModels
 
             // Stays Not_Defined for sensors without their own page, the same set that gets no
             // image or summary above.
-            Category newCategory = Category.Not_Defined;
+            Category newCategory = Category.GenericMCObjects;
 
             switch (_myMC.ConfigHelper.FeedbacksSettings.PositionSensor)
             {
-                case PositionFeedbacks.EncoderDigitalFeedback1:
-                    newCategory = Category.Fbk_EncDigFbk1_General;
+                case PositionFeedbacks.EXTINCREMENTAL:
+                    newCategory = Category.DigitalEncoder;
                     break;
                 case PositionFeedbacks.EncoderDigitalFeedback2:
-                    newCategory = Category.Fbk_EncDigFbk2_General;
+                    newCategory = Category.DigitalEncoder;
                     break;
-                case PositionFeedbacks.EncoderDigitalMotor:
-                    newCategory = Category.Fbk_MotEnc_General;
+                case PositionFeedbacks.Incremental:
+                    newCategory = Category.DigitalEncoder;
                     break;
-                case PositionFeedbacks.AnalogSensor1:
-                    newCategory = Category.Fbk_AnalogAux1;
+                case PositionFeedbacks.LVDT:
+                    newCategory = Category.AnalogSignal;
                     break;
                 case PositionFeedbacks.AnalogSensor2:
-                    newCategory = Category.Fbk_AnalogAux2;
+                    newCategory = Category.AnalogSignal;
                     break;
-                case PositionFeedbacks.EncoderAnalogMotor:
-                    newCategory = Category.Fbk_MotAnalog;
+                case PositionFeedbacks.SINCOS:
+                    newCategory = Category.AnalogSignal;
                     break;
             }
 

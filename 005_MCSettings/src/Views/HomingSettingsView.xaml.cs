@@ -1,5 +1,4 @@
 using MCManager;
-using MCManager.Logs;
 using MCManager.Models;
 using MCSettings.ViewModels;
 using System;

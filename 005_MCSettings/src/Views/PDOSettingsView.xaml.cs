@@ -136,7 +136,7 @@ namespace MCSettings.Views
                 _vm.MappedObjects.Remove( (MCManager.Models.MCObject) mappedGridView.SelectedItem );
                 // Each deleted row is replaced by a blank VOID_BITARR8 entry at the end, so the
                 // row count stays the same.
-                _vm.MappedObjects.Add( new MCManager.Models.MCObject() { Index = "", SubIndex = "", Name = "", DataType = MCManager.Models.DataTypeValue.VOID_BITARR8 } );
+                _vm.MappedObjects.Add( new MCManager.Models.MCObject() { Index = "", SubIndex = "", Name = "", DataType = MCManager.Models.DataTypeValue.Void } );
 
                 // The Add above guarantees at least one entry, so index 0 exists; focus returns to
                 // the grid so Delete can be pressed again.

@@ -9,7 +9,6 @@ using Telerik.Windows.Controls;
 
 using MCManager;
 using MCManager.Models;
-using MCManager.Logs;
 using MCLIB_NET;
 
 namespace MCSettings.Views

@@ -4,14 +4,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MCSettings.ViewModels;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Prism.Events;
+using CommonServiceLocator;
 using MCManager;
 using MCManager.Models;
-using MCManager.CommunicationCorePublisher;
 using Telerik.Windows.Controls;
-using MCTypes;
-using MCTypes.Manager;
 using MCManager.Models.Enums;
 using MCSettings.Models;
 
