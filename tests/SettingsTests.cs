@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Tree")]
     public class SettingsTests
     {
         private static MotionController NewDrive()
@@ -27,7 +28,7 @@ namespace Tests
             String[] keys = Regex.Matches(sModule, @"RegisterType<Object, \w+>\(""(\w+)""\)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
             String[] pages = Enum.GetValues(typeof(Category)).Cast<Category>().Select(CategoryHelper.GetPageURIFromCategory).ToArray();
 
-            Assert.Equal(25, keys.Length);
+            Assert.Equal(26, keys.Length);
             Assert.All(keys, key => Assert.Contains(key, pages));
             Assert.Equal("SensorAnalogSignalView", CategoryHelper.GetPageURIFromCategory(Category.AnalogSignal));
 

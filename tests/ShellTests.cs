@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Tree")]
     public class ShellTests
     {
         // The main region as the tree sees it: it records the pages asked for.

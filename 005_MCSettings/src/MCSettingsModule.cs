@@ -61,6 +61,7 @@ namespace MCSettings
             _container.RegisterType<Object, PDOSettingsView>("PDOSettings");
             _container.RegisterType<Object, HomingSettingsView>("HomingSettings");
             _container.RegisterType<Object, FrictionCompensationView>("FrictionCompensationSettings");
+            _container.RegisterType<Object, ShuntSettingsView>("ShuntSettings");
         }
     }
 }

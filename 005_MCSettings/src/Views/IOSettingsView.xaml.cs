@@ -1,6 +1,7 @@
 using MCManager;
 using MCManager.Models;
 using MCSettings.ViewModels;
+using Telerik.Windows;
 using Telerik.Windows.Controls;
 using System;
 using System.Linq;

@@ -11,7 +11,6 @@ using MCManager.Models.Enums;
 using MCSettings.ViewModels;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
-using Telerik.Windows.Input;
 using System.Windows;
 
 namespace MCSettings.Views

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using MCManager;
 using MCManager.Models;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Input;
 using Telerik.Windows.Controls.ChartView;
 using MCSettings.ViewModels;
 using System.Linq;

@@ -8,7 +8,6 @@ using MCSettings.ViewModels;
 using MCManager;
 using MCManager.Models;
 using Telerik.Windows.Controls.ChartView;
-using Telerik.Windows.Controls.Input;
 
 namespace MCSettings.Views
 {

@@ -28,7 +28,7 @@ namespace MCSettings.Views
         private SourcesSettingsViewModel _vm;
         private ObjectDataProvider _sourceDataProvider;
         private RadToolTip _radToolTip;
-        private Timer _toolTipTimer;
+        private System.Timers.Timer _toolTipTimer;
 
         public SourcesSettingsView()
         {            
@@ -144,7 +144,7 @@ namespace MCSettings.Views
             _radToolTip.ContentTemplate = this.Resources["WarningMotionToolTipTemplate"] as DataTemplate;
 
             // System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread.
-            _toolTipTimer = new Timer();
+            _toolTipTimer = new System.Timers.Timer();
             _toolTipTimer.Elapsed += _toolTipTimer_Elapsed;
             // AutoReset keeps firing every second while enabled; closing an already closed tooltip
             // has no effect, so repeats do no harm.

@@ -263,6 +263,9 @@ namespace Telerik.Windows.Controls
             Template = TextBoxTemplate;
         }
 
+        /// <summary>Raised when Value changes.</summary>
+        public event EventHandler<RadRangeBaseValueChangedEventArgs> ValueChanged;
+
         public double? Value
         {
             get { return (double?)GetValue(ValueProperty); }
@@ -316,7 +319,10 @@ namespace Telerik.Windows.Controls
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((RadNumericUpDown)d).ShowValue();
+            RadNumericUpDown box = (RadNumericUpDown)d;
+            box.ShowValue();
+            if (box.ValueChanged != null)
+                box.ValueChanged(box, new RadRangeBaseValueChangedEventArgs());
         }
 
         private void ShowValue()

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
+using CommonServiceLocator;
+using MCManager.Models;
+using MCManager.Models.Enums;
+using MCSettings.ViewModels;
+using Microsoft.Practices.Prism.Regions;
+using Xunit;
+
+namespace Tests
+{
+    // The settings pages as the region navigates them: OnNavigatedTo with the drive's name, edits, links, OnNavigatedFrom.
+    [Collection("Tree")]
+    public class PagesTests
+    {
+        private class MainRegion : IRegionManager, IRegionCollection, IRegion
+        {
+            public readonly List<string> Targets = new List<string>();
+            public IRegionCollection Regions { get { return this; } }
+            public IRegion this[string regionName] { get { return this; } }
+            public object Context { get; set; }
+            public void RequestNavigate(string target) { Targets.Add(target); }
+        }
+
+        private class Locator : ServiceLocatorImplBase
+        {
+            private readonly object _regionManager;
+            public Locator(object regionManager) { _regionManager = regionManager; }
+            protected override object DoGetInstance(Type serviceType, string key) { return _regionManager; }
+            protected override IEnumerable<object> DoGetAllInstances(Type serviceType) { yield return _regionManager; }
+        }
+
+        private static NavigationContext Nav(string sDrive)
+        {
+            return (NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + sDrive }, null);
+        }
+
+        // Visibility is read by name: the tests compile against the Mono stand-in of PresentationCore.
+        private static string Shown(object vm, string sProperty)
+        {
+            return vm.GetType().GetProperty(sProperty).GetValue(vm).ToString();
+        }
+
+        private static void OnDrive(string sName, Action<MotionController, MainRegion> test)
+        {
+            MainRegion region = new MainRegion();
+            ServiceLocator.SetLocatorProvider(() => new Locator(region));
+            MotionController mc = new MotionController(sName, MotionControllerType.MC7X, true);
+            MCManagerClass.Instance.OnlineMControllers.Add(mc);
+            try { test(mc, region); }
+            finally { MCManagerClass.Instance.OnlineMControllers.Remove(mc); }
+        }
+
+        [Fact]
+        public void APageShowsTheDrivesValueMarksAnEditAndStoresItWhenLeft()
+        {
+            OnDrive("Drive P", (mc, region) =>
+            {
+                MCObject obj = mc.getObjectByIndex("0x6081", "0x00");
+                obj.Value = obj.SyncValue = "1500";
+                ProfilerSettingsViewModel vm = new ProfilerSettingsViewModel();
+                vm.OnNavigatedTo(Nav("Drive P"));
+                Assert.Equal("Drive P", MCManagerClass.Instance.CurrentDriveInfo.Name);
+                Assert.Equal(mc.UnitsConverter.GetVelocityUserValue(1500), vm.ProfileVelocity);
+
+                List<string> raised = new List<string>();
+                vm.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+                vm.ProfileVelocity = mc.UnitsConverter.GetVelocityUserValue(2000);
+                Assert.Contains("ProfileVelocityColor", raised);
+                Assert.NotEqual(mc.ConfigHelperSync.ProfilerSettings.ProfileVelocity, mc.ConfigHelper.ProfilerSettings.ProfileVelocity);
+
+                vm.OnNavigatedFrom(Nav("Drive P"));
+                Assert.Equal("2000", obj.Value);
+                Assert.Equal("1500", obj.SyncValue);
+                Assert.Null(Toolbar.Instance.AfterReadParametersDelegate);
+            });
+        }
+
+        [Fact]
+        public void PageLinksOpenTheirCategorysPageForTheDrive()
+        {
+            OnDrive("Drive L", (mc, region) =>
+            {
+                ActuatorSettingsViewModel actuator = new ActuatorSettingsViewModel();
+                actuator.OnNavigatedTo(Nav("Drive L"));
+                actuator.MotorNavigationCommand.Execute(null);
+                actuator.PositionSensor = PositionFeedbacks.SINCOS;
+                actuator.PositionSensorNavigationCommand.Execute(null);
+                actuator.OnNavigatedFrom(Nav("Drive L"));
+
+                BrakeSettingsViewModel brake = new BrakeSettingsViewModel();
+                brake.OnNavigatedTo(Nav("Drive L"));
+                brake.IONavigationCommand.Execute(null);
+                Assert.Equal(new[] { "MotorSettings?ID=Drive L", "SensorSinCos?ID=Drive L", "IOSettings?ID=Drive L" }, region.Targets);
+            });
+        }
+
+        [Fact]
+        public void TheBrakePageWarnsWhileTheBrakeHasNoOutput()
+        {
+            OnDrive("Drive B", (mc, region) =>
+            {
+                BrakeSettingsViewModel vm = new BrakeSettingsViewModel();
+                vm.OnNavigatedTo(Nav("Drive B"));
+                Assert.Equal("Collapsed", Shown(vm, "BrakeWarningVisibility"));
+
+                vm.IsBrakeAvailable = "Yes";
+                Assert.Equal("Visible", Shown(vm, "BrakeWarningVisibility"));
+                Assert.Equal("None", vm.BrakeGPO);
+
+                mc.ConfigHelper.IOSettings.Brake = "GPO 2";
+                Assert.Equal("Collapsed", Shown(vm, "BrakeWarningVisibility"));
+                Assert.Equal("GPO 2", vm.BrakeGPO);
+                vm.OnNavigatedFrom(Nav("Drive B"));
+                Assert.Equal("1", mc.getObjectByIndex("0x2307", "0x00").Value);
+            });
+        }
+    }
+}
