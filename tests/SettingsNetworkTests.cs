@@ -7,6 +7,7 @@ namespace Tests
     /// <summary>
     /// Categories read from and written to the simulated drive.
     /// </summary>
+    [Collection("SimulatedDrive")]
     public class SettingsNetworkTests
     {
         private static MotionController Connect(out INode node)
