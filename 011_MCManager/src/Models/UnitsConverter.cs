@@ -49,6 +49,11 @@ namespace MCManager.Models
         }
 
         #region Chosen units
+        public static IEnumerable<String> PositionUnits { get { return _positionUnits.Keys; } }
+        public static IEnumerable<String> VelocityUnits { get { return _velocityUnits.Keys; } }
+        public static IEnumerable<String> AccelerationUnits { get { return _accelerationUnits.Keys; } }
+        public static IEnumerable<String> RotaryTorqueUnits { get { return new[] { TORQUE_RATED, TORQUE_MNM }; } }
+
         public String PositionUnit
         {
             get { return _sPositionUnit; }
