@@ -8,7 +8,6 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("Tree")]
     public class SettingsTests
     {
         private static MotionController NewDrive()

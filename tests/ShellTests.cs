@@ -9,7 +9,6 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("Tree")]
     public class ShellTests
     {
         // The main region as the tree sees it: it records the pages asked for.
