@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     // The settings pages as the region navigates them: OnNavigatedTo with the drive's name, edits, links, OnNavigatedFrom.
-    [Collection("Tree")]
+    [Collection("SimulatedDrive")]
     public class PagesTests
     {
         private class MainRegion : IRegionManager, IRegionCollection, IRegion
@@ -117,6 +117,35 @@ namespace Tests
                 vm.OnNavigatedFrom(Nav("Drive B"));
                 Assert.Equal("1", mc.getObjectByIndex("0x2307", "0x00").Value);
             });
+        }
+
+        [Fact]
+        public void ASensorPageShowsTheMovingMotorsPositionWhileShown()
+        {
+            ServiceLocator.SetLocatorProvider(() => new Locator(new MainRegion()));
+            MotionController mc = MCManagerClass.Instance.connectControllers()[0];
+            try
+            {
+                mc.writeMCObjectToNetworkConfirmed("0x6060", "0x00", "3");
+                mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "2000");
+                mc.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.OperationEnabled);
+                SensorDigitalEncoderViewModel vm = new SensorDigitalEncoderViewModel();
+                vm.OnNavigatedTo(Nav(mc.Name));
+                System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+                HashSet<string> shown = new HashSet<string>();
+                while (shown.Count < 3 && watch.ElapsedMilliseconds < 5000)
+                {
+                    shown.Add(vm.ActualPosition ?? "");
+                    System.Threading.Thread.Sleep(50);
+                }
+                vm.OnNavigatedFrom(Nav(mc.Name));
+                Assert.True(shown.Count >= 3, "the position shown does not follow the motor");
+                mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "0");
+            }
+            finally
+            {
+                MCManagerClass.Instance.removeAllControllers();
+            }
         }
     }
 }
