@@ -483,7 +483,7 @@ namespace MCSettings.ViewModels
              };
 
              // Sensors without a case, including IncrementalEncoder1Expansion and
-             // RelativeDigitalHall, leave the category as None, and that None category is what
+             // RelativeDigitalHall, leave the category as GenericMCObjects (no page), and that category is what
              // gets passed to the page and node lookups.
              Category ctgr = Category.GenericMCObjects;
 

@@ -134,7 +134,7 @@ namespace MCSettings.ViewModels
                         resume = CategoryHelper.GetResumeCategoryInfo(Category.AnalogSignal, _myMC);
                         break;
                     case PositionFeedbacks.SINCOS:
-                        resume = CategoryHelper.GetResumeCategoryInfo(Category.AnalogSignal, _myMC);
+                        resume = CategoryHelper.GetResumeCategoryInfo(Category.SinCosEncoder, _myMC);
                         break;
 
                 }
@@ -456,7 +456,7 @@ namespace MCSettings.ViewModels
                 object_id = _myMC.NavInfo.object_id,
             };
 
-            // Stays Not_Defined for any sensor other than EncoderAnalogMotorPlus; that value is
+            // Stays GenericMCObjects for any sensor other than EncoderAnalogMotorPlus; that value is
             // then passed on to page lookup and node selection as is.
             Category newCategory = Category.GenericMCObjects;
 
@@ -483,7 +483,7 @@ namespace MCSettings.ViewModels
                 object_id = _myMC.NavInfo.object_id,
             };
 
-            // Stays Not_Defined for sensors without their own page, the same set that gets no
+            // Stays GenericMCObjects for sensors without their own page, the same set that gets no
             // image or summary above.
             Category newCategory = Category.GenericMCObjects;
 
@@ -505,7 +505,7 @@ namespace MCSettings.ViewModels
                     newCategory = Category.AnalogSignal;
                     break;
                 case PositionFeedbacks.SINCOS:
-                    newCategory = Category.AnalogSignal;
+                    newCategory = Category.SinCosEncoder;
                     break;
             }
 
