@@ -9,6 +9,13 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>The tests of the simulated drive run one by one and apart from the others: the core's drive tests also
+    /// change the current drive, which the shell tests change too.</summary>
+    [CollectionDefinition("SimulatedDrive", DisableParallelization = true)]
+    public class SimulatedDriveCollection
+    {
+    }
+
     /// <summary>The core's drives (MCManagerClass, MotionController) against the simulated drive.</summary>
     [Collection("SimulatedDrive")]
     public class CoreDriveTests
@@ -114,6 +121,29 @@ namespace Tests
                 Assert.Equal(0, mc.readMCObjectFromNetwork(mc.getObjectByIndex("0x606C", "0x00")).Value.getNumericValue32());
                 WaitFor(() => Statusbar.Instance.DriveStatus == StateMachine.SwitchOnDisabled);
                 mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "0");
+            });
+        }
+
+        [Fact]
+        public void AFaultIsShownWithItsTextAndResetWhenTheDriveIsEnabledAgain()
+        {
+            WithDrive((mc, node) =>
+            {
+                foreach (string[] write in new[] { new[] { "0x6060", "1" }, new[] { "0x6072", "20" }, new[] { "0x6065", "100" }, new[] { "0x607A", "50000" } })
+                {
+                    Assert.False(mc.writeMCObjectToNetworkConfirmed(write[0], "0x00", write[1]).ErrorFound);
+                }
+                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
+                mc.writeMCObjectToNetworkConfirmed("0x6040", "0x00", "0x1F");
+                WaitFor(() => Statusbar.Instance.FaultMessage == "Following error");
+                Assert.Equal(StateMachine.Fault, Statusbar.Instance.DriveStatus);
+
+                mc.writeMCObjectToNetworkConfirmed("0x6072", "0x00", "3000");
+                mc.writeMCObjectToNetworkConfirmed("0x6065", "0x00", "10000");
+                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
+                WaitFor(() => Statusbar.Instance.FaultMessage == Statusbar.NO_FAULT);
+                mc.setStateMachine(EStateMachineStatusManaged.SwitchOn);
+                Assert.Equal("Motor blocked", mc.GetErrorDescription(0x00047121));
             });
         }
     }
