@@ -151,5 +151,27 @@ namespace Tests
             Assert.True(MotionParametersHelper.IsPositionLoopConfigurable(mc));
             Assert.Contains(OperationMode.OpenLoopVector, mc.ConfigHelper.MotionSettings.OperationModeValues);
         }
+        [Fact]
+        public void AConfigurationFileSavedAndLoadedRestoresTheValues()
+        {
+            MotionController mc = new MotionController("Drive F", MotionControllerType.MC7X, false);
+            String sFileName = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(sFileName, "<Program ID=\"1\" />" + Environment.NewLine);
+                mc.ConfigHelper.ProfilerSettings.ProfileVelocity = 4321;
+                mc.SaveConfigurationFile(sFileName);
+                mc.ConfigHelper.ProfilerSettings.ProfileVelocity = 1;
+                CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Profiler, mc);
+
+                mc.LoadConfigurationFile(sFileName);
+                Assert.Equal(4321.0, mc.ConfigHelper.ProfilerSettings.ProfileVelocity);
+                Assert.Equal(4321.0, mc.ConfigHelperSync.ProfilerSettings.ProfileVelocity);
+            }
+            finally
+            {
+                File.Delete(sFileName);
+            }
+        }
     }
 }

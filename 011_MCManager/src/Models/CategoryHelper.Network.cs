@@ -24,6 +24,18 @@ namespace MCManager.Models
         }
 
         /// <summary>
+        /// Reads every category from the drive and marks the tree again.
+        /// </summary>
+        public static void ReadParametersOfAllCategories(MotionController motionController)
+        {
+            foreach (Category category in PageCategories)
+            {
+                ReadParametersFromCategory(category, motionController);
+            }
+            UpdateNodeNotSyncImageVisibilityFromAllCategories(motionController);
+        }
+
+        /// <summary>
         /// Writes the category's edited settings to the drive: the models go into the objects,
         /// then the writable objects are written (only those whose value differs from the drive's
         /// when bOnlyModified), stored to non-volatile memory when bCommit and all went well, and

@@ -207,8 +207,16 @@ namespace MCManager.Models
         /// </summary>
         public static ObservableCollection<ReviewParameterInfo> GetMotionParametersInfo(MotionController motionController)
         {
+            return GetParametersInfo(motionController, _motionCategories);
+        }
+
+        /// <summary>
+        /// The same review over the given categories.
+        /// </summary>
+        internal static ObservableCollection<ReviewParameterInfo> GetParametersInfo(MotionController motionController, IEnumerable<Category> categories)
+        {
             ObservableCollection<ReviewParameterInfo> result = new ObservableCollection<ReviewParameterInfo>();
-            foreach (Category category in _motionCategories)
+            foreach (Category category in categories)
             {
                 ReviewParameterInfo categoryInfo = new ReviewParameterInfo((String)GetMotionFriendlyCategoryInfo(category, motionController), category);
                 foreach (SettingsBase model in GetModels(category, motionController.ConfigHelper))

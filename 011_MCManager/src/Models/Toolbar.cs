@@ -52,6 +52,13 @@ namespace MCManager.Models
             }
             AddCustomAppButton(CUSTOM_APP_1_BUTTON, "custom_app_1");
             AddCustomAppButton(CUSTOM_APP_2_BUTTON, "custom_app_2");
+            LoadFileCommand = new DelegateCommand<object>(OnLoadFile);
+            SaveFileCommand = new DelegateCommand<object>(OnSaveFile);
+            Buttons.Add(new ToolbarButton("ReadButton", "READ", null, "Read all parameters from the Current Drive", new DelegateCommand<object>(OnReadParameters)));
+            Buttons.Add(new ToolbarButton("WriteButton", "WRITE", null, "Write the modified parameters to the Current Drive", new DelegateCommand<object>(OnWriteParameters)));
+            Buttons.Add(new ToolbarButton("StoreButton", "STORE", null, "Store the parameters in the non-volatile memory of the Current Drive", new DelegateCommand<object>(OnStoreParameters)));
+            Buttons.Add(new ToolbarButton("LoadFileButton", "LOAD", null, "Load a configuration file into the Current Drive", LoadFileCommand));
+            Buttons.Add(new ToolbarButton("SaveFileButton", "SAVE", null, "Save the configuration of the Current Drive to a file", SaveFileCommand));
             Buttons.Add(new ToolbarButton(OPTIONS_BUTTON, "OPTIONS", null, "Application options", null));
             Buttons.Add(new ToolbarButton(ABOUT_BUTTON, "ABOUT", Image("info_32.png"), ResourceTexts.AboutWindowHeaderText, new DelegateCommand<object>(OnAbout)));
         }
@@ -90,8 +97,12 @@ namespace MCManager.Models
         /// Load a configuration file into the current drive / save the current drive's
         /// configuration to a file; the parameter is the file's path.
         /// </summary>
-        public ICommand LoadFileCommand { get; set; }
-        public ICommand SaveFileCommand { get; set; }
+        /// <summary>
+        /// Load and save the current drive's configuration file; the parameter is the file's name,
+        /// or null to ask the user for one.
+        /// </summary>
+        public ICommand LoadFileCommand { get; private set; }
+        public ICommand SaveFileCommand { get; private set; }
         #endregion
 
         #region Lower items
@@ -147,6 +158,109 @@ namespace MCManager.Models
             {
                 Process.Start(MCManager.DocumentationLinks.sCGenericAppDocumentation);
             }
+        }
+
+        /// <summary>
+        /// The current drive: the online one of that name, else (when bOnlineOnly is false) the one
+        /// opened from a file; null when there is none.
+        /// </summary>
+        private MotionController GetCurrentMotionController(bool bOnlineOnly)
+        {
+            MotionController motionController = MCManagerClass.Instance.getOnlineMCByName(CurrentDrive);
+            return motionController != null || bOnlineOnly ? motionController : MCManagerClass.Instance.getOfflineMCByName(CurrentDrive);
+        }
+
+        private void OnReadParameters(object arg)
+        {
+            MotionController motionController = GetCurrentMotionController(true);
+            if (motionController != null)
+            {
+                CategoryHelper.ReadParametersOfAllCategories(motionController);
+                AfterReadParametersDelegate?.Invoke();
+            }
+        }
+
+        /// <summary>
+        /// Shows the settings that differ from the drive's and writes them once the user accepts.
+        /// </summary>
+        private void OnWriteParameters(object arg)
+        {
+            MotionController motionController = GetCurrentMotionController(true);
+            if (motionController == null)
+            {
+                return;
+            }
+            ObservableCollection<ReviewParameterInfo> review = CategoryHelper.GetParametersInfo(motionController, CategoryHelper.PageCategories);
+            String sChanges = String.Join(Environment.NewLine, review.SelectMany(c => c.ParametersInfoValues)
+                .Select(p => p.Category + " - " + p.Name + ": " + p.OldValue + " -> " + p.NewValue));
+            if (String.IsNullOrEmpty(sChanges))
+            {
+                MCManagerClass.ShowWarning("Write parameters", "No parameter differs from the drive's.");
+            }
+            else if (AskUser("Write parameters", "These parameters will be written to " + motionController.Name + ":" + Environment.NewLine + sChanges))
+            {
+                CategoryHelper.WriteParametersOfAllCategories(motionController, false, true, true, review);
+                CategoryHelper.UpdateNodeNotSyncImageVisibilityFromAllCategories(motionController);
+                AfterWriteParametersDelegate?.Invoke();
+            }
+        }
+
+        private void OnStoreParameters(object arg)
+        {
+            MotionController motionController = GetCurrentMotionController(true);
+            if (motionController != null && AskUser("Store parameters", "Store the parameters of " + motionController.Name + " in its non-volatile memory?"))
+            {
+                motionController.CommitParameters();
+            }
+        }
+
+        private void OnLoadFile(object arg)
+        {
+            MotionController motionController = GetCurrentMotionController(false);
+            String sFileName = arg as String;
+            if (motionController != null && (sFileName != null || AskFileName(new Microsoft.Win32.OpenFileDialog(), out sFileName)))
+            {
+                motionController.LoadConfigurationFile(sFileName);
+                CategoryHelper.UpdateNodeNotSyncImageVisibilityFromAllCategories(motionController);
+                AfterReadParametersDelegate?.Invoke();
+            }
+        }
+
+        /// <summary>
+        /// A file named by the caller gets the drive's section added at its end; a file the user
+        /// picks here is written anew.
+        /// </summary>
+        private void OnSaveFile(object arg)
+        {
+            MotionController motionController = GetCurrentMotionController(false);
+            String sFileName = arg as String;
+            if (motionController != null && (sFileName != null || AskFileName(new Microsoft.Win32.SaveFileDialog(), out sFileName)))
+            {
+                if (arg == null)
+                {
+                    System.IO.File.Delete(sFileName);
+                }
+                motionController.SaveConfigurationFile(sFileName);
+            }
+        }
+
+        private static bool AskFileName(Microsoft.Win32.FileDialog dialog, out String sFileName)
+        {
+            dialog.DefaultExt = ".xml";
+            dialog.Filter = "Extensible Markup Language (.xml)|*.xml";
+            sFileName = dialog.ShowDialog() == true ? dialog.FileName : null;
+            return sFileName != null;
+        }
+
+        private static bool AskUser(String sTitle, String sMessage)
+        {
+            bool bAccepted = false;
+            UserInteractionWindow window = new UserInteractionWindow(UserWindowType.OkCancel, sTitle, sMessage, "", "");
+            window.Owner = Application.Current.MainWindow;
+            window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            window.Closed += (sender, e) => bAccepted = e.DialogResult == true;
+            window.ShowDialog();
+            return bAccepted;
         }
 
         private void OnAbout(object arg)
