@@ -286,7 +286,7 @@ namespace MCComposer.Models
                             // ahead of the label give offset 6.
                             EJumpFunctionType function_type = ((JumpFunction)function).JumpType;
 
-                            if (function_type == EJumpFunctionType.LabelName)
+                            if (function_type == EJumpFunctionType.Label)
                             {
                                 string sLabel = ((JumpFunction)function).LabelName;
                                 uint destiny_instruction = 0;
@@ -347,7 +347,7 @@ namespace MCComposer.Models
                             {
                                 jumpType = ((IfFunction)function).ThenJumpType;
 
-                                if (jumpType == EIFFunctionJumpType.LabelName)
+                                if (jumpType == EIFFunctionJumpType.Label)
                                 {
                                     string sLabel = ((IfFunction)function).ThenLabelName;
                                     bool bLabelFound = false;
@@ -391,7 +391,7 @@ namespace MCComposer.Models
                             {
                                 jumpType = ((IfFunction)function).ElseJumpType;
 
-                                if (jumpType == EIFFunctionJumpType.LabelName)
+                                if (jumpType == EIFFunctionJumpType.Label)
                                 {
                                     string sLabel = ((IfFunction)function).ElseLabelName;
                                     bool bLabelFound = false;

@@ -380,7 +380,7 @@ namespace MCComposer.Models
 
                 // The register must exist in the controller's object list. Otherwise no macro is
                 // produced and an exception is thrown.
-                TObject obj = _myMC.getObjectByIndex(_registerPositionIndex, _registerPositionSubIndex);
+                MCObject obj = _myMC.getObjectByIndex(_registerPositionIndex, _registerPositionSubIndex);
                 if (obj == null) throw new Exception();
 
                 // The subindex is placed 16 bits above the index. Index 0x6064 with subindex 0x00

@@ -353,7 +353,7 @@ namespace MCComposer.Models
 
                 // The register must exist in the controller. Otherwise an exception is thrown
                 // instead of a macro being produced.
-                TObject obj = _myMC.getObjectByIndex(_registerForceIndex, _registerForceSubIndex);
+                MCObject obj = _myMC.getObjectByIndex(_registerForceIndex, _registerForceSubIndex);
                 if (obj == null) throw new Exception();
 
                 // The subindex is placed 16 bits above the index. Index 0x606C with subindex 0x00
