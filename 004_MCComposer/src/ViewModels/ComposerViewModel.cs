@@ -1,11 +1,9 @@
 using Microsoft.Practices.Prism.Commands;
 using MCComposer.Models;
-using MCComposer.Properties;
 using MCManager.Models;
 using MCManager.Views;
 using MCComposer.Views;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.PropertyGrid;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -19,7 +19,6 @@ using Telerik.Windows.Controls;
 
 using MCManager;
 using MCManager.Models;
-using MCManager.Undo;
 using MCManager.Views;
 using MCManager.ViewModels;
 

@@ -1,9 +1,8 @@
 using System;
 using Microsoft.Practices.Prism.Commands;
 using MCComposer.Models;
-using MCComposer.Properties;
 using MCComposer.Views;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Practices.Prism.Regions;
 using Telerik.Windows.Controls;
 

@@ -14,10 +14,9 @@ using MCComposer.Models;
 using MCManager.ViewModels;
 using MCManager.Views;
 using MCComposer.Views;
-using MCComposer.Properties;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Practices.Prism.Regions;
 
 namespace MCComposer.ViewModels

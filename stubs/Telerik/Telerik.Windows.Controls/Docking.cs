@@ -191,6 +191,15 @@ namespace Telerik.Windows.Controls
 
     public class RadPane : TabItem
     {
+        public string Title { get; set; }
+
+        /// <summary>The pane's tab is the one shown.</summary>
+        public bool IsActive
+        {
+            get { return IsSelected; }
+            set { IsSelected = value; }
+        }
+
         public static readonly DependencyProperty IsHiddenProperty = DependencyProperty.Register(
             "IsHidden", typeof(bool), typeof(RadPane), new PropertyMetadata(false, OnIsHiddenChanged));
 
