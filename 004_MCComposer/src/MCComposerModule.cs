@@ -1,4 +1,5 @@
 using System;
+using MCComposer.Views;
 using Microsoft.Practices.Prism.Modularity;
 using Unity;
 
@@ -23,9 +24,8 @@ namespace MCComposer
 
         public void Initialize()
         {
-            // The page DriveMacrosView is registered here (_container.RegisterType<object,
-            // DriveMacrosView>(...)) once that view exists; it does not yet, so nothing is
-            // registered.
+            // No page key names this page anywhere: it is registered under its class name.
+            _container.RegisterType<object, DriveMacrosView>("DriveMacrosView");
         }
     }
 }

@@ -21,6 +21,7 @@ using MCManager;
 using MCManager.Models;
 using MCManager.Views;
 using MCManager.ViewModels;
+using ResourceNames = MCManager.ResourceNames;
 
 using MCComposer.Models;
 using MCComposer.Views;

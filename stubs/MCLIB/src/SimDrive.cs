@@ -106,6 +106,8 @@ namespace MCLIB
         internal Func<Double> Excite;               // a running test's excitation: torque, or NaN when it moves the rotor itself
         private UInt16 _controlword, _errorCode;
         private UInt32 _outputs;
+        private readonly Dictionary<Int64, List<Int64>> _macros = new Dictionary<Int64, List<Int64>>();   // macro number -> code words
+        internal const Int64 MACRO_END = unchecked((Int64)0xFFFFFFF1FFFFFFFF);
         private Double _posOffset, _pd, _vd, _ad, _td, _target;
         private Boolean _moving, _setPointAck, _homing, _homed, _stopping, _searchStarted, _lastSwitch, _limitActive, _quiet;
         private Int32 _searchDir;
@@ -365,6 +367,7 @@ namespace MCLIB
                 case 0x6078: return (Int64)Math.Round(Torque / SimMotor.TorqueConstant / (Get(0x6075, 0) / 1000.0) * 1000);
                 case 0x6079: return (Int64)(SimMotor.BusVoltage * 1000);
                 case 0x60FD: return (HomeSwitch ? 4u : 0u) | (_outputs & 0xFFFF0000);
+                case 0x2C05: if (o.Sub == 3) return MacroWord(Get(0x2C05, 1), Get(0x2C05, 2)); break;
             }
             return o.Value;
         }
@@ -409,6 +412,8 @@ namespace MCLIB
                 if (u32Index == 0x6040) Controlword((UInt16)i64Data);
                 else if (u32Index == 0x6060 && State == Sm.OperationEnabled) ResetDemand();
                 else if (u32Index == 0x1003) for (Byte sub = 1; sub <= FAULT_HISTORY_SIZE; sub++) Objects[SimCatalog.Key(0x1003, sub)].Value = 0;
+                else if (u32Index == 0x2C05 && u8SubIndex == 3) StoreMacroWord(Get(0x2C05, 1), Get(0x2C05, 2), i64Data);
+                else if (u32Index == 0x2C04 && u8SubIndex == 4) _macros.Remove(i64Data);
                 else if (u32Index == 0x60FE && u8SubIndex == 1)
                 {
                     UInt32 mask = (UInt32)Get(0x60FE, 2);
@@ -417,6 +422,21 @@ namespace MCLIB
             }
             Raise(u32Index, u8SubIndex, dwObjSize, i64Data, false);
             return 0;
+        }
+
+        /// <summary>Macro memory (0x2C05: 1 macro, 2 word slot, 3 word); a slot past the macro's code reads the end marker.</summary>
+        private Int64 MacroWord(Int64 i64Macro, Int64 i64Slot)
+        {
+            List<Int64> code;
+            return _macros.TryGetValue(i64Macro, out code) && i64Slot < code.Count ? code[(Int32)i64Slot] : MACRO_END;
+        }
+
+        private void StoreMacroWord(Int64 i64Macro, Int64 i64Slot, Int64 i64Word)
+        {
+            List<Int64> code;
+            if (!_macros.TryGetValue(i64Macro, out code)) _macros[i64Macro] = code = new List<Int64>();
+            while (code.Count <= i64Slot) code.Add(MACRO_END);
+            code[(Int32)i64Slot] = i64Word;
         }
 
         private UInt32 Find(UInt32 u32Index, Byte u8SubIndex, out SimObject o)
