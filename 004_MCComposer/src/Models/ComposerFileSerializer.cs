@@ -108,6 +108,9 @@ namespace MCComposer.Models
                                 }
                             }
                             oUdeComposerMacro.Functions = myUdeComposerFunctions;
+                            // Undo goes back to the loaded steps, not to an empty macro.
+                            oUdeComposerMacro.ClearMemento();
+                            oUdeComposerMacro.CreateUnDo();
                         }
 
                         // Memory usage is recomputed after Functions is assigned so it reflects

@@ -96,17 +96,17 @@ namespace MCComposer.Models
         }
 
         /// <summary>
-        /// Replaces the whole collection with the snapshot's list, so views bound to Functions must
-        /// rebind on the property change.
+        /// Replaces the whole collection with a copy of the snapshot's list (later edits must not
+        /// change the snapshot), so views bound to Functions must rebind on the property change.
         /// </summary>
         public void ReDo()
         {
-            Functions = _caretaker.GetRedoMemento().Functions;
+            Functions = new ComposerMacroMemento(_caretaker.GetRedoMemento().Functions).Functions;
         }
 
         public void UnDo()
         {
-            Functions = _caretaker.GetUndoMemento().Functions;
+            Functions = new ComposerMacroMemento(_caretaker.GetUndoMemento().Functions).Functions;
         }
 
         /// <summary>
@@ -165,8 +165,7 @@ namespace MCComposer.Models
         }
 
         /// <summary>
-        /// Copies a function by its type through each class's copy constructor; types with no case
-        /// here, such as Stop and Jump, throw.
+        /// Copies a function by its type through each class's copy constructor.
         /// </summary>
         internal IComposerFunction createDuplicateFunction(IComposerFunction origin_func)
         {
@@ -202,6 +201,10 @@ namespace MCComposer.Models
                     return new ProfileVelocityFunction(origin_func);
                 case EFunctionType.ProfileForce:
                     return new ProfileForceFuncion(origin_func);
+                case EFunctionType.Stop:
+                    return new StopFunction(origin_func);
+                case EFunctionType.Jump:
+                    return new JumpFunction(origin_func);
                 default:
                     throw new System.Exception("Undefined function type");
             }

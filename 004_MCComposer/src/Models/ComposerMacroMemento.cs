@@ -76,9 +76,10 @@ namespace MCComposer.Models
                     case EFunctionType.ProfileForce:
                         savedMacro = new ProfileForceFuncion(f);
                         break;
+                    case EFunctionType.Jump:
+                        savedMacro = new JumpFunction(f);
+                        break;
                 }
-                // Unhandled function types are dropped rather than stored, so restoring a snapshot
-                // can give fewer functions than were saved.
                 if (savedMacro != null)
                 {
                     _mementoFunctions.Add(savedMacro);

@@ -60,6 +60,7 @@ namespace MCComposer.Models
                 // The delegate is held off around LabelName and InstructionNumber so copying them
                 // does not call the changed-values delegate.
                 _bDelegateActive = false;
+                this._jumpType = ((JumpFunction)origin_func).JumpType;
                 this.LabelName = ((JumpFunction)origin_func).LabelName;
                 this.InstructionNumber = ((JumpFunction)origin_func).InstructionNumber;
                 _bDelegateActive = true;
