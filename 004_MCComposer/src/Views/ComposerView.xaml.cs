@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Windows.Controls;
 using System.Windows.Data;
 using MCComposer.ViewModels;
@@ -25,6 +26,14 @@ namespace MCComposer.Views
             {
                 CreateMacroButton(MacroButtons, i, new MenuStyleConverter(), new Binding("ComposerFile"));
             }
+            // A macro's pane is shown when it is opened.
+            ((INotifyCollectionChanged)MacroPanes.Items).CollectionChanged += (sender, e) =>
+            {
+                if (e.Action == NotifyCollectionChangedAction.Add)
+                {
+                    MacroPanes.SelectedItem = e.NewItems[0];
+                }
+            };
             Closed += (sender, e) => _viewModel.onWindowClosed();
         }
 
