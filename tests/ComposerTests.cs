@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using CommonServiceLocator;
 using MCComposer.Models;
+using MCComposer.ViewModels;
+using MCLIB_NET;
 using MCManager.Models;
 using Xunit;
 
@@ -18,7 +22,7 @@ namespace Tests
         }
 
         /// <summary>Macro 3: motor off (commented), a disabled stop, a jump to the label of the first step.</summary>
-        private static ComposerMacro NewMacro()
+        internal static ComposerMacro NewMacro()
         {
             ComposerMacro macro = new ComposerFile("t.ximf").GetMacro(3);
             macro.Description = "three";
@@ -38,7 +42,7 @@ namespace Tests
             return macro;
         }
 
-        private static string Code(EmclMacro macro)
+        internal static string Code(EmclMacro macro)
         {
             return string.Join(" ", macro.Instructions.Where(i => i.Index != "").Select(i => i.Subindex + "=" + i.Value));
         }
@@ -85,6 +89,48 @@ namespace Tests
             macro.CreateUnDo();
             macro.UnDo();
             Assert.Equal(new[] { "" }, macro.Functions.Select(f => f.Comment ?? ""));
+        }
+    }
+
+    [Collection("SimulatedDrive")]
+    public class ComposerDriveTests
+    {
+        private class NoServices : ServiceLocatorImplBase
+        {
+            protected override object DoGetInstance(Type serviceType, string key) { return null; }
+            protected override IEnumerable<object> DoGetAllInstances(Type serviceType) { yield break; }
+        }
+
+        [Fact]
+        public void WritingAMacroPutsItsInstructionsOnTheDrive()
+        {
+            MCManagerClass manager = MCManagerClass.Instance;
+            try
+            {
+                MotionController mc = manager.connectControllers()[0];
+                INode node = mc.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(mc.OnlineInfo.NodeID);
+                ComposerMacro macro = ComposerTests.NewMacro();
+                ServiceLocator.SetLocatorProvider(() => new NoServices());
+                Telerik.Windows.Controls.DelegateCommand none = new Telerik.Windows.Controls.DelegateCommand(arg => { });
+                MacroViewModel page = new MacroViewModel(null, mc, macro, none, none, none, () => { });
+                // The worker of the Write button (run after the user confirms).
+                typeof(MacroViewModel).GetMethod("WorkerDoDownloadMacro", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, null });
+
+                // The drive's macro memory, slot by slot until its end marker.
+                List<string> words = new List<string>();
+                long i64Word;
+                Assert.Equal(0u, node.WriteObject(0x2C05, 1, 2, 3));
+                for (ushort slot = 0; node.WriteObject(0x2C05, 2, 2, slot) == 0 && node.ReadObject(0x2C05, 3, out i64Word) == 0 && i64Word != unchecked((long)0xFFFFFFF1FFFFFFFF); slot++)
+                {
+                    words.Add("0x02=" + slot + " 0x03=0x" + i64Word.ToString("X"));
+                }
+                Assert.Equal(ComposerTests.Code(macro.getMacroCode()).Replace("0x01=0x3 ", ""), string.Join(" ", words));
+                Assert.Equal(4, words.Count);
+            }
+            finally
+            {
+                manager.removeAllControllers();
+            }
         }
     }
 }

@@ -1,0 +1,24 @@
+namespace System.Windows
+{
+    public class FrameworkElement : DependencyObject { }
+    public class Application
+    {
+        public static Application Current { get { return null; } }
+        public System.Windows.Threading.Dispatcher Dispatcher { get { return null; } }
+    }
+}
+
+namespace System.Windows.Controls
+{
+    public class Control : FrameworkElement { }
+    public class ContentControl : Control { }
+    public class HeaderedContentControl : ContentControl { }
+    public class ItemsControl : Control { }
+    public class DataGrid : Primitives.MultiSelector { }
+}
+
+namespace System.Windows.Controls.Primitives
+{
+    public class Selector : ItemsControl { public object SelectedItem { get; set; } }
+    public class MultiSelector : Selector { }
+}
