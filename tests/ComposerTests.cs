@@ -59,6 +59,7 @@ namespace Tests
             Assert.Equal("three", loaded.Description);
             Assert.Equal(macro.Functions.Select(f => f.Type + f.Comment + f.Label + f.Active), loaded.Functions.Select(f => f.Type + f.Comment + f.Label + f.Active));
             Assert.Equal(EMotorPosition.Off, ((MotorFunction)loaded.Functions[0]).Position);
+            Assert.Equal(EStopFunctionMode.Quickstop, ((StopFunction)loaded.Functions[1]).Mode);
             // The label jump resolves to the first step: 0x052C0440... + 0.
             Assert.Equal(Code(macro.getMacroCode()), Code(loaded.getMacroCode()));
             Assert.EndsWith("=0x52C044000000000", Code(loaded.getMacroCode()));

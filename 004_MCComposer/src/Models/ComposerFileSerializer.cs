@@ -761,7 +761,7 @@ namespace MCComposer.Models
                                 composerFunction.Comment = sFunctionComment;
                                 composerFunction.Active = isActive;
                                 composerFunction.Label = label;
-                                ((StopFunction)composerFunction).Mode = (EStopFunctionMode)Enum.Parse(typeof(EStopFunctionMode), EStopFunctionMode.Halt.ToString());
+                                ((StopFunction)composerFunction).Mode = (EStopFunctionMode)Enum.Parse(typeof(EStopFunctionMode), functionNode.SelectSingleNode("Mode").InnerText);
                             }
                             break;
 
