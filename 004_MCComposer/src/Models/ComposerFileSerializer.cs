@@ -108,6 +108,9 @@ namespace MCComposer.Models
                                 }
                             }
                             oUdeComposerMacro.Functions = myUdeComposerFunctions;
+                            // Undo goes back to the loaded steps, not to an empty macro.
+                            oUdeComposerMacro.ClearMemento();
+                            oUdeComposerMacro.CreateUnDo();
                         }
 
                         // Memory usage is recomputed after Functions is assigned so it reflects
@@ -758,7 +761,7 @@ namespace MCComposer.Models
                                 composerFunction.Comment = sFunctionComment;
                                 composerFunction.Active = isActive;
                                 composerFunction.Label = label;
-                                ((StopFunction)composerFunction).Mode = (EStopFunctionMode)Enum.Parse(typeof(EStopFunctionMode), EStopFunctionMode.Halt.ToString());
+                                ((StopFunction)composerFunction).Mode = (EStopFunctionMode)Enum.Parse(typeof(EStopFunctionMode), functionNode.SelectSingleNode("Mode").InnerText);
                             }
                             break;
 
