@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Chart;
 using Telerik.Windows.Data;
 using MCManager.Models;
 using MCTools.Models;

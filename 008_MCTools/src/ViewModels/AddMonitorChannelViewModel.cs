@@ -13,7 +13,7 @@ using MCTools.Views;
 using MCLIB_NET;
 using MCTools.Models;
 using MCManager.Models;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
 

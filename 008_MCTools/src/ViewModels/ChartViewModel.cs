@@ -3,7 +3,6 @@ using MCLocalization.Resources;
 using MCManager.Models;
 using MCTools.Models;
 using MCTools.Models.Scope.Enums;
-using MCTools.Models.Scope.LogComponents;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

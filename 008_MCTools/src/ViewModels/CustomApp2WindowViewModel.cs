@@ -9,7 +9,7 @@ using Telerik.Windows.Controls;
 
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using MCManager.Models;
 

@@ -10,11 +10,10 @@ using MCTools.Models;
 using MCTools.Views;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ColorPicker;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.Input;
 
 namespace MCTools.ViewModels
 {

@@ -10,7 +10,7 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 using System.Windows.Media;
 using System.IO;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.IO.MemoryMappedFiles;
 using MCManager;
 using MCManager.ViewModels.ViewHelpers;
@@ -19,13 +19,10 @@ using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using System.Threading;
 using System.Collections.Specialized;
-using static MCManager.Models.ServiceMessages.IdCommunicationOK;
 using Telerik.Windows.Controls.Docking;
 using System.Management;
-using MCManager.ViewModels.Dialogs;
 using System.Windows.Controls;
 using System.Security.Permissions;
-using MCManager.Models.ServiceMessages;
 using Telerik.Windows.Controls.Navigation;
 
 namespace MCTools.ViewModels

@@ -4,8 +4,6 @@ using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Controls;
 
-using Telerik.Windows.Controls.Draggables;
-using Telerik.Windows.Controls.Charting;
 using System.Windows;
 using MCTools.Models.Scope.Enums;
 

@@ -7,7 +7,7 @@ using MCLIB_NET;
 using MCManager;
 using MCManager.Models;
 using MCManager.Views;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Practices.Prism.Commands;
 using System.ComponentModel;
 using MCTools.Models;

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
 using MCLocalization.Resources;
@@ -20,7 +20,6 @@ using MCManager.Models.Enums;
 using MCManager;
 
 using MCLIB_NET;
-using MCManager.Models.Notifications;
 
 namespace MCTools.ViewModels
 {

@@ -11,9 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
-using VisualStudioTelerikTest;
-using VisualStudioTelerikTest.ViewModels;
-using VisualStudioTelerikTest.Views;
 
 namespace MCTools.ViewModels
 {

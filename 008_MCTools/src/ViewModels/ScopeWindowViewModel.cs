@@ -148,7 +148,7 @@ namespace MCTools.ViewModels
 
         public ScopeWindowViewModel()
         {
-            _regionManager = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IRegionManager>();
+            _regionManager = CommonServiceLocator.ServiceLocator.Current.GetInstance<IRegionManager>();
             _mcManager = MCManagerClass.Instance;
             _myMC = _mcManager.getOnlineMCByName(_mcManager.CurrentDriveInfo.Name);
             onDriveNameChanged("", _myMC != null ? _myMC.DisplayName : _mcManager.CurrentDriveInfo.Name);

@@ -1,6 +1,5 @@
 using MCTools.ViewModels;
 using MCLocalization.Resources;
-using MCManager.Helpers;
 using Telerik.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;

@@ -1,5 +1,4 @@
 using MCManager.Models;
-using MCManager.Models.Settings;
 using MCTools.ViewModels;
 using System;
 using System.Linq;

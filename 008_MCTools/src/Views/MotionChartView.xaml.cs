@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using MCManager.Definitions;
-using MCManager.Events;
 using MCManager.Models;
-using MCrpLib.MultiChannels;
 using MCTools.Models;
 using MCTools.ViewModels;
 using Telerik.Windows.Controls;

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MCManager.Definitions;
-using MCManager.Events;
 using MCTools.ViewModels;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;

@@ -13,6 +13,11 @@ using Telerik.Windows.Controls.Docking;
 namespace Telerik.Windows.Controls.Docking
 {
     public enum DockState { DockedLeft, DockedBottom }
+
+    public class StateChangeEventArgs : EventArgs
+    {
+        public IEnumerable<RadPane> Panes { get; set; }
+    }
 }
 
 namespace Telerik.Windows.Controls
@@ -20,6 +25,11 @@ namespace Telerik.Windows.Controls
     public class RadDocking : DockPanel
     {
         private object _documentHost;
+
+        /// <summary>Raised when a pane is pinned or unpinned.</summary>
+        public event EventHandler<StateChangeEventArgs> Pin;
+
+        public event EventHandler<StateChangeEventArgs> Unpin;
 
         /// <summary>The element in the middle, filling the space the docked split containers leave.</summary>
         public object DocumentHost
@@ -78,6 +88,13 @@ namespace Telerik.Windows.Controls
                 Children.Remove((UIElement)_documentHost);
                 Children.Add((UIElement)_documentHost);
             }
+        }
+
+        internal void OnPinChanged(RadPane pane)
+        {
+            EventHandler<StateChangeEventArgs> handler = pane.IsPinned ? Pin : Unpin;
+            if (handler != null)
+                handler(this, new StateChangeEventArgs { Panes = new[] { pane } });
         }
 
         private IEnumerable<RadSplitContainer> Containers()
@@ -187,6 +204,17 @@ namespace Telerik.Windows.Controls
     /// <summary>Panes as tabs.</summary>
     public class RadPaneGroup : TabControl
     {
+        public void PinAllPanes()
+        {
+            foreach (RadPane pane in Items.OfType<RadPane>())
+                pane.IsPinned = true;
+        }
+
+        public void UnpinAllPanes()
+        {
+            foreach (RadPane pane in Items.OfType<RadPane>())
+                pane.IsPinned = false;
+        }
     }
 
     public class RadPane : TabItem
@@ -194,10 +222,36 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty IsHiddenProperty = DependencyProperty.Register(
             "IsHidden", typeof(bool), typeof(RadPane), new PropertyMetadata(false, OnIsHiddenChanged));
 
+        /// <summary>Kept and reported to the docking; the stand-in shows unpinned panes as pinned ones.</summary>
+        public static readonly DependencyProperty IsPinnedProperty = DependencyProperty.Register(
+            "IsPinned", typeof(bool), typeof(RadPane), new PropertyMetadata(true, OnIsPinnedChanged));
+
+        public string Title { get; set; }
+
+        public bool CanUserClose { get; set; }
+
+        public bool IsPinned
+        {
+            get { return (bool)GetValue(IsPinnedProperty); }
+            set { SetValue(IsPinnedProperty, value); }
+        }
+
+        public RadPaneGroup PaneGroup
+        {
+            get { return ItemsControl.ItemsControlFromItemContainer(this) as RadPaneGroup; }
+        }
+
         public bool IsHidden
         {
             get { return (bool)GetValue(IsHiddenProperty); }
             set { SetValue(IsHiddenProperty, value); }
+        }
+
+        private static void OnIsPinnedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            RadDocking docking = ((RadPane)d).ParentOfType<RadDocking>();
+            if (docking != null)
+                docking.OnPinChanged((RadPane)d);
         }
 
         private static void OnIsHiddenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

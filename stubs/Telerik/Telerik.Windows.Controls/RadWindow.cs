@@ -17,6 +17,8 @@ namespace Telerik.Windows.Controls
         private Window _host;
         private WindowState _windowState = WindowState.Normal;
         private ResizeMode _resizeMode = ResizeMode.CanResize;
+        private double _left = double.NaN;
+        private double _top = double.NaN;
 
         public RadWindow()
         {
@@ -50,7 +52,28 @@ namespace Telerik.Windows.Controls
             set { _resizeMode = value; if (_host != null) _host.ResizeMode = value; }
         }
 
+        /// <summary>Both hidden: the host window has a close button only.</summary>
+        public bool HideMaximizeButton { get; set; }
+
+        public bool HideMinimizeButton { get; set; }
+
+        public double Left
+        {
+            get { return _host != null ? _host.Left : _left; }
+            set { _left = value; if (_host != null) _host.Left = value; }
+        }
+
+        public double Top
+        {
+            get { return _host != null ? _host.Top : _top; }
+            set { _top = value; if (_host != null) _host.Top = value; }
+        }
+
         public event EventHandler<WindowClosedEventArgs> Closed;
+
+        public event EventHandler LocationChanged;
+
+        public event EventHandler WindowStateChanged;
 
         public void Show()
         {
@@ -78,6 +101,14 @@ namespace Telerik.Windows.Controls
         /// <summary>Called before the window closes; setting args.Cancel to true keeps it open.</summary>
         protected virtual void OnPreviewClosed(WindowPreviewClosedEventArgs args) { }
 
+        /// <summary>Called before the window closes; returns false to keep it open (OnPreviewClosed(args) cancelled).</summary>
+        protected virtual bool OnPreviewClosed()
+        {
+            WindowPreviewClosedEventArgs args = new WindowPreviewClosedEventArgs();
+            OnPreviewClosed(args);
+            return args.Cancel != true;
+        }
+
         internal void ApplyInteropSettings()
         {
             if (_host == null)
@@ -102,6 +133,16 @@ namespace Telerik.Windows.Controls
                 ResizeMode = _resizeMode,
                 SizeToContent = double.IsNaN(Width) && double.IsNaN(Height) ? SizeToContent.Manual : SizeToContent.WidthAndHeight
             };
+            if (!double.IsNaN(_left) && !double.IsNaN(_top))
+            {
+                _host.WindowStartupLocation = WindowStartupLocation.Manual;
+                _host.Left = _left;
+                _host.Top = _top;
+            }
+            if (HideMaximizeButton && HideMinimizeButton)
+                _host.WindowStyle = WindowStyle.ToolWindow;
+            _host.LocationChanged += (s, e) => { if (LocationChanged != null) LocationChanged(this, e); };
+            _host.StateChanged += (s, e) => { if (WindowStateChanged != null) WindowStateChanged(this, e); };
             Window owner = Owner as Window ?? (Owner != null ? Window.GetWindow(Owner) : null);
             if (owner != null && owner != _host)
                 _host.Owner = owner;
@@ -113,9 +154,7 @@ namespace Telerik.Windows.Controls
 
         private void OnHostClosing(object sender, CancelEventArgs e)
         {
-            WindowPreviewClosedEventArgs args = new WindowPreviewClosedEventArgs();
-            OnPreviewClosed(args);
-            if (args.Cancel == true)
+            if (!OnPreviewClosed())
                 e.Cancel = true;
         }
 
