@@ -555,16 +555,14 @@ namespace MCTools.Models
         {
             _availableUnitTypes = new ObservableCollection<RegisterType>();
 
-            // An ACCELERATION channel may be switched among six unit types; any other type offers
+            // An Acceleration channel may be switched among four unit types; any other type offers
             // only itself.
-            if (_regType == RegisterType.ACCELERATION)
+            if (_regType == RegisterType.Acceleration)
             {
-                _availableUnitTypes.Add(RegisterType.ACCELERATION);
-                _availableUnitTypes.Add(RegisterType.CURRENT_CMD);
-                _availableUnitTypes.Add(RegisterType.CURRENT_FB);
-                _availableUnitTypes.Add(RegisterType.POSITION_CMD);
-                _availableUnitTypes.Add(RegisterType.POSITION_FB);
-                _availableUnitTypes.Add(RegisterType.VELOCITY);
+                _availableUnitTypes.Add(RegisterType.Acceleration);
+                _availableUnitTypes.Add(RegisterType.Current);
+                _availableUnitTypes.Add(RegisterType.Position);
+                _availableUnitTypes.Add(RegisterType.Velocity);
             }
             else
             {

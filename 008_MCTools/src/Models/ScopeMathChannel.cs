@@ -117,7 +117,7 @@ namespace MCTools.Models
             _objects        = objects;
             _displayName    = "";
 
-            // Names are joined in list order. With two objects A and B under Subtraction the name
+            // Names are joined in list order. With two objects A and B under Sub the name
             // is "A - B". For any other operation the names are run together with no separator,
             // and an empty list gives an empty name.
             for (int i = 0; i < _objects.Count; i++)
@@ -125,7 +125,7 @@ namespace MCTools.Models
                 MCObject obj = _objects[i];
                 _displayName += obj.Name;
 
-                if ( (i < (_objects.Count - 1)) && (_operation == OperationType.Subtraction) )
+                if ( (i < (_objects.Count - 1)) && (_operation == OperationType.Sub) )
                 {
                     _displayName += " - ";
                 }

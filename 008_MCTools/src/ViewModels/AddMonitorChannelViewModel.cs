@@ -16,6 +16,7 @@ using MCManager.Models;
 using CommonServiceLocator;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
+using Enums = MCManager.Models.Enums;
 
 namespace MCTools.ViewModels
 {
@@ -152,8 +153,8 @@ namespace MCTools.ViewModels
         private bool IsTPDOMappable(MCObject oMCObject)
         {
             if (oMCObject.IsPDOMappable == Enums.PDOmapping.Both ||
-                (oMCObject.IsPDOMappable == Enums.PDOmapping.Recmapval && oMCObject.AccessType == AccessTypeValue.RW) ||
-                (oMCObject.IsPDOMappable == Enums.PDOmapping.Mappable && oMCObject.AccessType == AccessTypeValue.RW))
+                (oMCObject.IsPDOMappable == Enums.PDOmapping.RPDOMappable && oMCObject.AccessType == AccessTypeValue.ReadWrite) ||
+                (oMCObject.IsPDOMappable == Enums.PDOmapping.TPDOMappable && oMCObject.AccessType == AccessTypeValue.ReadWrite))
             {
                 return true;
             }
@@ -311,16 +312,15 @@ namespace MCTools.ViewModels
         {
             switch (dataTypeValue)
             {
-                case DataTypeValue.Unsigned8: return EDataSizeManaged.EDataSizeManaged_8bit;
-                case DataTypeValue.Unsigned16: return EDataSizeManaged.EDataSizeManaged_16bit;
-                case DataTypeValue.Unsigned32: return EDataSizeManaged.EDataSizeManaged_32bit;
-                case DataTypeValue.Integer8: return EDataSizeManaged.EDataSizeManaged_I8;
-                case DataTypeValue.Integer16: return EDataSizeManaged.EDataSizeManaged_I16;
-                case DataTypeValue.Integer32: return EDataSizeManaged.EDataSizeManaged_I32;
-                case DataTypeValue.Integer64:
-                case DataTypeValue.Unsigned64:
-                default: return EDataSizeManaged.EDataSizeManaged_64bit;
-                case DataTypeValue.VisibleString: return EDataSizeManaged.EDataSizeManaged_VisibleString;
+                case DataTypeValue.UNSIGNED8: return EDataSizeManaged.UINT8;
+                case DataTypeValue.UNSIGNED16: return EDataSizeManaged.UINT16;
+                case DataTypeValue.UNSIGNED32: return EDataSizeManaged.UINT32;
+                case DataTypeValue.INTEGER8: return EDataSizeManaged.INT8;
+                case DataTypeValue.INTEGER16: return EDataSizeManaged.INT16;
+                case DataTypeValue.INTEGER32: return EDataSizeManaged.INT32;
+                case DataTypeValue.INTEGER64:
+                case DataTypeValue.UNSIGNED64:
+                default: return EDataSizeManaged.UINT64;
             }
         }
         /// <summary>

@@ -11,6 +11,7 @@ using Microsoft.Practices.Prism.Commands;
 
 using MCManager;
 using MCManager.Models;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCTools.ViewModels
 {

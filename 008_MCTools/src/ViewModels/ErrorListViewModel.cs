@@ -10,6 +10,7 @@ using MCManager.Models;
 using Telerik.Windows.Controls;
 using System.Windows;
 using System.ComponentModel;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCTools.ViewModels
 {
@@ -98,7 +99,7 @@ namespace MCTools.ViewModels
             get
             {
                 if (_driveConfigurationMessages == null) return 0;
-                return _driveConfigurationMessages.Where(message => message.MessageSeverity == MessageSeverity.INFO).Count();
+                return _driveConfigurationMessages.Where(message => message.MessageSeverity == MessageSeverity.Info).Count();
             }
         }
         #endregion
@@ -127,7 +128,7 @@ namespace MCTools.ViewModels
         {
             NavigationInfo navigationInfo = new NavigationInfo()
             {
-                type = MotionControllerType.Drive,
+                type = MotionControllerType.Online,
                 object_id = _mcManager.CurrentDriveInfo.Name,
                 page_url = CategoryHelper.GetPageURIFromCategory(category),
 

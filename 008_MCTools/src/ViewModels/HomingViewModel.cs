@@ -141,10 +141,10 @@ namespace MCTools.ViewModels
                 // Homing counts as invalid if any switch or index pulse warning exists, even one
                 // unrelated to the selected method. This value is refreshed when warnings change
                 // and when the method changes.
-                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.HomingHomeSwitchNotConfigured
-                || message.MessageContent == MessageContent.HomingPositiveSwitchNotConfigured
-                || message.MessageContent == MessageContent.HomingNegativeSwitchNotConfigured
-                || message.MessageContent == MessageContent.HomingIndexPulseNotSupported).Count() > 0)
+                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.HomeSwitchNotConfiguredToAnyGPI
+                || message.MessageContent == MessageContent.PositiveSwitchNotConfiguredToAnyGPI
+                || message.MessageContent == MessageContent.NegativeSwitchNotConfiguredToAnyGPI
+                || message.MessageContent == MessageContent.NoDigitalEncoderWithIndexPulseConfigured).Count() > 0)
                 {
                     return false;
                 }
@@ -309,7 +309,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.HomingSettings.HomingMethod = value;
                 // Every edit writes the entire homing parameter category, not only this field. All
                 // homing setters follow the same pattern.
-                CategoryHelper.WriteParametersOfCategory(Category.HomingParameters, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.HomingParameters, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Homing, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Homing, _motionController));
             }
         }
 
@@ -389,7 +389,7 @@ namespace MCTools.ViewModels
                 // converts it back. Rounding in the converter may therefore change the displayed
                 // value.
                 _motionController.ConfigHelper.HomingSettings.HomingOffset = _motionController.UnitsConverter.GetPositionDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.HomingParameters, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.HomingParameters, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Homing, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Homing, _motionController));
             }
         }
 
@@ -402,7 +402,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.HomingSettings.HomingAcceleration = _motionController.UnitsConverter.GetAccelerationDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.HomingParameters, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.HomingParameters, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Homing, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Homing, _motionController));
             }
         }
 
@@ -430,7 +430,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.HomingSettings.HomingTimeout = value;
-                CategoryHelper.WriteParametersOfCategory(Category.HomingParameters, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.HomingParameters, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Homing, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Homing, _motionController));
             }
         }
 
@@ -458,7 +458,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.HomingSettings.SpeedSwitchSearch = _motionController.UnitsConverter.GetVelocityDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.HomingParameters, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.HomingParameters, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Homing, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Homing, _motionController));
             }
         }
 
@@ -488,7 +488,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.HomingSettings.SpeedIndexSearch = _motionController.UnitsConverter.GetVelocityDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.HomingParameters, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.HomingParameters, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Homing, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Homing, _motionController));
             }
         }
 
@@ -539,7 +539,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.HomingSettings.TorqueLimit= _motionController.UnitsConverter.GetTorqueDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.HomingParameters, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.HomingParameters, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Homing, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Homing, _motionController));
             }
         }
 
@@ -703,7 +703,7 @@ namespace MCTools.ViewModels
                 // The warning is shown only when the selected method relies on the index pulse and
                 // the drive reports that the index pulse is not supported.
                 if (SettingsHoming.HomingMethodUsesIndexPulse(this.HomingMethod) &&
-                    _motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.HomingIndexPulseNotSupported).Count() > 0)
+                    _motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.NoDigitalEncoderWithIndexPulseConfigured).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -718,7 +718,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return MCManager.Models.MessageContent.HomingIndexPulseNotSupported.GetLocalizedDescription();
+                return MCManager.Models.MessageContent.NoDigitalEncoderWithIndexPulseConfigured.GetLocalizedDescription();
             }
         }
 
@@ -726,7 +726,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.HomingIndexPulseNotSupported);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.NoDigitalEncoderWithIndexPulseConfigured);
             }
         }
 
@@ -736,7 +736,7 @@ namespace MCTools.ViewModels
             {
                 // Visible means the switch is configured, that is, no "not configured" warning
                 // exists. The value is inverted compared with the warning.
-                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.HomingPositiveSwitchNotConfigured).Count() == 0)
+                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.PositiveSwitchNotConfiguredToAnyGPI).Count() == 0)
                 {
                     return Visibility.Visible;
                 }
@@ -751,7 +751,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return MCManager.Models.MessageContent.HomingPositiveSwitchNotConfigured.GetLocalizedDescription();
+                return MCManager.Models.MessageContent.PositiveSwitchNotConfiguredToAnyGPI.GetLocalizedDescription();
             }
         }
 
@@ -759,7 +759,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.HomingPositiveSwitchNotConfigured);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.PositiveSwitchNotConfiguredToAnyGPI);
             }
         }
 
@@ -775,7 +775,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.HomingNegativeSwitchNotConfigured).Count() == 0)
+                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.NegativeSwitchNotConfiguredToAnyGPI).Count() == 0)
                 {
                     return Visibility.Visible;
                 }
@@ -789,7 +789,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return MCManager.Models.MessageContent.HomingNegativeSwitchNotConfigured.GetLocalizedDescription();
+                return MCManager.Models.MessageContent.NegativeSwitchNotConfiguredToAnyGPI.GetLocalizedDescription();
             }
         }
 
@@ -797,7 +797,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.HomingNegativeSwitchNotConfigured);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.NegativeSwitchNotConfiguredToAnyGPI);
             }
         }
         public string NegativeSwitch
@@ -812,7 +812,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.HomingHomeSwitchNotConfigured).Count() == 0)
+                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.HomeSwitchNotConfiguredToAnyGPI).Count() == 0)
                 {
                     return Visibility.Visible;
                 }
@@ -827,7 +827,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return MCManager.Models.MessageContent.HomingHomeSwitchNotConfigured.GetLocalizedDescription();
+                return MCManager.Models.MessageContent.HomeSwitchNotConfiguredToAnyGPI.GetLocalizedDescription();
             }
         }
 
@@ -835,7 +835,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.HomingHomeSwitchNotConfigured);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.HomeSwitchNotConfiguredToAnyGPI);
             }
         }
 
@@ -960,7 +960,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ThresholdsSettings.ErrorWindow = _motionController.UnitsConverter.GetPositionDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.Thresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Thresholds, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -973,7 +973,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ThresholdsSettings.ErrorTimeout = value;
-                CategoryHelper.WriteParametersOfCategory(Category.Thresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Thresholds, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -990,7 +990,7 @@ namespace MCTools.ViewModels
                 // Only channel 0 is inspected. The node type decides whether the extra 150 ms
                 // pause before the start edge is needed. Any failure, for example when offline,
                 // leaves the node treated as not CAN, so the pause is applied.
-                if (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == MCLIB_NET.ENodeTypeManaged.EN_CAN_NODE_BETA || _motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == MCLIB_NET.ENodeTypeManaged.EN_CAN_NODE_FINAL)
+                if (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == MCLIB_NET.ENodeTypeManaged.CAN || _motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == MCLIB_NET.ENodeTypeManaged.CAN)
                 {
                     _isCANNode = true;
                 }
@@ -1354,8 +1354,8 @@ namespace MCTools.ViewModels
                 // The operation mode is written to the drive before the worker starts, so the
                 // drive is already in homing mode when the worker enables operation and toggles
                 // the start bit.
-                _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.NATIVE_OperationMode_Homming;
-                CategoryHelper.WriteParametersOfCategory(Category.MotionSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionSettings, _motionController));
+                _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.Homing;
+                CategoryHelper.WriteParametersOfCategory(Category.Motion, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, _motionController));
 
                 _bWorkerHoming.RunWorkerAsync();
             }
@@ -1393,7 +1393,7 @@ namespace MCTools.ViewModels
                     // re-enabled right after, and also in the catch block so a failure here cannot
                     // leave polling off.
                     Statusbar.Instance.CanPoolDriveInformation = false;
-                    _motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.STATE_OPERATION_ENABLED, false);
+                    _motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.OperationEnabled, false);
                     Statusbar.Instance.CanPoolDriveInformation = true;
 
                     // Invoke blocks the worker until AfterMotionStart has run on the UI thread,
@@ -1414,7 +1414,7 @@ namespace MCTools.ViewModels
                     // disabled and the disable command is issued, which requests cancellation, so
                     // the loop below exits after at most one polling interval once the start edge
                     // has been written.
-                    this._motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.STATE_SWITCH_ON_DISABLED, false);
+                    this._motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.SwitchOnDisabled, false);
                     DisableMotorCommand.Execute(null);
                 }
 
@@ -1459,9 +1459,9 @@ namespace MCTools.ViewModels
                 // Returning to switched on is skipped when the drive is in fault or fault
                 // reaction, since a state change requested there would be rejected or interfere
                 // with the fault handling.
-                if (Statusbar.Instance.DriveStatus != StateMachine.STATE_FAULT && Statusbar.Instance.DriveStatus != StateMachine.STATE_FAULT_REACTION_ACTIVE)
+                if (Statusbar.Instance.DriveStatus != StateMachine.Fault && Statusbar.Instance.DriveStatus != StateMachine.FaultReactionActive)
                 {
-                    this._motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.STATE_SWITCHED_ON, false);
+                    this._motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.SwitchOn, false);
                 }
 
                 // Cancel is always reported on a normal exit, including for HomePosition, so the

@@ -19,6 +19,7 @@ using System.IO.IsolatedStorage;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using ResourceNames = MCManager.ResourceNames;
 
 namespace MCTools.ViewModels
 {
@@ -186,8 +187,8 @@ namespace MCTools.ViewModels
             {
                 // Only channel 0 is queried. The node type decides whether the statusword must be
                 // polled by the worker during motion.
-                if ((this._myMC.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(this._myMC.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.ENodeType_CAN) ||
-                     (this._myMC.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(this._myMC.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.ENodeType_CANopen))
+                if ((this._myMC.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(this._myMC.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN) ||
+                     (this._myMC.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(this._myMC.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN))
                 {
                     this._isCANNode = true;
                 }
@@ -1305,7 +1306,7 @@ namespace MCTools.ViewModels
             switch (this._myMC.ConfigHelperSync.MotorSettings.MotorType)
             {
                 // A three-phase stepper counts as commutated but allows open loop only.
-                case MotorTypes.ThreePhaseStepper:
+                case MotorTypes.Stepper_Motor:
                     commutatedMotor = true;
                     openLoopOnlyMotor = true;
                     break;
@@ -1326,7 +1327,7 @@ namespace MCTools.ViewModels
 
             // A Hall commutation sensor is treated as not supporting open loop vector on
             // commutated motors.
-            bool supportsCommutationEncoder = (this._myMC.ConfigHelperSync.CommutationSettings.CommutationSensor != PositionFeedbacks.Hall);
+            bool supportsCommutationEncoder = (this._myMC.ConfigHelperSync.CommutationSettings.CommutationSensor != PositionFeedbacks.RelativeDigitalHall);
             List<ECommandSourcesManaged> supportedCommandSources;
             try
             {
@@ -1364,7 +1365,7 @@ namespace MCTools.ViewModels
             }
             // A Hall position sensor disables position, homing, multi-point and oscillation, and
             // velocity modes that depend on the position sensor.
-            bool supportsPositionSensor = (this._myMC.ConfigHelperSync.FeedbacksSettings.PositionSensor != PositionFeedbacks.Hall);
+            bool supportsPositionSensor = (this._myMC.ConfigHelperSync.FeedbacksSettings.PositionSensor != PositionFeedbacks.RelativeDigitalHall);
             VelocityFeedbacks velocitySensor = this._myMC.ConfigHelperSync.FeedbacksSettings.VelocitySensor;
             bool velocityModeUsesPositionLoop = this._myMC.ConfigHelperSync.LoopsConfigSettings.VelocityModeUsePositionLoopValue == "Yes";
             bool positionMode = false;
@@ -1384,7 +1385,7 @@ namespace MCTools.ViewModels
                 {
                     switch (supportedDriveMode)
                     {
-                        case EDriveModesManaged.EDriveModes_OpenLoopVector:
+                        case EDriveModesManaged.OpenLoopVector:
                             if (commutatedMotor && !supportsCommutationEncoder)
                             {
                                 // continue skips only this drive mode and moves to the next one.
@@ -1392,10 +1393,10 @@ namespace MCTools.ViewModels
                             }
                             openLoopMode = true;
                             break;
-                        case EDriveModesManaged.EDriveModes_OpenLoopScalar:
+                        case EDriveModesManaged.OpenLoopScalar:
                             openLoopMode = true;
                             break;
-                        case EDriveModesManaged.EDriveModes_ProfiledPosition:
+                        case EDriveModesManaged.ProfilePosition:
                             if (openLoopOnlyMotor || !supportsPositionSensor)
                             {
                                 continue;
@@ -1404,22 +1405,22 @@ namespace MCTools.ViewModels
                             // Multi-point is offered exactly when profiled position is.
                             interpolatedPositionMode = true;
                             break;
-                        case EDriveModesManaged.EDriveModes_ProfiledVelocity:
-                            if (openLoopOnlyMotor || (velocitySensor == VelocityFeedbacks.Off))
+                        case EDriveModesManaged.ProfileVelocity:
+                            if (openLoopOnlyMotor || (velocitySensor == VelocityFeedbacks.DeactivatedFeedback))
                             {
                                 continue;
                             }
                             // Velocity from a calculated sensor without the position loop still
                             // derives from the position sensor, so it needs a non-Hall position
                             // sensor, as does velocity through the position loop.
-                            bool velocityFromPositionSensor = !velocityModeUsesPositionLoop && (velocitySensor == VelocityFeedbacks.Calculated);
+                            bool velocityFromPositionSensor = !velocityModeUsesPositionLoop && (velocitySensor == VelocityFeedbacks.DerivativeOfFeedback);
                             if ((velocityFromPositionSensor && !supportsPositionSensor) || (velocityModeUsesPositionLoop && !supportsPositionSensor))
                             {
                                 continue;
                             }
                             velocityMode = true;
                             break;
-                        case EDriveModesManaged.EDriveModes_Current:
+                        case EDriveModesManaged.ProfileTorque:
                             if (openLoopOnlyMotor)
                             {
                                 continue;
@@ -1441,18 +1442,18 @@ namespace MCTools.ViewModels
                                     break;
                             }
                             break;
-                        case EDriveModesManaged.EDriveModes_Homing:
+                        case EDriveModesManaged.Homing:
                             if (openLoopOnlyMotor || !supportsPositionSensor)
                             {
                                 continue;
                             }
                             homingMode = true;
                             break;
-                        case EDriveModesManaged.EDriveModes_Voltage:
-                            // Oscillation needs the voltage mode, the internal generator command
+                        case EDriveModesManaged.InterpolatedPosition:
+                            // Oscillation needs the interpolated position mode, the internal generator command
                             // source and a usable position sensor, and is not offered for
                             // open-loop-only motors.
-                            if (!openLoopOnlyMotor && supportedCommandSources.Contains(ECommandSourcesManaged.ECommandSources_InternalGenerator) && supportsPositionSensor)
+                            if (!openLoopOnlyMotor && supportedCommandSources.Contains(ECommandSourcesManaged.InternalGenerator) && supportsPositionSensor)
                             {
                                 oscillationMode = true;
                             }
@@ -1518,7 +1519,7 @@ namespace MCTools.ViewModels
                     break;
                 // Current operation prefers Torque, then PosVel, since only one of them is offered
                 // for a given motor type.
-                case OperationMode.Current:
+                case OperationMode.ProfileTorque:
                     if (this._motionModeValues.Contains(MotionModes.Torque))
                     {
                         this.MotionMode = this._motionModeValues[this._motionModeValues.IndexOf(MotionModes.Torque)];
@@ -1532,7 +1533,7 @@ namespace MCTools.ViewModels
                         this.MotionMode = this._motionModeValues[0];
                     }
                     break;
-                case OperationMode.Position:
+                case OperationMode.ProfilePosition:
                     if (this._motionModeValues.Contains(MotionModes.Position))
                     {
                         this.MotionMode = this._motionModeValues[this._motionModeValues.IndexOf(MotionModes.Position)];
@@ -1542,7 +1543,7 @@ namespace MCTools.ViewModels
                         this.MotionMode = this._motionModeValues[0];
                     }
                     break;
-                case OperationMode.Velocity:
+                case OperationMode.ProfileVelocity:
                     if (this._motionModeValues.Contains(MotionModes.Velocity))
                     {
                         this.MotionMode = this._motionModeValues[this._motionModeValues.IndexOf(MotionModes.Velocity)];
@@ -1552,7 +1553,7 @@ namespace MCTools.ViewModels
                         this.MotionMode = this._motionModeValues[0];
                     }
                     break;
-                case OperationMode.Voltage:
+                case OperationMode.InterpolatedPosition:
                     if (this._motionModeValues.Contains(MotionModes.Oscillation))
                     {
                         this.MotionMode = this._motionModeValues[this._motionModeValues.IndexOf(MotionModes.Oscillation)];

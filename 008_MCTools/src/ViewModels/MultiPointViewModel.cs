@@ -263,7 +263,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.ProfilerSettings.ProfileVelocity = _motionController.UnitsConverter.GetVelocityDriveValue(value);
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.ProfilerSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.ProfilerSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Profiler, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Profiler, _motionController));
             }
         }
 
@@ -299,7 +299,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.ProfilerSettings.ProfileAcceleration = _motionController.UnitsConverter.GetAccelerationDriveValue(value);
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.ProfilerSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.ProfilerSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Profiler, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Profiler, _motionController));
             }
         }
 
@@ -340,7 +340,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.ProfilerSettings.ProfileDeceleration = _motionController.UnitsConverter.GetAccelerationDriveValue(value);
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.ProfilerSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.ProfilerSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Profiler, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Profiler, _motionController));
             }
         }
 
@@ -356,7 +356,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.MotionLimitsSettings.MinimumPosition = _motionController.UnitsConverter.GetPositionDriveValue(value);
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.MotionLimitsSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimitsSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionLimits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
             }
         }
 
@@ -371,7 +371,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.MotionLimitsSettings.MaximumPosition = _motionController.UnitsConverter.GetPositionDriveValue(value);
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.MotionLimitsSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimitsSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionLimits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
             }
         }
 
@@ -415,7 +415,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.ThresholdsSettings.PositionWindow = _motionController.UnitsConverter.GetPositionDriveValue(value);
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.ThresholdsSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.ThresholdsSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -427,7 +427,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.ThresholdsSettings.PositionWindowTime = value;
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.ThresholdsSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.ThresholdsSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -442,7 +442,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.ThresholdsSettings.ErrorWindow = _motionController.UnitsConverter.GetPositionDriveValue(value);
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.ThresholdsSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.ThresholdsSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -454,7 +454,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.ThresholdsSettings.ErrorTimeout = value;
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.ThresholdsSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.ThresholdsSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -467,7 +467,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.PositionLoopSettings.ProportionalGain = value;
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.PositionLoopSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoopSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -479,7 +479,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralGain = value;
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.PositionLoopSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoopSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -491,7 +491,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.PositionLoopSettings.DerivativeGain = value;
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.PositionLoopSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoopSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -503,7 +503,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralAWGain = value;
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.PositionLoopSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoopSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -515,7 +515,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.PositionLoopSettings.VelocityFFGain = value;
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.PositionLoopSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoopSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -527,7 +527,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.PositionLoopSettings.AccelerationFFGain = value;
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.PositionLoopSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoopSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -539,7 +539,7 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralLimit = value;
 
                 // Write to drive, async category since it is only one object.
-                CategoryHelper.WriteParametersOfCategory(Category.PositionLoopSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoopSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
         #endregion Profile Position Mode Configuration/Status
@@ -606,8 +606,8 @@ namespace MCTools.ViewModels
             // which adds the extra wait before the target reached check.
             try   //If controller doesn't contain this objects
             {
-                if (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.ENodeTypeCANOpenDevice
-                 || _motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.ENodeTypeCANSoEDevice)
+                if (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN
+                 || _motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN)
                 {
                     _isCANNode = true;
                 }
@@ -940,7 +940,7 @@ namespace MCTools.ViewModels
             if (!_bWorkerMultiPoint.IsBusy)
             {
                 _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.ProfilePosition;
-                CategoryHelper.WriteParametersOfCategory(Category.MotionSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Motion, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, _motionController));
                 _bWorkerMultiPoint.RunWorkerAsync();
             }
         }
@@ -997,7 +997,7 @@ namespace MCTools.ViewModels
                 // turned back on afterwards. The catch block also turns it back on, so a failure
                 // inside setStateMachine does not leave polling stopped.
                 Statusbar.Instance.CanPoolDriveInformation = false;
-                _motionController.setStateMachine(EStateMachineStatusManaged.DriveOperationEnable, tryToStopInmediatlyPositionInProfileMode);
+                _motionController.setStateMachine(EStateMachineStatusManaged.OperationEnabled, tryToStopInmediatlyPositionInProfileMode);
                 Statusbar.Instance.CanPoolDriveInformation = true;
 
                 // AfterMotionStart subscribers run on the UI thread and block the worker until
@@ -1079,7 +1079,7 @@ namespace MCTools.ViewModels
 
                 // The motor is switched back to SwitchOn only when the drive is not already in
                 // switched on not ready or in a critical error.
-                if (Statusbar.Instance.DriveStatus != StateMachine.SwitchedOnNotReady && Statusbar.Instance.DriveStatus != StateMachine.SwitchCriticalError)
+                if (Statusbar.Instance.DriveStatus != StateMachine.NotReadyToSwitchOn && Statusbar.Instance.DriveStatus != StateMachine.Fault)
                     _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOn, tryToStopInmediatlyPositionInProfileMode);
 
                 // e.Cancel is always set on normal exit, so the completion handler sees the run as

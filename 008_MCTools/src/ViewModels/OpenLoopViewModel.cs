@@ -10,6 +10,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Threading;
 using System.Collections.Generic;
+using Enums = MCManager.Models.Enums;
 
 
 namespace MCTools.ViewModels
@@ -103,8 +104,8 @@ namespace MCTools.ViewModels
             {
                 // The choice is offered only for brushless motors with an external commutation
                 // sensor, or for steppers, and only when the drive supports both vector modes.
-                return (((SettingsMotor.IsBrushless(_motionController.ConfigHelperSync.MotorSettings.MotorType)) && (_motionController.ConfigHelperSync.CommutationSettings.CommutationSensor != Enums.PositionFeedbacks.Internal_In_Motor)) || (_motionController.ConfigHelperSync.MotorSettings.MotorType == Enums.MotorTypes.Stepper_Motor)) &&
-                        (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITH_POSITION_SENSOR) && _supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITHOUT_POSITION_SENSOR)) ?
+                return (((SettingsMotor.IsBrushless(_motionController.ConfigHelperSync.MotorSettings.MotorType)) && (_motionController.ConfigHelperSync.CommutationSettings.CommutationSensor != Enums.PositionFeedbacks.Incremental)) || (_motionController.ConfigHelperSync.MotorSettings.MotorType == Enums.MotorTypes.Stepper_Motor)) &&
+                        (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopVector) && _supportedDriveModes.Contains(EDriveModesManaged.OpenLoopScalar)) ?
                         Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -118,20 +119,20 @@ namespace MCTools.ViewModels
                 // changes the mode used by OnEnableMotor.
                 if ((SettingsMotor.IsBrushless(_motionController.ConfigHelperSync.MotorSettings.MotorType) == false) &&
                     (_motionController.ConfigHelperSync.MotorSettings.MotorType != Enums.MotorTypes.Stepper_Motor) &&
-                    (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITH_POSITION_SENSOR)) &&
-                    (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITHOUT_POSITION_SENSOR) == false))
+                    (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopVector)) &&
+                    (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopScalar) == false))
                  {
                     _useOpenLoopVector = true;
                     return true;
                 }
                 if (((SettingsMotor.IsBrushless(_motionController.ConfigHelperSync.MotorSettings.MotorType) == false) &&
                     (_motionController.ConfigHelperSync.MotorSettings.MotorType != Enums.MotorTypes.Stepper_Motor) &&
-                    (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITH_POSITION_SENSOR)) &&
-                    (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITHOUT_POSITION_SENSOR))) ||
+                    (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopVector)) &&
+                    (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopScalar))) ||
                     ((SettingsMotor.IsBrushless(_motionController.ConfigHelperSync.MotorSettings.MotorType)) &&
                         (_motionController.ConfigHelperSync.MotorSettings.MotorType != Enums.MotorTypes.Stepper_Motor) &&
-                        (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITH_POSITION_SENSOR)) &&
-                        (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITHOUT_POSITION_SENSOR) == false))
+                        (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopVector)) &&
+                        (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopScalar) == false))
                     )
                 {
                     _useOpenLoopVector = true;
@@ -142,11 +143,11 @@ namespace MCTools.ViewModels
                     // The user's choice is kept only when the checkbox is visible, that is, when
                     // UseFeedbackForCommutateVisibility holds. In every other case the mode falls
                     // back to scalar.
-                    if (((SettingsMotor.IsBrushless(_motionController.ConfigHelperSync.MotorSettings.MotorType)) && (_motionController.ConfigHelperSync.CommutationSettings.CommutationSensor != Enums.PositionFeedbacks.Internal_In_Motor)) ||
+                    if (((SettingsMotor.IsBrushless(_motionController.ConfigHelperSync.MotorSettings.MotorType)) && (_motionController.ConfigHelperSync.CommutationSettings.CommutationSensor != Enums.PositionFeedbacks.Incremental)) ||
                        (_motionController.ConfigHelperSync.MotorSettings.MotorType == Enums.MotorTypes.Stepper_Motor))
                     {
-                        if ((_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITH_POSITION_SENSOR)) &&
-                            (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITHOUT_POSITION_SENSOR)))
+                        if ((_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopVector)) &&
+                            (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopScalar)))
                         {
                             return _useOpenLoopVector;
                         }
@@ -252,14 +253,14 @@ namespace MCTools.ViewModels
                 // without-sensor vector mode is supported, whatever the with-sensor mode support
                 // is.
                 if (((SettingsMotor.IsBrushless(_motionController.ConfigHelperSync.MotorSettings.MotorType)) || (_motionController.ConfigHelperSync.MotorSettings.MotorType == Enums.MotorTypes.Stepper_Motor)) &&
-                    (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITH_POSITION_SENSOR)) && (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITHOUT_POSITION_SENSOR)))
+                    (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopVector)) && (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopScalar)))
                 {
                     return Visibility.Visible;
                 }
                 else
                 {
                     if (((SettingsMotor.IsBrushless(_motionController.ConfigHelperSync.MotorSettings.MotorType)) || (_motionController.ConfigHelperSync.MotorSettings.MotorType == Enums.MotorTypes.Stepper_Motor)) &&
-                        (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITH_POSITION_SENSOR) == false) && (_supportedDriveModes.Contains(EDriveModesManaged.VOLTAGE_OPEN_LOOP_VECTOR_WITHOUT_POSITION_SENSOR)))
+                        (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopVector) == false) && (_supportedDriveModes.Contains(EDriveModesManaged.OpenLoopScalar)))
                     {
                         return Visibility.Visible;
                     }
@@ -500,8 +501,8 @@ namespace MCTools.ViewModels
             {
                 // The mode is chosen from the cached _useOpenLoopVector field, which the
                 // UseFeedbackForCommutate getter may have rewritten.
-                _motionController.ConfigHelper.MotionSettings.OperationMode = _useOpenLoopVector ? Enums.OperationMode.Open_Loop_Vector :
-                                                                                Enums.OperationMode.Open_Loop_Scalar;
+                _motionController.ConfigHelper.MotionSettings.OperationMode = _useOpenLoopVector ? Enums.OperationMode.OpenLoopVector :
+                                                                                Enums.OperationMode.OpenLoopScalar;
                 CategoryHelper.WriteParametersOfCategory(Category.Motion, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, _motionController));
                 _bWorkerOpenLoop.RunWorkerAsync();
             }
@@ -642,7 +643,7 @@ namespace MCTools.ViewModels
 
                 // Target frequency is written only in scalar mode. In vector mode the angle comes
                 // from the commutation source instead.
-                if (_motionController.ConfigHelperSync.MotionSettings.OperationMode == Enums.OperationMode.Open_Loop_Scalar)
+                if (_motionController.ConfigHelperSync.MotionSettings.OperationMode == Enums.OperationMode.OpenLoopScalar)
                 {
                     if (objTargetFrequency != null)
                     {
@@ -678,7 +679,7 @@ namespace MCTools.ViewModels
                 // ENABLE, then turned back on. The catch block restores it if an earlier step
                 // throws.
                 Statusbar.Instance.CanPoolDriveInformation = false;
-                _motionController.setStateMachine(EStateMachineStatusManaged.ENABLE, false);
+                _motionController.setStateMachine(EStateMachineStatusManaged.OperationEnabled, false);
                 Statusbar.Instance.CanPoolDriveInformation = true;
 
                 // Notify listeners that the motion has started
@@ -781,10 +782,10 @@ namespace MCTools.ViewModels
 
                 // Disabling is skipped while the drive reports a fault or a fault reaction, so an
                 // active fault handling sequence is not interrupted.
-                if (((Enums.StateMachine)Statusbar.Instance.DriveStatus != Enums.StateMachine.FAULT_REACTION_ACTIVE) &&
-                ((Enums.StateMachine)Statusbar.Instance.DriveStatus != Enums.StateMachine.FAULT))
+                if (((Enums.StateMachine)Statusbar.Instance.DriveStatus != Enums.StateMachine.FaultReactionActive) &&
+                ((Enums.StateMachine)Statusbar.Instance.DriveStatus != Enums.StateMachine.Fault))
                 {
-                    _motionController.setStateMachine(EStateMachineStatusManaged.DISABLE_VOLTAGE, false);
+                    _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled, false);
                 }
 
                 // e.Cancel is set so the completion handler sees a cancelled run after a normal

@@ -83,8 +83,8 @@ namespace MCTools.ViewModels
                 // A custom initial position needs profile position mode for the first move.
                 // Otherwise interpolated mode is used straight away.
                 _motionController.ConfigHelper.MotionSettings.OperationMode =
-                    UseCustomInitialPosition ? OperationMode.PPM : OperationMode.IPM;
-                CategoryHelper.WriteParametersOfCategory(Category.CATEGORY_MOTION_SETTINGS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_MOTION_SETTINGS, _motionController));
+                    UseCustomInitialPosition ? OperationMode.ProfilePosition : OperationMode.InterpolatedPosition;
+                CategoryHelper.WriteParametersOfCategory(Category.Motion, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, _motionController));
 
                 _bWorkerOscillation.RunWorkerAsync();
             }
@@ -203,7 +203,7 @@ namespace MCTools.ViewModels
             OperationMode lastOperationMode = _motionController.ConfigHelper.MotionSettings.OperationMode;
             // Interpolated mode is set only long enough to read the index and its list, then the
             // previous mode is restored. The drive keeps its own setting.
-            _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.IPM;
+            _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.InterpolatedPosition;
             _lastValidInterpolationPeriodIndex = _motionController.ConfigHelper.MotionSettings.InterpolationPeriodIndex;
             _lastValidInterpolationPeriodIndexes = new ObservableCollection<decimal>(_motionController.ConfigHelper.MotionSettings.InterpolationPeriodIndexes);
             OnPropertyChanged("InterpolationPeriodIndexes");
@@ -289,12 +289,12 @@ namespace MCTools.ViewModels
                 // PropertyChanged.
                 _motionController.ConfigHelper.SourcesSettings.ISignalFunctionType = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_SOURCES_SETTINGS, 
+                    Category.CommandSource, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_SOURCES_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CommandSource, _motionController));
             }
         }
 
@@ -305,12 +305,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.SourcesSettings.ISignalAmplitude = _motionController.UnitsConverter.GetPositionDriveValue(value);
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_SOURCES_SETTINGS, 
+                    Category.CommandSource, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_SOURCES_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CommandSource, _motionController));
             }
         }
 
@@ -321,12 +321,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.SourcesSettings.ISignalFrequency = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_SOURCES_SETTINGS, 
+                    Category.CommandSource, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_SOURCES_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CommandSource, _motionController));
             }
         }
 
@@ -342,12 +342,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.MotionSettings.InterpolationPeriod = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_MOTION_SETTINGS, 
+                    Category.Motion, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_MOTION_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, _motionController));
             }
         }
 
@@ -373,12 +373,12 @@ namespace MCTools.ViewModels
                 _motionController.ConfigHelper.MotionSettings.InterpolationPeriodIndex = value;
 
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_MOTION_SETTINGS, 
+                    Category.Motion, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_MOTION_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, _motionController));
             }
         }
 
@@ -548,7 +548,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return (SettingsIO.GetGPOMappingParameterIndex(_motionController, GPOMappingParameter.InternalGeneratorGpo) != 0);
+                return (SettingsIO.GetGPOMappingParameterIndex(_motionController, GPOMappingParameter.GEN) != 0);
             }
         }
 
@@ -556,7 +556,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return SettingsIO.GetOutputByValue(SettingsIO.GetGPOMappingParameterIndex(_motionController, GPOMappingParameter.InternalGeneratorGpo));
+                return SettingsIO.GetOutputByValue(SettingsIO.GetGPOMappingParameterIndex(_motionController, GPOMappingParameter.GEN));
             }
         }
 
@@ -569,12 +569,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ProfilerSettings.ProfileVelocity = _motionController.UnitsConverter.GetVelocityDriveValue(value);
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_PROFILER_SETTINGS, 
+                    Category.Profiler, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_PROFILER_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Profiler, _motionController));
             }
         }
 
@@ -600,12 +600,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ProfilerSettings.ProfileAcceleration = _motionController.UnitsConverter.GetAccelerationDriveValue(value);
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_PROFILER_SETTINGS, 
+                    Category.Profiler, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_PROFILER_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Profiler, _motionController));
             }
         }
 
@@ -636,12 +636,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ProfilerSettings.ProfileDeceleration = _motionController.UnitsConverter.GetAccelerationDriveValue(value);
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_PROFILER_SETTINGS, 
+                    Category.Profiler, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_PROFILER_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Profiler, _motionController));
             }
         }
 
@@ -654,12 +654,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.MotionLimitsSettings.MinimumPosition = _motionController.UnitsConverter.GetPositionDriveValue(value);
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_MOTION_LIMITS_SETTINGS, 
+                    Category.MotionLimits, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_MOTION_LIMITS_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
             }
         }
 
@@ -670,12 +670,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.MotionLimitsSettings.MaximumPosition = _motionController.UnitsConverter.GetPositionDriveValue(value);
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_MOTION_LIMITS_SETTINGS, 
+                    Category.MotionLimits, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_MOTION_LIMITS_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
             }
         }
 
@@ -707,12 +707,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ThresholdsSettings.ErrorWindow = _motionController.UnitsConverter.GetPositionDriveValue(value);
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_THRESHOLDS_SETTINGS, 
+                    Category.MotionThresholds, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_THRESHOLDS_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -723,12 +723,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ThresholdsSettings.ErrorTimeout = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_THRESHOLDS_SETTINGS, 
+                    Category.MotionThresholds, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_THRESHOLDS_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -739,12 +739,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ThresholdsSettings.PositionWindow = _motionController.UnitsConverter.GetPositionDriveValue(value);
                 CategoryHelper.WriteParametersOfCategory
-                    (Category.CATEGORY_THRESHOLDS_SETTINGS, 
+                    (Category.MotionThresholds, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_THRESHOLDS_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -755,12 +755,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ThresholdsSettings.PositionWindowTime = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_THRESHOLDS_SETTINGS, 
+                    Category.MotionThresholds, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_THRESHOLDS_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -771,12 +771,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.ProportionalGain = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_POSITION_LOOP_SETTINGS, 
+                    Category.PositionLoop, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_POSITION_LOOP_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -787,12 +787,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralGain = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_POSITION_LOOP_SETTINGS, 
+                    Category.PositionLoop, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_POSITION_LOOP_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -803,12 +803,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.DerivativeGain = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_POSITION_LOOP_SETTINGS, 
+                    Category.PositionLoop, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_POSITION_LOOP_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -819,12 +819,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralAWGain = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_POSITION_LOOP_SETTINGS, 
+                    Category.PositionLoop, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_POSITION_LOOP_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -835,12 +835,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.VelocityFFGain = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_POSITION_LOOP_SETTINGS, 
+                    Category.PositionLoop, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_POSITION_LOOP_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -851,12 +851,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.AccelerationFFGain = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_POSITION_LOOP_SETTINGS, 
+                    Category.PositionLoop, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_POSITION_LOOP_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -867,12 +867,12 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralLimit = value;
                 CategoryHelper.WriteParametersOfCategory(
-                    Category.CATEGORY_POSITION_LOOP_SETTINGS, 
+                    Category.PositionLoop, 
                     _motionController, 
                     false, 
                     false, 
                     true, 
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CATEGORY_POSITION_LOOP_SETTINGS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -1002,8 +1002,8 @@ namespace MCTools.ViewModels
             try
             {
                 // Both the full and the reduced CANopen node types count as CAN.
-                if ((_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN_DEVICE_CANOPEN) ||
-                    (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN_DEVICE_CANOPEN_REDUCED))
+                if ((_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN) ||
+                    (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN))
                 {
                     _isCANNode = true;
                 }
@@ -1387,7 +1387,7 @@ namespace MCTools.ViewModels
                     // right after. The catch block also resumes it, in case setStateMachine throws
                     // in between.
                     Statusbar.Instance.CanPoolDriveInformation = false;
-                    _motionController.setStateMachine(EStateMachineStatusManaged.IS_OPERATION_ENABLE, false);
+                    _motionController.setStateMachine(EStateMachineStatusManaged.OperationEnabled, false);
                     Statusbar.Instance.CanPoolDriveInformation = true;
 
                     // The Invoke call is synchronous, so menu and toolbar handling in
@@ -1459,7 +1459,7 @@ namespace MCTools.ViewModels
                 {
                     //Enable
                     Statusbar.Instance.CanPoolDriveInformation = false;
-                    _motionController.setStateMachine(EStateMachineStatusManaged.IS_OPERATION_ENABLE, false);
+                    _motionController.setStateMachine(EStateMachineStatusManaged.OperationEnabled, false);
                     Statusbar.Instance.CanPoolDriveInformation = true;
 
                     System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
@@ -1479,9 +1479,9 @@ namespace MCTools.ViewModels
 
                 // The state machine is only changed when the drive is not already in
                 // ready-to-switch-on or switched-on.
-                if (Statusbar.Instance.DriveStatus != StateMachine.STATE_READY_TO_SWITCH_ON && Statusbar.Instance.DriveStatus != StateMachine.STATE_SWITCHED_ON)
+                if (Statusbar.Instance.DriveStatus != StateMachine.ReadyToSwitchOn && Statusbar.Instance.DriveStatus != StateMachine.SwitchOn)
                 {
-                    _motionController.setStateMachine(EStateMachineStatusManaged.IS_READY_TO_SWITCH_ON, false);
+                    _motionController.setStateMachine(EStateMachineStatusManaged.ReadyToSwitchOn, false);
                 }
 
                 // Marking the work as cancelled tells RunWorkerCompleted that the run ended

@@ -643,7 +643,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ThresholdsSettings.PositionWindow = _motionController.UnitsConverter.GetPositionDriveValue(value);
 
-                CategoryHelper.WriteParametersOfCategory(Category.Thresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Thresholds, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
         public UInt16 PositionWindowTime
@@ -656,7 +656,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ThresholdsSettings.PositionWindowTime = value;
 
-                CategoryHelper.WriteParametersOfCategory(Category.Thresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Thresholds, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
         public double ErrorWindow
@@ -669,7 +669,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ThresholdsSettings.ErrorWindow = _motionController.UnitsConverter.GetPositionDriveValue(value);
 
-                CategoryHelper.WriteParametersOfCategory(Category.Thresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Thresholds, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
         public UInt16 ErrorTimeout
@@ -682,7 +682,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.ThresholdsSettings.ErrorTimeout = value;
 
-                CategoryHelper.WriteParametersOfCategory(Category.Thresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Thresholds, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -697,7 +697,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.ProportionalGain = value;
 
-                CategoryHelper.WriteParametersOfCategory(Category.MotorPositionController, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotorPositionController, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
         public UInt32 PositionIntegralGain
@@ -710,7 +710,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralGain = value;
 
-                CategoryHelper.WriteParametersOfCategory(Category.MotorPositionController, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotorPositionController, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
         public UInt32 PositionDerivativeGain
@@ -723,7 +723,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.DerivativeGain = value;
 
-                CategoryHelper.WriteParametersOfCategory(Category.MotorPositionController, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotorPositionController, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
         public UInt32 PositionIntegralAWGain
@@ -736,7 +736,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralAWGain = value;
 
-                CategoryHelper.WriteParametersOfCategory(Category.MotorPositionController, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotorPositionController, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
         public UInt32 PositionVelocityFFGain
@@ -749,7 +749,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.VelocityFFGain = value;
 
-                CategoryHelper.WriteParametersOfCategory(Category.MotorPositionController, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotorPositionController, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
         public UInt32 PositionAccelerationFFGain
@@ -762,7 +762,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.AccelerationFFGain = value;
 
-                CategoryHelper.WriteParametersOfCategory(Category.MotorPositionController, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotorPositionController, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
         public UInt32 PositionIntegralLimit
@@ -775,7 +775,7 @@ namespace MCTools.ViewModels
             {
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralLimit = value;
 
-                CategoryHelper.WriteParametersOfCategory(Category.MotorPositionController, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotorPositionController, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
         #endregion
@@ -791,8 +791,8 @@ namespace MCTools.ViewModels
                 // and leaves _isCANNode false. In that case the 150 ms hold in
                 // SetNewTargetPosition is applied.
                 if (
-                            (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == MCLIB_NET.ENodeTypeManaged.ENT_NODE_CAN) ||
-                            (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == MCLIB_NET.ENodeTypeManaged.ENT_NODE_CAN_REMOTE)
+                            (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == MCLIB_NET.ENodeTypeManaged.CAN) ||
+                            (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == MCLIB_NET.ENodeTypeManaged.CAN)
                             )
                 {
                     _isCANNode = true;
@@ -1057,7 +1057,7 @@ namespace MCTools.ViewModels
             if (!_bWorkerProfilePosition.IsBusy)
             {
                 _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.ProfilePosition;
-                CategoryHelper.WriteParametersOfCategory(Category.MotionSettings, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionSettings, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Motion, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, _motionController));
 
                 _bWorkerProfilePosition.RunWorkerAsync();
             }
@@ -1184,7 +1184,7 @@ namespace MCTools.ViewModels
                     // runs, then turned back on. If setStateMachine throws, the catch block turns
                     // polling back on as well.
                     Statusbar.Instance.CanPoolDriveInformation = false;
-                    _motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.CsTransitionEnableOperation, false);
+                    _motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.OperationEnabled, false);
                     Statusbar.Instance.CanPoolDriveInformation = true;
 
                     
@@ -1240,7 +1240,7 @@ namespace MCTools.ViewModels
                     // reaction, so the stop the drive is already carrying out is left alone.
                     if ((Statusbar.Instance.DriveStatus != StateMachine.QuickStopActive) && (Statusbar.Instance.DriveStatus != StateMachine.FaultReactionActive))
                     {
-                        _motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.CsTransitionDisableOperation, false);
+                        _motionController.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.SwitchOn, false);
                     }
 
          

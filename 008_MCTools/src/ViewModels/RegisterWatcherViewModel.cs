@@ -4,6 +4,7 @@ using System.Linq;
 using MCManager;
 using MCManager.Models;
 using MCTools.Models;
+using ResourceNames = MCManager.ResourceNames;
 namespace MCTools.ViewModels
 {
     /// <summary>
@@ -460,7 +461,7 @@ namespace MCTools.ViewModels
 
             switch (dataType)
             {
-                case DataTypeValue.U8:
+                case DataTypeValue.UNSIGNED8:
                     byte u8 = DataConverter.getNumericValueU8(obj.Value);
                     if (bDecimal)
                     {
@@ -472,7 +473,7 @@ namespace MCTools.ViewModels
                     }
                     break;
 
-                case DataTypeValue.U16:
+                case DataTypeValue.UNSIGNED16:
                     ushort u16 = DataConverter.getNumericValueU16(obj.Value);
                     if (bDecimal)
                     {
@@ -484,7 +485,7 @@ namespace MCTools.ViewModels
                     }
                     break;
 
-                case DataTypeValue.U32:
+                case DataTypeValue.UNSIGNED32:
                     uint u32 = DataConverter.getNumericValueU32(obj.Value);
                     if (bDecimal)
                     {
@@ -496,7 +497,7 @@ namespace MCTools.ViewModels
                     }
                     break;
 
-                case DataTypeValue.U64:
+                case DataTypeValue.UNSIGNED64:
                     ulong u64 = DataConverter.getNumericValueU64(obj.Value);
                     if (bDecimal)
                     {
@@ -508,7 +509,7 @@ namespace MCTools.ViewModels
                     }
                     break;
 
-                case DataTypeValue.S8:
+                case DataTypeValue.INTEGER8:
                     sbyte s8 = DataConverter.getNumericValue8(obj.Value);
                     if (bDecimal)
                     {
@@ -520,7 +521,7 @@ namespace MCTools.ViewModels
                     }
                     break;
 
-                case DataTypeValue.S16:
+                case DataTypeValue.INTEGER16:
                     short s16 = DataConverter.getNumericValue16(obj.Value);
                     if (bDecimal)
                     {
@@ -532,7 +533,7 @@ namespace MCTools.ViewModels
                     }
                     break;
 
-                case DataTypeValue.S32:
+                case DataTypeValue.INTEGER32:
                     int s32 = DataConverter.getNumericValue32(obj.Value);
                     if (bDecimal)
                     {
@@ -544,7 +545,7 @@ namespace MCTools.ViewModels
                     }
                     break;
 
-                case DataTypeValue.S64:
+                case DataTypeValue.INTEGER64:
                     long s64 = DataConverter.getNumericValue64(obj.Value);
                     if (bDecimal)
                     {

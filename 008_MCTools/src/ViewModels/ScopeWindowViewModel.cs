@@ -24,6 +24,8 @@ using Telerik.Windows.Data;
 using Telerik.Windows.Controls;
 using Microsoft.Practices.Prism.Commands;
 using System.Windows.Threading;
+using Enums = MCManager.Models.Enums;
+using ResourceNames = MCManager.ResourceNames;
 
 
 namespace MCTools.ViewModels
@@ -1077,7 +1079,7 @@ namespace MCTools.ViewModels
                     // units; any other mode just relabels the units "Duty" and leaves the values
                     // as they are.
                     case RegisterType.Motion:
-                        if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsPositionOperationMode())
+                        if (SettingsMotion.IsPositionOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                         {
                             if (I_sc_channel.Units != PositionUnits)
                             {
@@ -1102,7 +1104,7 @@ namespace MCTools.ViewModels
                                 I_sc_channel.Units = PositionUnits;
                             }
                         }
-                        else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsVelocityOperationMode())
+                        else if (SettingsMotion.IsVelocityOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                         {
                             if (I_sc_channel.Units != VelocityUnits)
                             {
@@ -1127,7 +1129,7 @@ namespace MCTools.ViewModels
                                 I_sc_channel.Units = VelocityUnits;
                             }
                         }
-                        else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsTorqueOperationMode())
+                        else if (SettingsMotion.IsTorqueOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                         {
                             if (I_sc_channel.Units != TorqueUnits)
                             {
@@ -2464,17 +2466,17 @@ namespace MCTools.ViewModels
                         // Each mode group has its own units; any mode not listed gets "Duty".
                         switch (this._myMC.ConfigHelperSync.MotionSettings.OperationMode)
                         {
-                            case OperationMode.PositionPP:
-                            case OperationMode.PositionAbsoluteTimeBuffered:
-                            case OperationMode.PositionAbsolute:
+                            case OperationMode.ProfilePosition:
+                            case OperationMode.InterpolatedPosition:
+                            case OperationMode.CyclicSyncPosition:
                                 _channels.ElementAt(i).Units = PositionUnits;
                                 break;
-                            case OperationMode.VelocityPV:
-                            case OperationMode.VelocityRelative:
+                            case OperationMode.ProfileVelocity:
+                            case OperationMode.CyclicSyncVelocity:
                                 _channels.ElementAt(i).Units = VelocityUnits;
                                 break;
-                            case OperationMode.TorquePT:
-                            case OperationMode.TorqueReferenceAbsolute:
+                            case OperationMode.ProfileTorque:
+                            case OperationMode.CyclicSyncTorque:
                                 _channels.ElementAt(i).Units = TorqueUnits;
                                 break;
                             default:
@@ -2498,10 +2500,10 @@ namespace MCTools.ViewModels
             DataTypeValue type = tmpObj.DataType;
             switch (type)
             {
-                case DataTypeValue.U8:
-                case DataTypeValue.U16:
-                case DataTypeValue.U32:
-                case DataTypeValue.U64:
+                case DataTypeValue.UNSIGNED8:
+                case DataTypeValue.UNSIGNED16:
+                case DataTypeValue.UNSIGNED32:
+                case DataTypeValue.UNSIGNED64:
                 {
                     UInt64 u64Aux;
                     // SyncValue is parsed as hexadecimal when Value has a "0x" prefix, and as
@@ -2537,15 +2539,15 @@ namespace MCTools.ViewModels
                             dAux = _myMC.UnitsConverter.currentRatedToValue((Double)u64Aux, _u32RatedCurrentValue);
                             break;
                         case RegisterType.Motion:
-                            if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsPositionOperationMode())
+                            if (SettingsMotion.IsPositionOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.positionNativeToUser((Double)u64Aux, PositionUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsVelocityOperationMode())
+                            else if (SettingsMotion.IsVelocityOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.velocityNativeToUser((Double)u64Aux, VelocityUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsTorqueOperationMode())
+                            else if (SettingsMotion.IsTorqueOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.torqueNativeToUser((Double)u64Aux, TorqueUnits);
                             }
@@ -2562,7 +2564,7 @@ namespace MCTools.ViewModels
                     // Convert.ToDecimal throws for doubles outside the decimal range or NaN.
                     return Convert.ToDecimal(dAux);
                 }
-                case DataTypeValue.S8:
+                case DataTypeValue.INTEGER8:
                 {
                     SByte i8Aux;
                     if (tmpObj.Value.StartsWith("0x"))
@@ -2594,15 +2596,15 @@ namespace MCTools.ViewModels
                             dAux = _myMC.UnitsConverter.currentRatedToValue((Double)i8Aux, _u32RatedCurrentValue);
                             break;
                         case RegisterType.Motion:
-                            if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsPositionOperationMode())
+                            if (SettingsMotion.IsPositionOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.positionNativeToUser((Double)i8Aux, PositionUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsVelocityOperationMode())
+                            else if (SettingsMotion.IsVelocityOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.velocityNativeToUser((Double)i8Aux, VelocityUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsTorqueOperationMode())
+                            else if (SettingsMotion.IsTorqueOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.torqueNativeToUser((Double)i8Aux, TorqueUnits);
                             }
@@ -2618,7 +2620,7 @@ namespace MCTools.ViewModels
                     }
                     return Convert.ToDecimal(dAux);
                 }
-                case DataTypeValue.S16:
+                case DataTypeValue.INTEGER16:
                 {
                     Int16 i16Aux;
                     if (tmpObj.Value.StartsWith("0x"))
@@ -2650,15 +2652,15 @@ namespace MCTools.ViewModels
                             dAux = _myMC.UnitsConverter.currentRatedToValue((Double)i16Aux, _u32RatedCurrentValue);
                             break;
                         case RegisterType.Motion:
-                            if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsPositionOperationMode())
+                            if (SettingsMotion.IsPositionOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.positionNativeToUser((Double)i16Aux, PositionUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsVelocityOperationMode())
+                            else if (SettingsMotion.IsVelocityOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.velocityNativeToUser((Double)i16Aux, VelocityUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsTorqueOperationMode())
+                            else if (SettingsMotion.IsTorqueOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.torqueNativeToUser((Double)i16Aux, TorqueUnits);
                             }
@@ -2674,7 +2676,7 @@ namespace MCTools.ViewModels
                     }
                     return Convert.ToDecimal(dAux);
                 }
-                case DataTypeValue.S32:
+                case DataTypeValue.INTEGER32:
                 {
                     Int32 i32Aux;
                     if (tmpObj.Value.StartsWith("0x"))
@@ -2706,15 +2708,15 @@ namespace MCTools.ViewModels
                             dAux = _myMC.UnitsConverter.currentRatedToValue((Double)i32Aux, _u32RatedCurrentValue);
                             break;
                         case RegisterType.Motion:
-                            if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsPositionOperationMode())
+                            if (SettingsMotion.IsPositionOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.positionNativeToUser((Double)i32Aux, PositionUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsVelocityOperationMode())
+                            else if (SettingsMotion.IsVelocityOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.velocityNativeToUser((Double)i32Aux, VelocityUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsTorqueOperationMode())
+                            else if (SettingsMotion.IsTorqueOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.torqueNativeToUser((Double)i32Aux, TorqueUnits);
                             }
@@ -2730,7 +2732,7 @@ namespace MCTools.ViewModels
                     }
                     return Convert.ToDecimal(dAux);
                 }
-                case DataTypeValue.S64:
+                case DataTypeValue.INTEGER64:
                 {
                     Int64 i64Aux;
                     if (tmpObj.Value.StartsWith("0x"))
@@ -2762,15 +2764,15 @@ namespace MCTools.ViewModels
                             dAux = _myMC.UnitsConverter.currentRatedToValue((Double)i64Aux, _u32RatedCurrentValue);
                             break;
                         case RegisterType.Motion:
-                            if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsPositionOperationMode())
+                            if (SettingsMotion.IsPositionOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.positionNativeToUser((Double)i64Aux, PositionUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsVelocityOperationMode())
+                            else if (SettingsMotion.IsVelocityOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.velocityNativeToUser((Double)i64Aux, VelocityUnits);
                             }
-                            else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsTorqueOperationMode())
+                            else if (SettingsMotion.IsTorqueOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                             {
                                 dAux = _myMC.UnitsConverter.torqueNativeToUser((Double)i64Aux, TorqueUnits);
                             }
@@ -3061,7 +3063,7 @@ namespace MCTools.ViewModels
                             {
                                 switch (enuMonState)
                                 {
-                                    case MCLIB_NET.EMonitoringStateManaged.CommandSent:
+                                    case MCLIB_NET.EMonitoringStateManaged.Preparing:
                                         this.SetStatusPreparing();
                                         break;
 
@@ -3127,15 +3129,15 @@ namespace MCTools.ViewModels
                                                 value = _myMC.UnitsConverter.currentRatedToValue((Double)entryData[i], u32RatedCurrentValue);
                                                 break;
                                             case RegisterType.Motion:
-                                                if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsPositionOperationMode())
+                                                if (SettingsMotion.IsPositionOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                                                 {
                                                     value = _myMC.UnitsConverter.positionNativeToUser((Double)entryData[i], PositionUnits);
                                                 }
-                                                else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsVelocityOperationMode())
+                                                else if (SettingsMotion.IsVelocityOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                                                 {
                                                     value = _myMC.UnitsConverter.velocityNativeToUser((Double)entryData[i], VelocityUnits);
                                                 }
-                                                else if (this._myMC.ConfigHelperSync.MotionSettings.OperationMode.IsTorqueOperationMode())
+                                                else if (SettingsMotion.IsTorqueOperationMode(this._myMC.ConfigHelperSync.MotionSettings.OperationMode))
                                                 {
                                                     value = _myMC.UnitsConverter.torqueNativeToUser((Double)entryData[i], TorqueUnits);
                                                 }

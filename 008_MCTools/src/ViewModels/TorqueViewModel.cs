@@ -490,7 +490,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ProfilerSettings.TorqueSlope = _motionController.UnitsConverter.GetTorqueDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.SLOPES, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.SLOPES, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Profiler, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Profiler, _motionController));
             }
         }
 
@@ -502,7 +502,7 @@ namespace MCTools.ViewModels
                 // Written to the drive immediately, and then the target is clamped so it is not
                 // below the new negative limit.
                 _motionController.ConfigHelper.MotionLimitsSettings.MinimumTorque = _motionController.UnitsConverter.GetTorqueDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.LIMITS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.LIMITS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionLimits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
 
                 // Update target torque to be in the new valid range
                 TargetTorque = Math.Max(TargetTorque, MinimumTorque);
@@ -517,7 +517,7 @@ namespace MCTools.ViewModels
                 // Written to the drive immediately, and then the target is clamped so it does not
                 // exceed the new positive limit.
                 _motionController.ConfigHelper.MotionLimitsSettings.MaximumTorque = _motionController.UnitsConverter.GetTorqueDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.LIMITS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.LIMITS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionLimits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
 
                 // Update target torque to be in the new valid range
                 TargetTorque = Math.Min(TargetTorque, MaximumTorque);
@@ -537,7 +537,7 @@ namespace MCTools.ViewModels
             get
             {
                 // Steppers get no negative torque range, so their lower bound is 0.
-                if(_motionController.ConfigHelper.MotorSettings.MotorType == MotorTypes.STEPPER)
+                if(_motionController.ConfigHelper.MotorSettings.MotorType == MotorTypes.Stepper_Motor)
                 {
                     return 0;
                 }
@@ -564,7 +564,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.PositiveMotionLimitLowerThanMotorTorqueWarning);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MaxTorqueLimitIsAboveMaxMotorTorque);
             }
         }
 
@@ -573,7 +573,7 @@ namespace MCTools.ViewModels
             get
             {
                 // Each warning shows only while the configuration holds a message of that content.
-                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.PositiveMotionLimitLowerThanMotorTorqueWarning).Count() > 0)
+                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MaxTorqueLimitIsAboveMaxMotorTorque).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -586,14 +586,14 @@ namespace MCTools.ViewModels
 
         public string PositiveTorqueWarningMessage
         {
-            get { return MessageContent.PositiveMotionLimitLowerThanMotorTorqueWarning.GetLocalizedDescription(); }
+            get { return MessageContent.MaxTorqueLimitIsAboveMaxMotorTorque.GetLocalizedDescription(); }
         }
 
         public string NegativeTorqueWarningImage
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.NegativeMotionLimitLowerThanMotorTorqueWarning);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MinTorqueLimitIsBelowMaxMotorTorque);
             }
         }
 
@@ -601,7 +601,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.NegativeMotionLimitLowerThanMotorTorqueWarning).Count() > 0)
+                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MinTorqueLimitIsBelowMaxMotorTorque).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -614,14 +614,14 @@ namespace MCTools.ViewModels
 
         public string NegativeTorqueWarningMessage
         {
-            get { return MessageContent.NegativeMotionLimitLowerThanMotorTorqueWarning.GetLocalizedDescription(); }
+            get { return MessageContent.MinTorqueLimitIsBelowMaxMotorTorque.GetLocalizedDescription(); }
         }
 
         public string NegativeTorqueSteppersWarningImage
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.NegativeTorqueOnSteppersError);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.TorqueMustBePositiveForSteppers);
             }
         }
 
@@ -629,7 +629,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.NegativeTorqueOnSteppersError).Count() > 0)
+                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.TorqueMustBePositiveForSteppers).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -642,7 +642,7 @@ namespace MCTools.ViewModels
 
         public string NegativeTorqueSteppersWarningMessage
         {
-            get { return MessageContent.NegativeTorqueOnSteppersError.GetLocalizedDescription(); }
+            get { return MessageContent.TorqueMustBePositiveForSteppers.GetLocalizedDescription(); }
         }
 
         public double TorqueWindow
@@ -651,7 +651,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ThresholdsSettings.TorqueWindow = _motionController.UnitsConverter.GetTorqueDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.THRESHOLDS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.THRESHOLDS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -666,7 +666,7 @@ namespace MCTools.ViewModels
                 // before the ushort cast. For example, 12.5 is stored as 125, and a negative value
                 // is stored as 0.
                 _motionController.ConfigHelper.ThresholdsSettings.TorqueWindowTime = (ushort)Math.Min(Math.Max(Math.Round(value * DEFAULT_TORQUE_INCREMENT, 0), 0), ushort.MaxValue);
-                CategoryHelper.WriteParametersOfCategory(Category.THRESHOLDS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.THRESHOLDS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -676,7 +676,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.CurrentLoopSettings.ProportionalGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.CURRENT_LOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CURRENT_LOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.CurrentLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CurrentLoop, _motionController));
             }
         }
 
@@ -696,7 +696,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.CurrentLoopSettings.IntegralGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.CURRENT_LOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CURRENT_LOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.CurrentLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CurrentLoop, _motionController));
             }
         }
 
@@ -716,7 +716,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.CurrentLoopSettings.ConstantScaling = value;
-                CategoryHelper.WriteParametersOfCategory(Category.CURRENT_LOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CURRENT_LOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.CurrentLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CurrentLoop, _motionController));
             }
         }
 
@@ -736,7 +736,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.CurrentLoopSettings.TorqueDemandLowPassFilterCutoffFrequency = value;
-                CategoryHelper.WriteParametersOfCategory(Category.CURRENT_LOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CURRENT_LOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.CurrentLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CurrentLoop, _motionController));
             }
         }
 
@@ -752,7 +752,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.CurrentLoopSettings.TorqueDemandLowPassFilterEnabled = value ? (byte)1 : (byte)0;
-                CategoryHelper.WriteParametersOfCategory(Category.CURRENT_LOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CURRENT_LOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.CurrentLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.CurrentLoop, _motionController));
             }
         }
 
@@ -905,7 +905,7 @@ namespace MCTools.ViewModels
             _isCANNode = false;
             try
             {
-                if (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.NODE_CAN || _motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.NODE_CANOPEN)
+                if (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN || _motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN)
                 {
                     _isCANNode = true;
                 }
@@ -1147,8 +1147,8 @@ namespace MCTools.ViewModels
             this.IsDisableMotorEnabled = true;
             if (!_bWorkerProfileTorque.IsBusy)
             {
-                _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.TorqueOperationMode;
-                CategoryHelper.WriteParametersOfCategory(Category.MOTION, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MOTION, _motionController));
+                _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.ProfileTorque;
+                CategoryHelper.WriteParametersOfCategory(Category.Motion, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, _motionController));
                 _bWorkerProfileTorque.RunWorkerAsync();
             }
             if (ScopePaused == false)
@@ -1268,7 +1268,7 @@ namespace MCTools.ViewModels
                 // resumed right after. The catch block also resumes it, so an exception raised in
                 // between cannot leave polling switched off.
                 Statusbar.Instance.CanPoolDriveInformation = false;
-                _motionController.setStateMachine(EStateMachineStatusManaged.OPERATION_ENABLED, false);
+                _motionController.setStateMachine(EStateMachineStatusManaged.OperationEnabled, false);
                 Statusbar.Instance.CanPoolDriveInformation = true;
 
                 // AfterMotionStart subscribers touch the UI, so they run on the dispatcher. Invoke
@@ -1312,10 +1312,10 @@ namespace MCTools.ViewModels
                 }
 
                 // avoid modifying the state machine if its' already in inhibit state
-                if (Statusbar.Instance.DriveStatus != StateMachine.DRIVE_VIEWS_INHIBIT_STATE && 
-                    Statusbar.Instance.DriveStatus != StateMachine.DRIVE_VIEWS_INHIBITING_STATE)
+                if (Statusbar.Instance.DriveStatus != StateMachine.Fault && 
+                    Statusbar.Instance.DriveStatus != StateMachine.FaultReactionActive)
                 {
-                    _motionController.setStateMachine(EStateMachineStatusManaged.ENABLE_OPERATION_ENABLED, false);
+                    _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOn, false);
                 }
 
                 // Marks the run as cancelled, so RunWorkerCompleted sees Cancelled set, even on a

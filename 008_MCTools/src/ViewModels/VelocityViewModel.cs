@@ -594,7 +594,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ProfilerSettings.ProfileAcceleration = _motionController.UnitsConverter.GetAccelerationDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.PROFILER, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PROFILER, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Profiler, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Profiler, _motionController));
             }
         }
 
@@ -639,7 +639,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ProfilerSettings.ProfileDeceleration = _motionController.UnitsConverter.GetAccelerationDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.PROFILER, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PROFILER, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.Profiler, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Profiler, _motionController));
             }
         }
 
@@ -652,7 +652,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.MotionLimitsSettings.MaximumProfilerVelocity = _motionController.UnitsConverter.GetVelocityDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.MOTIONLIMITS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MOTIONLIMITS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionLimits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
 
                 // Lowering the maximum clamps a target above it down to the new limit. A negative
                 // target is not raised by this clamp.
@@ -701,7 +701,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.WARNING_LOW_XFER_QUEUE);
+                return DriveConfigurationMessage.GetSeverityImageFromMessageContent(MessageContent.MaxPermissibleSpeedIsAboveMaxMotorSpeed);
             }
         }
 
@@ -709,9 +709,9 @@ namespace MCTools.ViewModels
         {
             get
             {
-                // The limit warning shows whenever the configuration holds a low-transfer-queue
-                // warning.
-                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.WARNING_LOW_XFER_QUEUE).Count() > 0)
+                // The limit warning shows whenever the configuration holds a maximum permissible
+                // speed warning.
+                if (_motionController.ConfigHelper.Warnings.Where(message => message.MessageContent == MessageContent.MaxPermissibleSpeedIsAboveMaxMotorSpeed).Count() > 0)
                 {
                     return Visibility.Visible;
                 }
@@ -724,7 +724,7 @@ namespace MCTools.ViewModels
         {
             get
             {
-                return MessageContent.WARNING_LOW_XFER_QUEUE.GetLocalizedDescription();
+                return MessageContent.MaxPermissibleSpeedIsAboveMaxMotorSpeed.GetLocalizedDescription();
             }
         }
 
@@ -737,7 +737,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ThresholdsSettings.VelocityWindow = _motionController.UnitsConverter.GetVelocityDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.THRESHOLDS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.THRESHOLDS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -750,7 +750,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ThresholdsSettings.VelocityWindowTime = value;
-                CategoryHelper.WriteParametersOfCategory(Category.THRESHOLDS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.THRESHOLDS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -763,7 +763,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ThresholdsSettings.VelocityThreshold = _motionController.UnitsConverter.GetVelocityDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.THRESHOLDS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.THRESHOLDS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -776,7 +776,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.ThresholdsSettings.VelocityThresholdTime = value;
-                CategoryHelper.WriteParametersOfCategory(Category.THRESHOLDS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.THRESHOLDS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionThresholds, _motionController));
             }
         }
 
@@ -789,7 +789,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.PositionLoopSettings.ProportionalGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.POSITIONLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.POSITIONLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -802,7 +802,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.POSITIONLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.POSITIONLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -815,7 +815,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.PositionLoopSettings.DerivativeGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.POSITIONLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.POSITIONLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -828,7 +828,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralAWGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.POSITIONLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.POSITIONLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -841,7 +841,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.PositionLoopSettings.VelocityFFGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.POSITIONLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.POSITIONLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -854,7 +854,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.PositionLoopSettings.AccelerationFFGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.POSITIONLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.POSITIONLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -867,7 +867,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.PositionLoopSettings.IntegralLimit = value;
-                CategoryHelper.WriteParametersOfCategory(Category.POSITIONLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.POSITIONLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.PositionLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PositionLoop, _motionController));
             }
         }
 
@@ -880,7 +880,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.VelocityLoopSettings.ProportionalGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.VELOCITYLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VELOCITYLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.VelocityLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VelocityLoop, _motionController));
             }
         }
 
@@ -893,7 +893,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.VelocityLoopSettings.IntegralGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.VELOCITYLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VELOCITYLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.VelocityLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VelocityLoop, _motionController));
             }
         }
 
@@ -906,7 +906,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.VelocityLoopSettings.DerivativeGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.VELOCITYLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VELOCITYLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.VelocityLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VelocityLoop, _motionController));
             }
         }
 
@@ -919,7 +919,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.VelocityLoopSettings.IntegralAWGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.VELOCITYLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VELOCITYLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.VelocityLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VelocityLoop, _motionController));
             }
         }
 
@@ -932,7 +932,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.VelocityLoopSettings.AccelerationFFGain = value;
-                CategoryHelper.WriteParametersOfCategory(Category.VELOCITYLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VELOCITYLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.VelocityLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VelocityLoop, _motionController));
             }
         }
 
@@ -945,7 +945,7 @@ namespace MCTools.ViewModels
             set
             {
                 _motionController.ConfigHelper.VelocityLoopSettings.IntegralLimit = value;
-                CategoryHelper.WriteParametersOfCategory(Category.VELOCITYLOOP, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VELOCITYLOOP, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.VelocityLoop, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VelocityLoop, _motionController));
             }
         }
 
@@ -968,8 +968,8 @@ namespace MCTools.ViewModels
             {
                 // Any failure while finding the node leaves _isCANNode false, so the settle delay
                 // after each target write applies.
-                if (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.ECanopenLocal ||
-                    _motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.ECanopenRemote)
+                if (_motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN ||
+                    _motionController.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_motionController.OnlineInfo.NodeID).NodeTypeGet() == ENodeTypeManaged.CAN)
                 {
                     _isCANNode = true;
                 }
@@ -1264,8 +1264,8 @@ namespace MCTools.ViewModels
             // Pressing enable while the worker runs changes only the buttons and the scope.
             if (!_bWorkerProfileVelocity.IsBusy)            
             {
-                _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.VELOCITY;
-                CategoryHelper.WriteParametersOfCategory(Category.MOTION, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MOTION, _motionController));
+                _motionController.ConfigHelper.MotionSettings.OperationMode = OperationMode.ProfileVelocity;
+                CategoryHelper.WriteParametersOfCategory(Category.Motion, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, _motionController));
                 _bWorkerProfileVelocity.RunWorkerAsync();
             }
             // The scope is restarted only when it was not paused, so a paused scope stays paused
@@ -1369,7 +1369,7 @@ namespace MCTools.ViewModels
                 // Status bar drive polling is held off only while the state machine is switched to
                 // Operation Enabled. If that switch throws, the outer catch turns polling back on.
                 Statusbar.Instance.CanPoolDriveInformation = false;
-                _motionController.setStateMachine(EStateMachineStatusManaged.EOperationEnabled, false);
+                _motionController.setStateMachine(EStateMachineStatusManaged.OperationEnabled, false);
                 Statusbar.Instance.CanPoolDriveInformation = true;
                 // Invoke blocks this worker until AfterMotionStart has run on the UI thread, so
                 // listeners finish their setup before the first target velocity is sent.
@@ -1409,9 +1409,9 @@ namespace MCTools.ViewModels
 
                 // The drive is returned to Ready To Switch On after cancellation, except when it
                 // is in Fault or Not Ready To Switch On.
-                if (Statusbar.Instance.DriveStatus != StateMachine.Fault && Statusbar.Instance.DriveStatus != StateMachine.Not_Ready_To_Switch_On)
+                if (Statusbar.Instance.DriveStatus != StateMachine.Fault && Statusbar.Instance.DriveStatus != StateMachine.NotReadyToSwitchOn)
                 {
-                    _motionController.setStateMachine(EStateMachineStatusManaged.EReadyToSwitchOn, false);
+                    _motionController.setStateMachine(EStateMachineStatusManaged.ReadyToSwitchOn, false);
                 }
 
                 // e.Cancel is set even on a normal stop, so the completion handler sees every stop

@@ -25,7 +25,7 @@ namespace MCTools.Views
 
             // This is a static setting, so it applies to every chart in the application, not only
             // this view.
-            ChartUtilities.HidesAnnotationsOnMouseLeave = true;
+            MotionChartUtilities.HidesAnnotationsOnMouseLeave = true;
         }
 
         public void SetWindow(RadWindow radWindow)

@@ -31,8 +31,8 @@ namespace MCTools.Views
             // Each descriptor hides one severity, since it matches rows whose severity is not
             // equal to it. Adding a descriptor hides that severity; removing it shows it again.
             // The same instances are kept so that Remove can find them.
-            _errorsFilterDescriptor = new FilterDescriptor("MessageSeverity", FilterOperator.IsNotEqualTo, MessageSeverity.Err);
-            _warningsFilterDescriptor = new FilterDescriptor("MessageSeverity", FilterOperator.IsNotEqualTo, MessageSeverity.Warn);
+            _errorsFilterDescriptor = new FilterDescriptor("MessageSeverity", FilterOperator.IsNotEqualTo, MessageSeverity.Error);
+            _warningsFilterDescriptor = new FilterDescriptor("MessageSeverity", FilterOperator.IsNotEqualTo, MessageSeverity.Warning);
             _infosFilterDescriptor = new FilterDescriptor("MessageSeverity", FilterOperator.IsNotEqualTo, MessageSeverity.Info);
         }
 

@@ -119,28 +119,27 @@ namespace MCTools.Models.Motion
         
         /// <summary>
         /// Maps an object dictionary data type to a recorder sample size. Any type not listed, for
-        /// example SInt64, falls back to DS_S32.
+        /// example INTEGER64, falls back to INT32.
         /// </summary>
         public static EDataSizeManaged GetDataSizeManagedFromDataType(DataTypeValue dataTypeValue)
         {
             EDataSizeManaged dataSizeManaged;
             switch (dataTypeValue)
             {
-                case DataTypeValue.Void: dataSizeManaged = EDataSizeManaged.DS_VOID; break;
-                case DataTypeValue.UInt8: dataSizeManaged = EDataSizeManaged.DS_U8; break;
-                case DataTypeValue.SInt8: dataSizeManaged = EDataSizeManaged.DS_S8; break;
-                case DataTypeValue.UInt16: dataSizeManaged = EDataSizeManaged.DS_U16; break;
-                case DataTypeValue.SInt16: dataSizeManaged = EDataSizeManaged.DS_S16; break;
-                case DataTypeValue.UInt32: dataSizeManaged = EDataSizeManaged.DS_U32; break;
-                case DataTypeValue.SInt32: dataSizeManaged = EDataSizeManaged.DS_S32; break;
-                case DataTypeValue.UInt64:
+                case DataTypeValue.UNSIGNED8: dataSizeManaged = EDataSizeManaged.UINT8; break;
+                case DataTypeValue.INTEGER8: dataSizeManaged = EDataSizeManaged.INT8; break;
+                case DataTypeValue.UNSIGNED16: dataSizeManaged = EDataSizeManaged.UINT16; break;
+                case DataTypeValue.INTEGER16: dataSizeManaged = EDataSizeManaged.INT16; break;
+                case DataTypeValue.UNSIGNED32: dataSizeManaged = EDataSizeManaged.UINT32; break;
+                case DataTypeValue.INTEGER32: dataSizeManaged = EDataSizeManaged.INT32; break;
+                case DataTypeValue.UNSIGNED64:
                     {
-                        dataSizeManaged = EDataSizeManaged.DS_U64;
+                        dataSizeManaged = EDataSizeManaged.UINT64;
                         break;
                     }
                 default:
                     {
-                        dataSizeManaged = EDataSizeManaged.DS_S32;
+                        dataSizeManaged = EDataSizeManaged.INT32;
                         break;
                     }
             }
@@ -403,7 +402,7 @@ namespace MCTools.Models.Motion
                         // Polls every 1 ms and reports only state changes. If the state already
                         // reads MS_NONE, polling is skipped and the samples are read at once.
                         // Cancellation also breaks out of this loop.
-                        while (state != EMonitoringStateManaged.MS_NONE &&
+                        while (state != EMonitoringStateManaged.IDLE &&
                                  !worker.CancellationPending)
                         {
                             EMonitoringStateManaged newState = _monitoring.State;
@@ -411,16 +410,16 @@ namespace MCTools.Models.Motion
                             {
                                 switch (newState)
                                 {
-                                    case EMonitoringStateManaged.MS_PREPARING:
+                                    case EMonitoringStateManaged.Preparing:
                                         ScopeStateChanged(ScopeState.Preparing);
                                         break;
-                                    case EMonitoringStateManaged.MS_FILLING:
+                                    case EMonitoringStateManaged.FillingEntries:
                                         ScopeStateChanged(ScopeState.FillingEntries);
                                         break;
-                                    case EMonitoringStateManaged.MS_COLLECTING:
+                                    case EMonitoringStateManaged.CollectingData:
                                         ScopeStateChanged(ScopeState.CollectingData);
                                         break;
-                                    case EMonitoringStateManaged.MS_NONE:
+                                    case EMonitoringStateManaged.IDLE:
                                         break;
                                 }
                                 state = newState;
