@@ -11,8 +11,8 @@ namespace Telerik.Windows.Controls
 {
     public class RadWindow : HeaderedContentControl
     {
-        // Shows the content only: the host window's title bar carries the header.
-        private static readonly ControlTemplate ContentOnlyTemplate = new ControlTemplate(typeof(RadWindow)) { VisualTree = new FrameworkElementFactory(typeof(ContentPresenter)) };
+        // Shows the content under the icon template's content: the host window's title bar carries the header.
+        private static readonly ControlTemplate ContentOnlyTemplate = CreateTemplate();
 
         private Window _host;
         private WindowState _windowState = WindowState.Normal;
@@ -26,7 +26,23 @@ namespace Telerik.Windows.Controls
             CanMove = true;
         }
 
-        public DataTemplate IconTemplate { get; set; }
+        private DataTemplate _iconTemplate;
+
+        /// <summary>Shown above the content (the host's title bar cannot show it), with the window's DataContext.</summary>
+        public DataTemplate IconTemplate
+        {
+            get { return _iconTemplate; }
+            set
+            {
+                _iconTemplate = value;
+                ContentPresenter icon = GetTemplateChild("PART_Icon") as ContentPresenter;
+                if (icon != null)
+                {
+                    icon.ContentTemplate = value;
+                    icon.Visibility = value == null ? Visibility.Collapsed : Visibility.Visible;
+                }
+            }
+        }
 
         public WindowStartupLocation WindowStartupLocation { get; set; }
 
@@ -98,6 +114,12 @@ namespace Telerik.Windows.Controls
                 _host.Activate();
         }
 
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            IconTemplate = _iconTemplate;
+        }
+
         /// <summary>Called before the window closes; setting args.Cancel to true keeps it open.</summary>
         protected virtual void OnPreviewClosed(WindowPreviewClosedEventArgs args) { }
 
@@ -107,6 +129,18 @@ namespace Telerik.Windows.Controls
             WindowPreviewClosedEventArgs args = new WindowPreviewClosedEventArgs();
             OnPreviewClosed(args);
             return args.Cancel != true;
+        }
+
+        private static ControlTemplate CreateTemplate()
+        {
+            FrameworkElementFactory icon = new FrameworkElementFactory(typeof(ContentPresenter), "PART_Icon");
+            icon.SetValue(DockPanel.DockProperty, Dock.Top);
+            icon.SetValue(VisibilityProperty, Visibility.Collapsed);
+            icon.SetBinding(ContentPresenter.ContentProperty, new Binding("DataContext") { RelativeSource = RelativeSource.TemplatedParent });
+            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(DockPanel));
+            panel.AppendChild(icon);
+            panel.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            return new ControlTemplate(typeof(RadWindow)) { VisualTree = panel };
         }
 
         internal void ApplyInteropSettings()
