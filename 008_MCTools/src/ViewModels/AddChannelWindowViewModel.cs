@@ -428,7 +428,7 @@ namespace MCTools.ViewModels
                     {
                         String sAuxSubIndex;
                         // Lowercase two-digit hex keeps the same "0x0c" style as the other table
-                        // entries; GetRegisterInfo compares the strings exactly, case included.
+                        // entries; GetRegisterInfo compares the strings ignoring case.
                         sAuxSubIndex = "0x" + adcs.ToString("X2").ToLower();
 
                         _registers.Add(new RegisterInfo("0x2a03", sAuxSubIndex, RegisterType.Regular, "ADC counts",
@@ -467,7 +467,7 @@ namespace MCTools.ViewModels
 
             foreach (RegisterInfo aRegInfo in _registers)
             {
-                if(aRegInfo.Index == sIndex && aRegInfo.SubIndex == sSubIndex)
+                if(String.Equals(aRegInfo.Index, sIndex, StringComparison.OrdinalIgnoreCase) && String.Equals(aRegInfo.SubIndex, sSubIndex, StringComparison.OrdinalIgnoreCase))
                 {
                     returnRegInfo = aRegInfo;
                 }
