@@ -321,6 +321,7 @@ namespace MCTools.ViewModels
                 case DataTypeValue.INTEGER64:
                 case DataTypeValue.UNSIGNED64:
                 default: return EDataSizeManaged.UINT64;
+                case DataTypeValue.VisibleString: return EDataSizeManaged.VISIBLESTRING;
             }
         }
         /// <summary>

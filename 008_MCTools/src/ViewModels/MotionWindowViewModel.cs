@@ -1449,8 +1449,8 @@ namespace MCTools.ViewModels
                             }
                             homingMode = true;
                             break;
-                        case EDriveModesManaged.InterpolatedPosition:
-                            // Oscillation needs the interpolated position mode, the internal generator command
+                        case EDriveModesManaged.Voltage:
+                            // Oscillation needs the voltage mode, the internal generator command
                             // source and a usable position sensor, and is not offered for
                             // open-loop-only motors.
                             if (!openLoopOnlyMotor && supportedCommandSources.Contains(ECommandSourcesManaged.InternalGenerator) && supportsPositionSensor)

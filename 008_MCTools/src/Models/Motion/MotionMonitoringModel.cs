@@ -126,6 +126,7 @@ namespace MCTools.Models.Motion
             EDataSizeManaged dataSizeManaged;
             switch (dataTypeValue)
             {
+                case DataTypeValue.Void: dataSizeManaged = EDataSizeManaged.VOID; break;
                 case DataTypeValue.UNSIGNED8: dataSizeManaged = EDataSizeManaged.UINT8; break;
                 case DataTypeValue.INTEGER8: dataSizeManaged = EDataSizeManaged.INT8; break;
                 case DataTypeValue.UNSIGNED16: dataSizeManaged = EDataSizeManaged.UINT16; break;
@@ -400,9 +401,9 @@ namespace MCTools.Models.Motion
                         EMonitoringStateManaged state = _monitoring.State;
 
                         // Polls every 1 ms and reports only state changes. If the state already
-                        // reads MS_NONE, polling is skipped and the samples are read at once.
+                        // reads Complete, polling is skipped and the samples are read at once.
                         // Cancellation also breaks out of this loop.
-                        while (state != EMonitoringStateManaged.IDLE &&
+                        while (state != EMonitoringStateManaged.Complete &&
                                  !worker.CancellationPending)
                         {
                             EMonitoringStateManaged newState = _monitoring.State;
