@@ -420,7 +420,7 @@ namespace MCTools.Models.Motion
                                     case EMonitoringStateManaged.CollectingData:
                                         ScopeStateChanged(ScopeState.CollectingData);
                                         break;
-                                    case EMonitoringStateManaged.IDLE:
+                                    case EMonitoringStateManaged.Complete:
                                         break;
                                 }
                                 state = newState;
