@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using CommonServiceLocator;
 using MCManager.Models;
 using MCManager.Models.Enums;
@@ -8,11 +9,12 @@ using MCTools.ViewModels;
 using Microsoft.Practices.Prism.Regions;
 using Xunit;
 
+// The tests share the program's singletons (current drive, service locator, the simulated channel): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
-    /// <summary>008 tools through their view models. Runs in the shell tests' collection: both set the service locator
-    /// and the current drive.</summary>
-    [Collection("Test collection for Tests.ShellTests")]
+    /// <summary>008 tools through their view models.</summary>
     public class ToolsTests
     {
         private class MainRegion : IRegionManager, IRegionCollection, IRegion
@@ -57,7 +59,7 @@ namespace Tests
                 DriveConfigurationMessage error = vm.WarningMessages.Single(m => m.MessageContent == MessageContent.TorqueMustBePositiveForSteppers);
 
                 // Clicking it opens the page of its category for the drive.
-                typeof(ErrorListViewModel).GetMethod("GoToPage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                typeof(ErrorListViewModel).GetMethod("GoToPage", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(vm, new object[] { error.RelatedCategory });
                 Assert.Equal(new[] { CategoryHelper.GetPageURIFromCategory(Category.MotionLimits) + "?ID=" + mc.Name }, regions.Targets);
 
