@@ -14,7 +14,7 @@ using System.Linq;
 using System.ComponentModel;
 using System.Windows.Threading;
 using System.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Practices.Prism.Regions;
 using System.Windows;
 
@@ -569,9 +569,9 @@ namespace GardeVex.ViewModels
                     }));
                 }
 
-                // Opens the interface with standard-format frames. iDevice is assigned by ref and
-                // is used by every later call, including the close.
-                cbl.cblNetOpenCANInterface(ECANFormat.STANDARD_FORMAT, canInterface, 0, 0, baudRate, ref iDevice);
+                // Opens the selected channel with standard-format frames. iDevice is assigned by ref
+                // and is used by every later call, including the close.
+                cbl.cblNetOpenCANInterface(ECANFormat.STANDARD_FORMAT, canInterface, 0, Convert.ToInt32(Channel), baudRate, ref iDevice);
                 bCANInterfaceOpened = true;
 
                 try
@@ -610,10 +610,14 @@ namespace GardeVex.ViewModels
                 ulong mcuChecksum = 0;
                 cbl.cblNetComputeMCUChecksum(iDevice, ref mcuChecksum);
 
-                // The MCU is started only when the host and MCU checksums match.
+                // The MCU is started only when the host and MCU checksums match; otherwise the update failed.
                 if (hostChecksum == mcuChecksum)
                 {
                     cbl.cblNetRunMCU(iDevice);
+                }
+                else
+                {
+                    throw new Exception("Firmware checksum error: the motion controller does not hold the file's code.");
                 }
 
                 ResultOperation = "Firmware update successful";

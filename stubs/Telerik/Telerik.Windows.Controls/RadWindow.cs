@@ -9,7 +9,7 @@ using Telerik.Windows.Controls.Navigation;
 
 namespace Telerik.Windows.Controls
 {
-    public class RadWindow : HeaderedContentControl
+    public partial class RadWindow : HeaderedContentControl
     {
         // Shows the content only: the host window's title bar carries the header.
         private static readonly ControlTemplate ContentOnlyTemplate = new ControlTemplate(typeof(RadWindow)) { VisualTree = new FrameworkElementFactory(typeof(ContentPresenter)) };
