@@ -19,9 +19,9 @@ using Telerik.Windows.Controls;
 
 using MCManager;
 using MCManager.Models;
-using MCManager.Undo;
 using MCManager.Views;
 using MCManager.ViewModels;
+using ResourceNames = MCManager.ResourceNames;
 
 using MCComposer.Models;
 using MCComposer.Views;

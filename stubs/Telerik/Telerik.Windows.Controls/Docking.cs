@@ -219,14 +219,21 @@ namespace Telerik.Windows.Controls
 
     public class RadPane : TabItem
     {
+        public string Title { get; set; }
+
+        /// <summary>The pane's tab is the one shown.</summary>
+        public bool IsActive
+        {
+            get { return IsSelected; }
+            set { IsSelected = value; }
+        }
+
         public static readonly DependencyProperty IsHiddenProperty = DependencyProperty.Register(
             "IsHidden", typeof(bool), typeof(RadPane), new PropertyMetadata(false, OnIsHiddenChanged));
 
         /// <summary>Kept and reported to the docking; the stand-in shows unpinned panes as pinned ones.</summary>
         public static readonly DependencyProperty IsPinnedProperty = DependencyProperty.Register(
             "IsPinned", typeof(bool), typeof(RadPane), new PropertyMetadata(true, OnIsPinnedChanged));
-
-        public string Title { get; set; }
 
         public bool CanUserClose { get; set; }
 

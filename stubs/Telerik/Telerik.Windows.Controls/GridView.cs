@@ -1,6 +1,6 @@
 // Stand-in for the Telerik WPF controls: RadGridView (a WPF DataGrid with Telerik's filter descriptors, row
-// deleting and cell validating events, and an Items list that edits the bound source), its rows, cells and
-// columns, and RadTreeListView.
+// deleting, cell validating and cell edit ended events, SelectedItems as a collection, and an Items list that
+// edits the bound source), its rows, cells and columns, and RadTreeListView.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Threading;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 
@@ -56,6 +57,7 @@ namespace Telerik.Windows.Controls
     public class RadGridView : DataGrid
     {
         private readonly ObservableCollection<IFilterDescriptor> _filterDescriptors = new ObservableCollection<IFilterDescriptor>();
+        private readonly ObservableCollection<object> _selectedItems = new ObservableCollection<object>();
 
         public RadGridView()
         {
@@ -81,6 +83,15 @@ namespace Telerik.Windows.Controls
         {
             get { return Keyboard.FocusedElement is DependencyObject ? ParentOfTypeExtensions.SelfOrParentOfType<GridViewCell>((DependencyObject)Keyboard.FocusedElement) : null; }
         }
+
+        /// <summary>The selected rows' items.</summary>
+        public new ObservableCollection<object> SelectedItems
+        {
+            get { return _selectedItems; }
+        }
+
+        /// <summary>Raised once an edited cell's value is committed.</summary>
+        public event EventHandler<GridViewCellEditEndedEventArgs> CellEditEnded;
 
         /// <summary>Raised before the selected rows are deleted (Delete key); Cancel keeps them.</summary>
         public event EventHandler<GridViewDeletingEventArgs> RowDeleting;
@@ -120,6 +131,17 @@ namespace Telerik.Windows.Controls
                     e.Cancel = true;
             }
             base.OnCellEditEnding(e);
+            EventHandler<GridViewCellEditEndedEventArgs> ended = CellEditEnded;
+            if (!e.Cancel && e.EditAction == DataGridEditAction.Commit && ended != null)
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => ended(this, new GridViewCellEditEndedEventArgs())));
+        }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            _selectedItems.Clear();
+            foreach (object item in base.SelectedItems)
+                _selectedItems.Add(item);
         }
 
         private void ApplyFilter()
@@ -166,6 +188,10 @@ namespace Telerik.Windows.Controls
         {
             ((ItemsControl)_grid).Items.Refresh();
         }
+    }
+
+    public class GridViewCellEditEndedEventArgs : EventArgs
+    {
     }
 
     public class GridViewDeletingEventArgs : EventArgs

@@ -9,7 +9,7 @@ using Telerik.Windows.Controls.Navigation;
 
 namespace Telerik.Windows.Controls
 {
-    public class RadWindow : HeaderedContentControl
+    public partial class RadWindow : HeaderedContentControl
     {
         // Shows the content under the icon template's content: the host window's title bar carries the header.
         private static readonly ControlTemplate ContentOnlyTemplate = CreateTemplate();
