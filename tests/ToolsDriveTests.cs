@@ -58,44 +58,46 @@ namespace Tests
         }
 
         [Fact]
-        public void DriveFaultsListTheFaultHistoryOfTheDriveAndClearIt()
+        public void DriveFaultsListTheFaultHistoryOfTheCurrentDriveAndClearIt()
         {
-            WithDrive((mc, node) =>
+            DriveFaultsViewModel vm = new DriveFaultsViewModel();
+            try
             {
-                // A following error: a window of one count and a target far away.
-                node.WriteObject(0x6065, 0, 4, 1);
-                node.WriteObject(0x6060, 0, 1, 1);
-                foreach (Int64 controlword in new Int64[] { 0x80, 0x06, 0x07, 0x0F, 0x1F })
+                WithDrive((mc, node) =>
                 {
+                    // A following error: a window of one count and a target far away.
+                    node.WriteObject(0x6065, 0, 4, 1);
+                    node.WriteObject(0x6060, 0, 1, 1);
                     node.WriteObject(0x607A, 0, 4, 100000);
-                    node.WriteObject(0x6040, 0, 2, controlword);
-                }
-                Stopwatch watch = Stopwatch.StartNew();
-                while (Read(node, 0x1003) == 0 && watch.ElapsedMilliseconds < 5000)
-                {
-                    System.Threading.Thread.Sleep(10);
-                }
+                    foreach (Int64 controlword in new Int64[] { 0x80, 0x06, 0x07, 0x0F, 0x1F })
+                    {
+                        node.WriteObject(0x6040, 0, 2, controlword);
+                    }
+                    Stopwatch watch = Stopwatch.StartNew();
+                    while (Read(node, 0x1003) == 0 && watch.ElapsedMilliseconds < 5000)
+                    {
+                        System.Threading.Thread.Sleep(10);
+                    }
 
-                // The pane's drive-change handler also queues refreshes on the WPF dispatcher, which Mono lacks: it is
-                // detached, and the drive and its 0x1003 object are given to the pane as that handler does.
-                DriveFaultsViewModel vm = new DriveFaultsViewModel();
+                    // The pane reads the history when the drive becomes the current one.
+                    MCManagerClass.Instance.CurrentDriveInfo.Name = "N/A";
+                    MCManagerClass.Instance.CurrentDriveInfo.Name = mc.Name;
+                    DriveFaultInfo fault = Assert.Single(vm.ErrorsList);
+                    Assert.Equal("0x8611", fault.ErrorCode);
+                    Assert.Equal(mc.GetErrorDescription(0x8611), fault.ErrorDescription);
+
+                    vm.ClearErrorsHistoryCommand.Execute(null);
+                    Assert.Empty(vm.ErrorsList);
+                    Assert.Equal(0, Read(node, 0x1003));
+                    node.WriteObject(0x6065, 0, 4, 1000);
+                    node.WriteObject(0x6040, 0, 2, 0x80);
+                });
+            }
+            finally
+            {
                 MCManagerClass.Instance.CurrentDriveInfo.PropertyChanged -= (PropertyChangedEventHandler)Delegate.CreateDelegate(
                     typeof(PropertyChangedEventHandler), vm, "CurrentDriveInfo_PropertyChanged");
-                BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
-                typeof(DriveFaultsViewModel).GetField("m_myMC", hidden).SetValue(vm, mc);
-                typeof(DriveFaultsViewModel).GetField("m_preDefineErrorFieldObject", hidden).SetValue(vm, mc.getObjectByIndex("0x1003", "0x0"));
-                typeof(DriveFaultsViewModel).GetMethod("UpdateErrorsList", hidden).Invoke(vm, null);
-
-                DriveFaultInfo fault = Assert.Single(vm.ErrorsList);
-                Assert.Equal("0x8611", fault.ErrorCode);
-                Assert.Equal(mc.GetErrorDescription(0x8611), fault.ErrorDescription);
-
-                vm.ClearErrorsHistoryCommand.Execute(null);
-                Assert.Empty(vm.ErrorsList);
-                Assert.Equal(0, Read(node, 0x1003));
-                node.WriteObject(0x6065, 0, 4, 1000);
-                node.WriteObject(0x6040, 0, 2, 0x80);
-            });
+            }
         }
     }
 }
