@@ -129,7 +129,7 @@ namespace Tests
                 mc.writeMCObjectToNetworkConfirmed("0x6060", "0x00", "3");
                 mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "2000");
                 mc.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.OperationEnabled);
-                SensorDigitalEncoderViewModel vm = new SensorDigitalEncoderViewModel();
+                SensorAnalogSignalViewModel vm = new SensorAnalogSignalViewModel();
                 vm.OnNavigatedTo(Nav(mc.Name));
                 System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
                 HashSet<string> shown = new HashSet<string>();
