@@ -10,7 +10,7 @@ using MCManager;
 using MCManager.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCLIB_NET;
 using Telerik.Windows.Controls;
 

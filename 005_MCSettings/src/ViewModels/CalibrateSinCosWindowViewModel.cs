@@ -11,14 +11,12 @@ using Microsoft.Practices.Prism.Commands;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCManager;
 using MCManager.Models;
 using MCManager.Models.Chart;
-using MCManager.Models.Config;
 using MCSettings.Models;
 using System.Windows.Input;
-using Telerik.Windows.Controls.Charting;
 using MCLIB_NET;
 
 namespace MCSettings.ViewModels

@@ -4,7 +4,7 @@ namespace MCSettings.ViewModels
     using MCManager.Models;
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.Regions;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using System;
     using System.ComponentModel;
     using System.Windows;
@@ -161,8 +161,9 @@ namespace MCSettings.ViewModels
                 // Reads object 0x2701, subindex 0x01, from the drive and waits for confirmation;
                 // the value is parsed as an unsigned 16-bit number.
                 MCObject mcObject = _myMC.getObjectByIndex("0x2701", "0x01");
-                MCMessage mcCommandMessage = this._myMC.readMCObjectFromNetworkConfirmed(mcObject);
+                MCObjectIOResult mcCommandMessage = this._myMC.readMCObjectFromNetworkConfirmed(mcObject);
                 DataConverter.getNumericValueU16(mcCommandMessage.Object.Value);
+                this.bMaxCurrentSuccess = true;
                 this.updateStatusMessage("Success");
             }
             catch (Exception)

@@ -6,18 +6,10 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
 using MCManager.Models;
-using MCManager.Status;
 using MCManager;
-using MCManager.MotionSettingsManager;
-using MCManager.CommunicationCorePublisher;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCSettings.ViewModels;
 using Telerik.Windows.Controls.GridView;
-using MCManager.Launcher;
-using MCTypes;
-using MCTypes.Manager;
-using MCManager.Converter;
-using MCManager.Localizer;
 
 namespace MCSettings.Views
 {

@@ -8,7 +8,6 @@ using Telerik.Windows.Controls.GridView;
 using System.Windows.Input;
 
 using MCManager.Models;
-using MCManager.Logs;
 using MCLocalization;
 
 namespace MCSettings.Views

@@ -1,7 +1,6 @@
 #region Using directives
 
 using MCManager.Models;
-using MCSettings.Helper;
 using MCSettings.ViewModels.Autotuning;
 using System;
 using System.Linq;

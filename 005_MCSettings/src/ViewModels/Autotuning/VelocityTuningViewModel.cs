@@ -1,8 +1,7 @@
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MCLIB_NET;
-using MCManager.DataAccess;
 using MCManager.Models;
 using MCManager.Models.Chart;
 using NavigationManager.Models;
@@ -1401,8 +1400,8 @@ namespace MCSettings.ViewModels.Autotuning
                 CurrentLoopControlDriveValues currentLoopControlDriveValues = TuningUtils.Instance.GetCurrentLoopControlDriveValuesFromEMCLValues(ProportionalGain, IntegralGain, 1.0 / _myMC.ConfigHelper.VelocityLoopSettings.VelocityLoopFrecuency);
                 _myMC.ConfigHelper.VelocityLoopSettings.ProportionalGain = (uint)currentLoopControlDriveValues.u16Kp;
                 _myMC.ConfigHelper.VelocityLoopSettings.IntegralGain = (uint)currentLoopControlDriveValues.u16Ki;
-                CategoryHelper.WriteParametersOfCategory(Category.PWM_CurrentLoop, _myMC, false, false, true,
-                                                            CategoryHelper.GetMotionFriendlyCategoryInfo(Category.PWM_CurrentLoop, _myMC));
+                CategoryHelper.WriteParametersOfCategory(Category.VelocityLoop, _myMC, false, false, true,
+                                                            CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VelocityLoop, _myMC));
 
                 // A second click while the worker is running is ignored.
                 if (!_bWorkerVerification.IsBusy)
@@ -1757,7 +1756,7 @@ namespace MCSettings.ViewModels.Autotuning
                 {
                     // The identification amplitude is passed as a percentage, in the range given
                     // by MinSignalAmplitude and MaxSignalAmplitude.
-                    _velocityTuningTest.SetSignalAmplitudePercentage(OnlineIdentificationSignalAmplitude);
+                    _velocityTuningTest.SetCountsPercentage(OnlineIdentificationSignalAmplitude);
 
                     // This list is captured by both handlers. The collected-data handler must fire
                     // before the estimate handler, or the estimate is evaluated on an empty
@@ -1851,7 +1850,7 @@ namespace MCSettings.ViewModels.Autotuning
                         }));
                     });
                     // Identification runs the first sweep step, and verification uses the second.
-                    _velocityTuningTest.TestType = EVelocityTuningTestTypeManaged.EVelocityTuningTestTypeManaged_VectorSweepFirstStep;
+                    _velocityTuningTest.TestType = EVelocityTuningTestTypeManaged.Identification;
                 }
 
                 _activeOnlineIdentificationTest.Run();
@@ -1955,7 +1954,7 @@ namespace MCSettings.ViewModels.Autotuning
                 {
                     // the verification signal amplitude is scaled down before it is applied to the test
                     double dRealSignalAmplitude = VerificationSignalAmplitude * (3.0518509475997192 / 100.0);
-                    _velocityTuningTest.SetSignalAmplitudePercentage(dRealSignalAmplitude);
+                    _velocityTuningTest.SetCountsPercentage(dRealSignalAmplitude);
 
                     List<double> frequencies = new List<double>();
                     _velocityTuningTest.AttachCollectedDataBodeReadyEventHandler(delegate ()
@@ -1996,7 +1995,7 @@ namespace MCSettings.ViewModels.Autotuning
                         OnPropertyChanged(() => VerifiedBandwidth);
                     }));
                     });
-                    _velocityTuningTest.TestType = EVelocityTuningTestTypeManaged.EVelocityTuningTestTypeManaged_VectorSweepSecondStep;
+                    _velocityTuningTest.TestType = EVelocityTuningTestTypeManaged.Verification;
                 }
 
                 _activeOnlineIdentificationTest.Run();
