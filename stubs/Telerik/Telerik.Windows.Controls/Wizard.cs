@@ -1,5 +1,5 @@
 // Stand-in for the Telerik WPF wizard and progress bar: RadWizard shows one of its pages with Back, Next and
-// Finish buttons, raises PageLoaded when a page is shown and Completed on Finish; RadProgressBar is the WPF one.
+// Finish buttons, raises PageLoaded when a page is shown (loaded) and Completed on Finish; RadProgressBar is the WPF one.
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -98,8 +98,11 @@ namespace Telerik.Windows.Controls
             _finish.Click += (s, e) => { if (Completed != null) Completed(this, new WizardCompletedEventArgs()); };
             _pages.CollectionChanged += (s, e) =>
             {
-                foreach (WizardPage page in _pages)
+                foreach (WizardPage page in e.NewItems ?? new WizardPage[0])
+                {
                     page.Wizard = this;
+                    page.Loaded += OnPageLoaded;
+                }
                 if (_index < 0 && _pages.Count > 0)
                     SelectedPageIndex = 0;
                 UpdateButtons();
@@ -130,8 +133,6 @@ namespace Telerik.Windows.Controls
                 _index = value;
                 _presenter.Content = _pages[value];
                 UpdateButtons();
-                if (PageLoaded != null)
-                    PageLoaded(this, new PageEventArgs(_pages[value]));
             }
         }
 
@@ -157,6 +158,13 @@ namespace Telerik.Windows.Controls
         {
             Root.Arrange(new Rect(arrangeBounds));
             return arrangeBounds;
+        }
+
+        /// <summary>PageLoaded is raised each time a page is shown.</summary>
+        private void OnPageLoaded(object sender, RoutedEventArgs e)
+        {
+            if (PageLoaded != null)
+                PageLoaded(this, new PageEventArgs((WizardPage)sender));
         }
 
         internal void UpdateButtons()

@@ -567,7 +567,7 @@ namespace MCSettings.ViewModels.Autotuning
 
         public double MinimumFrequencyCloseLoop
         {
-            get { return _dMinimumFrequency; }
+            get { return _dMinimumFrequencyCloseLoop; }
             set
             {
                 _dMinimumFrequencyCloseLoop = value;
