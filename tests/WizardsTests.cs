@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using MCLIB_NET;
 using MCManager.Models;
 using MCManager.Models.Enums;
@@ -13,33 +12,44 @@ namespace Tests
     public class WizardsTests
     {
         /// <summary>
-        /// The halls, encoder polarity, SinCos and resolver wizards and the torque tuning's identification look each
-        /// proposal up in the controller by its decimal index and sub-index, show its name and value, and hand it to the
-        /// page or write it to the drive: each must be an object of the controller that can be written.
+        /// The halls, encoder polarity, SinCos and resolver wizards and the torque tuning's identification take their test
+        /// from the controller's node, look each proposal up in the controller by its decimal index and sub-index, show
+        /// its name and value, and hand it to the page or (resolver, resistance, inductance) write it to the drive.
         /// </summary>
         [Fact]
-        public void WizardProposalsAreWritableObjectsOfTheController()
+        public void WizardProposalsAreObjectsOfTheControllerAndReachTheDrive()
         {
-            MCLIB_NET.MCLIB_NET.Instance.ScanDevices();
-            INode node = MCLIB_NET.MCLIB_NET.Instance.DevicesGet()[0].Instance.ChannelsGet()[0].GetNodeByID(1);
-            foreach (Int64 controlword in new Int64[] { 0x00, 0x80, 0x00 }) node.WriteObject(0x6040, 0, 2, controlword);
-            MotionController mc = new MotionController("Wizards drive", MotionControllerType.Online, true);
-            node.DigitalHallsTest.SetTestDuration(200);
-            node.DigitalHallsTest.SetRatedVoltagePercentageUsed(10);
-            node.EncoderPolarityTest.SetTestDuration(100);
-            node.ResolverCommutationTest.SetTestDuration(100);
-            node.SinCosCalibrationTest.SetTestDuration(200);
-            foreach (IObjectsTest test in new IObjectsTest[] { node.DigitalHallsTest, node.EncoderPolarityTest, node.SinCosCalibrationTest,
-                node.ResolverCommutationTest, node.OnlineIdentificationMultisinusTest })
+            MCManagerClass manager = MCManagerClass.Instance;
+            try
             {
-                test.Run();
-                Assert.NotEmpty(test.ProposedObjects);
-                foreach (tProposedObjectManaged proposed in test.ProposedObjects)
+                MotionController mc = manager.connectControllers()[0];
+                mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+                INode node = mc.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(mc.OnlineInfo.NodeID);
+                node.DigitalHallsTest.SetTestDuration(200);
+                node.DigitalHallsTest.SetRatedVoltagePercentageUsed(10);
+                node.EncoderPolarityTest.SetTestDuration(100);
+                node.ResolverCommutationTest.SetTestDuration(100);
+                node.SinCosCalibrationTest.SetTestDuration(200);
+                foreach (IObjectsTest test in new IObjectsTest[] { node.DigitalHallsTest, node.EncoderPolarityTest, node.SinCosCalibrationTest,
+                    node.ResolverCommutationTest, node.OnlineIdentificationMultisinusTest })
                 {
-                    MCObject obj = mc.getObjectByIndex(proposed.u32ObjectIndex.ToString(), proposed.u8ObjectSubindex.ToString());
-                    Assert.True(obj != null, test.GetType().Name + " proposes 0x" + proposed.u32ObjectIndex.ToString("X4") + ", unknown to the controller");
-                    Assert.Equal(AccessTypeValue.ReadWrite, obj.AccessType);
+                    test.Run();
+                    Assert.NotEmpty(test.ProposedObjects);
+                    foreach (tProposedObjectManaged proposed in test.ProposedObjects)
+                    {
+                        MCObject obj = mc.getObjectByIndex(proposed.u32ObjectIndex.ToString(), proposed.u8ObjectSubindex.ToString());
+                        Assert.True(obj != null, test.GetType().Name + " proposes 0x" + proposed.u32ObjectIndex.ToString("X4") + ", unknown to the controller");
+                        obj.Value = proposed.i64ObjectValue.ToString();
+                        Assert.False(mc.writeMCObjectToNetworkConfirmed(obj).ErrorFound, obj.Name);
+                        Int64 value;
+                        node.ReadObject(proposed.u32ObjectIndex, proposed.u8ObjectSubindex, out value);
+                        Assert.Equal(proposed.i64ObjectValue, value);
+                    }
                 }
+            }
+            finally
+            {
+                manager.removeAllControllers();
             }
         }
     }
