@@ -1,6 +1,3 @@
-using MdbsClient;
-using MdbsMessageManager;
-using Microsoft.Practices.Prism.Logging;
 using Telerik.Windows.Controls;
 
 namespace IxvaVex.Models

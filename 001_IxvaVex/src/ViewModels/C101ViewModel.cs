@@ -701,9 +701,9 @@ namespace IxvaVex.ViewModels
                     EStateMachineStatusManaged currentState = _motionController.getCurrentState();
                     // A drive already in either fault state is left as it is; any other state is
                     // sent to quick stop.
-                    if (currentState != EStateMachineStatusManaged.FAULT_NS && currentState != EStateMachineStatusManaged.FAULT_S)
+                    if (currentState != EStateMachineStatusManaged.Fault && currentState != EStateMachineStatusManaged.FaultReactionActive)
                     {
-                        _motionController.setStateMachine(EStateMachineStatusManaged.QUICKSTOP);
+                        _motionController.setStateMachine(EStateMachineStatusManaged.QuickStopActive);
                     }
 
                     WriteRegister("0x2508", "0x00", GetNativeTorqueFrom_mNm(this._dVelocityWindow));
@@ -733,12 +733,12 @@ namespace IxvaVex.ViewModels
 
                     // Each category is read back from the drive after the writes, so the
                     // controller's cached configuration holds the values the drive accepted.
-                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.Program, _motionController);
-                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.Warnings, _motionController);
-                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.Thresholds, _motionController);
-                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.Torque, _motionController);
+                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.GenericMCObjects, _motionController);
+                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.GenericMCObjects, _motionController);
+                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.MotionThresholds, _motionController);
+                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.CurrentLoop, _motionController);
                     MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.Motion, _motionController);
-                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.SystemProtection, _motionController);
+                    MCManager.Models.CategoryHelper.ReadParametersFromCategory(MCManager.Models.Category.SystemProtections, _motionController);
 
 
 

@@ -1,7 +1,6 @@
 using IxvaVex.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using NavigationManager;
 using System.Timers;
 using System.Windows;
 using Telerik.Windows.Controls;

@@ -1357,7 +1357,7 @@ namespace IxvaVex.ViewModels
                 // LoadProgram.
                 _motionLimits.MinimumTorque = _motionController.UnitsConverter.GetTorqueDriveValue(value);
 
-                CategoryHelper.WriteParametersOfCategory(Category.MOTION_LIMITS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MOTION_LIMITS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionLimits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
             }
         }
 
@@ -1418,7 +1418,7 @@ namespace IxvaVex.ViewModels
                 // away.
                 _motionLimits.MaximumTorque = _motionController.UnitsConverter.GetTorqueDriveValue(value);
 
-                CategoryHelper.WriteParametersOfCategory(Category.MOTION_LIMITS, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MOTION_LIMITS, _motionController));
+                CategoryHelper.WriteParametersOfCategory(Category.MotionLimits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
             }
         }
 
@@ -1588,7 +1588,7 @@ namespace IxvaVex.ViewModels
                     EStateMachineStatusManaged driveStatus = _motionController.getCurrentState();
                     if (driveStatus != EStateMachineStatusManaged.SwitchOnDisabled && driveStatus != EStateMachineStatusManaged.ReadyToSwitchOn)
                     {
-                         _motionController.setStateMachine(EStateMachineStatusManaged.Off);
+                         _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                     }
 
                     // Model parameters.
@@ -1776,14 +1776,14 @@ namespace IxvaVex.ViewModels
                     WriteRegister("0x2C10", "0x01", "3");
 
                     // Motor.
-                    CategoryHelper.ReadParametersFromCategory(Category.MOTOR_SETTINGS, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.Motor, _motionController);
                     // After the commit, these categories are read back from the drive so their
                     // settings reflect the values just written.
-                    CategoryHelper.ReadParametersFromCategory(Category.CURRENT_LIMITS, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.SYSTEM_PROTECTION, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.THRESHOLDS, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.GAIN, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.INPUT_OUTPUT_POLARITY, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.SystemProtections, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.SystemProtections, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionThresholds, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.PositionLoop, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.IO, _motionController);
 
                 }
                 catch (Exception ex)

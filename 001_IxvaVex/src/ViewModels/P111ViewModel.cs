@@ -1033,7 +1033,7 @@ namespace IxvaVex.ViewModels
 				// whole Motion_Limits category is written at once. It does not wait for
 				// LoadProgram, and no change notification is raised.
 				_motionLimits.MinimumTorque = _motionController.UnitsConverter.GetTorqueDriveValue(value);
-				CategoryHelper.WriteParametersOfCategory(Category.Motion_Limits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion_Limits, _motionController));
+				CategoryHelper.WriteParametersOfCategory(Category.MotionLimits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
 			}
 		}
 
@@ -1078,7 +1078,7 @@ namespace IxvaVex.ViewModels
 			set
 			{
 				_motionLimits.MaximumTorque = _motionController.UnitsConverter.GetTorqueDriveValue(value);
-				CategoryHelper.WriteParametersOfCategory(Category.Motion_Limits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion_Limits, _motionController));
+				CategoryHelper.WriteParametersOfCategory(Category.MotionLimits, _motionController, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
 			}
 		}
 
@@ -1513,9 +1513,9 @@ namespace IxvaVex.ViewModels
                     // state. Any other state is moved to READY_TO_SWITCH_ON before the writes
                     // begin.
                     EStateMachineStatusManaged state = _motionController.getCurrentState();
-                    if (state != EStateMachineStatusManaged.SWITCHED_ON && state != EStateMachineStatusManaged.OPERATION_ENABLED)
+                    if (state != EStateMachineStatusManaged.SwitchOn && state != EStateMachineStatusManaged.OperationEnabled)
                     {
-                        _motionController.setStateMachine(EStateMachineStatusManaged.READY_TO_SWITCH_ON);
+                        _motionController.setStateMachine(EStateMachineStatusManaged.ReadyToSwitchOn);
                     }
 
                     WriteRegister("0x2702", "0x03", GetNativeCurrentFrom_mNm(_u32ContinuousTorque));  // P111_Continuous_Torque
@@ -1564,12 +1564,12 @@ namespace IxvaVex.ViewModels
 
 					// These categories are read back after the direct writes so the cached
 					// configuration matches what the drive now holds.
-					CategoryHelper.ReadParametersFromCategory(Category.Protection, _motionController);
-					CategoryHelper.ReadParametersFromCategory(Category.Temperature, _motionController);
-					CategoryHelper.ReadParametersFromCategory(Category.Motion_Limits, _motionController);
-					CategoryHelper.ReadParametersFromCategory(Category.Analog_Signal_Analysis, _motionController);
-					CategoryHelper.ReadParametersFromCategory(Category.Gain_Scheduling, _motionController);
-					CategoryHelper.ReadParametersFromCategory(Category.Main, _motionController);
+					CategoryHelper.ReadParametersFromCategory(Category.SystemProtections, _motionController);
+					CategoryHelper.ReadParametersFromCategory(Category.SystemProtections, _motionController);
+					CategoryHelper.ReadParametersFromCategory(Category.MotionLimits, _motionController);
+					CategoryHelper.ReadParametersFromCategory(Category.AnalogSignal, _motionController);
+					CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+					CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
 
 					// The output type options are tested in order, 5 to 9, and only the first
 					// checked one is written. If none is checked, 0x2C00:01–05 keep their previous

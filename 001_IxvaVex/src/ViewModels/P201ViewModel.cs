@@ -1529,9 +1529,9 @@ namespace IxvaVex.ViewModels
                     // A drive in Fault or OperationEnable is left in that state. Any other state
                     // is moved to Stop before the writes.
                     if (stateMachine != EStateMachineStatusManaged.Fault &&
-                        stateMachine != EStateMachineStatusManaged.OperationEnable)
+                        stateMachine != EStateMachineStatusManaged.OperationEnabled)
                     {
-                        _motionController.setStateMachine(EStateMachineStatusManaged.Stop);
+                        _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                     }
 
                     //Protections
@@ -1589,11 +1589,11 @@ namespace IxvaVex.ViewModels
                     CategoryHelper.ReadParametersFromCategory(Category.Motion, _motionController);
                     // Together with the read on the line above, these refresh the controller's
                     // copies of these categories from the drive after the protection writes.
-                    CategoryHelper.ReadParametersFromCategory(Category.PositionLimits, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.TorqueLimits, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.ThresholdsWarning, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.SystemProtection, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.Feedback, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionLimits, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionLimits, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionThresholds, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.SystemProtections, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.Actuator, _motionController);
 
                     //Writing Outputs parameters
                     if (_outputsViewModel.IsType5Checked)

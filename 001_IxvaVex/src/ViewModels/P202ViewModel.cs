@@ -1099,9 +1099,9 @@ namespace IxvaVex.ViewModels
                 // one instead converts the value to drive units and immediately writes the whole
                 // MOTION_PARAMETER_LIMITS category to the drive.
                 _motionLimits.MinimumTorque = _motionController.UnitsConverter.GetTorqueDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.MOTION_PARAMETER_LIMITS,
+                CategoryHelper.WriteParametersOfCategory(Category.MotionLimits,
                    _motionController, false, false, true,
-                   CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MOTION_PARAMETER_LIMITS, _motionController));
+                   CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
             }
         }
         /// <summary>
@@ -1165,9 +1165,9 @@ namespace IxvaVex.ViewModels
                 // writes the whole limits category at once.
                 _motionLimits.MaximumTorque = _motionController.UnitsConverter
                                                                     .GetTorqueDriveValue(value);
-                CategoryHelper.WriteParametersOfCategory(Category.MOTION_PARAMETER_LIMITS,
+                CategoryHelper.WriteParametersOfCategory(Category.MotionLimits,
                     _motionController, false, false, true,
-                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MOTION_PARAMETER_LIMITS, _motionController));
+                    CategoryHelper.GetMotionFriendlyCategoryInfo(Category.MotionLimits, _motionController));
             }
         }
 
@@ -1331,11 +1331,11 @@ namespace IxvaVex.ViewModels
                           _motionController.getCurrentState();
                     // Unless the drive already reports OPERATION_ENABLE or MOTOR_CURRENT_ON, it is
                     // commanded to MOTOR_GO_READY_TO_SWITCH_ON before any parameter is written.
-                    if (currentState != EStateMachineStatusManaged.OPERATION_ENABLE &&
-                        currentState != EStateMachineStatusManaged.MOTOR_CURRENT_ON)
+                    if (currentState != EStateMachineStatusManaged.OperationEnabled &&
+                        currentState != EStateMachineStatusManaged.SwitchOn)
                     {
                         _motionController.setStateMachine(
-                        EStateMachineStatusManaged.MOTOR_GO_READY_TO_SWITCH_ON);
+                        EStateMachineStatusManaged.ReadyToSwitchOn);
                     }
 
                     // Continuous and peak torque go through the mNm-to-native torque conversion,
@@ -1372,12 +1372,12 @@ namespace IxvaVex.ViewModels
                         WriteRegister("0x2103", "0x03", _shuntHysteresis.ToString());
                     }
 
-                    CategoryHelper.ReadParametersFromCategory(Category.MOTOR, this._motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.POSITION_LIMITS, this._motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.POLARITY, this._motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.MOTION_PARAMETER_LIMITS, this._motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.SCALE_JOG_OFFSET, this._motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.TORQUE_LIMITS, this._motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.Motor, this._motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionLimits, this._motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.Motion, this._motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionLimits, this._motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, this._motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionLimits, this._motionController);
 
                     // Only the first checked output type is written, with flags tested in order 5
                     // to 9. Types 7 and 8 fill subindices 0x04 and 0x05 from the outputs view

@@ -1,6 +1,5 @@
 using IxvaVex.Models;
 using MCManager.Models;
-using MCManager.Models.BusinessLogic;
 using System;
 using System.Collections.Generic;
 using System.Xml;

@@ -1206,10 +1206,10 @@ namespace IxvaVex.ViewModels
                     EStateMachineStatusManaged stateManaged = _motionController.getCurrentState();
                     // Any state other than DISABLED or DISABLE is switched to SWITCH_ON_DISABLED
                     // before the first register write.
-                    if (stateManaged != EStateMachineStatusManaged.DISABLED &&
-                       stateManaged != EStateMachineStatusManaged.DISABLE)
+                    if (stateManaged != EStateMachineStatusManaged.SwitchOnDisabled &&
+                       stateManaged != EStateMachineStatusManaged.NotReadyToSwitchOn)
                     {
-                        _motionController.setStateMachine(EStateMachineStatusManaged.SWITCH_ON_DISABLED);
+                        _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                     }
 
                     // Continuous torque is taken from the field, not from the ContinuousTorque
@@ -1246,12 +1246,12 @@ namespace IxvaVex.ViewModels
                     // After the direct writes, these categories are read back from the drive into
                     // the controller's settings. This happens before the output and input
                     // registers are written.
-                    CategoryHelper.ReadParametersFromCategory(Category.ProjectSpecific, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.Encoder, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.Feedback, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.EmbeddedSystemOperation, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.ProtectionAndGain, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.PersistentSettings, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.DigitalEncoder, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.Actuator, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
 
                     // Only the first checked output type is written. If none of the four is
                     // checked, subindexes 0x01 to 0x05 of 0x2C00 keep whatever the drive already

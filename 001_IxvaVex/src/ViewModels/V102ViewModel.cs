@@ -4,7 +4,6 @@ using IxvaVex.ViewModels.ViewHelpers;
 using MCLIB_NET;
 using MCManager.Models;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.Mvvm;
 using Microsoft.Practices.Prism.Regions;
 using System;
 using System.Linq.Expressions;
@@ -1045,9 +1044,9 @@ namespace IxvaVex.ViewModels
                     // Unless the drive is already in Operation_Enable or Quick_stop_active, it is
                     // moved to Ready_to_switch_on before any register is written.
                     EStateMachineStatusManaged status = _motionController.getCurrentState();
-                    if (status != EStateMachineStatusManaged.Operation_Enable && status != EStateMachineStatusManaged.Quick_stop_active)
+                    if (status != EStateMachineStatusManaged.OperationEnabled && status != EStateMachineStatusManaged.QuickStopActive)
                     {
-                        _motionController.setStateMachine(EStateMachineStatusManaged.Ready_to_switch_on);
+                        _motionController.setStateMachine(EStateMachineStatusManaged.ReadyToSwitchOn);
                     }
 
                     WriteRegister("0x606D", "0x00", GetNativeVelocityFrom_rpm(_dVelocityWindow));
@@ -1076,12 +1075,12 @@ namespace IxvaVex.ViewModels
 
                     // These categories are read back from the drive after the limit, threshold and
                     // gain writes. This happens before the output and input entries are written.
-                    CategoryHelper.ReadParametersFromCategory(Category.MotorData, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.ApplicationMode, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.ApplicationModeExpansion, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.MotorOperation, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.Error, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.Torque, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.Motor, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.CurrentLoop, _motionController);
 
                     // Only the first checked type in this else-if chain is written. If none is
                     // checked, 0x2C00 entries 0x01 to 0x05 keep their values on the drive.

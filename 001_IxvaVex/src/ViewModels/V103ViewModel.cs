@@ -986,9 +986,9 @@ namespace IxvaVex.ViewModels
 
                     // The switch to Initialization is skipped when the drive is in EnableFault or
                     // FaultDetected. The register writes below still go ahead in that case.
-                    if (state != EStateMachineStatusManaged.EnableFault && state != EStateMachineStatusManaged.FaultDetected)
+                    if (state != EStateMachineStatusManaged.FaultReactionActive && state != EStateMachineStatusManaged.Fault)
                     {
-                        _motionController.setStateMachine(EStateMachineStatusManaged.Initialization);
+                        _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                     }
 
                     // 0x2702:3
@@ -1058,13 +1058,13 @@ namespace IxvaVex.ViewModels
                               
                     // Reloads these warning categories from the drive after the writes above, so
                     // their cached values match what the drive now holds.
-                    CategoryHelper.ReadParametersFromCategory(Category.VelocityWarningWindow, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.SpeedVersusTorqueWarningWindow, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.DesatCaptureWarningWindow, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.MaximumVelocityWarning, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.MaximumCurrentWarning, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.SoftwareOverTemperatureWarning, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.SoftwareUnderAndOverVoltageWarning, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionThresholds, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionThresholds, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.SystemProtections, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.SystemProtections, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.SystemProtections, _motionController);
 
                     // Only the first checked output type is written, in the order 1, 2, 3, 4. If
                     // none is checked, 0x2C00:01 to 0x2C00:05 are not written. Type 3 always sends

@@ -1003,10 +1003,10 @@ namespace IxvaVex.ViewModels
                     // FAULT_REACTION_ACTIVE. In those two states the writes below still run, with
                     // no state change.
                     EStateMachineStatusManaged currentState = _motionController.getCurrentState();
-                    if (currentState != EStateMachineStatusManaged.FAULT &&
-                        currentState != EStateMachineStatusManaged.FAULT_REACTION_ACTIVE)
+                    if (currentState != EStateMachineStatusManaged.Fault &&
+                        currentState != EStateMachineStatusManaged.FaultReactionActive)
                     {
-                        _motionController.setStateMachine(EStateMachineStatusManaged.SWITCH_ON);
+                        _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOn);
                     }
 
                     // ContinuousTorque, PeakTorque and PeakTime are never read from the drive in
@@ -1043,13 +1043,13 @@ namespace IxvaVex.ViewModels
                         WriteRegister("0x2103", "0x04", _shuntBallastThreshold.ToString());
                         WriteRegister("0x2103", "0x03", _shuntHysteresis.ToString());
                     }
-                    CategoryHelper.ReadParametersFromCategory(Category.SystemStatus, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.MaximumAllowedValues, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.OperationInformation, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.SafetyConfiguration, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.Drive, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.ApplicationStatus, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.CSP, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionLimits, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.GenericMCObjects, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.Motion, _motionController);
 
                     // Only the first checked output type is written. If none is checked, 0x2C00
                     // subindexes 1 to 5 keep their drive values.

@@ -1742,8 +1742,8 @@ namespace IxvaVex.ViewModels
                     // single-step or multi-step fault. In a fault state the writes below are still
                     // attempted.
                     EStateMachineStatusManaged state = _motionController.getCurrentState();
-                    if (state != EStateMachineStatusManaged.STATE_multiStepFault && state != EStateMachineStatusManaged.STATE_singleStepFault)
-                        _motionController.setStateMachine(EStateMachineStatusManaged.STATE_startedChannel1);
+                    if (state != EStateMachineStatusManaged.Fault && state != EStateMachineStatusManaged.FaultReactionActive)
+                        _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOn);
 
                     // Writes run in a fixed order, each confirmed before the next. The first one
                     // that throws ends the sequence. Registers already written keep their new
@@ -1781,9 +1781,9 @@ namespace IxvaVex.ViewModels
                     CategoryHelper.ReadParametersFromCategory(Category.VelocityLoop, _motionController);
                     CategoryHelper.ReadParametersFromCategory(Category.PositionLoop, _motionController);
                     CategoryHelper.ReadParametersFromCategory(Category.MotionLimits, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.MotionProfiles, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.DriveProtections, _motionController);
-                    CategoryHelper.ReadParametersFromCategory(Category.ThresholdsB, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.Profiler, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.SystemProtections, _motionController);
+                    CategoryHelper.ReadParametersFromCategory(Category.MotionThresholds, _motionController);
 
                     if (_outputsViewModel.IsType11Checked)
                     {

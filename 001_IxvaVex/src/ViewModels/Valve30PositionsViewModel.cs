@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.Prism.ViewModel;
 using MCManager.Models;
 using IxvaVex.Models;
 using System.Windows.Controls;

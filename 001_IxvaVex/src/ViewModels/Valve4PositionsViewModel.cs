@@ -1,4 +1,3 @@
-using Microsoft.Practices.Prism.ViewModel;
 using MCManager.Models;
 using System.Windows;
 using IxvaVex.Models;

@@ -11,7 +11,6 @@ namespace IxvaVex.ViewModels
     using System.Windows.Controls;
     using System.Windows;
     using Telerik.Windows.Controls;
-    using MCLIB_NET.Programs;
 
     /// <summary>
     /// Settings screen for a worm-gear screw drive. It derives the motor speed and torque limits

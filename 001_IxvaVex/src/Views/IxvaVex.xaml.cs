@@ -769,8 +769,8 @@ namespace IxvaVex.Views
             {
                 // Loading writes to the drive, so it is refused while the drive is enabled or
                 // homing. Any other status lets the file dialog open.
-                if (MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.DriveEnabled ||
-                MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.HomingActive)
+                if (MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.OperationEnabled ||
+                MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.OperationEnabled)
                 {
                     MCManagerClass.ShowWarning("Load", "The motor must be disabled before load a configuration file.");
                 }

@@ -1,4 +1,3 @@
-using IxvaVex.enums;
 using IxvaVex.ViewModels;
 using MCManager.ViewModels.ViewHelpers;
 using System.Windows;

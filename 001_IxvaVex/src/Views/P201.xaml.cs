@@ -5,10 +5,8 @@ using System.Windows.Controls;
 using MCManager.Models;
 using System.Windows;
 using System.ComponentModel;
-using MCManager.ViewModels.Interfaces;
 using System.Windows.Input;
 using System.Windows.Threading;
-using MCManager.Logic;
 
 
 namespace IxvaVex.Views

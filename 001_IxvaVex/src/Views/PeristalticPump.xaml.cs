@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using IxvaVex.ViewModels;
-using MCLIB;
 using MCManager.Models;
 using MCManager.ViewModels;
 using MCManager.ViewModels.ViewHelpers;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using IxvaVex.enums;
 using MCManager;
 using MCManager.ViewModels.ViewHelpers;
 using Telerik.Windows.Controls;

@@ -1,6 +1,4 @@
-using IxvaVex.Properties;
 using IxvaVex.ViewModels;
-using MCLib_NET;
 using MCManager;
 using MCManager.Models;
 using MCManager.ViewModels.ViewHelpers;

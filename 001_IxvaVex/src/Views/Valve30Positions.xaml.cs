@@ -1,7 +1,4 @@
-using IxvaVex.Resources.CustomControls;
-using IxvaVex.Resources.DesignerItem;
 using IxvaVex.ViewModels;
-using MCLib_NET;
 using MCManager;
 using MCManager.ViewModels.ViewHelpers;
 using System;
