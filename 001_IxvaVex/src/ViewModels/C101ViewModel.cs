@@ -993,11 +993,11 @@ namespace IxvaVex.ViewModels
                 }
                 else if (xmlReader.Name == "OutputT2O1S1Velocity")
                 {
-                    _outputsViewModel.T2O1S1Velocity = UInt32.Parse(GetValueForNode(xmlReader));
+                    _outputsViewModel.T2O1S1Velocity = double.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "OutputT10O1S1Velocity")
                 {
-                    _outputsViewModel.T10O1S1Velocity = UInt32.Parse(GetValueForNode(xmlReader));
+                    _outputsViewModel.T10O1S1Velocity = double.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "ConstantScaling")
                 {

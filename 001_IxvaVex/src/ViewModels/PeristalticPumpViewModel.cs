@@ -497,7 +497,7 @@ namespace IxvaVex.ViewModels
 
         public override void LoadProgram()
         {
-            (_relatedExpertProgramViewModel as ViewModels.P201ViewModel).LoadProgram();
+            (_relatedExpertProgramViewModel as ViewModels.V201ViewModel).LoadProgram();
         }
 
         /// <summary>

@@ -843,7 +843,7 @@ namespace IxvaVex.ViewModels
             _dRateOfAcceleration = 40000.0;
             _dRateOfDeceleration = 40000.0;
             _dMaximumRateOfAcceleration = Double.Parse(parametersConverter.getParametersById(ProductCodeValue.ToString(), "V104_MaximumRateOfAcceleration"));
-            _dMaximumRateOfDeceleration = Double.Parse(parametersConverter.getParametersById(ProductCodeValue.ToString(), "V104_MaximumRateOfAcceleration"));
+            _dMaximumRateOfDeceleration = Double.Parse(parametersConverter.getParametersById(ProductCodeValue.ToString(), "V104_MaximumRateOfDeceleration"));
         }
 
         #endregion

@@ -148,6 +148,7 @@ namespace IxvaVex.ViewModels
             {
                 _offsetPosition1 = value;
                 this.OnPropertyChanged(() => this.OffsetPosition1);
+                this.UpdateExpertProgramParameters();
             }
         }
         public double Stroke
@@ -167,6 +168,7 @@ namespace IxvaVex.ViewModels
                 this.OnPropertyChanged(() => this.I5Position001V);
                 this.OnPropertyChanged(() => this.I6Position1V);
                 this.OnPropertyChanged(() => this.I6Position001V);
+                this.UpdateExpertProgramParameters();
             }
         }
         public double ScrewStep

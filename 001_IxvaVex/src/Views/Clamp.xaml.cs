@@ -34,6 +34,7 @@ namespace IxvaVex.Views
                 var monitoringViewModel = new MonitoringViewModel(mc);
                 monitoringViewModel.IsIN5Visible = true;
                 monitoringViewModel.IsIN6Visible = true;
+                c101ViewModel.monitoringViewModel = monitoringViewModel;
                 ((Monitoring)((ScrollViewer)mainDockPanel.Children[0]).Content).DataContext = monitoringViewModel;
             }
         }

@@ -988,6 +988,8 @@ namespace IxvaVex.Views
                 else if (_viewModel.ActiveProgram is ConveyorBeltPWMViewModel) id = CONVEYOR_BELT_PWM_ID;
                 else if (_viewModel.ActiveProgram is ClampViewModel) id = CLAMP_ID;
                 else if (_viewModel.ActiveProgram is WormGearViewModel) id = WORM_GEAR_ID;
+                else if (_viewModel.ActiveProgram is WormGearProportionalViewModel) id = WORM_GEAR_PROPORTIONAL_ID;
+                else if (_viewModel.ActiveProgram is PeristalticPumpViewModel) id = PERISTALTIC_PUMP_ID;
                 else if (_viewModel.ActiveProgram is SwingDoorViewModel) id = SWING_DOOR_ID;
                 else if (_viewModel.ActiveProgram is P101ViewModel) id = P101_ID;
                 else if (_viewModel.ActiveProgram is P111ViewModel) id = P111_ID;

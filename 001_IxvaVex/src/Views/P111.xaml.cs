@@ -65,6 +65,15 @@ namespace IxvaVex.Views
 
         void TextBox_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
+            try
+            {
+                // Only digits get through: anything Convert.ToInt32 rejects is swallowed.
+                System.Convert.ToInt32(e.Text);
+            }
+            catch
+            {
+                e.Handled = true;
+            }
         }
 
         private void outputsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)

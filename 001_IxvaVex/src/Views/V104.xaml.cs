@@ -164,7 +164,7 @@ namespace IxvaVex.Views
             {
                 _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pulse.png";
                 _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";
-                _V104ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V103/Outputs1.png";
+                _V104ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V104/Outputs1.png";
             }
             else
             {
@@ -172,7 +172,7 @@ namespace IxvaVex.Views
                 {
                     _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";
                     _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";
-                    _V104ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V103/Outputs2.png";
+                    _V104ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V104/Outputs2.png";
                 }
                 else
                 {
@@ -180,7 +180,7 @@ namespace IxvaVex.Views
                     {
                         _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/freq.png";
                         _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/digital.png";
-                        _V104ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V103/Outputs3.png";
+                        _V104ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V104/Outputs3.png";
                     }
                     else
                     {
@@ -188,7 +188,7 @@ namespace IxvaVex.Views
                         {
                             _ioConfigurationViewModel.OUT1ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";
                             _ioConfigurationViewModel.OUT2ImageSource = "/IxvaVex;component/Resources/Images/IOConfiguration/pwm.png";
-                            _V104ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V103/Outputs4.png";
+                            _V104ViewModel.OutputImageSource = "/IxvaVex;component/Resources/Images/SpeedV100/V104/Outputs4.png";
 
                         }
                     }
