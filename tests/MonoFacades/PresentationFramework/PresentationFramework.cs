@@ -22,3 +22,8 @@ namespace System.Windows.Controls.Primitives
     public class Selector : ItemsControl { public object SelectedItem { get; set; } }
     public class MultiSelector : Selector { }
 }
+
+namespace System.Windows.Data
+{
+    public interface IValueConverter { }
+}
