@@ -9,14 +9,16 @@ using Telerik.Windows.Controls.Navigation;
 
 namespace Telerik.Windows.Controls
 {
-    public class RadWindow : HeaderedContentControl
+    public partial class RadWindow : HeaderedContentControl
     {
-        // Shows the content only: the host window's title bar carries the header.
-        private static readonly ControlTemplate ContentOnlyTemplate = new ControlTemplate(typeof(RadWindow)) { VisualTree = new FrameworkElementFactory(typeof(ContentPresenter)) };
+        // Shows the content under the icon template's content: the host window's title bar carries the header.
+        private static readonly ControlTemplate ContentOnlyTemplate = CreateTemplate();
 
         private Window _host;
         private WindowState _windowState = WindowState.Normal;
         private ResizeMode _resizeMode = ResizeMode.CanResize;
+        private double _left = double.NaN;
+        private double _top = double.NaN;
 
         public RadWindow()
         {
@@ -24,7 +26,23 @@ namespace Telerik.Windows.Controls
             CanMove = true;
         }
 
-        public DataTemplate IconTemplate { get; set; }
+        private DataTemplate _iconTemplate;
+
+        /// <summary>Shown above the content (the host's title bar cannot show it), with the window's DataContext.</summary>
+        public DataTemplate IconTemplate
+        {
+            get { return _iconTemplate; }
+            set
+            {
+                _iconTemplate = value;
+                ContentPresenter icon = GetTemplateChild("PART_Icon") as ContentPresenter;
+                if (icon != null)
+                {
+                    icon.ContentTemplate = value;
+                    icon.Visibility = value == null ? Visibility.Collapsed : Visibility.Visible;
+                }
+            }
+        }
 
         public WindowStartupLocation WindowStartupLocation { get; set; }
 
@@ -50,7 +68,28 @@ namespace Telerik.Windows.Controls
             set { _resizeMode = value; if (_host != null) _host.ResizeMode = value; }
         }
 
+        /// <summary>Both hidden: the host window has a close button only.</summary>
+        public bool HideMaximizeButton { get; set; }
+
+        public bool HideMinimizeButton { get; set; }
+
+        public double Left
+        {
+            get { return _host != null ? _host.Left : _left; }
+            set { _left = value; if (_host != null) _host.Left = value; }
+        }
+
+        public double Top
+        {
+            get { return _host != null ? _host.Top : _top; }
+            set { _top = value; if (_host != null) _host.Top = value; }
+        }
+
         public event EventHandler<WindowClosedEventArgs> Closed;
+
+        public event EventHandler LocationChanged;
+
+        public event EventHandler WindowStateChanged;
 
         public void Show()
         {
@@ -75,8 +114,34 @@ namespace Telerik.Windows.Controls
                 _host.Activate();
         }
 
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            IconTemplate = _iconTemplate;
+        }
+
         /// <summary>Called before the window closes; setting args.Cancel to true keeps it open.</summary>
         protected virtual void OnPreviewClosed(WindowPreviewClosedEventArgs args) { }
+
+        /// <summary>Called before the window closes; returns false to keep it open (OnPreviewClosed(args) cancelled).</summary>
+        protected virtual bool OnPreviewClosed()
+        {
+            WindowPreviewClosedEventArgs args = new WindowPreviewClosedEventArgs();
+            OnPreviewClosed(args);
+            return args.Cancel != true;
+        }
+
+        private static ControlTemplate CreateTemplate()
+        {
+            FrameworkElementFactory icon = new FrameworkElementFactory(typeof(ContentPresenter), "PART_Icon");
+            icon.SetValue(DockPanel.DockProperty, Dock.Top);
+            icon.SetValue(VisibilityProperty, Visibility.Collapsed);
+            icon.SetBinding(ContentPresenter.ContentProperty, new Binding("DataContext") { RelativeSource = RelativeSource.TemplatedParent });
+            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(DockPanel));
+            panel.AppendChild(icon);
+            panel.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            return new ControlTemplate(typeof(RadWindow)) { VisualTree = panel };
+        }
 
         internal void ApplyInteropSettings()
         {
@@ -102,6 +167,16 @@ namespace Telerik.Windows.Controls
                 ResizeMode = _resizeMode,
                 SizeToContent = double.IsNaN(Width) && double.IsNaN(Height) ? SizeToContent.Manual : SizeToContent.WidthAndHeight
             };
+            if (!double.IsNaN(_left) && !double.IsNaN(_top))
+            {
+                _host.WindowStartupLocation = WindowStartupLocation.Manual;
+                _host.Left = _left;
+                _host.Top = _top;
+            }
+            if (HideMaximizeButton && HideMinimizeButton)
+                _host.WindowStyle = WindowStyle.ToolWindow;
+            _host.LocationChanged += (s, e) => { if (LocationChanged != null) LocationChanged(this, e); };
+            _host.StateChanged += (s, e) => { if (WindowStateChanged != null) WindowStateChanged(this, e); };
             Window owner = Owner as Window ?? (Owner != null ? Window.GetWindow(Owner) : null);
             if (owner != null && owner != _host)
                 _host.Owner = owner;
@@ -113,9 +188,7 @@ namespace Telerik.Windows.Controls
 
         private void OnHostClosing(object sender, CancelEventArgs e)
         {
-            WindowPreviewClosedEventArgs args = new WindowPreviewClosedEventArgs();
-            OnPreviewClosed(args);
-            if (args.Cancel == true)
+            if (!OnPreviewClosed())
                 e.Cancel = true;
         }
 
