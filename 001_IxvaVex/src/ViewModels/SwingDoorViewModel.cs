@@ -1,4 +1,3 @@
-using IxvaVex.Resources;
 using MCManager.Models;
 using System.Xml;
 
