@@ -11,7 +11,6 @@ namespace IxvaVex.ViewModels
     using System.Windows.Controls;
     using System.Windows;
     using Telerik.Windows.Controls;
-    using MCLIB_NET.Programs;
 
     /// <summary>
     /// Settings screen for a worm-gear screw drive. It derives the motor speed and torque limits
@@ -149,6 +148,7 @@ namespace IxvaVex.ViewModels
             {
                 _offsetPosition1 = value;
                 this.OnPropertyChanged(() => this.OffsetPosition1);
+                this.UpdateExpertProgramParameters();
             }
         }
         public double Stroke
@@ -168,6 +168,7 @@ namespace IxvaVex.ViewModels
                 this.OnPropertyChanged(() => this.I5Position001V);
                 this.OnPropertyChanged(() => this.I6Position1V);
                 this.OnPropertyChanged(() => this.I6Position001V);
+                this.UpdateExpertProgramParameters();
             }
         }
         public double ScrewStep

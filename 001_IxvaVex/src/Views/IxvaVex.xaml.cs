@@ -769,8 +769,8 @@ namespace IxvaVex.Views
             {
                 // Loading writes to the drive, so it is refused while the drive is enabled or
                 // homing. Any other status lets the file dialog open.
-                if (MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.DriveEnabled ||
-                MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.HomingActive)
+                if (MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.OperationEnabled ||
+                MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.OperationEnabled)
                 {
                     MCManagerClass.ShowWarning("Load", "The motor must be disabled before load a configuration file.");
                 }
@@ -988,6 +988,8 @@ namespace IxvaVex.Views
                 else if (_viewModel.ActiveProgram is ConveyorBeltPWMViewModel) id = CONVEYOR_BELT_PWM_ID;
                 else if (_viewModel.ActiveProgram is ClampViewModel) id = CLAMP_ID;
                 else if (_viewModel.ActiveProgram is WormGearViewModel) id = WORM_GEAR_ID;
+                else if (_viewModel.ActiveProgram is WormGearProportionalViewModel) id = WORM_GEAR_PROPORTIONAL_ID;
+                else if (_viewModel.ActiveProgram is PeristalticPumpViewModel) id = PERISTALTIC_PUMP_ID;
                 else if (_viewModel.ActiveProgram is SwingDoorViewModel) id = SWING_DOOR_ID;
                 else if (_viewModel.ActiveProgram is P101ViewModel) id = P101_ID;
                 else if (_viewModel.ActiveProgram is P111ViewModel) id = P111_ID;

@@ -1,10 +1,14 @@
-// Stand-in for the Telerik WPF charts: a cartesian chart holding bar series; each series lists its points as
-// "category: value" text instead of drawing bars.
+// Stand-in for the Telerik WPF charts: bar series of the cartesian chart (ChartView.cs); each series lists its
+// points as "category: value" text instead of drawing bars.
 using System;
+using System.Collections;
+using System.Globalization;
+using System.Reflection;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Markup;
+using System.Windows.Media;
+using Telerik.Charting;
+using Telerik.Windows.Controls.ChartView;
 
 [assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Windows.Controls.Chart")]
 
@@ -12,28 +16,37 @@ namespace Telerik.Windows.Controls.Chart
 {
     public enum ChartSeriesCombineMode { None, Stack }
 
-    [ContentProperty("Series")]
-    public class RadCartesianChart : ItemsControl
-    {
-        public ItemCollection Series { get { return Items; } }
-    }
-
     /// <summary>Points from ItemsSource: CategoryBinding and ValueBinding name the item properties (values shown as percents).</summary>
-    public class BarSeries : ItemsControl
+    public class BarSeries : CartesianSeries
     {
         public string CategoryBinding { get; set; }
         public string ValueBinding { get; set; }
         public ChartSeriesCombineMode CombineMode { get; set; }
 
-        protected override void OnInitialized(EventArgs e)
+        /// <summary>Bars have no scatter points: they take no part in the chart's ranges.</summary>
+        public override DataPointCollection<ScatterDataPoint> DataPoints
         {
-            base.OnInitialized(e);
-            FrameworkElementFactory text = new FrameworkElementFactory(typeof(TextBlock));
-            MultiBinding binding = new MultiBinding { StringFormat = "{0}: {1:P0}" };
-            binding.Bindings.Add(new Binding(CategoryBinding));
-            binding.Bindings.Add(new Binding(ValueBinding));
-            text.SetBinding(TextBlock.TextProperty, binding);
-            ItemTemplate = new DataTemplate { VisualTree = text };
+            get { return new DataPointCollection<ScatterDataPoint>(); }
+        }
+
+        protected override void OnRender(DrawingContext dc)
+        {
+            if (ItemsSource == null)
+                return;
+            Double y = 2;
+            foreach (object item in (IEnumerable)ItemsSource)
+            {
+                String text = String.Format(CultureInfo.CurrentCulture, "{0}: {1:P0}", Property(item, CategoryBinding), Property(item, ValueBinding));
+                FormattedText formatted = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), 12, Brushes.Black, 1.0);
+                dc.DrawText(formatted, new Point(4, y));
+                y += formatted.Height;
+            }
+        }
+
+        private static object Property(object item, String sName)
+        {
+            PropertyInfo property = item == null || sName == null ? null : item.GetType().GetProperty(sName);
+            return property == null ? null : property.GetValue(item, null);
         }
     }
 }
