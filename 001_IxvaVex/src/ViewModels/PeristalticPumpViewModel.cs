@@ -1,6 +1,5 @@
 using IxvaVex.Models;
 using MCManager.Models;
-using MCManager.Models.BusinessLogic;
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -498,7 +497,7 @@ namespace IxvaVex.ViewModels
 
         public override void LoadProgram()
         {
-            (_relatedExpertProgramViewModel as ViewModels.P201ViewModel).LoadProgram();
+            (_relatedExpertProgramViewModel as ViewModels.V201ViewModel).LoadProgram();
         }
 
         /// <summary>

@@ -15,6 +15,7 @@ namespace Telerik.Windows.Controls
         private static readonly ControlTemplate ContentOnlyTemplate = CreateTemplate();
 
         private Window _host;
+        private bool _closing;
         private WindowState _windowState = WindowState.Normal;
         private ResizeMode _resizeMode = ResizeMode.CanResize;
         private double _left = double.NaN;
@@ -71,6 +72,9 @@ namespace Telerik.Windows.Controls
         /// <summary>Both hidden: the host window has a close button only.</summary>
         public bool HideMaximizeButton { get; set; }
 
+        /// <summary>False: the user cannot close the window; only Close() does.</summary>
+        public bool CanClose { get; set; } = true;
+
         public bool HideMinimizeButton { get; set; }
 
         public double Left
@@ -105,7 +109,11 @@ namespace Telerik.Windows.Controls
         public void Close()
         {
             if (_host != null)
-                _host.Close();
+            {
+                _closing = true;
+                try { _host.Close(); }
+                finally { _closing = false; }
+            }
         }
 
         public void BringToFront()
@@ -188,7 +196,7 @@ namespace Telerik.Windows.Controls
 
         private void OnHostClosing(object sender, CancelEventArgs e)
         {
-            if (!OnPreviewClosed())
+            if ((!CanClose && !_closing) || !OnPreviewClosed())
                 e.Cancel = true;
         }
 

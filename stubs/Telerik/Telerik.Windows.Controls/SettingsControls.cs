@@ -1,5 +1,5 @@
-// Stand-in for the Telerik WPF controls of the settings pages: combo box items, expander, slider with a selection
-// range, tool tip, and the value-changed arguments of the range controls.
+// Stand-in for the Telerik WPF controls of the settings pages: combo box items, expander, tool tip, and the
+// value-changed arguments of the range controls.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -44,40 +44,6 @@ namespace Telerik.Windows.Controls
         {
             base.OnCollapsed();
             RaiseEvent(new RadRoutedEventArgs(CollapsedEvent, this));
-        }
-    }
-
-    /// <summary>
-    /// A slider that shows a selection range (SelectionStart..SelectionEnd); moving the thumb moves the nearer end of
-    /// the range to the thumb. SelectionChanged is raised when either end changes.
-    /// </summary>
-    public class RadSlider : Slider
-    {
-        public static readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent(
-            "SelectionChanged", RoutingStrategy.Bubble, typeof(RadRoutedEventHandler), typeof(RadSlider));
-
-        public event RadRoutedEventHandler SelectionChanged
-        {
-            add { AddHandler(SelectionChangedEvent, value); }
-            remove { RemoveHandler(SelectionChangedEvent, value); }
-        }
-
-        protected override void OnValueChanged(double oldValue, double newValue)
-        {
-            base.OnValueChanged(oldValue, newValue);
-            if (!IsSelectionRangeEnabled)
-                return;
-            if (System.Math.Abs(newValue - SelectionStart) <= System.Math.Abs(newValue - SelectionEnd))
-                SetCurrentValue(SelectionStartProperty, newValue);
-            else
-                SetCurrentValue(SelectionEndProperty, newValue);
-        }
-
-        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
-        {
-            base.OnPropertyChanged(e);
-            if (e.Property == SelectionStartProperty || e.Property == SelectionEndProperty)
-                RaiseEvent(new RadRoutedEventArgs(SelectionChangedEvent, this));
         }
     }
 
