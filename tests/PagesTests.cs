@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using CommonServiceLocator;
 using MCManager.Models;
 using MCManager.Models.Enums;
 using MCSettings.ViewModels;
@@ -14,23 +13,6 @@ namespace Tests
     [Collection("SimulatedDrive")]
     public class PagesTests
     {
-        private class MainRegion : IRegionManager, IRegionCollection, IRegion
-        {
-            public readonly List<string> Targets = new List<string>();
-            public IRegionCollection Regions { get { return this; } }
-            public IRegion this[string regionName] { get { return this; } }
-            public object Context { get; set; }
-            public void RequestNavigate(string target) { Targets.Add(target); }
-        }
-
-        private class Locator : ServiceLocatorImplBase
-        {
-            private readonly object _regionManager;
-            public Locator(object regionManager) { _regionManager = regionManager; }
-            protected override object DoGetInstance(Type serviceType, string key) { return _regionManager; }
-            protected override IEnumerable<object> DoGetAllInstances(Type serviceType) { yield return _regionManager; }
-        }
-
         private static NavigationContext Nav(string sDrive)
         {
             return (NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + sDrive }, null);
@@ -45,7 +27,7 @@ namespace Tests
         private static void OnDrive(string sName, Action<MotionController, MainRegion> test)
         {
             MainRegion region = new MainRegion();
-            ServiceLocator.SetLocatorProvider(() => new Locator(region));
+            region.Install();
             MotionController mc = new MotionController(sName, MotionControllerType.MC7X, true);
             MCManagerClass.Instance.OnlineMControllers.Add(mc);
             try { test(mc, region); }
@@ -120,7 +102,7 @@ namespace Tests
         [Fact]
         public void ASensorPageShowsTheMovingMotorsPositionWhileShown()
         {
-            ServiceLocator.SetLocatorProvider(() => new Locator(new MainRegion()));
+            new MainRegion().Install();
             MotionController mc = MCManagerClass.Instance.connectControllers()[0];
             try
             {

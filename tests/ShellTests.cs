@@ -11,24 +11,6 @@ namespace Tests
 {
     public class ShellTests
     {
-        // The main region as the tree sees it: it records the pages asked for.
-        private class MainRegion : IRegionManager, IRegionCollection, IRegion
-        {
-            public readonly List<string> Targets = new List<string>();
-            public IRegionCollection Regions { get { return this; } }
-            public IRegion this[string regionName] { get { Assert.Equal("MainRegion", regionName); return this; } }
-            public object Context { get; set; }
-            public void RequestNavigate(string target) { Targets.Add(target); }
-        }
-
-        private class Locator : ServiceLocatorImplBase
-        {
-            private readonly object _regionManager;
-            public Locator(object regionManager) { _regionManager = regionManager; }
-            protected override object DoGetInstance(Type serviceType, string key) { return _regionManager; }
-            protected override IEnumerable<object> DoGetAllInstances(Type serviceType) { yield return _regionManager; }
-        }
-
         // Visibility is read by name: the tests compile against the Mono stand-in of PresentationCore.
         private static string Shown(ITreeItem node, string sProperty)
         {
@@ -82,7 +64,7 @@ namespace Tests
             mc.Children.Add(motor);
             MainRegion region = new MainRegion();
             string currentBefore = MCManagerClass.Instance.CurrentDriveInfo.Name;
-            ServiceLocator.SetLocatorProvider(() => new Locator(region));
+            region.Install();
             Tree.Instance.AddMotionController(mc);
             try
             {

@@ -17,23 +17,6 @@ namespace Tests
     /// <summary>008 tools through their view models.</summary>
     public class ToolsTests
     {
-        private class MainRegion : IRegionManager, IRegionCollection, IRegion
-        {
-            public readonly List<string> Targets = new List<string>();
-            public IRegionCollection Regions { get { return this; } }
-            public IRegion this[string regionName] { get { return this; } }
-            public object Context { get; set; }
-            public void RequestNavigate(string target) { Targets.Add(target); }
-        }
-
-        private class Locator : ServiceLocatorImplBase
-        {
-            private readonly object _regions;
-            public Locator(object regions) { _regions = regions; }
-            protected override object DoGetInstance(Type serviceType, string key) { return _regions; }
-            protected override IEnumerable<object> DoGetAllInstances(Type serviceType) { yield return _regions; }
-        }
-
         [Fact]
         public void ErrorListFollowsTheCurrentDrivesWarningsAndOpensTheirPage()
         {
@@ -41,7 +24,7 @@ namespace Tests
             MainRegion regions = new MainRegion();
             string currentBefore = MCManagerClass.Instance.CurrentDriveInfo.Name;
             MCManagerClass.Instance.OnlineMControllers.Add(mc);
-            ServiceLocator.SetLocatorProvider(() => new Locator(regions));
+            regions.Install();
             try
             {
                 ErrorListViewModel vm = new ErrorListViewModel();

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using CommonServiceLocator;
+using Microsoft.Practices.Prism.Regions;
+using Xunit;
+
+namespace Tests
+{
+    // The main region as the program's code sees it: it records the pages asked for. Installed as the
+    // service locator's region manager with Install().
+    internal class MainRegion : IRegionManager, IRegionCollection, IRegion
+    {
+        public readonly List<string> Targets = new List<string>();
+        public IRegionCollection Regions { get { return this; } }
+        public IRegion this[string regionName] { get { Assert.Equal("MainRegion", regionName); return this; } }
+        public object Context { get; set; }
+        public void RequestNavigate(string target) { Targets.Add(target); }
+
+        public MainRegion Install()
+        {
+            ServiceLocator.SetLocatorProvider(() => new Locator(this));
+            return this;
+        }
+
+        private class Locator : ServiceLocatorImplBase
+        {
+            private readonly object _regionManager;
+            public Locator(object regionManager) { _regionManager = regionManager; }
+            protected override object DoGetInstance(Type serviceType, string key) { return _regionManager; }
+            protected override IEnumerable<object> DoGetAllInstances(Type serviceType) { yield return _regionManager; }
+        }
+    }
+}
