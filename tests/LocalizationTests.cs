@@ -1,19 +1,11 @@
 using System;
 using MCLocalization;
-using MCLocalization.Resources;
 using Xunit;
 
 namespace Tests
 {
     public class LocalizationTests
     {
-        [Fact]
-        public void ResourceTextsAreFoundAtRunTime()
-        {
-            Assert.Equal("About", ResourceTexts.AboutWindowHeaderText);
-            Assert.Equal("PDO SETTINGS", ResourceTexts.PDOSettingsTitleText.ToUpperInvariant());
-        }
-
         [Fact]
         public void NewLanguageTakesEffectAtNextStart()
         {

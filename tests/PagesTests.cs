@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using MCManager.Models;
 using MCManager.Models.Enums;
@@ -57,6 +58,58 @@ namespace Tests
                 Assert.Equal("1500", obj.SyncValue);
                 Assert.Null(Toolbar.Instance.AfterReadParametersDelegate);
             });
+        }
+
+        // Each page as the tree opens it for a connected drive: the value the category read from the drive is shown,
+        // an edit is marked modified and, once the page is left, the category's write puts it on the drive.
+        [Theory]
+        [InlineData(typeof(EnableDisableSettingsViewModel), Category.EnableDisable, "MotorEnableAutomatic", "0x2308", "0x01", 1, "True", "False", 0)]
+        [InlineData(typeof(SystemProtectionsSettingsViewModel), Category.SystemProtections, "MaximumSWVoltage", "0x2101", "0x02", 50000, "50", "55", 55000)]
+        [InlineData(typeof(ThresholdsSettingsViewModel), Category.MotionThresholds, "ErrorTimeout", "0x6066", "0x00", 200, "200", "300", 300)]
+        [InlineData(typeof(SourcesSettingsViewModel), Category.CommandSource, "InputGear", "0x2438", "0x01", 3, "3", "5", 5)]
+        [InlineData(typeof(CommutationSettingsViewModel), Category.Commutation, "ProcessTime", "0x2320", "0x03", 1200, "1200", "1500", 1500)]
+        [InlineData(typeof(SensorDigitalEncoderViewModel), Category.DigitalEncoder, "IncrementalEncoderType", "0x2312", "0x00", 1, "Single ended", "Differential", 0)]
+        [InlineData(typeof(SensorDigitalHallsViewModel), Category.DigitalHalls, "HallsStepOffset", "0x2321", "0x03", 2, "120º", "240º", 4)]
+        [InlineData(typeof(SensorAnalogHallsViewModel), Category.AnalogHalls, "LinearGain1", "0x2342", "0x01", 1200, "1200", "1300", 1300)]
+        [InlineData(typeof(SensorTachometerViewModel), Category.Tachometer, "VoltagePerRpm", "0x2346", "0x01", 5, "5", "7", 7)]
+        [InlineData(typeof(PositionControlViewModel), Category.PositionLoop, "ProportionalGain", "0x2500", "0x01", 1200, "1200", "1500", 1500)]
+        [InlineData(typeof(VelocityControlViewModel), Category.VelocityLoop, "ProportionalGain", "0x2501", "0x01", 1200, "1200", "1500", 1500)]
+        [InlineData(typeof(TorqueControlViewModel), Category.CurrentLoop, "ProportionalGain", "0x2502", "0x01", 1200, "1200", "1500", 1500)]
+        [InlineData(typeof(FrictionCompensationViewModel), Category.FrictionCompensation, "MotorShaftRevolutionsValue", "0x2332", "0x03", 2, "2", "3", 3)]
+        [InlineData(typeof(ShuntSettingsViewModel), Category.Shunt, "DutyUsed", "0x2103", "0x02", 60, "60", "70", 70)]
+        public void APageShowsTheDrivesValueAndItsEditIsWrittenToTheDrive(Type page, Category category, string sProperty, string sIndex, string sSubIndex, long i64OnDrive, string sShown, string sEdited, long i64Written)
+        {
+            new MainRegion().Install();
+            MotionController mc = MCManagerClass.Instance.connectControllers()[0];
+            try
+            {
+                MCLIB_NET.INode node = mc.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(mc.OnlineInfo.NodeID);
+                MCObject obj = mc.getObjectByIndex(sIndex, sSubIndex);
+                Assert.Equal(0u, node.WriteObject(sIndex.getNumericValueU32(), sSubIndex.getNumericValueU8(), (uint)MCObject.GetByteSize(obj.DataType), i64OnDrive));
+                CategoryHelper.ReadParametersFromCategory(category, mc);
+
+                object vm = Activator.CreateInstance(page);
+                ((INavigationAware)vm).OnNavigatedTo(Nav(mc.Name));
+                PropertyInfo property = vm.GetType().GetProperty(sProperty);
+                Assert.Equal(sShown, Convert.ToString(property.GetValue(vm), CultureInfo.InvariantCulture));
+
+                List<string> raised = new List<string>();
+                ((System.ComponentModel.INotifyPropertyChanged)vm).PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+                property.SetValue(vm, Convert.ChangeType(sEdited, property.PropertyType, CultureInfo.InvariantCulture));
+                Assert.Contains(sProperty + "Color", raised);
+                ((INavigationAware)vm).OnNavigatedFrom(Nav(mc.Name));
+                Assert.NotEqual(obj.Value.getNumericValue64(), obj.SyncValue.getNumericValue64());
+
+                CategoryHelper.WriteParametersOfCategory(category, mc, false, true, true, CategoryHelper.GetFriendlyCategoryInfo(category, mc, true));
+                long i64Data;
+                Assert.Equal(0u, node.ReadObject(sIndex.getNumericValueU32(), sSubIndex.getNumericValueU8(), out i64Data));
+                Assert.Equal(i64Written, i64Data);
+                Assert.Equal(i64Written, obj.SyncValue.getNumericValue64());
+            }
+            finally
+            {
+                MCManagerClass.Instance.removeAllControllers();
+            }
         }
 
         [Fact]

@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using MCManager.Models;
 using MCManager.Models.Enums;
+using MCSettings;
+using Microsoft.Practices.Prism.Regions;
+using Unity;
 using Xunit;
 
 namespace Tests
@@ -18,17 +20,16 @@ namespace Tests
         [Fact]
         public void EveryRegisteredPageIsReachedFromItsCategory()
         {
-            String sDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(sDirectory, "005_MCSettings")))
-            {
-                sDirectory = Path.GetDirectoryName(sDirectory.TrimEnd('/', '\\'));
-            }
-            String sModule = File.ReadAllText(Path.Combine(sDirectory, "005_MCSettings", "src", "MCSettingsModule.cs"));
-            String[] keys = Regex.Matches(sModule, @"RegisterType<Object, \w+>\(""(\w+)""\)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
-            String[] pages = Enum.GetValues(typeof(Category)).Cast<Category>().Select(CategoryHelper.GetPageURIFromCategory).ToArray();
+            // The module as the bootstrapper starts it: built by the container that holds the region manager.
+            IUnityContainer container = new UnityContainer();
+            container.RegisterInstance<IRegionManager>(new RegionManager());
+            container.Resolve<MCSettingsModule>().Initialize();
 
-            Assert.Equal(26, keys.Length);
-            Assert.All(keys, key => Assert.Contains(key, pages));
+            IContainerRegistration[] pages = container.Registrations.Where(r => r.RegisteredType == typeof(Object)).ToArray();
+            String[] keys = Enum.GetValues(typeof(Category)).Cast<Category>().Select(CategoryHelper.GetPageURIFromCategory).Where(k => k != String.Empty).ToArray();
+            Assert.Equal(keys.OrderBy(k => k), pages.Select(r => r.Name).OrderBy(k => k));
+            Assert.All(pages, r => Assert.Equal(typeof(MCSettingsModule).Namespace + ".Views", r.MappedToType.Namespace));
+            Assert.Equal(pages.Length, pages.Select(r => r.MappedToType).Distinct().Count());
             Assert.Equal("SensorAnalogSignalView", CategoryHelper.GetPageURIFromCategory(Category.AnalogSignal));
 
             // The drive's tree node holds a node at each category's path, opening its page.
@@ -80,24 +81,6 @@ namespace Tests
             Assert.Equal(8000, motor.PeakCurrent);
             // The Sync copy still holds the drive's values.
             Assert.Equal(3000u * 2000 / 1000, (uint)mc.ConfigHelperSync.MotorSettings.PeakCurrent);
-        }
-
-        [Fact]
-        public void AnEditedValueIsModifiedAgainstTheDrive()
-        {
-            MotionController mc = NewDrive();
-            Assert.Equal(mc.ConfigHelperSync.ProfilerSettings.ProfileVelocity, mc.ConfigHelper.ProfilerSettings.ProfileVelocity);
-
-            mc.ConfigHelper.ProfilerSettings.ProfileVelocity = 777;
-            CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.Profiler, mc);
-            MCObject obj = mc.getObjectByIndex("0x6081", "0x00");
-            Assert.Equal("777", obj.Value);
-            Assert.NotEqual(obj.Value, obj.SyncValue);
-            Assert.Equal(Category.Profiler, CategoryHelper.GetCategory(obj));
-
-            ReviewParameterInfo profiler = CategoryHelper.GetMotionParametersInfo(mc).Single(c => c.Category == Category.Profiler);
-            Assert.Equal("Profile velocity", profiler.ParametersInfoValues.Single().Name);
-            Assert.DoesNotContain(CategoryHelper.GetMotionParametersInfo(mc), c => c.Category == Category.PositionLoop && c.ParametersInfoValues.Count > 0);
         }
 
         [Fact]

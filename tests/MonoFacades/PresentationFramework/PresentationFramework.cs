@@ -27,3 +27,13 @@ namespace System.Windows.Data
 {
     public interface IValueConverter { }
 }
+
+namespace System.Windows.Controls
+{
+    public class UserControl : ContentControl { }
+}
+
+namespace System.Windows.Markup
+{
+    public interface IStyleConnector { }
+}
