@@ -24,8 +24,9 @@ namespace IxvaVex.Views
             if (DataContext is ApplicativeProgramViewModel)
             {
                 MotionController mc = ((ProgramViewModel)DataContext).MotionController;
-                ((ApplicativeProgramViewModel)DataContext).RelatedExpertProgramViewModel = new P201ViewModel(mc);
-                ((Monitoring)((ScrollViewer)mainDockPanel.Children[0]).Content).DataContext = new MonitoringViewModel(mc);
+                P201ViewModel p201ViewModel = new P201ViewModel(mc) { monitoringViewModel = new MonitoringViewModel(mc) };
+                ((ApplicativeProgramViewModel)DataContext).RelatedExpertProgramViewModel = p201ViewModel;
+                ((Monitoring)((ScrollViewer)mainDockPanel.Children[0]).Content).DataContext = p201ViewModel.monitoringViewModel;
             }
         }
 
