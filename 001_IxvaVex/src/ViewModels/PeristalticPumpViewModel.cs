@@ -554,8 +554,8 @@ namespace IxvaVex.ViewModels
         }
 
         /// <summary>
-        /// Nothing is read or written here. All values come from the per-product parameters loaded
-        /// in the constructor.
+        /// No setting is read or written here. All values come from the per-product parameters
+        /// loaded in the constructor.
         /// </summary>
         public override void LoadApplicationSettings(XmlReader xmlReader)
         {
@@ -563,6 +563,9 @@ namespace IxvaVex.ViewModels
 
         public override void SaveApplicationSettings(XmlWriter xmlWriter)
         {
+            // A line break, so the Program element ends with a full end tag on a line of its own,
+            // where the IxvaVex load finds the drive's section that follows it.
+            xmlWriter.WriteWhitespace(Environment.NewLine);
         }
         #endregion
     }
