@@ -769,8 +769,7 @@ namespace IxvaVex.Views
             {
                 // Loading writes to the drive, so it is refused while the drive is enabled or
                 // homing. Any other status lets the file dialog open.
-                if (MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.OperationEnabled ||
-                MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.OperationEnabled)
+                if (MCManager.Models.Statusbar.Instance.DriveStatus == StateMachine.OperationEnabled)
                 {
                     MCManagerClass.ShowWarning("Load", "The motor must be disabled before load a configuration file.");
                 }
