@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using IxvaVex.ViewModels;
 using MCLIB_NET;
@@ -37,21 +38,40 @@ namespace Tests
             return DataConverter.getNumericValue32(mc.readMCObjectFromNetwork(mc.getObjectByIndex(index, subIndex)).Value);
         }
 
-        /// <summary>Saves the program as the IxvaVex screen does (a Program element) and loads it into the other one.</summary>
-        private static void SaveAndLoad(ProgramViewModel from, ProgramViewModel to)
+        /// <summary>
+        /// Saves as the IxvaVex SAVE does (the Program element, then the toolbar adds the drive's section
+        /// to the file) and loads as its LOAD does (the Program element into the other program; the
+        /// toolbar gets what follows the first line holding its end tag, less that line's first ten
+        /// characters). <paramref name="between"/> runs between the two.
+        /// </summary>
+        private static void SaveAndLoad(ProgramViewModel from, ProgramViewModel to, Action between = null)
         {
-            StringWriter text = new StringWriter();
-            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true }))
+            string file = Path.GetTempFileName();
+            try
             {
-                writer.WriteStartElement("Program");
-                writer.WriteAttributeString("ID", from.ProjectName);
-                from.SaveApplicationSettings(writer);
-                writer.WriteEndElement();
+                using (XmlWriter writer = XmlWriter.Create(file, new XmlWriterSettings { Indent = true }))
+                {
+                    writer.WriteStartDocument();
+                    writer.WriteStartElement("Program");
+                    writer.WriteAttributeString("ID", from.ProjectName);
+                    from.SaveApplicationSettings(writer);
+                    writer.WriteEndElement();
+                }
+                Toolbar.Instance.SaveFileCommand.Execute(file);
+                between?.Invoke();
+                using (XmlReader reader = XmlReader.Create(file))
+                {
+                    reader.ReadToFollowing("Program");
+                    to.LoadApplicationSettings(reader);
+                }
+                string[] lines = File.ReadAllLines(file);
+                int end = Array.FindIndex(lines, line => line.Contains("</Program>"));
+                File.WriteAllLines(file, end < 0 ? new string[0] : new[] { lines[end].Remove(0, "</Program>".Length) }.Concat(lines.Skip(end + 1)));
+                Toolbar.Instance.LoadFileCommand.Execute(file);
             }
-            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+            finally
             {
-                reader.ReadToFollowing("Program");
-                to.LoadApplicationSettings(reader);
+                File.Delete(file);
             }
         }
 
@@ -98,15 +118,37 @@ namespace Tests
         }
 
         [Fact]
-        public void AC101FileKeepsFractionalOutputVelocities()
+        public void WormGearProportionalLoadsItsP201ProgramAndKeepsItsSettingsInItsFile()
         {
             WithDrive(mc =>
             {
-                C101ViewModel c101 = new C101ViewModel(mc);
-                c101.OutputsViewModel.T2O1S1Velocity = 12.5;
-                C101ViewModel loaded = new C101ViewModel(mc);
-                SaveAndLoad(c101, loaded);
-                Assert.Equal(12.5, loaded.OutputsViewModel.T2O1S1Velocity);
+                // Joined as its screen joins them: the P201 expert program, given the monitoring shown beside it.
+                WormGearProportionalViewModel worm = new WormGearProportionalViewModel(mc) { Stroke = 50 };
+                worm.RelatedExpertProgramViewModel = new P201ViewModel(mc) { monitoringViewModel = new MonitoringViewModel(mc) };
+                worm.RelatedExpertProgramViewModel.LoadProgram();
+                Assert.Equal(9, OnDrive(mc, "0x2C10", "0x01"));
+                Assert.Equal((long)Math.Round(50 * worm.MechanicalRatioNumerator / worm.MechanicalRatioDenominator * 4096 / worm.ScrewStep), OnDrive(mc, "0x2C00", "0x28"));
+
+                WormGearProportionalViewModel loaded = new WormGearProportionalViewModel(mc);
+                SaveAndLoad(worm, loaded);
+                Assert.Equal(50, loaded.Stroke);
+            });
+        }
+
+        [Fact]
+        public void ThePeristalticPumpsFileHandsTheToolbarTheDrivesSection()
+        {
+            WithDrive(mc =>
+            {
+                PeristalticPumpViewModel pump = new PeristalticPumpViewModel(mc);
+                pump.RelatedExpertProgramViewModel = new V201ViewModel(mc);
+                pump.RelatedExpertProgramViewModel.LoadProgram();
+                Assert.Equal(11, OnDrive(mc, "0x2C10", "0x01"));
+
+                // The drive's output type comes back from the file's drive section.
+                MCObject output = mc.getObjectByIndex("0x2C00", "0x01");
+                SaveAndLoad(pump, new PeristalticPumpViewModel(mc), () => output.Value = "0");
+                Assert.Equal("11", output.Value);
             });
         }
     }

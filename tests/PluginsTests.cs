@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using GardeVex.ViewModels;
+using IxvaVex.ViewModels;
 using MCLIB_NET;
 using MCManager.Models;
 using Plugin1.ViewModels;
@@ -16,6 +18,14 @@ namespace Tests
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition()) { Assert.True(watch.ElapsedMilliseconds < 5000, "timed out"); System.Threading.Thread.Sleep(10); }
+        }
+
+        /// <summary>The Colors member a monitoring lamp's colour equals (the test cannot name the WPF colour types).</summary>
+        private static string Lamp(MonitoringViewModel vm, string sLamp)
+        {
+            object colour = typeof(MonitoringViewModel).GetProperty(sLamp).GetValue(vm);
+            Type colors = colour.GetType().Assembly.GetType("System.Windows.Media.Colors");
+            return new[] { "Blue", "Green", "Gray" }.First(name => colour.Equals(colors.GetProperty(name).GetValue(null)));
         }
 
         [Fact]
@@ -59,6 +69,63 @@ namespace Tests
             Assert.Equal("0", vm.Channel);
             Assert.Equal(6, vm.BaudRateValues.Count);
             Assert.Equal("1 Mbps", vm.BaudRate);
+        }
+
+        [Fact]
+        public void IxvaVexMonitoringShowsTheDrivesSpeedSupplyInputsAndOutputs()
+        {
+            MCManagerClass manager = MCManagerClass.Instance;
+            MotionController mc = manager.connectControllers()[0];
+            MonitoringViewModel vm = new MonitoringViewModel(mc);
+            try
+            {
+                mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+                mc.writeMCObjectToNetworkConfirmed("0x6060", "0x00", "3");
+                mc.writeMCObjectToNetworkConfirmed("0x60FE", "0x02", "0x10000");
+                mc.writeMCObjectToNetworkConfirmed("0x60FE", "0x01", "0x10000");
+                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
+                mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "40000");
+                vm.StartMonitoring();
+                double speed = mc.UnitsConverter.velocityNativeToUser(40000, "rpm");
+                // A sample sets the output lamps last; the simulated drive reads its first output back on its first input.
+                WaitFor(() => Math.Abs(vm.RealSpeed - speed) < 0.01 && Lamp(vm, "OUT1Color") == "Green");
+                Assert.Equal("Green", Lamp(vm, "IN1Color"));
+                Assert.Equal("Blue", Lamp(vm, "IN2Color"));
+                Assert.Equal(48.0, vm.PowerSupply);
+                Assert.Equal("", vm.CodeError);
+            }
+            finally
+            {
+                vm.StopMonitoring();
+                mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "0");
+                mc.writeMCObjectToNetworkConfirmed("0x60FE", "0x01", "0");
+                mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+                manager.removeAllControllers();
+            }
+        }
+
+        [Fact]
+        public void IxvaVexMotorInformationShowsTheDrivesMotorAndVersions()
+        {
+            MCManagerClass manager = MCManagerClass.Instance;
+            try
+            {
+                // As the MOTOR INFORMATION window gets them: the active program's project, then the drive.
+                MotorInformationViewModel vm = new MotorInformationViewModel("P201");
+                vm.MotionController = manager.connectControllers()[0];
+                Assert.Equal("P201", vm.ProjectName);
+                Assert.Equal("00000000", vm.MotorReference);
+                Assert.Equal("00000000", vm.CoilReference);
+                Assert.Equal("00 / 00", vm.ManufacturingDate);
+                Assert.StartsWith("00000000_", vm.Firmware);
+                Assert.StartsWith("00000000_", vm.Bootloader);
+                Assert.StartsWith("00000000_", vm.Hardware);
+                Assert.Equal("79298033_B", vm.HMI);
+            }
+            finally
+            {
+                manager.removeAllControllers();
+            }
         }
     }
 }

@@ -27,3 +27,16 @@ namespace System.Windows.Data
 {
     public interface IValueConverter { }
 }
+
+namespace System.Windows.Data
+{
+    public class CollectionViewSource { public static System.ComponentModel.ICollectionView GetDefaultView(object source) { return null; } }
+}
+
+namespace Microsoft.Win32
+{
+    public abstract class CommonDialog { public bool? ShowDialog() { return null; } }
+    public abstract class FileDialog : CommonDialog { public string DefaultExt { get; set; } public string Filter { get; set; } public string FileName { get; set; } }
+    public sealed class OpenFileDialog : FileDialog { }
+    public sealed class SaveFileDialog : FileDialog { }
+}
