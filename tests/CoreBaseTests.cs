@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using MCLocalization.Resources;
 using MCManager.Models;
 using MCManager.Models.Enums;
@@ -99,6 +100,47 @@ namespace Tests
             Assert.Equal((short)500, mc.UnitsConverter.GetTorqueDriveValue(250.0));
             Assert.Equal(250.0, mc.UnitsConverter.GetTorqueUserValue(500));
             Assert.False(mc.UnitsConverter.IsIntegerPosition());
+        }
+    }
+
+    /// <summary>What the core reads of a drive when it is added: its identity, and the type it takes from it.</summary>
+    [Collection("SimulatedDrive")]
+    public class CoreIdentityTests
+    {
+        [Fact]
+        public void EachDriveTakesItsTypeFromItsProductCode()
+        {
+            string sNodes = Environment.GetEnvironmentVariable("MCLIB_SIM_NODES");
+            Environment.SetEnvironmentVariable("MCLIB_SIM_NODES", "3");
+            try
+            {
+                List<MotionController> drives = MCManagerClass.Instance.connectControllers();
+                Assert.Equal(new[] { MotionControllerType.MC7X, MotionControllerType.DigitalIN4P, MotionControllerType.Jallanex }, drives.Select(mc => mc.Type).ToArray());
+                // A drive opened from a file keeps the catalog's identity, of no model known: taken as an MC7X.
+                Assert.Equal(MotionControllerType.MC7X, MCManagerClass.Instance.openOfflineController("Drive file").Type);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MCLIB_SIM_NODES", sNodes);
+                MCManagerClass.Instance.removeAllControllers();
+            }
+        }
+
+        [Fact]
+        public void TheIdentityIsReadAtConnect()
+        {
+            try
+            {
+                MotionController mc = MCManagerClass.Instance.connectControllers()[0];
+                // The scope's firmware check compares the product code and the revision (ScopeWindowViewModel cannot load
+                // under Mono): they are the drive's, not the catalog's defaults.
+                Assert.Equal(new[] { "0x000001A5", "0x00003843", "0x00000120", "0x000003E9" },
+                    new[] { "0x01", "0x02", "0x03", "0x04" }.Select(sSubIndex => mc.getObjectByIndex("0x1018", sSubIndex).Value).ToArray());
+            }
+            finally
+            {
+                MCManagerClass.Instance.removeAllControllers();
+            }
         }
     }
 }

@@ -16,6 +16,10 @@ namespace MCManager.Models
     public partial class MCManagerClass
     {
         private static readonly MCManagerClass _instance = new MCManagerClass();
+        private static readonly Dictionary<UInt32, MotionControllerType> _typesByProductCode = new Dictionary<UInt32, MotionControllerType>
+        {
+            { 14403, MotionControllerType.MC7X }, { 14402, MotionControllerType.DigitalIN4P }, { 25, MotionControllerType.Jallanex }
+        };
         private Brush _scopeDotBrush;
 
         private MCManagerClass()
@@ -117,6 +121,14 @@ namespace MCManager.Models
                     ProductNameStr = node.ReadStringObject(0x1008, 0, out sProductName) == 0 ? sProductName : null
                 }
             };
+            // The identity, and the product code older firmwares keep in 0x2FF2, are read at once:
+            // the drive's type and the scope's firmware check compare them.
+            foreach (String sSubIndex in new[] { "0x01", "0x02", "0x03", "0x04" })
+            {
+                mc.readMCObjectFromNetworkConfirmed("0x1018", sSubIndex);
+            }
+            mc.readMCObjectFromNetworkConfirmed("0x2FF2", "0x00");
+            mc.Type = GetTypeFromIdentity(mc);
             if (true.Equals(ConfigurationManager.Instance.GetValue("AutoUploadParameters")))
             {
                 foreach (MCObject obj in mc.RegisterList.SelectMany(o => new[] { o }.Concat(o.SubObjects)).Where(o => o.AccessType != AccessTypeValue.WriteOnly))
@@ -130,12 +142,23 @@ namespace MCManager.Models
         }
 
         /// <summary>
+        /// The drive's model from its identity: the product code (0x1018:02) of each model; a drive
+        /// of another product code is taken as an MC7X.
+        /// </summary>
+        private static MotionControllerType GetTypeFromIdentity(MotionController mc)
+        {
+            MotionControllerType eType;
+            return _typesByProductCode.TryGetValue(DataConverter.getNumericValueU32(mc.getObjectByIndex("0x1018", "0x02").Value), out eType) ? eType : MotionControllerType.MC7X;
+        }
+
+        /// <summary>
         /// A drive without a node: the drive objects' defaults, for a configuration to be edited
         /// or loaded from a file. It becomes the current drive.
         /// </summary>
         public MotionController openOfflineController(String sName)
         {
             MotionController mc = new MotionController(sName, MotionControllerType.MC7X, false) { OnlineInfo = new OnlineInfo() };
+            mc.Type = mc.NavInfo.type = GetTypeFromIdentity(mc);
             OfflineMControllers.Add(mc);
             Tree.Instance.AddMotionController(mc);
             CurrentDriveInfo.Name = sName;

@@ -32,7 +32,7 @@ namespace MCManager.Models
 
         #region Properties
         public String Name { get; private set; }
-        public MotionControllerType Type { get; private set; }
+        public MotionControllerType Type { get; internal set; }
         public NavigationInfo NavInfo { get; private set; }
         public UnitsConverter UnitsConverter { get; private set; }
 

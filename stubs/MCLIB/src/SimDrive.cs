@@ -84,7 +84,9 @@ namespace MCLIB
         internal const UInt32 ABORT_NO_OBJECT = 0x06020000, ABORT_NO_SUB = 0x06090011, ABORT_WRITE_ONLY = 0x06010001,
             ABORT_READ_ONLY = 0x06010002, ABORT_LENGTH = 0x06070010, ABORT_NO_ANSWER = 0x05040000, ABORT_VALUE = 0x06090030;
         internal const UInt16 FOLLOWING_ERROR = 0x8611;
-        internal const UInt32 VENDOR_ID = 0x000001A5, PRODUCT_CODE = 14403, REVISION = 288;
+        internal const UInt32 VENDOR_ID = 0x000001A5, REVISION = 288;
+        /// <summary>The product codes the nodes take in turn (node 1 the first, node 4 the first again): MC7X, DigitalIN4P, Jallanex.</summary>
+        internal static readonly UInt32[] PRODUCT_CODES = { 14403, 14402, 25 };
         internal static readonly Byte[] HallSequence = { 4, 6, 2, 3, 1, 5 };
 
         internal enum Sm { NotReadyToSwitchOn, SwitchOnDisabled, ReadyToSwitchOn, SwitchedOn, OperationEnabled, QuickStopActive, FaultReactionActive, Fault }
@@ -354,7 +356,7 @@ namespace MCLIB
             switch (o.Index)
             {
                 case 0x1001: return State == Sm.Fault ? 1 : 0;
-                case 0x1018: return o.Sub == 1 ? VENDOR_ID : o.Sub == 2 ? PRODUCT_CODE : o.Sub == 3 ? REVISION : o.Sub == 4 ? 1000 + NodeID : o.Value;
+                case 0x1018: return o.Sub == 1 ? VENDOR_ID : o.Sub == 2 ? PRODUCT_CODES[(NodeID - 1) % PRODUCT_CODES.Length] : o.Sub == 3 ? REVISION : o.Sub == 4 ? 1000 + NodeID : o.Value;
                 case 0x2321: if (o.Sub == 2) return HallCode; break;
                 case 0x603F: return _errorCode;
                 case 0x6041: return Statusword();
