@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using System.Windows;
+using System.Windows.Media;
 using Microsoft.Practices.Prism.Regions;
 using CommonServiceLocator;
 using Telerik.Windows.Controls;
@@ -9,14 +11,17 @@ using MCManager.Models;
 namespace MCSettings.ViewModels
 {
     /// <summary>
-    /// The SSI absolute encoder page of one drive. Like the other sensor pages it takes the
-    /// category's settings from the drive objects when shown and puts them back when left; the
-    /// drive objects of the category are those the catalog gives it.
+    /// The SSI absolute encoder page of one drive. Like the other sensor pages it edits the
+    /// drive's sensors model (single-turn and multi-turn resolution, clock frequency), taken from
+    /// the drive objects when shown and put back when left; a field differing from the drive's
+    /// value is shown modified.
     /// </summary>
     public class SensorAbsoluteEncoderViewModel : ViewModelBase, INavigationAware, IRegionMemberLifetime
     {
         private readonly IRegionManager _regionManager;
         private MotionController _myMC;
+        private SettingsSensors _sensors;
+        private SettingsSensors _sensorsSynch;
 
         public SensorAbsoluteEncoderViewModel()
         {
@@ -38,12 +43,37 @@ namespace MCSettings.ViewModels
             get { return (string)ImageConverter.Convert(null, null, "info_32.png", null); }
         }
 
-        /// <summary>
-        /// The category's settings as edited ("object name: value" each).
-        /// </summary>
-        public string AbsoluteEncoderResume
+        public uint SSISingleTurnResolution
         {
-            get { return _myMC == null ? string.Empty : CategoryHelper.GetResumeCategoryInfo(Category.SSIAbsoluteEncoder, _myMC); }
+            get { return _sensors.SSISingleTurnResolution; }
+            set { _sensors.SSISingleTurnResolution = value; }
+        }
+
+        public Brush SSISingleTurnResolutionColor
+        {
+            get { return _sensors.SSISingleTurnResolution != _sensorsSynch.SSISingleTurnResolution ? LayoutValues.ModifiedBrush : LayoutValues.BaseBrush; }
+        }
+
+        public uint SSIMultiTurnResolution
+        {
+            get { return _sensors.SSIMultiTurnResolution; }
+            set { _sensors.SSIMultiTurnResolution = value; }
+        }
+
+        public Brush SSIMultiTurnResolutionColor
+        {
+            get { return _sensors.SSIMultiTurnResolution != _sensorsSynch.SSIMultiTurnResolution ? LayoutValues.ModifiedBrush : LayoutValues.BaseBrush; }
+        }
+
+        public uint SSIClockFrequency
+        {
+            get { return _sensors.SSIClockFrequency; }
+            set { _sensors.SSIClockFrequency = value; }
+        }
+
+        public Brush SSIClockFrequencyColor
+        {
+            get { return _sensors.SSIClockFrequency != _sensorsSynch.SSIClockFrequency ? LayoutValues.ModifiedBrush : LayoutValues.BaseBrush; }
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
@@ -58,6 +88,12 @@ namespace MCSettings.ViewModels
                 string s = navigationContext.Parameters["ID"];
                 MCManagerClass.Instance.CurrentDriveInfo.Name = s;
                 _myMC = MCManagerClass.Instance.getOnlineMCByName(s);
+
+                // The page edits the drive's own models; the Sync copy holds the drive's values.
+                _sensors = _myMC.ConfigHelper.SensorsSettings;
+                _sensors.PropertyChanged += _settings_PropertyChanged;
+                _sensorsSynch = _myMC.ConfigHelperSync.SensorsSettings;
+                _sensorsSynch.PropertyChanged += _settings_PropertyChanged;
 
                 Toolbar.Instance.AfterReadParametersDelegate = AfterReadWriteParameters;
                 Toolbar.Instance.AfterWriteParametersDelegate = AfterReadWriteParameters;
@@ -76,6 +112,11 @@ namespace MCSettings.ViewModels
             }
             Toolbar.Instance.AfterReadParametersDelegate = null;
             Toolbar.Instance.AfterWriteParametersDelegate = null;
+            if (_sensors != null)
+            {
+                _sensors.PropertyChanged -= _settings_PropertyChanged;
+                _sensorsSynch.PropertyChanged -= _settings_PropertyChanged;
+            }
         }
 
         public bool KeepAlive
@@ -83,9 +124,22 @@ namespace MCSettings.ViewModels
             get { return false; }
         }
 
+        /// <summary>
+        /// A change in either model raises the property and its "Color" property.
+        /// </summary>
+        private void _settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            OnPropertyChanged(e.PropertyName);
+            OnPropertyChanged(e.PropertyName + "Color");
+        }
+
         private void AfterReadWriteParameters()
         {
-            OnPropertyChanged("AbsoluteEncoderResume");
+            foreach (string sProperty in new[] { "SSISingleTurnResolution", "SSIMultiTurnResolution", "SSIClockFrequency" })
+            {
+                OnPropertyChanged(sProperty);
+                OnPropertyChanged(sProperty + "Color");
+            }
         }
     }
 }

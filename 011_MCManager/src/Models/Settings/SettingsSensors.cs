@@ -10,7 +10,8 @@ namespace MCManager.Models
     /// increments per motor revolutions), digital halls (0x2321: polarity, step offset), analog
     /// halls (offsets 0x2341, gains 0x2342), analog signal (input 0x2345), SinCos encoder
     /// (offsets 0x2351 and gains 0x2352 in % of 65535, interpolation factor 0x2354,
-    /// periods per revolution 0x2355) and tachometer (0x2346: mV per rpm, input, offset mV).
+    /// periods per revolution 0x2355), tachometer (0x2346: mV per rpm, input, offset mV) and SSI
+    /// absolute encoder (0x2370: single-turn and multi-turn bits, clock frequency in kHz).
     /// </summary>
     public class SettingsSensors : SettingsBase
     {
@@ -45,7 +46,9 @@ namespace MCManager.Models
             B("SinCosResolution", "0x2355"),
             B("VoltagePerRpm", "0x2346", "0x01"),
             B("AnalogInputUsed", "0x2346", "0x02").List(m => m.Owner.IOSettings.AnalogInputNameValues),
-            B("AnalogInputOffset", "0x2346", "0x03")
+            B("AnalogInputOffset", "0x2346", "0x03"),
+            B("SSISingleTurnResolution", "0x2370", "0x01"), B("SSIMultiTurnResolution", "0x2370", "0x02"),
+            B("SSIClockFrequency", "0x2370", "0x03")
         };
 
         internal override IEnumerable<ObjectBinding> Bindings
@@ -117,7 +120,7 @@ namespace MCManager.Models
         public String LinearGain3 { get { return Get<String>(); } set { Set(value); } }
         #endregion
 
-        #region Analog signal, SinCos and tachometer
+        #region Analog signal, SinCos, tachometer and SSI absolute encoder
         public String ASignalInputUsed { get { return Get<String>(); } set { Set(value); } }
 
         public String SinusOffset { get { return Get<String>(); } set { Set(value); } }
@@ -132,6 +135,10 @@ namespace MCManager.Models
         public String VoltagePerRpm { get { return Get<String>(); } set { Set(value); } }
         public String AnalogInputUsed { get { return Get<String>(); } set { Set(value); } }
         public String AnalogInputOffset { get { return Get<String>(); } set { Set(value); } }
+
+        public uint SSISingleTurnResolution { get { return Get<uint>(); } set { Set(value); } }
+        public uint SSIMultiTurnResolution { get { return Get<uint>(); } set { Set(value); } }
+        public uint SSIClockFrequency { get { return Get<uint>(); } set { Set(value); } }
         #endregion
     }
 }
