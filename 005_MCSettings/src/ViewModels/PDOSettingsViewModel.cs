@@ -1067,9 +1067,9 @@ namespace MCSettings.ViewModels
 
         private bool IsTPDOMappable(MCObject mcobject)
         {
-            // An object is TPDO-mappable if it is marked TPDO directly, or if it has an inverted
-            // marking and is read-only on the device.
-            return ((mcobject.IsPDOMappable == Enums.PDOmapping.TPDOMappable) ||
+            // An object is TPDO-mappable if it is marked TPDO or both ways directly, or if it has
+            // an inverted marking and is read-only on the device.
+            return ((mcobject.IsPDOMappable == Enums.PDOmapping.TPDOMappable) || (mcobject.IsPDOMappable == Enums.PDOmapping.Both) ||
                     ((mcobject.IsPDOMappable == Enums.PDOmapping.InvertedTPDOMappable) && (mcobject.AccessType == AccessTypeValue.ReadOnly)) ||
                     ((mcobject.IsPDOMappable == Enums.PDOmapping.Inverted) && (mcobject.AccessType == AccessTypeValue.ReadOnly)));
         }
