@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using IxvaVex.ViewModels;
+using MCComposer.ViewModels;
+using MCLIB_NET;
+using MCManager;
+using MCManager.Models;
+using MCSettings.ViewModels;
+using MCTools.ViewModels;
+using Microsoft.Practices.Prism.Regions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The jobs that rest on the drive-object catalog and the documentation shipped with the program, against the simulated drive.</summary>
+    [Collection("SimulatedDrive")]
+    public class CatalogTests
+    {
+        private static NavigationContext Nav(string sDrive)
+        {
+            return (NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + sDrive }, null);
+        }
+
+        /// <summary>Connects the channel's drive (the main region installed) and runs the test on it; the drive is closed afterwards.</summary>
+        private static void WithDrive(Action<MotionController, INode, MainRegion> test)
+        {
+            MainRegion region = new MainRegion().Install();
+            try
+            {
+                MotionController mc = MCManagerClass.Instance.connectControllers()[0];
+                test(mc, mc.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(mc.OnlineInfo.NodeID), region);
+            }
+            finally
+            {
+                MCManagerClass.Instance.removeAllControllers();
+            }
+        }
+
+        private static long Read(INode node, uint index, byte sub)
+        {
+            long value;
+            Assert.Equal(0u, node.ReadObject(index, sub, out value));
+            return value;
+        }
+
+        [Fact]
+        public void TheSSIAbsoluteEncoderPageShowsTheDrivesValueAndWritesAnEditBack()
+        {
+            WithDrive((mc, node, region) =>
+            {
+                node.WriteObject(0x2370, 1, 1, 17);
+                CategoryHelper.ReadParametersFromCategory(Category.SSIAbsoluteEncoder, mc);
+                SensorAbsoluteEncoderViewModel vm = new SensorAbsoluteEncoderViewModel();
+                vm.OnNavigatedTo(Nav(mc.Name));
+                Assert.Equal(17u, vm.SSISingleTurnResolution);
+
+                List<string> raised = new List<string>();
+                vm.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+                vm.SSISingleTurnResolution = 25;
+                Assert.Contains("SSISingleTurnResolutionColor", raised);
+                vm.OnNavigatedFrom(Nav(mc.Name));
+
+                // The tree node's write of the category.
+                CategoryHelper.WriteParametersOfCategory(Category.SSIAbsoluteEncoder, mc, false, false, true, null);
+                Assert.Equal(25, Read(node, 0x2370, 1));
+            });
+        }
+
+        [Fact]
+        public void TheActualValuesAreOfferedForMonitoringAndACaptureRecordsThePosition()
+        {
+            WithDrive((mc, node, region) =>
+            {
+                // The window's view model cannot be made under Mono (each channel makes a WPF brush): its own rule is asked.
+                MethodInfo offered = typeof(AddMonitorChannelViewModel).GetMethod("IsTPDOMappable", BindingFlags.NonPublic | BindingFlags.Instance);
+                object vm = FormatterServices.GetUninitializedObject(typeof(AddMonitorChannelViewModel));
+                foreach (string sIndex in new[] { "0x6064", "0x606C", "0x6078" })
+                {
+                    Assert.True((bool)offered.Invoke(vm, new object[] { mc.getObjectByIndex(sIndex, "0x00") }), sIndex);
+                }
+
+                // Mapped and recorded as the scope's monitoring does, while the motor moves.
+                MCObject position = mc.getObjectByIndex("0x6064", "0x00");
+                node.Monitoring.Init();
+                node.Monitoring.MapRegisterToEntry(1, new Register { address = new Address { index = 0x6064 }, dataSize = AddMonitorChannelViewModel.GetDataSizeManagedFromDataType(position.DataType) });
+                node.Monitoring.Duration = 200;
+                mc.writeMCObjectToNetworkConfirmed("0x6060", "0x00", "3");
+                mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "2000");
+                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
+                try
+                {
+                    node.Monitoring.RunAsync();
+                    Stopwatch watch = Stopwatch.StartNew();
+                    while (node.Monitoring.State != EMonitoringStateManaged.Complete) { Assert.True(watch.ElapsedMilliseconds < 5000, "timed out"); System.Threading.Thread.Sleep(10); }
+                    List<int> samples = node.Monitoring.GetSamplesForEntry(1);
+                    Assert.True(samples.Last() > samples.First(), "the samples do not follow the moving motor");
+                }
+                finally
+                {
+                    mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "0");
+                    mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+                }
+            });
+        }
+
+        [Fact]
+        public void AnActualValueStaysMappableToATransmitPDOOnly()
+        {
+            WithDrive((mc, node, region) =>
+            {
+                PDOSettingsViewModel vm = new PDOSettingsViewModel();
+                vm.OnNavigatedTo(Nav(mc.Name));
+                Func<PDOType, bool> offered = type =>
+                {
+                    vm.CurrentPDO = mc.ConfigHelper.PDOsSettings.SettingPDOCollection.First(pdo => pdo.PDOType == type);
+                    return vm.MappableObjects.Any(o => DataConverter.getNumericValueU32(o.Index) == 0x6064);
+                };
+                Assert.True(offered(PDOType.TPDO));
+                Assert.False(offered(PDOType.RPDO));
+                vm.OnNavigatedFrom(Nav(mc.Name));
+            });
+        }
+
+        [Fact]
+        public void TheComposersInfoButtonAndEverySectionLinkHaveTheirDocumentationPage()
+        {
+            MotionController mc = MCManagerClass.Instance.openOfflineController("Documented drive");
+            try
+            {
+                mc.BiosDownloaded = true;
+                ComposerViewModel composer = new ComposerViewModel(mc.Name);
+                Assert.Contains(composer.ToolbarItems, item => item.Name == "GetInfoButton");
+                Assert.True(File.Exists(DocumentationLinks.sCComposer));
+                foreach (FieldInfo link in typeof(DocumentationLinks).GetFields(BindingFlags.Public | BindingFlags.Static))
+                {
+                    Assert.True(File.Exists((string)link.GetValue(null)), link.Name);
+                }
+            }
+            finally
+            {
+                MCManagerClass.Instance.removeAllControllers();
+            }
+        }
+
+        [Fact]
+        public void P111LoadsItsPositionsToTheDrive()
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            WithDrive((mc, node, region) =>
+            {
+                mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+                P111ViewModel p111 = new P111ViewModel(mc) { NumberOfPositions = 5 };
+                p111.P111Positions[6].PositionPulses = 4321;
+                p111.LoadProgram();
+                Assert.Equal(4321, Read(node, 0x2C00, 0x2F));
+                Assert.Equal(6, Read(node, 0x2C10, 0x01));
+            });
+        }
+    }
+}
