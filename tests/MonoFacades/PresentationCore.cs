@@ -11,7 +11,11 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media
 {
-    public struct Color { public byte R, G, B; }
+    public struct Color
+    {
+        public byte R, G, B;
+        public static Color FromRgb(byte r, byte g, byte b) { return new Color { R = r, G = g, B = b }; }
+    }
     public sealed class Colors
     {
         public static Color Gray { get { return new Color { R = 128, G = 128, B = 128 }; } }

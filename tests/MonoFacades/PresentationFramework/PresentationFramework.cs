@@ -31,6 +31,7 @@ namespace System.Windows.Data
 namespace System.Windows.Controls
 {
     public class UserControl : ContentControl { }
+    public class TabControl : Primitives.Selector { }
 }
 
 namespace System.Windows.Markup
