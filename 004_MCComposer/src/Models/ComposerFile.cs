@@ -188,6 +188,11 @@ namespace MCComposer.Models
             //Get from macro / to macro
             ComposerMacro MacroFrom = GetMacro(u16MacroNumberFrom);
             ComposerMacro MacroTo = GetMacro(u16MacroNumberTo);
+            //A macro copied or moved onto itself stays as it is
+            if (MacroFrom == MacroTo)
+            {
+                return;
+            }
 
             //Delete all current functions on macro to
             MacroTo.deleteAllFunctions();

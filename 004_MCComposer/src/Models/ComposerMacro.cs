@@ -239,8 +239,8 @@ namespace MCComposer.Models
         }
 
         /// <summary>
-        /// Detaches every delegate before clearing, then records a single undo step. Does nothing,
-        /// not even an undo step, on an empty list.
+        /// Detaches every delegate before clearing, recomputes the memory use, then records a
+        /// single undo step. Does nothing, not even an undo step, on an empty list.
         /// </summary>
         internal void deleteAllFunctions()
         {
@@ -251,6 +251,7 @@ namespace MCComposer.Models
                     f.Delegate = null;
                 }
                 _functions.Clear();
+                UpdateMemoryUsage();
                 CreateUnDo();
             }
         }
@@ -271,22 +272,25 @@ namespace MCComposer.Models
                 //Add macro start
                 mcMacro.Instructions.Add(new MacroInstruction("0x2c05", "0x01", "0x" + Number.ToString("X")));
 
+                // Compile every step once first, so the jump targets below add the sizes of the
+                // written steps as compiled.
+                UpdateMemoryUsage();
+
                 // Running count of indexed instructions; as a byte it wraps after 255.
                 byte m_index = 0;
                 //Get all instructions
                 foreach (var function in Functions)
                 {
                     sFunctionName = function.Name;
-                    // Inactive functions emit no code but their sizes still count toward jump
-                    // targets below.
+                    // Inactive functions emit no code and add nothing to the jump targets below.
                     if (function.Active)
                     {
                         EmclMacro emclMacro = null;
                         if (function.Type == EFunctionType.Jump)
                         {
                             // Jump targets are byte-block offsets from the macro start: the summed
-                            // Size of every function before the target. For example, sizes 4 and 2
-                            // ahead of the label give offset 6.
+                            // Size of every active function before the target. For example, sizes 4
+                            // and 2 ahead of the label give offset 6.
                             EJumpFunctionType function_type = ((JumpFunction)function).JumpType;
 
                             if (function_type == EJumpFunctionType.Label)
@@ -301,7 +305,7 @@ namespace MCComposer.Models
                                         bLabelFound = true;
                                         break;
                                     }
-                                    destiny_instruction += inst_function.Size;
+                                    destiny_instruction += inst_function.Active ? inst_function.Size : 0u;
                                 }
 
                                 if (!bLabelFound)
@@ -331,7 +335,7 @@ namespace MCComposer.Models
                                     {
                                         break;
                                     }
-                                    destiny_instruction += inst_function.Size;
+                                    destiny_instruction += inst_function.Active ? inst_function.Size : 0u;
                                 }
 
                                 emclMacro = ((JumpFunction)function).getMacroCode(destiny_instruction);
@@ -361,7 +365,7 @@ namespace MCComposer.Models
                                             bLabelFound = true;
                                             break;
                                         }
-                                        destiny_instruction_then += inst_function.Size;
+                                        destiny_instruction_then += inst_function.Active ? inst_function.Size : 0u;
                                     }
 
                                     if (!bLabelFound)
@@ -384,7 +388,7 @@ namespace MCComposer.Models
                                         {
                                             break;
                                         }
-                                        destiny_instruction_then += inst_function.Size;
+                                        destiny_instruction_then += inst_function.Active ? inst_function.Size : 0u;
                                     }
                                 }
                                 else throw new System.Exception();
@@ -405,7 +409,7 @@ namespace MCComposer.Models
                                             bLabelFound = true;
                                             break;
                                         }
-                                        destiny_instruction_else += inst_function.Size;
+                                        destiny_instruction_else += inst_function.Active ? inst_function.Size : 0u;
                                     }
 
                                     if (!bLabelFound)
@@ -428,7 +432,7 @@ namespace MCComposer.Models
                                         {
                                             break;
                                         }
-                                        destiny_instruction_else += inst_function.Size;
+                                        destiny_instruction_else += inst_function.Active ? inst_function.Size : 0u;
                                     }
                                 }
                                 else throw new System.Exception();
@@ -466,9 +470,10 @@ namespace MCComposer.Models
         }
 
         /// <summary>
-        /// Recomputes used and free blocks from active functions and renumbers them from 0 in list
-        /// order; inactive ones get instruction 0. Jump-by-instruction targets depend on this
-        /// numbering being current.
+        /// Recomputes used and free blocks from active functions, each compiled for its size (one
+        /// that cannot compile keeps its last size), and renumbers them from 0 in list order;
+        /// inactive ones get instruction 0. Jump-by-instruction targets depend on this numbering
+        /// being current.
         /// </summary>
         internal void UpdateMemoryUsage()
         {
@@ -483,6 +488,7 @@ namespace MCComposer.Models
                 {
                     if (func.Active)
                     {
+                        try { func.getMacroCode(); } catch (System.Exception) { }
                         _memoryInfo.UsedMemory += func.Size;
                         _memoryInfo.FreeMemory -= func.Size;
                         func.Instruction = u16Instruction;
