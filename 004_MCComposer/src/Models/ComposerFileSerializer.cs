@@ -303,7 +303,10 @@ namespace MCComposer.Models
                 case EFunctionType.Force:
                     {
                         ForceFunction tempFunction = (ForceFunction)function;
+                        textWriter.WriteElementString("TargetForceMethod", tempFunction.TargetForceMethod.ToString());
                         textWriter.WriteElementString("TargetForce", tempFunction.TargetForceConstant);
+                        textWriter.WriteElementString("RegisterForceIndex", tempFunction.RegisterForceIndex);
+                        textWriter.WriteElementString("RegisterForceSubIndex", tempFunction.RegisterForceSubIndex);
                         textWriter.WriteElementString("WaitMode", tempFunction.WaitMode.ToString());
                     }
                     break;
@@ -500,7 +503,10 @@ namespace MCComposer.Models
                     {
                         ProfileForceFuncion tempFunction = (ProfileForceFuncion)function;
 
+                        textWriter.WriteElementString("TargetForceMethod", tempFunction.TargetForceMethod.ToString());
                         textWriter.WriteElementString("TargetForce", tempFunction.TargetForceConstant);
+                        textWriter.WriteElementString("RegisterForceIndex", tempFunction.RegisterForceIndex);
+                        textWriter.WriteElementString("RegisterForceSubIndex", tempFunction.RegisterForceSubIndex);
                         textWriter.WriteElementString("ProfileSlope", tempFunction.ProfileSlope);
                         textWriter.WriteElementString("WaitMode", tempFunction.WaitMode.ToString());
                     }
@@ -580,7 +586,10 @@ namespace MCComposer.Models
                                 composerFunction.Comment = sFunctionComment;
                                 composerFunction.Active = isActive;
                                 composerFunction.Label = label;
+                                ((ForceFunction)composerFunction).TargetForceMethod = (EForceFunctionTargetForce)Enum.Parse(typeof(EForceFunctionTargetForce), functionNode.SelectSingleNode("TargetForceMethod").InnerText);
                                 ((ForceFunction)composerFunction).TargetForceConstant = functionNode.SelectSingleNode("TargetForce").InnerText;
+                                ((ForceFunction)composerFunction).RegisterForceIndex = functionNode.SelectSingleNode("RegisterForceIndex").InnerText;
+                                ((ForceFunction)composerFunction).RegisterForceSubIndex = functionNode.SelectSingleNode("RegisterForceSubIndex").InnerText;
                                 ((ForceFunction)composerFunction).WaitMode = (EForceFunctionWaitMode)Enum.Parse(typeof(EForceFunctionWaitMode), functionNode.SelectSingleNode("WaitMode").InnerText);
                             }
                             break;
@@ -843,7 +852,10 @@ namespace MCComposer.Models
                                 composerFunction.Comment = sFunctionComment;
                                 composerFunction.Active = isActive;
                                 composerFunction.Label = label;
+                                ((ProfileForceFuncion)composerFunction).TargetForceMethod = (EForceFunctionTargetForce)Enum.Parse(typeof(EForceFunctionTargetForce), functionNode.SelectSingleNode("TargetForceMethod").InnerText);
                                 ((ProfileForceFuncion)composerFunction).TargetForceConstant = functionNode.SelectSingleNode("TargetForce").InnerText;
+                                ((ProfileForceFuncion)composerFunction).RegisterForceIndex = functionNode.SelectSingleNode("RegisterForceIndex").InnerText;
+                                ((ProfileForceFuncion)composerFunction).RegisterForceSubIndex = functionNode.SelectSingleNode("RegisterForceSubIndex").InnerText;
                                 ((ProfileForceFuncion)composerFunction).ProfileSlope = functionNode.SelectSingleNode("ProfileSlope").InnerText;
                                 ((ProfileForceFuncion)composerFunction).WaitMode = (EForceFunctionWaitMode)Enum.Parse(typeof(EForceFunctionWaitMode), functionNode.SelectSingleNode("WaitMode").InnerText);
                             }
