@@ -99,11 +99,11 @@ namespace MCLIB
         public static bool bCanConfigureDigitalEncoder(DriveCapabilities* p) { return true; }
         public static bool bCanConfigureDigitalHalls(DriveCapabilities* p) { return true; }
 
-        /// <summary>What the simulated drive has: its sensors, CAN, the profile modes its model moves in, network commands, a brushless motor.</summary>
+        /// <summary>What the simulated drive has: its sensors, CAN, the drive modes and command sources of the node's model, a brushless motor.</summary>
         public static Int32[] getSupportedFeedbacks(DriveCapabilities* p) { return new[] { 0, 1, 6, 8 }; }
         public static Int32[] getSupportedCommunicationInterfaces(DriveCapabilities* p) { return new[] { 2 }; }
-        public static Int32[] getSupportedDriveModes(DriveCapabilities* p) { return new[] { 1, 3, 4, 6 }; }
-        public static Int32[] getSupportedCommandSources(DriveCapabilities* p) { return new[] { 0 }; }
+        public static Int32[] getSupportedDriveModes(DriveCapabilities* p) { return Sim.Node(p).DriveModes; }
+        public static Int32[] getSupportedCommandSources(DriveCapabilities* p) { return Sim.Node(p).CommandSources; }
         public static Int32[] getSupportedMotorTypes(DriveCapabilities* p) { return new[] { 10 }; }
     }
 

@@ -85,6 +85,7 @@ namespace MCLIB
             ABORT_READ_ONLY = 0x06010002, ABORT_LENGTH = 0x06070010, ABORT_NO_ANSWER = 0x05040000, ABORT_VALUE = 0x06090030;
         internal const UInt16 FOLLOWING_ERROR = 0x8611;
         internal const UInt32 VENDOR_ID = 0x000001A5, PRODUCT_CODE = 14403, REVISION = 288;
+        internal const Int32 SET_POINT_BUFFER = 15;     // profile position set-points held: the one in progress and those waiting
         internal static readonly Byte[] HallSequence = { 4, 6, 2, 3, 1, 5 };
 
         internal enum Sm { NotReadyToSwitchOn, SwitchOnDisabled, ReadyToSwitchOn, SwitchedOn, OperationEnabled, QuickStopActive, FaultReactionActive, Fault }
@@ -108,8 +109,9 @@ namespace MCLIB
         private UInt32 _outputs;
         private readonly Dictionary<Int64, List<Int64>> _macros = new Dictionary<Int64, List<Int64>>();   // macro number -> code words
         internal const Int64 MACRO_END = unchecked((Int64)0xFFFFFFF1FFFFFFFF);
-        private Double _posOffset, _pd, _vd, _ad, _td, _target;
-        private Boolean _moving, _setPointAck, _homing, _homed, _stopping, _searchStarted, _lastSwitch, _limitActive, _quiet;
+        private Double _posOffset, _pd, _vd, _ad, _td, _target, _fieldAngle, _generatorStart, _generatorCenter;
+        private readonly List<Double> _setPoints = new List<Double>();     // profile position set-points waiting, in order
+        private Boolean _moving, _setPointAck, _homing, _homed, _stopping, _searchStarted, _lastSwitch, _limitActive, _quiet, _generating;
         private Int32 _searchDir;
 
         internal SimNode(Byte u8NodeID, Boolean isVirtual)
@@ -133,7 +135,8 @@ namespace MCLIB
                 Omega = Torque = _posOffset = _vd = _ad = _td = 0;
                 _controlword = _errorCode = 0;
                 _outputs = 0;
-                _moving = _homing = _homed = IadpFinished = _quiet = false;
+                _moving = _homing = _homed = IadpFinished = _quiet = _generating = false;
+                _setPoints.Clear();
                 T = SimBus.Clock.Elapsed.TotalSeconds;
             }
         }
@@ -169,7 +172,7 @@ namespace MCLIB
             {
                 Fault(FOLLOWING_ERROR);
             }
-            _quiet = Omega == 0 && Torque == 0 && _vd == 0 && !_moving && !_homing && Excite == null;
+            _quiet = Omega == 0 && Torque == 0 && _vd == 0 && !_moving && !_homing && !_generating && Excite == null;
         }
 
         /// <summary>J dw/dt = T - B w - Tc sign(w), with the rotor held by static friction while |T| is within Tc.</summary>
@@ -205,7 +208,9 @@ namespace MCLIB
                 _limitActive = Math.Abs(_td / 1000.0 * RatedTorque) > tmax;
                 return Math.Max(-tmax, Math.Min(tmax, _td / 1000.0 * RatedTorque));
             }
-            else { _vd = _ad = 0; }
+            else if ((mode == -1 || mode == -2) && _indices.Contains(0x2D00)) return OpenLoop(mode);
+            else if ((mode == 7 || mode == 8) && Get(0x2430, 0) == 6 && _indices.Contains(0x2436)) Generator();
+            else { _vd = _ad = 0; _generating = false; }
             Double error = _pd - Counts;
             if (_vd == 0 && Math.Abs(Omega) < 1e-6 && (mode == 3 || Math.Abs(error) < 1e-3))
             {
@@ -241,8 +246,35 @@ namespace MCLIB
             {
                 _pd = _target;
                 _vd = _ad = 0;
-                _moving = false;
+                _moving = _setPoints.Count > 0;     // the next buffered set-point, if any, starts from here
+                if (_moving) { _target = _setPoints[0]; _setPoints.RemoveAt(0); }
             }
+        }
+
+        /// <summary>Open loop (-1 scalar, -2 vector): 0x2D00:01 (of 32767 the bus voltage) across the winding, at a field angle that
+        /// turns at 0x2D00:02 Hz (scalar) or on the rotor's quadrature axis (vector); the current it drives against the back EMF
+        /// makes the torque.</summary>
+        private Double OpenLoop(SByte mode)
+        {
+            Double volts = (Int32)Get(0x2D00, 1) / 32767.0 * SimMotor.BusVoltage;
+            _fieldAngle += 2 * Math.PI * (Int32)Get(0x2D00, 2) * DT;
+            Double quadrature = mode == -2 ? 1 : Math.Sin(_fieldAngle - ElectricalAngle);
+            _pd = Counts;
+            _vd = _ad = 0;
+            return SimMotor.TorqueConstant * (volts * quadrature - SimMotor.TorqueConstant * Omega) / SimMotor.Resistance;
+        }
+
+        /// <summary>The internal generator (command source 6) as the position demand of the interpolated modes: 0x2436:02 counts
+        /// about the position it started at, at 0x2436:03 Hz, a sine (function 0) or else a square wave (+ the first half period).</summary>
+        private void Generator()
+        {
+            if (!_generating) { _generating = true; _generatorStart = T; _generatorCenter = _pd; }
+            Double phase = 2 * Math.PI * Get(0x2436, 3) * (T - _generatorStart) % (2 * Math.PI);
+            Double position = _generatorCenter + Get(0x2436, 2) * (Get(0x2436, 1) == 0 ? Math.Sin(phase) : phase < Math.PI ? 1 : -1);
+            Double velocity = (position - _pd) / DT;
+            _ad = (velocity - _vd) / DT;
+            _vd = velocity;
+            _pd = position;
         }
 
         /// <summary>Methods 35/37 take the current position; the others search the home switch edge.</summary>
@@ -285,7 +317,9 @@ namespace MCLIB
             _pd = Counts;
             _vd = Omega * SimMotor.CountsPerRevolution / (2 * Math.PI);
             _ad = _td = 0;
-            _moving = _homing = false;
+            _moving = _homing = _generating = false;
+            _setPoints.Clear();
+            _fieldAngle = ElectricalAngle;
         }
 
         internal void Fault(UInt16 u16ErrorCode)
@@ -339,6 +373,7 @@ namespace MCLIB
                 if (Math.Abs(velocity) <= Get(0x606F, 0)) sw |= 0x1000;
             }
             else if (mode == 4 && _td == (Int16)Get(0x6071, 0)) sw |= 0x400;
+            else if ((mode == 7 || mode == 8) && _generating) sw |= 0x1000;
             else if (mode == 6)
             {
                 if (!_homing) sw |= 0x400;
@@ -480,9 +515,14 @@ namespace MCLIB
             if (State != Sm.OperationEnabled || !newSetPoint) return;
             if (Mode == 1)
             {
-                Double target = (Int32)Get(0x607A, 0) - _posOffset;
-                _target = (u16Controlword & 0x40) != 0 ? (_moving ? _target : _pd) + (Int32)Get(0x607A, 0) : target;
-                _moving = _setPointAck = true;
+                // Without "change set immediately" (bit 5) a set-point given while one is in progress waits in the buffer.
+                Boolean buffered = _moving && (u16Controlword & 0x20) == 0;
+                if (buffered && _setPoints.Count + 1 >= SET_POINT_BUFFER) return;
+                Double from = _setPoints.Count > 0 ? _setPoints[_setPoints.Count - 1] : _moving ? _target : _pd;
+                Double target = (u16Controlword & 0x40) != 0 ? from + (Int32)Get(0x607A, 0) : (Int32)Get(0x607A, 0) - _posOffset;
+                if (buffered) _setPoints.Add(target);
+                else { _setPoints.Clear(); _target = target; _moving = true; }
+                _setPointAck = true;
             }
             else if (Mode == 6)
             {
@@ -530,6 +570,26 @@ namespace MCLIB
         internal void DisableMotor()
         {
             if (State == Sm.OperationEnabled) Write(0x6040, 0, 2, 0x07);
+        }
+
+        #endregion
+
+        #region Drive capabilities
+
+        /// <summary>What the model does, each with the object it needs: the drive modes it moves in (the profile modes; open loop
+        /// scalar and vector and the voltage mode with the voltage of 0x2D00) and the command sources it follows (the network; the
+        /// internal generator of 0x2436). The node supports those whose object it has.</summary>
+        private static readonly Int32[,] ModelDriveModes = { { 1, 0x607A }, { 3, 0x60FF }, { 4, 0x6071 }, { 6, 0x6098 }, { -1, 0x2D00 }, { -2, 0x2D00 }, { -3, 0x2D00 } };
+        private static readonly Int32[,] ModelCommandSources = { { 0, 0x6040 }, { 6, 0x2436 } };
+
+        internal Int32[] DriveModes { get { return Supported(ModelDriveModes); } }
+        internal Int32[] CommandSources { get { return Supported(ModelCommandSources); } }
+
+        private Int32[] Supported(Int32[,] model)
+        {
+            List<Int32> supported = new List<Int32>();
+            for (Int32 i = 0; i < model.GetLength(0); i++) if (_indices.Contains((UInt32)model[i, 1])) supported.Add(model[i, 0]);
+            return supported.ToArray();
         }
 
         #endregion

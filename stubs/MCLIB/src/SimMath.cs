@@ -235,11 +235,14 @@ namespace MCLIB
             return closed ? cg / (1 + cg) : cg;
         }
 
+        /// <summary>The drive's fixed-point gains Kp and Ki Ts times 2^scale, at the finest scale where both fit 16 bits, at most
+        /// 16 (the velocity loop, which has no scale of its own, reads its gains at 16).</summary>
         internal static void DriveValues(Double kp, Double ki, Double ts, out Byte scale, out UInt16 u16Kp, out UInt16 u16Ki)
         {
             scale = 16;
-            u16Kp = (UInt16)Math.Max(0, Math.Min(65535, Math.Round(kp * 65536)));
-            u16Ki = (UInt16)Math.Max(0, Math.Min(65535, Math.Round(ki * ts * 65536)));
+            while (scale > 0 && Math.Round(Math.Max(kp, ki * ts) * (1 << scale)) > 65535) scale--;
+            u16Kp = (UInt16)Math.Max(0, Math.Min(65535, Math.Round(kp * (1 << scale))));
+            u16Ki = (UInt16)Math.Max(0, Math.Min(65535, Math.Round(ki * ts * (1 << scale))));
         }
     }
 

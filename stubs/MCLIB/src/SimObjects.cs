@@ -36,7 +36,7 @@ namespace MCLIB
             "0x1001;0x00;UNSIGNED8;ReadOnly;0", "0x1003;0x00;UNSIGNED8;ReadWrite;0",
             "0x1018;0x00;UNSIGNED8;ReadOnly;4", "0x1018;0x01;UNSIGNED32;ReadOnly;0", "0x1018;0x02;UNSIGNED32;ReadOnly;0",
             "0x1018;0x03;UNSIGNED32;ReadOnly;0", "0x1018;0x04;UNSIGNED32;ReadOnly;0",
-            "0x2311;0x00;UNSIGNED8;ReadWrite;0", "0x2321;0x01;UNSIGNED8;ReadWrite;1", "0x2321;0x02;UNSIGNED8;ReadOnly;0",
+            "0x2311;0x00;UNSIGNED8;ReadWrite;0", "0x2430;0x00;UNSIGNED16;ReadWrite;0", "0x2321;0x01;UNSIGNED8;ReadWrite;1", "0x2321;0x02;UNSIGNED8;ReadOnly;0",
             "0x2321;0x03;UNSIGNED8;ReadWrite;0", "0x2330;0x01;UNSIGNED32;ReadWrite;0", "0x2330;0x02;UNSIGNED32;ReadWrite;0",
             "0x2331;0x01;UNSIGNED32;ReadWrite;0", "0x2331;0x02;UNSIGNED32;ReadWrite;0",
             "0x2351;0x01;UNSIGNED16;ReadWrite;0x8000", "0x2351;0x02;UNSIGNED16;ReadWrite;0x8000",
