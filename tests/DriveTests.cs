@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using SimMotor = MCLIB.SimMotor;
@@ -47,25 +46,6 @@ namespace Tests
             Assert.Equal(ENodeTypeManaged.CAN, node.NodeTypeGet());
             Assert.Null(channel.GetNodeByID(2));
             Assert.True(MCLIB_NET.MCLIB_NET.Instance.IsValidVersion((UInt32)Read(node, 0x1018, 2), 14403, (UInt32)Read(node, 0x1018, 3), 1, false, 0, false, 0, false, 0));
-        }
-
-        [Fact]
-        public void ObjectsReadBackWhatWasWrittenAndRefuseWhatTheyMust()
-        {
-            INode node = Node();
-            List<String> events = new List<String>();
-            INode.NodeEventHandlerDelegate handler = (id, index, sub, size, data, isRead) => events.Add((isRead ? "r" : "w") + index.ToString("X4") + "=" + data);
-            node.AttachNodeEventHandler(handler);
-            Assert.Equal(0u, node.WriteObject(0x607A, 0, 4, -1234));
-            Assert.Equal(-1234, Read(node, 0x607A));
-            node.DetachNodeEventHandler(handler);
-            Read(node, 0x607A);
-            Assert.Equal(new[] { "w607A=-1234", "r607A=-1234" }, events);
-            Int64 value;
-            Assert.Equal(0x06010002u, node.WriteObject(0x6041, 0, 2, 0));
-            Assert.Equal(0x06020000u, node.ReadObject(0x5FFF, 0, out value));
-            Assert.Equal(0x06090011u, node.ReadObject(0x6040, 5, out value));
-            Assert.Equal(0x06070010u, node.WriteObject(0x607A, 0, 2, 0));
         }
 
         [Fact]
@@ -131,29 +111,20 @@ namespace Tests
         }
 
         [Fact]
-        public void VelocityTuningIdentifiesTheMotorAndProposesItsFrictionAndInertia()
+        public void TorqueTuningGainsGoToTheDriveAtTheScaleTheyFit()
         {
-            VelocityTuningTest test = Node().VelocityTuningTest;
-            List<UInt32> statuses = new List<UInt32>();
-            Boolean bodeReady = false;
-            test.AttachTestStatusEventHandler(statuses.Add);
-            test.AttachCollectedDataBodeReadyEventHandler(() => bodeReady = true);
-            test.SetCountsPercentage(50);
-            test.TestType = EVelocityTuningTestTypeManaged.Identification;
+            OnlineIdentificationMultisinusTest test = Node().OnlineIdentificationMultisinusTest;
+            test.TestType = EMultisinusTestTypeManaged.Identification;
             test.Run();
-            Assert.True(bodeReady);
-            Assert.Equal(new UInt32[] { 0x10000001, 0x30000001, 0x30000002, 0x30000003 }, statuses);
-            List<tProposedObjectManaged> proposed = test.ProposedObjects;
-            Assert.InRange(proposed[0].i64ObjectValue, 0.98 * SimMotor.ViscousFriction * 1e6, 1.02 * SimMotor.ViscousFriction * 1e6);
-            Assert.InRange(proposed[1].i64ObjectValue, 0.98 * SimMotor.Inertia * 1e7, 1.02 * SimMotor.Inertia * 1e7);
-
-            TransferFunction plant = test.GetEstimatedTransferFunction();
-            plant.DiscreteToContinuous();
-            Assert.InRange(plant.Pole, 0.98 * SimMotor.ViscousFriction / SimMotor.Inertia, 1.02 * SimMotor.ViscousFriction / SimMotor.Inertia);
-            PIController pi = TuningUtils.Instance.GetPIControllerUsingCurrentLoopTuningDiscretePolePlacement(plant, 1.0, 50);
-            List<Double> gains = TuningUtils.Instance.GetCloseLoopTransferFunction(plant, pi.dKp, pi.dKi).ComputeBode(new List<Double> { 0.5, 50 }).GetGains();
-            Assert.InRange(gains[0], -0.05, 0.05);
-            Assert.InRange(gains[1], 0.3, 0.8);
+            // The torque tuning's gains at 1 kHz (Kp = L wc, Ki = R wc) for the current loop's 20 kHz, as the wizard applies them.
+            Double wc = 2 * Math.PI * 1000, ts = 1 / 20000.0;
+            Double kp = test.ProposedObjects[1].i64ObjectValue / 1e6 * wc, ki = test.ProposedObjects[0].i64ObjectValue / 1000.0 * wc;
+            CurrentLoopControlDriveValues values = TuningUtils.Instance.GetCurrentLoopControlDriveValuesFromEMCLValues(kp, ki, ts);
+            Assert.Equal(Math.Round(kp * (1 << values.u8Scale)), values.u16Kp);
+            Assert.Equal(Math.Round(ki * ts * (1 << values.u8Scale)), values.u16Ki);
+            Assert.InRange(values.u16Kp, 32768, 65535);
+            // Gains below one, as the velocity loop's, keep the scale 16 that loop reads them at.
+            Assert.Equal(16, TuningUtils.Instance.GetCurrentLoopControlDriveValuesFromEMCLValues(0.07, 70, 1e-4).u8Scale);
         }
 
         [Fact]

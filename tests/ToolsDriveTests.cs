@@ -1,9 +1,13 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Input;
 using MCLIB_NET;
 using MCManager.Models;
+using MCManager.Models.Enums;
 using MCTools.Models;
 using MCTools.ViewModels;
 using Xunit;
@@ -99,5 +103,182 @@ namespace Tests
                     typeof(PropertyChangedEventHandler), vm, "CurrentDriveInfo_PropertyChanged");
             }
         }
+
+        #region Motion window modes (T10-T16)
+
+        // A mode view model's worker enables the drive, then marshals to the WPF dispatcher, which a test host lacks
+        // (Application.Current is null): it ends there, and the test gives the set-points the worker gives next. The
+        // position, velocity and torque view models build chart brushes that cannot load under Mono: their modes take
+        // the path their workers join, from the controller.
+
+        /// <summary>Starts a motion on the connected drive and waits until the motor has moved as asked; then the drive is
+        /// disabled and back on the network command source in profile position.</summary>
+        private static void Move(Action<MotionController, INode> start, Func<INode, Boolean> moved)
+        {
+            WithDrive((mc, node) =>
+            {
+                try
+                {
+                    mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+                    start(mc, node);
+                    Stopwatch watch = Stopwatch.StartNew();
+                    while (!moved(node)) { Assert.True(watch.ElapsedMilliseconds < 8000, "the motor did not move as asked"); Thread.Sleep(5); }
+                }
+                finally
+                {
+                    mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+                    node.WriteObject(0x2430, 0, 2, 0);
+                    node.WriteObject(0x6060, 0, 1, 1);
+                }
+            });
+        }
+
+        /// <summary>A mode view model's Run command; its worker's completion is posted here and fails at the dispatcher too.</summary>
+        private static void Run(ICommand enableMotor)
+        {
+            NoDispatcher context = new NoDispatcher();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try { enableMotor.Execute(null); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+            Assert.True(context.Completed.Wait(5000));
+        }
+
+        private sealed class NoDispatcher : SynchronizationContext
+        {
+            public readonly ManualResetEventSlim Completed = new ManualResetEventSlim();
+            public override void Post(SendOrPostCallback d, Object state)
+            {
+                try { d(state); } catch (NullReferenceException) { }
+                Completed.Set();
+            }
+        }
+
+        /// <summary>The operation mode, the network command source and operation enabled, as the mode's Run and worker set them.</summary>
+        private static void Enable(MotionController mc, OperationMode mode)
+        {
+            mc.ConfigHelper.MotionSettings.OperationMode = mode;
+            CategoryHelper.WriteParametersOfCategory(Category.Motion, mc, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, mc));
+            Assert.False(mc.writeMCObjectToNetworkConfirmed("0x2430", "0x00", "0").ErrorFound);
+            mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
+        }
+
+        private static void Write(MotionController mc, String index, Int64 value)
+        {
+            Assert.False(mc.writeMCObjectToNetworkConfirmed(index, "0x00", value.ToString()).ErrorFound);
+        }
+
+        [Fact]
+        public void PositionModeMovesToTheTarget()
+        {
+            Int64 target = 0;
+            Move((mc, node) =>
+            {
+                Enable(mc, OperationMode.ProfilePosition);
+                target = Read(node, 0x6064) + 2000;
+                Write(mc, "0x607A", target);
+                Write(mc, "0x6040", 0x3F);
+                Write(mc, "0x6040", 0x0F);
+            }, node => Read(node, 0x6064) == target && (Read(node, 0x6041) & 0x400) != 0);
+        }
+
+        [Fact]
+        public void VelocityModeTurnsAtTheTargetVelocity()
+        {
+            Move((mc, node) =>
+            {
+                Enable(mc, OperationMode.ProfileVelocity);
+                Write(mc, "0x60FF", 3000);
+            }, node => Math.Abs(Read(node, 0x606C) - 3000) <= 10);
+        }
+
+        [Fact]
+        public void TorqueModeGivesTheTargetTorque()
+        {
+            Move((mc, node) =>
+            {
+                Enable(mc, OperationMode.ProfileTorque);
+                Write(mc, "0x6071", 300);
+            }, node => Read(node, 0x6077) == 300 && Read(node, 0x606C) > 1000);
+        }
+
+        [Fact]
+        public void HomingFindsTheHomeSwitch()
+        {
+            Move((mc, node) =>
+            {
+                HomingViewModel vm = new HomingViewModel(mc);
+                vm.HomingMethod = HomingMethods.HomeSwitchNegativeSpeedPositiveSwitchOnly;
+                Run(vm.EnableMotorCommand);
+                Write(mc, "0x6040", 0x0F);
+                Write(mc, "0x6040", 0x1F);
+            }, node => Read(node, 0x6061) == 6 && (Read(node, 0x6041) & 0x1400) == 0x1400);
+        }
+
+        [Fact]
+        public void MultiPointReachesItsPointsInOrder()
+        {
+            Int64[] points = null;
+            Int32 reached = 0;
+            Move((mc, node) =>
+            {
+                MultiPointViewModel vm = new MultiPointViewModel(mc);
+                Int64 start = Read(node, 0x6064);
+                points = new[] { start + 4000, start - 3000, start + 8000 };
+                for (Int32 i = 0; i < points.Length; i++) vm.MultiPointList[i].Position = mc.UnitsConverter.GetPositionUserValue(points[i]);
+                Run(vm.EnableMotorCommand);
+                // The worker then sends the points back to back, each a new set-point without "change set immediately".
+                foreach (MultiPoint point in vm.MultiPointList.Where(p => p.Position.HasValue))
+                {
+                    typeof(MultiPointViewModel).GetMethod("SetNewTargetPosition", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, new object[] {
+                        mc.getObjectByIndex("0x6040", "0x00"), mc.getObjectByIndex("0x607A", "0x00"), mc.UnitsConverter.GetPositionDriveValue(point.Position.Value) });
+                }
+            }, node =>
+            {
+                // Each point is a stop: there the motor is (nearly) at rest.
+                if (Math.Abs(Read(node, 0x6064) - points[reached]) <= 20 && Math.Abs(Read(node, 0x606C)) <= 3000) reached++;
+                return reached == points.Length;
+            });
+        }
+
+        [Fact]
+        public void OscillationSwingsTheMotorAboutWhereItStood()
+        {
+            Int64 start = 0, low = 0, high = 0;
+            Move((mc, node) =>
+            {
+                // What the motion window needs of the drive to offer Oscillation.
+                Assert.Contains(EDriveModesManaged.Voltage, node.DriveCapabilities.SupportedDriveModes);
+                Assert.Contains(ECommandSourcesManaged.InternalGenerator, node.DriveCapabilities.SupportedCommandSources);
+                OscillationViewModel vm = new OscillationViewModel(mc);
+                vm.OscillationAmplitude = mc.UnitsConverter.GetPositionUserValue(500);
+                vm.OscillationFrequency = 5;
+                start = low = high = Read(node, 0x6064);
+                Run(vm.EnableMotorCommand);
+            }, node =>
+            {
+                Int64 position = Read(node, 0x6064);
+                low = Math.Min(low, position);
+                high = Math.Max(high, position);
+                return Read(node, 0x6061) == 7 && high - start > 450 && start - low > 450 && high - start < 550 && start - low < 550;
+            });
+        }
+
+        [Fact]
+        public void OpenLoopTurnsTheMotorWithTheVoltage()
+        {
+            Move((mc, node) =>
+            {
+                OpenLoopViewModel vm = new OpenLoopViewModel(mc);
+                // The view's "use commutation sensor" choice: offered with both open loop modes, and on.
+                Assert.True(vm.UseFeedbackForCommutate);
+                Run(vm.EnableMotorCommand);
+                // The worker then ramps the drive's target voltage (0x2D00:01) up to the one set.
+                vm.TargetVoltagePercentage = 20;
+                Assert.False(mc.writeMCObjectToNetworkConfirmed("0x2D00", "0x01", vm.TargetVoltage.ToString()).ErrorFound);
+            }, node => Read(node, 0x6061) == -2 && Read(node, 0x606C) > 10000);
+        }
+
+        #endregion
     }
 }
