@@ -98,6 +98,7 @@ namespace MCLIB
         private readonly Dictionary<UInt32, NodeEventCallback> _eventCallbacks = new Dictionary<UInt32, NodeEventCallback>();
         private UInt32 _nextCallbackID = 1;
         internal readonly SimMonitoring Monitoring;
+        internal readonly SimMacro Macro;
         internal readonly Dictionary<ETestType, SimTest> Tests = new Dictionary<ETestType, SimTest>();
 
         internal Sm State;
@@ -117,6 +118,7 @@ namespace MCLIB
             NodeID = u8NodeID;
             IsVirtual = isVirtual;
             Monitoring = new SimMonitoring(this);
+            Macro = new SimMacro(this);
             foreach (ETestType type in Enum.GetValues(typeof(ETestType))) Tests[type] = new SimTest(type, this);
             Init();
         }
@@ -134,6 +136,7 @@ namespace MCLIB
                 _controlword = _errorCode = 0;
                 _outputs = 0;
                 _moving = _homing = _homed = IadpFinished = _quiet = false;
+                Macro.Running = false;
                 T = SimBus.Clock.Elapsed.TotalSeconds;
             }
         }
@@ -170,6 +173,7 @@ namespace MCLIB
                 Fault(FOLLOWING_ERROR);
             }
             _quiet = Omega == 0 && Torque == 0 && _vd == 0 && !_moving && !_homing && Excite == null;
+            if (Macro.Running) { Macro.Step(); _quiet = false; }
         }
 
         /// <summary>J dw/dt = T - B w - Tc sign(w), with the rotor held by static friction while |T| is within Tc.</summary>
@@ -368,6 +372,7 @@ namespace MCLIB
                 case 0x6079: return (Int64)(SimMotor.BusVoltage * 1000);
                 case 0x60FD: return (HomeSwitch ? 4u : 0u) | (_outputs & 0xFFFF0000);
                 case 0x2C05: if (o.Sub == 3) return MacroWord(Get(0x2C05, 1), Get(0x2C05, 2)); break;
+                case 0x2C0A: if (o.Sub == 3) return Macro.Status; break;
             }
             return o.Value;
         }
@@ -395,7 +400,8 @@ namespace MCLIB
             return 0;
         }
 
-        internal UInt32 Write(UInt32 u32Index, Byte u8SubIndex, UInt32 dwObjSize, Int64 i64Data)
+        /// <summary>isMacro: a write of the running macro (in the drive loop, no event).</summary>
+        internal UInt32 Write(UInt32 u32Index, Byte u8SubIndex, UInt32 dwObjSize, Int64 i64Data, Boolean isMacro = false)
         {
             SimObject o;
             lock (this)
@@ -405,7 +411,7 @@ namespace MCLIB
                 if (result == 0 && (o.Size == 0 || dwObjSize != o.Size)) result = ABORT_LENGTH;
                 if (result == 0 && u32Index == 0x1003 && i64Data != 0) result = ABORT_VALUE;
                 if (result != 0) return result;
-                Update();
+                if (!isMacro) Update();
                 i64Data = o.Normalize(i64Data);
                 o.Value = i64Data;
                 _quiet = false;
@@ -419,13 +425,14 @@ namespace MCLIB
                     UInt32 mask = (UInt32)Get(0x60FE, 2);
                     _outputs = (_outputs & ~mask) | ((UInt32)i64Data & mask);
                 }
+                if (!isMacro) Macro.Written(u32Index, u8SubIndex, i64Data);
             }
-            Raise(u32Index, u8SubIndex, dwObjSize, i64Data, false);
+            if (!isMacro) Raise(u32Index, u8SubIndex, dwObjSize, i64Data, false);
             return 0;
         }
 
         /// <summary>Macro memory (0x2C05: 1 macro, 2 word slot, 3 word); a slot past the macro's code reads the end marker.</summary>
-        private Int64 MacroWord(Int64 i64Macro, Int64 i64Slot)
+        internal Int64 MacroWord(Int64 i64Macro, Int64 i64Slot)
         {
             List<Int64> code;
             return _macros.TryGetValue(i64Macro, out code) && i64Slot < code.Count ? code[(Int32)i64Slot] : MACRO_END;
