@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Diagnostics;
@@ -6,6 +8,7 @@ using MCSettings.ViewModels;
 using MCManager;
 using MCManager.Models;
 using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.GridView;
 using System.Dynamic;
 using System.Collections.Generic;
 
@@ -143,6 +146,50 @@ namespace MCSettings.Views
                 mappedGridView.SelectedItem = _vm.MappedObjects[0];
                 mappedGridView.Focus();
             }
+        }
+
+        // Dragging a row of the mappable objects carries its object.
+        private void mappableGridView_MouseMove(object sender, MouseEventArgs e)
+        {
+            GridViewRow row = ((DependencyObject)e.OriginalSource).ParentOfType<GridViewRow>();
+            if (e.LeftButton == MouseButtonState.Pressed && row != null && row.Item is MCManager.Models.MCObject)
+            {
+                DragDrop.DoDragDrop(mappableGridView, row.Item, DragDropEffects.Copy);
+            }
+        }
+
+        /// <summary>
+        /// A dropped object takes the place of the placeholder row it is dropped on (below the rows: the first
+        /// placeholder); dropped on a mapped row it is inserted before it and the last placeholder makes room.
+        /// </summary>
+        private void mappedGridView_Drop(object sender, DragEventArgs e)
+        {
+            MCManager.Models.MCObject dropped = e.Data.GetData(typeof(MCManager.Models.MCObject)) as MCManager.Models.MCObject;
+            GridViewRow row = ((DependencyObject)e.OriginalSource).ParentOfType<GridViewRow>();
+            MCManager.Models.MCObject target = row != null ? row.Item as MCManager.Models.MCObject : _vm.MappedObjects.FirstOrDefault(IsPlaceholder);
+            if (dropped == null)
+            {
+                return;
+            }
+            int index = target != null ? _vm.MappedObjects.IndexOf(target) : _vm.MappedObjects.Count;
+            if (target != null && IsPlaceholder(target))
+            {
+                _vm.MappedObjects[index] = new MCManager.Models.MCObject(dropped);
+            }
+            else
+            {
+                _vm.MappedObjects.Insert(index, new MCManager.Models.MCObject(dropped));
+                MCManager.Models.MCObject last = _vm.MappedObjects.LastOrDefault(IsPlaceholder);
+                if (last != null)
+                {
+                    _vm.MappedObjects.Remove(last);
+                }
+            }
+        }
+
+        private static bool IsPlaceholder(MCManager.Models.MCObject mcObject)
+        {
+            return mcObject.Index == "" && mcObject.SubIndex == "" && mcObject.Name == "";
         }
 
         #endregion
