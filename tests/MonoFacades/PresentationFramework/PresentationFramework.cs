@@ -27,3 +27,8 @@ namespace System.Windows.Data
 {
     public interface IValueConverter { }
 }
+
+namespace System.Windows.Controls
+{
+    public class TabControl : Primitives.Selector { }
+}
