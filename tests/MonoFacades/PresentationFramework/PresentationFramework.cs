@@ -31,4 +31,14 @@ namespace System.Windows.Data
 namespace System.Windows.Controls
 {
     public class TabControl : Primitives.Selector { }
+    public class ControlTemplate { }
+}
+
+namespace System.Windows
+{
+    public class Window : Controls.ContentControl { }
+    public class DataTemplate { }
+    public enum WindowState { Normal, Minimized, Maximized }
+    public enum ResizeMode { NoResize, CanMinimize, CanResize, CanResizeWithGrip }
+    public enum WindowStartupLocation { Manual, CenterScreen, CenterOwner }
 }
