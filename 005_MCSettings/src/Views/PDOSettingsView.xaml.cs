@@ -165,12 +165,12 @@ namespace MCSettings.Views
         private void mappedGridView_Drop(object sender, DragEventArgs e)
         {
             MCManager.Models.MCObject dropped = e.Data.GetData(typeof(MCManager.Models.MCObject)) as MCManager.Models.MCObject;
-            GridViewRow row = ((DependencyObject)e.OriginalSource).ParentOfType<GridViewRow>();
-            MCManager.Models.MCObject target = row != null ? row.Item as MCManager.Models.MCObject : _vm.MappedObjects.FirstOrDefault(IsPlaceholder);
             if (dropped == null)
             {
                 return;
             }
+            GridViewRow row = ((DependencyObject)e.OriginalSource).ParentOfType<GridViewRow>();
+            MCManager.Models.MCObject target = row != null ? row.Item as MCManager.Models.MCObject : _vm.MappedObjects.FirstOrDefault(IsPlaceholder);
             int index = target != null ? _vm.MappedObjects.IndexOf(target) : _vm.MappedObjects.Count;
             if (target != null && IsPlaceholder(target))
             {
