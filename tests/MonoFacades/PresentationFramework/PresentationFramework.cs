@@ -32,6 +32,7 @@ namespace System.Windows.Controls
 {
     public class UserControl : ContentControl { }
     public class TabControl : Primitives.Selector { }
+    public class ControlTemplate { }
 }
 
 namespace System.Windows.Markup
@@ -50,4 +51,13 @@ namespace Microsoft.Win32
     public abstract class FileDialog : CommonDialog { public string DefaultExt { get; set; } public string Filter { get; set; } public string FileName { get; set; } }
     public sealed class OpenFileDialog : FileDialog { }
     public sealed class SaveFileDialog : FileDialog { }
+}
+
+namespace System.Windows
+{
+    public class Window : Controls.ContentControl { }
+    public class DataTemplate { }
+    public enum WindowState { Normal, Minimized, Maximized }
+    public enum ResizeMode { NoResize, CanMinimize, CanResize, CanResizeWithGrip }
+    public enum WindowStartupLocation { Manual, CenterScreen, CenterOwner }
 }
