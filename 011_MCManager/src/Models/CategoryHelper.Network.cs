@@ -38,7 +38,8 @@ namespace MCManager.Models
         /// <summary>
         /// Writes the category's edited settings to the drive: the models go into the objects,
         /// then the writable objects are written (only those whose value differs from the drive's
-        /// when bOnlyModified), stored to non-volatile memory when bCommit and all went well, and
+        /// when bOnlyModified), with the modified objects the category's models bind in other
+        /// categories, stored to non-volatile memory when bCommit and all went well, and
         /// both models are taken again from the objects. When bShowErrors, the objects the drive
         /// refused are reported to the user under the category's info.
         /// </summary>
@@ -46,7 +47,10 @@ namespace MCManager.Models
         {
             UpdateDictionaryFromApplicationModelFromCategory(category, motionController);
             List<MCObject> objects = GetObjects(category, motionController)
-                .Where(o => o.AccessType != AccessTypeValue.ReadOnly && (!bOnlyModified || IsModified(o))).ToList();
+                .Where(o => o.AccessType != AccessTypeValue.ReadOnly && (!bOnlyModified || IsModified(o)))
+                .Union(GetModels(category, motionController.ConfigHelper).SelectMany(m => m.Bindings)
+                    .Select(b => motionController.getObjectByIndex(b.Index, b.SubIndex))
+                    .Where(o => o != null && o.AccessType != AccessTypeValue.ReadOnly && IsModified(o))).ToList();
             Write(motionController, objects, new[] { category }, bCommit, bShowErrors, categoryInfo);
         }
 

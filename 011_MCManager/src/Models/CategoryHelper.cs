@@ -211,11 +211,14 @@ namespace MCManager.Models
         }
 
         /// <summary>
-        /// The same review over the given categories.
+        /// The same review over the given categories; the modified writable objects of a category
+        /// that no model binds are listed too, with their own values, as a category write writes them.
         /// </summary>
         internal static ObservableCollection<ReviewParameterInfo> GetParametersInfo(MotionController motionController, IEnumerable<Category> categories)
         {
             ObservableCollection<ReviewParameterInfo> result = new ObservableCollection<ReviewParameterInfo>();
+            HashSet<MCObject> bound = new HashSet<MCObject>(PageCategories.SelectMany(c => GetModels(c, motionController.ConfigHelper))
+                .SelectMany(m => m.Bindings).Select(b => motionController.getObjectByIndex(b.Index, b.SubIndex)));
             foreach (Category category in categories)
             {
                 ReviewParameterInfo categoryInfo = new ReviewParameterInfo((String)GetMotionFriendlyCategoryInfo(category, motionController), category);
@@ -237,6 +240,16 @@ namespace MCManager.Models
                             });
                         }
                     }
+                }
+                foreach (MCObject obj in GetObjects(category, motionController).Where(o => o.AccessType != AccessTypeValue.ReadOnly && !bound.Contains(o) && IsModified(o)))
+                {
+                    categoryInfo.ParametersInfoValues.Add(new ReviewParameterInfo(obj.Name, category)
+                    {
+                        OldValue = obj.SyncValue,
+                        NewValue = obj.Value,
+                        Object = obj,
+                        DriveValue = SettingsBase.ReadNumber(obj, obj.Value)
+                    });
                 }
                 result.Add(categoryInfo);
             }

@@ -181,7 +181,8 @@ namespace MCManager.Models
         }
 
         /// <summary>
-        /// Shows the settings that differ from the drive's and writes them once the user accepts.
+        /// Puts the edited settings into the objects, as a category write does, shows every
+        /// setting and object that differs from the drive's and writes them once the user accepts.
         /// </summary>
         private void OnWriteParameters(object arg)
         {
@@ -189,6 +190,10 @@ namespace MCManager.Models
             if (motionController == null)
             {
                 return;
+            }
+            foreach (Category category in CategoryHelper.PageCategories)
+            {
+                CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(category, motionController);
             }
             ObservableCollection<ReviewParameterInfo> review = CategoryHelper.GetParametersInfo(motionController, CategoryHelper.PageCategories);
             String sChanges = String.Join(Environment.NewLine, review.SelectMany(c => c.ParametersInfoValues)
