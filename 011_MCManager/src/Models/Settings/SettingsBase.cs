@@ -356,18 +356,24 @@ namespace MCManager.Models
         }
 
         /// <summary>
-        /// Sets the object's Value to a number, written the way its text is written now (hex with
-        /// the object's size, or decimal); the text stays when the number is the same.
+        /// Sets the object's Value to a number clamped to the object's data type, written the way
+        /// its text is written now (hex with the object's size, or decimal); the text stays when
+        /// the number is the same.
         /// </summary>
         internal static void SetObjectNumber(MCObject obj, Int64 i64Value)
         {
+            int iSize = MCObject.GetByteSize(obj.DataType);
+            bool bSigned = obj.DataType == DataTypeValue.INTEGER8 || obj.DataType == DataTypeValue.INTEGER16 ||
+                           obj.DataType == DataTypeValue.INTEGER32 || obj.DataType == DataTypeValue.INTEGER64;
+            if (iSize > 0 && iSize < 8)
+            {
+                Int64 i64Max = (1L << (iSize * 8 - (bSigned ? 1 : 0))) - 1;
+                i64Value = Math.Max(bSigned ? -i64Max - 1 : 0, Math.Min(i64Max, i64Value));
+            }
             if (obj.Value != null && obj.Value.Trim().Length > 0 && ReadNumber(obj, obj.Value) == i64Value)
             {
                 return;
             }
-            int iSize = MCObject.GetByteSize(obj.DataType);
-            bool bSigned = obj.DataType == DataTypeValue.INTEGER8 || obj.DataType == DataTypeValue.INTEGER16 ||
-                           obj.DataType == DataTypeValue.INTEGER32 || obj.DataType == DataTypeValue.INTEGER64;
             UInt64 u64Bits = iSize >= 8 || iSize == 0 ? unchecked((UInt64)i64Value) : unchecked((UInt64)i64Value) & ((1UL << (iSize * 8)) - 1);
             if (obj.Value != null && obj.Value.Trim().StartsWith("0x", StringComparison.OrdinalIgnoreCase))
             {
