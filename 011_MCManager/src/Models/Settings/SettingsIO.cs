@@ -238,6 +238,8 @@ namespace MCManager.Models
                     ActiveHighPolarity = (i64InputsPolarity & (1L << (n - 1))) == 0
                 });
             }
+            // The new outputs report their toggles where the ones they replace did (the I/O page).
+            Action<UInt32, bool> doUpdate = DigitalOutputs.Select(o => o.DOUpdateDelegate).FirstOrDefault(d => d != null);
             ObservableCollection<IOTypeValue> outputs = new ObservableCollection<IOTypeValue>();
             for (int n = 1; n <= EntryCount(OUTPUTS); n++)
             {
@@ -247,7 +249,8 @@ namespace MCManager.Models
                     Index = (uint)n,
                     SelectedDOutputMode = ModeText(OutputModes, ObjectNumber(OUTPUTS, SubIndex(n))),
                     ActiveHighPolarity = (i64OutputsPolarity & (1L << (n - 1))) == 0,
-                    State = (i64OutputsState & (1L << n)) != 0
+                    State = (i64OutputsState & (1L << n)) != 0,
+                    DOUpdateDelegate = doUpdate
                 });
             }
             ObservableCollection<IOTypeValue> analogInputs = new ObservableCollection<IOTypeValue>();
