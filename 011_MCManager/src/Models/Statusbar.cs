@@ -11,9 +11,10 @@ using Microsoft.Practices.Prism.Commands;
 namespace MCManager.Models
 {
     /// <summary>
-    /// The status bar: the current drive's state, DC bus voltage and fault, read from the drive
-    /// every POLLING_PERIOD_MS while CanPoolDriveInformation is true (windows moving the motor
-    /// pause it); the panic command (F12) stops the current drive and leaves it disabled.
+    /// The status bar: the current drive's state, DC bus voltage and fault (and the number of
+    /// faults in its history, kept in CurrentDriveInfo), read from the drive every
+    /// POLLING_PERIOD_MS while CanPoolDriveInformation is true (windows moving the motor pause it);
+    /// the panic command (F12) stops the current drive and leaves it disabled.
     /// </summary>
     public class Statusbar : INotifyPropertyChanged
     {
@@ -52,9 +53,18 @@ namespace MCManager.Models
                 {
                     _eDriveStatus = value;
                     OnPropertyChanged("DriveStatus");
+                    OnPropertyChanged("DriveStatusText");
                     OnPropertyChanged("DriveStatusBackground");
                 }
             }
+        }
+
+        /// <summary>
+        /// The drive's state as shown to the user.
+        /// </summary>
+        public String DriveStatusText
+        {
+            get { return GetFriendlyDriveStatusText(DriveStatus); }
         }
 
         public Brush DriveStatusBackground
@@ -148,6 +158,8 @@ namespace MCManager.Models
                 FaultMessage = DriveStatus == StateMachine.Fault
                     ? mc.GetErrorDescription(mc.readMCObjectFromNetwork(mc.getObjectByIndex("0x603F", "0x00")).SyncValue.getNumericValueU16())
                     : NO_FAULT;
+                // Read into a copy: the drive-faults pane clears the history through the object itself.
+                MCManagerClass.Instance.CurrentDriveInfo.NumberOfFaults = mc.readMCObjectFromNetwork(new MCObject(mc.getObjectByIndex("0x1003", "0x00"))).SyncValue.getNumericValueU8();
             }
             catch (Exception)
             {
