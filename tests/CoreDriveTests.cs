@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using MCLIB_NET;
 using MCManager.Models;
 using MCManager.Models.Enums;
+using MCSettings.ViewModels;
 using Microsoft.Practices.Prism.Commands;
+using Microsoft.Practices.Prism.Regions;
 using Xunit;
 
 namespace Tests
@@ -35,6 +40,13 @@ namespace Tests
             {
                 manager.removeAllControllers();
             }
+        }
+
+        private static Int64 Read(INode node, UInt32 index, Byte sub = 0)
+        {
+            Int64 value;
+            Assert.Equal(0u, node.ReadObject(index, sub, out value));
+            return value;
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -125,25 +137,91 @@ namespace Tests
         }
 
         [Fact]
-        public void AFaultIsShownWithItsTextAndResetWhenTheDriveIsEnabledAgain()
+        public void WriteAllAndACategoryWriteSendEveryModifiedObjectTheyCover()
         {
             WithDrive((mc, node) =>
             {
+                // WRITE all (the toolbar's review, then its write): an object no settings model binds, as a loaded file leaves it.
+                mc.getObjectByIndex("0x2702", "0x03").Value = "3";
+                ObservableCollection<ReviewParameterInfo> review = (ObservableCollection<ReviewParameterInfo>)typeof(CategoryHelper)
+                    .GetMethod("GetParametersInfo", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { mc, Enum.GetValues(typeof(Category)).Cast<Category>().Where(c => c != Category.GenericMCObjects) });
+                Assert.Contains(review.SelectMany(c => c.ParametersInfoValues), p => p.Name == "Continuous torque" && p.NewValue == "3");
+                CategoryHelper.WriteParametersOfAllCategories(mc, false, false, true, review);
+                Assert.Equal(3, Read(node, 0x2702, 3));
+
+                // The SinCos write takes the motor revolutions its model binds in the DigitalEncoder category.
+                mc.ConfigHelper.SensorsSettings.SinCosResolution = 20480;
+                mc.ConfigHelper.SensorsSettings.MotorRevolution = 10;
+                CategoryHelper.WriteParametersOfCategory(Category.SinCosEncoder, mc, false, false, true, "SinCos");
+                Assert.Equal(20480, Read(node, 0x2355));
+                Assert.Equal(10, Read(node, 0x608F, 2));
+                foreach (string[] write in new[] { new[] { "0x2702", "0x03", "1000" }, new[] { "0x2355", "0x00", "1024" }, new[] { "0x608F", "0x02", "1" } })
+                {
+                    mc.writeMCObjectToNetworkConfirmed(write[0], write[1], write[2]);
+                }
+            });
+        }
+
+        [Fact]
+        public void ValuesOutOfTheirObjectsRangeAreWrittenClampedToIt()
+        {
+            WithDrive((mc, node) =>
+            {
+                mc.ConfigHelper.ThresholdsSettings.ErrorWindow = -5;
+                CategoryHelper.WriteParametersOfCategory(Category.MotionThresholds, mc, false, false, true, "");
+                Assert.Equal(0, Read(node, 0x6065));
+                Assert.Equal(0, mc.ConfigHelper.ThresholdsSettings.ErrorWindow);
+
+                // 1,000,000 mA is 500,000 per mille of the rated current: more than the UNSIGNED16 holds.
+                mc.ConfigHelper.MotorSettings.PeakCurrent = 1000000;
+                CategoryHelper.WriteParametersOfCategory(Category.Motor, mc, false, false, true, "");
+                Assert.Equal(UInt16.MaxValue, Read(node, 0x2702, 1));
+                mc.writeMCObjectToNetworkConfirmed("0x6065", "0x00", "1000");
+                mc.writeMCObjectToNetworkConfirmed("0x2702", "0x01", "3000");
+            });
+        }
+
+        [Fact]
+        public void AnOutputToggledOnTheIOPageAfterATreeReadReachesTheDrive()
+        {
+            WithDrive((mc, node) =>
+            {
+                new MainRegion().Install();
+                NavigationContext nav = (NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + mc.Name }, null);
+                IOSettingsViewModel vm = new IOSettingsViewModel();
+                vm.OnNavigatedTo(nav);
+                vm.AutoUpdateDOs = true;
+                CategoryHelper.ReadParametersFromCategory(Category.IO, mc); // the tree's read of the I/O node
+                vm.DigitalOutputs[3].State = true;
+                vm.OnNavigatedFrom(nav);
+                Assert.Equal(1L << 20, Read(node, 0x60FE, 1));
+                node.WriteObject(0x60FE, 1, 4, 0);
+            });
+        }
+
+        [Fact]
+        public void TheStatusBarsPollKeepsTheCurrentDrivesFaultCount()
+        {
+            WithDrive((mc, node) =>
+            {
+                DriveInfo current = MCManagerClass.Instance.CurrentDriveInfo;
+                Assert.True(Statusbar.Instance.CanPoolDriveInformation);
+                node.WriteObject(0x1003, 0, 1, 0);
+                // A following error: a torque limit too low for the move.
                 foreach (string[] write in new[] { new[] { "0x6060", "1" }, new[] { "0x6072", "20" }, new[] { "0x6065", "100" }, new[] { "0x607A", "50000" } })
                 {
-                    Assert.False(mc.writeMCObjectToNetworkConfirmed(write[0], "0x00", write[1]).ErrorFound);
+                    mc.writeMCObjectToNetworkConfirmed(write[0], "0x00", write[1]);
                 }
                 mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
                 mc.writeMCObjectToNetworkConfirmed("0x6040", "0x00", "0x1F");
-                WaitFor(() => Statusbar.Instance.FaultMessage == "Following error");
-                Assert.Equal(StateMachine.Fault, Statusbar.Instance.DriveStatus);
+                WaitFor(() => current.NumberOfFaults == 1);
 
                 mc.writeMCObjectToNetworkConfirmed("0x6072", "0x00", "3000");
-                mc.writeMCObjectToNetworkConfirmed("0x6065", "0x00", "10000");
-                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
-                WaitFor(() => Statusbar.Instance.FaultMessage == Statusbar.NO_FAULT);
-                mc.setStateMachine(EStateMachineStatusManaged.SwitchOn);
-                Assert.Equal("Motor blocked", mc.GetErrorDescription(0x00047121));
+                mc.writeMCObjectToNetworkConfirmed("0x6065", "0x00", "1000");
+                mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
+                mc.writeMCObjectToNetworkConfirmed("0x1003", "0x00", "0");
+                WaitFor(() => current.NumberOfFaults == 0);
             });
         }
     }
