@@ -30,5 +30,7 @@ namespace System.Windows.Media
     {
         public static SolidColorBrush Gray { get; } = new SolidColorBrush();
         public static SolidColorBrush Red { get; } = new SolidColorBrush();
+        public static SolidColorBrush Black { get; } = new SolidColorBrush();
+        public static SolidColorBrush DarkOrange { get; } = new SolidColorBrush();
     }
 }
