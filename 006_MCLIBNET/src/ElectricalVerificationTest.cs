@@ -5,7 +5,7 @@ using System.Runtime.ExceptionServices;
 namespace MCLIB_NET
 {
     /// <summary>
-    /// Holds only the native pointer and adds no members beyond the IObjectsTest base.
+    /// Holds the native pointer; beyond the IObjectsTest base it sets the current the check uses.
     /// </summary>
     public class ElectricalVerificationTest : IObjectsTest
     {
@@ -49,7 +49,15 @@ namespace MCLIB_NET
         
 
         //======================= Functions =======================
-        
+
+        /// <summary>
+        /// Method that sets Rated Current Used
+        /// </summary>
+        unsafe public void SetRatedCurrentUsed(UInt16 u16RatedCurrentUsed)
+        {
+            MCLIB.ElectricalVerificationTestPrimitivesWrapper.setRatedCurrentUsed(_encoderPolarityTest, u16RatedCurrentUsed);
+        }
+
 
         //======================= PrivateCallbacks_getter_setter =======================
 

@@ -159,10 +159,10 @@ namespace MCSettings.ViewModels
             {
                 this.updateStatusMessage("Calculating Max Current...");
                 // Reads object 0x2701, subindex 0x01, from the drive and waits for confirmation;
-                // the value is parsed as an unsigned 16-bit number.
+                // the value, parsed as an unsigned 16-bit number, is the highest current level.
                 MCObject mcObject = _myMC.getObjectByIndex("0x2701", "0x01");
                 MCObjectIOResult mcCommandMessage = this._myMC.readMCObjectFromNetworkConfirmed(mcObject);
-                DataConverter.getNumericValueU16(mcCommandMessage.Object.Value);
+                this.MaxCurrentLevel = DataConverter.getNumericValueU16(mcCommandMessage.Object.Value);
                 this.bMaxCurrentSuccess = true;
                 this.updateStatusMessage("Success");
             }
@@ -202,10 +202,16 @@ namespace MCSettings.ViewModels
             try
             {
                 this.updateStatusMessage("Running...");
+                // The drive's electrical verification of the motor at the current level (percent,
+                // passed in per mille of the rated current); it throws when the check fails.
+                ElectricalVerificationTest electricalVerificationTest = _myMC.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(_myMC.OnlineInfo.NodeID).ElectricalVerificationTest;
+                electricalVerificationTest.SetRatedCurrentUsed((UInt16)(this.CurrentLevel * 10));
+                electricalVerificationTest.Run();
+                this.updateStatusMessage("Success");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                this.updateStatusMessage("Error found during execution");
+                this.updateStatusMessage("Error found during execution: " + ex.Message);
             }
         }
         private void WorkerCheckPhasesWorkCompleted(object sender, RunWorkerCompletedEventArgs e)

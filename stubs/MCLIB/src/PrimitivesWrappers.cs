@@ -91,6 +91,11 @@ namespace MCLIB
         public static void setTestTolerance(ResolverCommutationTest* p, Byte v) { SimTest t = Sim.Test(p); SimTest.Check(v, t.ToleranceMin, t.ToleranceMax); t.Tolerance = v; }
     }
 
+    public static unsafe class ElectricalVerificationTestPrimitivesWrapper
+    {
+        public static void setRatedCurrentUsed(ElectricalVerificationTest* p, UInt16 v) { ResolverCommutationTestPrimitivesWrapper.setRatedCurrentUsed((ResolverCommutationTest*)p, v); }
+    }
+
     public static unsafe class DriveCapabilitiesPrimitivesWrapper
     {
         public static bool bIsNodeIdFixedByHW(DriveCapabilities* p) { return false; }

@@ -356,6 +356,7 @@ namespace MCLIB
                 case 0x1001: return State == Sm.Fault ? 1 : 0;
                 case 0x1018: return o.Sub == 1 ? VENDOR_ID : o.Sub == 2 ? PRODUCT_CODE : o.Sub == 3 ? REVISION : o.Sub == 4 ? 1000 + NodeID : o.Value;
                 case 0x2321: if (o.Sub == 2) return HallCode; break;
+                case 0x2701: if (o.Sub == 1) return Math.Min(100, Get(0x6073, 0) / 10); break;   // phases check current (%): the max current, per mille
                 case 0x603F: return _errorCode;
                 case 0x6041: return Statusword();
                 case 0x6061: return Mode;

@@ -428,6 +428,7 @@ namespace MCLIB
             if (multisinus) Status(MULTISINUS_COLLECTING);
             Double amplitude = Amplitude / 100 * 0.1 * SimMotor.BusVoltage, current = 0;
             if (Kind == ETestType.IdentificationElectrical && Settings.ContainsKey("DisturbanceAmplitude") && Settings["DisturbanceAmplitude"] > 0) amplitude = Settings["DisturbanceAmplitude"] / 1000;
+            if (Kind == ETestType.ElectricalVerification) amplitude = Current / 1000.0 * RatedMilliAmps / 1000.0 * SimMotor.Resistance;   // the current level's voltage
             List<Double> frequencies, inputs, outputs;
             List<Complex> response = Response(n => amplitude * MultiSine(n * DT), v =>
             {
