@@ -156,7 +156,9 @@ namespace MCSettings.ViewModels.Autotuning
             OnPropertyChanged("LegendBackground");
 
             // Bode plot parameters for step and pulse sequence test
-            _dMinimumFrequency = 0.0;
+            // The Bode handlers only lower the minimum (Math.Min with 10 Hz), and the plots space
+            // their frequencies logarithmically from it, so it starts at 10 Hz, not 0.
+            _dMinimumFrequency = Math.Pow(10, 1);
             _dMaximumFrequency = 0.0;
 
             _onlineDataGainChartValues = null;
