@@ -27,7 +27,7 @@ namespace MCTools.ViewModels
         /// The file layout is width, height, left, top and state, one per line, followed by
         /// whatever the plug-in writes. Load and save must keep this order.
         /// </summary>
-        private const string CUSTOM_APP_SETTINGS_FILE_NAME = "SettingsCustomApp1_01.txt";
+        private const string CUSTOM_APP_SETTINGS_FILE_NAME = "SettingsGuidedTuning_01.txt";
 
         private readonly IRegionManager _regionManager;
 
