@@ -220,7 +220,7 @@ namespace MCManager.Models.Enums
         StepAndDirection
     }
 
-    public enum InternalGeneratorFunctionType
+    public enum InternalGeneratorFunctionType : byte
     {
         [LocalizableDescription("InternalGeneratorFunctionTypeSinusoidal", typeof(ResourceTexts))]
         FG_SINE
