@@ -24,7 +24,7 @@ namespace Telerik.Windows.Controls.ColorPicker
 
         public override IEnumerable<Color> GetColors()
         {
-            return Colors.Select(c => Color.FromRgb((byte)(c >> 16), (byte)(c >> 8), (byte)c));
+            return Colors.Select(c => Color.FromRgb((byte)(c >> 16), (byte)(c >> 8), (byte)c)).ToList();
         }
     }
 }
