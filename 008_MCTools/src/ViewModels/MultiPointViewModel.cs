@@ -10,6 +10,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 
 using Microsoft.Practices.Prism.Commands;
@@ -633,6 +634,7 @@ namespace MCTools.ViewModels
             }
 
             _multiPointList[0].CanCapturePosition = true;
+            _multiPointList.CollectionChanged += new NotifyCollectionChangedEventHandler(multiPointList_CollectionChanged);
 
             OnPropertyChanged("MultiPointList");
             #endregion NEW PROPERTIES
@@ -787,7 +789,21 @@ namespace MCTools.ViewModels
                 OnPropertyChanged("MultiPointList");
 
                 _isUpdatingMultipointList = false;
+
+                // A captured or deleted position changes the preview.
+                if (e.PropertyName == "Position")
+                    RefreshChartCommand.Execute(null);
             }
+        }
+
+        /// <summary>
+        /// Points taken out of the list by the grid (Clear) change the preview too; the list's own
+        /// reordering above is left out.
+        /// </summary>
+        private void multiPointList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (!_isUpdatingMultipointList)
+                RefreshChartCommand.Execute(null);
         }
 
         private void SubscribeToMotionControllerPropertiesChanged()
@@ -1242,12 +1258,20 @@ namespace MCTools.ViewModels
 
         #region Refresh
         /// <summary>
-        /// The copy of the chart points is built and then not used anywhere.
+        /// Builds the preview of the sequence: one chart point per captured position, in the
+        /// list's order, numbered along the horizontal axis. The new points replace the chart's
+        /// collection, so the bound collection is never changed off the UI thread and the chart
+        /// is never empty in between.
         /// </summary>
         private void WorkerRefreshChartDoWork(object sender, DoWorkEventArgs e)
         {
-            //Getting Velocity and Position motion channels into lists
-            List<ChartPoint> pointsToRemove = new List<ChartPoint>(_motionChannel);
+            RadObservableCollection<ChartPoint> motionPoints = new RadObservableCollection<ChartPoint>();
+            foreach (MultiPoint multiPoint in new List<MultiPoint>(_multiPointList))
+            {
+                if (multiPoint.Position.HasValue)
+                    motionPoints.Add(new ChartPoint(motionPoints.Count, multiPoint.Position.Value));
+            }
+            MotionChannel = motionPoints;
         }
 
         /// <summary>
