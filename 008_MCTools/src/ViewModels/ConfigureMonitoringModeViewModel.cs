@@ -21,6 +21,9 @@ namespace MCTools.ViewModels
 
         private readonly IRegionManager _regionManager;
         private MonitoringModeSettings _monitoringModeSettings;
+        private double _dOpenedMonitoringTime;
+        private double _dOpenedTriggerDelay;
+        private System.Windows.Media.Brush _openedScopeDotBrush;
         #endregion
 
         #region Properties 
@@ -171,9 +174,12 @@ namespace MCTools.ViewModels
         {
             _regionManager = ServiceLocator.Current.GetInstance<IRegionManager>();
 
-            // A copy is edited, so Cancel discards every change without affecting the caller's
-            // settings.
+            // A copy is edited, but it shares the drive's monitoring and the cursor dot brush with
+            // the caller's settings: what they hold now is kept for Cancel to put back.
             this._monitoringModeSettings = new MonitoringModeSettings((MonitoringModeSettings)_regionManager.Regions["MainRegion"].Context);
+            _dOpenedMonitoringTime = _monitoringModeSettings.MonitoringTime;
+            _dOpenedTriggerDelay = _monitoringModeSettings.TriggerDelay;
+            _openedScopeDotBrush = MCManager.Models.MCManagerClass.Instance.ScopeDotBrush;
 
             // Cleared so that only OK puts settings back; a stale context would otherwise look
             // like a confirmed result.
@@ -204,6 +210,9 @@ namespace MCTools.ViewModels
 
         public void OnCancel(object arg)
         {
+            _monitoringModeSettings.MonitoringTime = _dOpenedMonitoringTime;
+            _monitoringModeSettings.TriggerDelay = _dOpenedTriggerDelay;
+            MCManager.Models.MCManagerClass.Instance.ScopeDotBrush = _openedScopeDotBrush;
             _window.Close();
         }
 

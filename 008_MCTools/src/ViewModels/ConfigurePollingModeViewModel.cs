@@ -23,6 +23,7 @@ namespace MCTools.ViewModels
 
         private RadWindow _window;
         private PollingModeSettings _pollingModeSettings;
+        private System.Windows.Media.Brush _openedScopeDotBrush;
         #endregion
         #region Properties
 
@@ -118,6 +119,8 @@ namespace MCTools.ViewModels
             // Works on a copy so that edits made in the dialog do not touch the caller's settings
             // unless OK is pressed.
             this._pollingModeSettings = new PollingModeSettings((PollingModeSettings)_regionManager.Regions["MainRegion"].Context);
+            // The cursor dot brush is shared, not copied: kept for Cancel to put back.
+            _openedScopeDotBrush = MCManager.Models.MCManagerClass.Instance.ScopeDotBrush;
 
             // The context is cleared so that a cancelled dialog leaves null behind, which tells
             // the caller that nothing was confirmed.
@@ -148,6 +151,7 @@ namespace MCTools.ViewModels
 
         public void OnCancel(object arg)
         {
+            MCManager.Models.MCManagerClass.Instance.ScopeDotBrush = _openedScopeDotBrush;
             _window.Close();
         }
 
