@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using CommonServiceLocator;
+using MCLIB_NET;
 using MCManager.Models;
 using MCManager.Models.Enums;
+using MCTools.Models.Scope;
 using MCTools.ViewModels;
 using Microsoft.Practices.Prism.Regions;
 using Xunit;
@@ -59,6 +62,86 @@ namespace Tests
                 MCManagerClass.Instance.OnlineMControllers.Remove(mc);
                 MCManagerClass.Instance.CurrentDriveInfo.WarningsDelegate = null;
                 MCManagerClass.Instance.CurrentDriveInfo.Name = currentBefore;
+                ServiceLocator.SetLocatorProvider(null);
+            }
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        /// <summary>
+        /// T14: the multi-point preview shows one point per captured position, in the list's order, once points are
+        /// captured, deleted or cleared (the grid's Clear takes all rows but the last out of the list).
+        /// </summary>
+        [Fact]
+        public void MultiPointPreviewFollowsTheCapturedPositions()
+        {
+            MultiPointViewModel vm = new MultiPointViewModel(new MotionController("Tools drive MP", MotionControllerType.Online, true));
+            foreach (double position in new[] { 4000.0, -3000.0, 8000.0 })
+            {
+                vm.ActualPosition = position;
+                vm.CapturePositionToMultipoint(vm.MultiPointList.First(p => !p.Position.HasValue));
+            }
+            WaitFor(() => vm.MotionChannel.Select(p => p.YValue.Value).SequenceEqual(vm.MultiPointList.Take(3).Select(p => p.Position.Value)));
+            Assert.Equal(new double?[] { 0, 1, 2 }, vm.MotionChannel.Select(p => p.XValue));
+
+            vm.DeletePositionFromMultipoint(vm.MultiPointList[1]);
+            WaitFor(() => vm.MotionChannel.Count == 2 && vm.MotionChannel[1].YValue == vm.MultiPointList[1].Position);
+
+            while (vm.MultiPointList.Count > 1)
+            {
+                vm.MultiPointList.RemoveAt(0);
+            }
+            WaitFor(() => vm.MotionChannel.Count == 0);
+        }
+
+        /// <summary>
+        /// T7: the monitoring and polling dialogs edit a copy, but the drive's monitoring (duration, trigger delay) and
+        /// the cursor dot are shared: Cancel puts back what was there when the dialog opened, and returns nothing.
+        /// </summary>
+        [Fact]
+        public void ScopeModeDialogsCancelPutBackTheSettings()
+        {
+            MainRegion region = new MainRegion().Install();
+            try
+            {
+                MotionController mc = MCManagerClass.Instance.connectControllers()[0];
+                MonitoringModeSettings monitoring = new MonitoringModeSettings(mc.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(mc.OnlineInfo.NodeID).Monitoring);
+                monitoring.MonitoringTime = 500;
+                monitoring.TriggerDelay = 20;
+                // The brush is read by name: the tests compile against the Mono stand-in of PresentationCore.
+                Func<object> scopeDotBrush = () => typeof(MCManagerClass).GetProperty("ScopeDotBrush").GetValue(MCManagerClass.Instance);
+                object dot = scopeDotBrush();
+
+                region.Context = monitoring;
+                ConfigureMonitoringModeViewModel monitoringDialog = new ConfigureMonitoringModeViewModel();
+                monitoringDialog.MonitoringTime = 2000;
+                monitoringDialog.TriggerDelay = 100;
+                monitoringDialog.DisplayCursorDot = false;
+                // No dialog window under Mono: closing it, the last step of Cancel, throws.
+                Assert.Throws<NullReferenceException>(() => monitoringDialog.OnCancel(null));
+                Assert.Null(region.Context);
+                Assert.Equal(500, monitoring.MonitoringTime);
+                Assert.Equal(20, monitoring.TriggerDelay);
+                Assert.Same(dot, scopeDotBrush());
+
+                region.Context = new PollingModeSettings(mc);
+                ConfigurePollingModeViewModel pollingDialog = new ConfigurePollingModeViewModel();
+                pollingDialog.DisplayCursorDot = false;
+                Assert.Throws<NullReferenceException>(() => pollingDialog.OnCancel(null));
+                Assert.Null(region.Context);
+                Assert.Same(dot, scopeDotBrush());
+            }
+            finally
+            {
+                MCManagerClass.Instance.removeAllControllers();
                 ServiceLocator.SetLocatorProvider(null);
             }
         }

@@ -1,13 +1,24 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using CommonServiceLocator;
 using MCLIB_NET;
 using MCManager.Models;
+using MCManager.Models.Chart;
 using MCManager.Models.Enums;
+using MCSettings.ViewModels;
+using MCSettings.ViewModels.Autotuning;
+using Telerik.Windows.Data;
 using Xunit;
+using SimMotor = MCLIB.SimMotor;
 
 namespace Tests
 {
-    /// <summary>005 wizards against the simulated drive. Their view models build WPF brushes and use the WPF dispatcher,
-    /// so they cannot load under Mono: the tests take the path the wizards join, from the drive test to the controller.</summary>
+    /// <summary>005 wizards against the simulated drive: through their view models where Mono can run them, else the path
+    /// the wizards join, from the drive test to the controller. The WPF dispatcher does not run under Mono.</summary>
     [Collection("SimulatedDrive")]
     public class WizardsTests
     {
@@ -50,6 +61,125 @@ namespace Tests
             finally
             {
                 manager.removeAllControllers();
+            }
+        }
+
+        private static void OnCurrentDrive(Action<MotionController, INode> test)
+        {
+            MCManagerClass manager = MCManagerClass.Instance;
+            new MainRegion().Install();
+            try
+            {
+                MotionController mc = manager.connectControllers()[0];
+                manager.CurrentDriveInfo.Name = mc.Name;
+                test(mc, mc.OnlineInfo.Device.Instance.ChannelsGet()[0].GetNodeByID(mc.OnlineInfo.NodeID));
+            }
+            finally
+            {
+                manager.removeAllControllers();
+                ServiceLocator.SetLocatorProvider(null);
+            }
+        }
+
+        private static void RunWorker(object vm, string sWorker)
+        {
+            vm.GetType().GetMethod(sWorker, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, new object[] { null, null });
+        }
+
+        /// <summary>
+        /// W1: the motor phases check takes its highest current level from the drive (0x2701:01: the simulated drive's
+        /// max current 0x6073 in percent) and runs the drive's electrical verification at its current level: it fails
+        /// while 0x2331 holds another motor's resistance and inductance, and passes with the motor's.
+        /// </summary>
+        [Fact]
+        public void MotorPhasesCheckRunsTheDrivesVerificationAtItsCurrentLevel()
+        {
+            OnCurrentDrive((mc, node) =>
+            {
+                CheckMotorPhasesWindowViewModel vm = new CheckMotorPhasesWindowViewModel();
+                string sMaxCurrent = mc.readMCObjectFromNetworkConfirmed(mc.getObjectByIndex("0x6073", "0x00")).Object.Value;
+                mc.writeMCObjectToNetworkConfirmed("0x6073", "0x00", "800");
+                RunWorker(vm, "WorkerCalcMaxCurrentDoWork");
+                mc.writeMCObjectToNetworkConfirmed("0x6073", "0x00", sMaxCurrent);
+                Assert.Equal(80, vm.MaxCurrentLevel);
+
+                mc.writeMCObjectToNetworkConfirmed("0x2331", "0x01", "1000");
+                mc.writeMCObjectToNetworkConfirmed("0x2331", "0x02", "500");
+                RunWorker(vm, "WorkerCheckPhasesDoWork");
+                Assert.Equal("Error found during execution: TEST_ERROR_RUNNING", vm.StatusMessage);
+
+                mc.writeMCObjectToNetworkConfirmed("0x2331", "0x01", (SimMotor.Resistance * 1000).ToString());
+                mc.writeMCObjectToNetworkConfirmed("0x2331", "0x02", (SimMotor.Inductance * 1e6).ToString());
+                RunWorker(vm, "WorkerCheckPhasesDoWork");
+                Assert.Equal("Success", vm.StatusMessage);
+
+                vm.CurrentLevel = 1;
+                RunWorker(vm, "WorkerCheckPhasesDoWork");
+                Assert.Equal("Error found during execution: MCLIB_VALUE_LESS_THAN_MINIMUM", vm.StatusMessage);
+            });
+        }
+
+        /// <summary>
+        /// W6: the velocity tuning window identifies the motor with the drive's test, proposes Kp and Ki by pole
+        /// placement and plots the open loop, the controller and the closed loop with their margins. The test's Bode
+        /// and model handlers run through the WPF dispatcher: the test hands the view model what they hand it.
+        /// </summary>
+        [Fact]
+        public void VelocityTuningProposesGainsAndPlotsTheLoopInNumbers()
+        {
+            OnCurrentDrive((mc, node) =>
+            {
+                VelocityTuningViewModel vm = new VelocityTuningViewModel();
+                VelocityTuningTest test = node.VelocityTuningTest;
+                test.SetCountsPercentage(vm.OnlineIdentificationSignalAmplitude);
+                test.TestType = EVelocityTuningTestTypeManaged.Identification;
+                test.Run();
+                List<tProposedObjectManaged> proposed = test.ProposedObjects;
+                Assert.InRange(proposed[0].i64ObjectValue, 0.98 * SimMotor.ViscousFriction * 1e6, 1.02 * SimMotor.ViscousFriction * 1e6);
+                Assert.InRange(proposed[1].i64ObjectValue, 0.98 * SimMotor.Inertia * 1e7, 1.02 * SimMotor.Inertia * 1e7);
+
+                vm.MaximumFrequency = Math.Max(vm.MaximumFrequency, Math.Pow(10, 4));
+                vm.MinimumFrequency = Math.Min(vm.MinimumFrequency, Math.Pow(10, 1));
+                Bode bode = test.GetCollectedDataBode();
+                vm.OnlineDataGainChartValues = new RadObservableCollection<ChartPoint>(bode.GetFrequencies().Select((f, i) => new ChartPoint(f, bode.GetGains()[i])));
+                vm.OnlineDataPhaseChartValues = new RadObservableCollection<ChartPoint>(bode.GetFrequencies().Select((f, i) => new ChartPoint(f, bode.GetPhases()[i])));
+                TransferFunction plant = test.GetEstimatedTransferFunction();
+                plant.DiscreteToContinuous();
+                typeof(VelocityTuningViewModel).GetField("_identifiedOnlineSystemTransferFunction", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vm, plant);
+
+                vm.UpdateControllerUsingDiscretePolePlacementCommand.Execute(null);
+                Assert.True(vm.ProportionalGain > 0 && vm.IntegralGain > 0);
+                foreach (RadObservableCollection<ChartPoint> curve in new[] { vm.OptimizationOpenLoopEstimationGainChartValues, vm.OptimizationOpenLoopEstimationPhaseChartValues,
+                    vm.ControllerGainChartValues, vm.ControllerPhaseChartValues, vm.OptimizationCloseLoopEstimationGainChartValues, vm.OptimizationCloseLoopEstimationPhaseChartValues })
+                {
+                    Assert.Equal(700, curve.Count(p => !double.IsNaN(p.XValue.Value) && !double.IsNaN(p.YValue.Value)));
+                }
+                // The closed loop follows the reference at low frequencies, with margins.
+                Assert.InRange(vm.OptimizationCloseLoopEstimationGainChartValues[0].YValue.Value, -0.05, 0.05);
+                Assert.EndsWith(" dB", vm.GainMarginValue);
+                Assert.EndsWith(" degrees", vm.PhaseMarginValue);
+                Assert.Equal("Yes", vm.IsCloseLoopStable);
+                Assert.EndsWith(" Hz", vm.AchievedBandwidth);
+            });
+        }
+
+        /// <summary>
+        /// W8: the thresholds page opens ImageWindow with "../Resources/motionsettings_N.png", which the image resolves
+        /// against ImageWindow.xaml's place in MCSettings: the diagrams are resources there.
+        /// </summary>
+        [Fact]
+        public void ThresholdDiagramsAreResourcesWhereTheImageWindowLooksForThem()
+        {
+            HashSet<string> resources = new HashSet<string>();
+            foreach (DictionaryEntry entry in new ResourceSet(typeof(ThresholdsSettingsViewModel).Assembly.GetManifestResourceStream("MCSettings.g.resources")))
+            {
+                resources.Add((string)entry.Key);
+            }
+            Uri window = new Uri("http://component/src/views/imagewindow.baml");
+            Assert.Contains(window.AbsolutePath.TrimStart('/'), resources);
+            for (int i = 1; i <= 3; i++)
+            {
+                Assert.Contains(new Uri(window, "../Resources/motionsettings_" + i + ".png").AbsolutePath.TrimStart('/').ToLowerInvariant(), resources);
             }
         }
     }

@@ -27,3 +27,33 @@ namespace System.Windows.Data
 {
     public interface IValueConverter { }
 }
+
+namespace System.Windows
+{
+    public abstract class FrameworkTemplate { }
+    public class DataTemplate : FrameworkTemplate { }
+    public class Window : Controls.ContentControl { }
+    public enum WindowState { Normal, Minimized, Maximized }
+    public enum ResizeMode { NoResize, CanMinimize, CanResize, CanResizeWithGrip }
+    public enum WindowStartupLocation { Manual, CenterScreen, CenterOwner }
+}
+
+namespace System.Windows.Controls
+{
+    public class ControlTemplate : FrameworkTemplate { }
+    public class Panel : FrameworkElement { }
+    public class DockPanel : Panel { }
+    public class TabControl : Primitives.Selector { }
+    public class TabItem : HeaderedContentControl { }
+}
+
+namespace System.Windows.Controls.Primitives
+{
+    public class ButtonBase : ContentControl { }
+    public class ToggleButton : ButtonBase { }
+}
+
+namespace System.Windows.Markup
+{
+    public interface IStyleConnector { void Connect(int connectionId, object target); }
+}
