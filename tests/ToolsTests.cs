@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using CommonServiceLocator;
-using MCLIB_NET;
 using MCManager.Models;
 using MCManager.Models.Enums;
 using MCTools.Models.Scope;
