@@ -144,5 +144,33 @@ namespace Tests
                 ServiceLocator.SetLocatorProvider(null);
             }
         }
+
+        /// <summary>
+        /// T5: the add-channel dialog, opened from the scope with its channel list, offers the drive's registers for
+        /// polling, each with a colour of the palette. (Its OK makes the scope's channels with WPF brushes, which the
+        /// Mono stand-ins cannot make.)
+        /// </summary>
+        [Fact]
+        public void AddChannelDialogOffersTheDrivesRegisters()
+        {
+            MainRegion region = new MainRegion().Install();
+            object developer = ConfigurationManager.Instance.GetValue("DEVELOPER_ENABLED");
+            ConfigurationManager.Instance.SetValue("DEVELOPER_ENABLED", false);   // as the program starts without -d
+            try
+            {
+                MotionController mc = MCManagerClass.Instance.connectControllers()[0];
+                MCManagerClass.Instance.CurrentDriveInfo.Name = mc.Name;
+                region.Context = new System.Collections.ObjectModel.ObservableCollection<MCTools.Models.IScopeChannel>();
+                AddChannelWindowViewModel dialog = new AddChannelWindowViewModel();
+                Assert.Null(region.Context);
+                Assert.Contains(dialog.AvailableChannels, c => c.MCObj == mc.getObjectByIndex("0x6064", "0x00") && !c.IsSelected);
+            }
+            finally
+            {
+                ConfigurationManager.Instance.SetValue("DEVELOPER_ENABLED", developer);
+                MCManagerClass.Instance.removeAllControllers();
+                ServiceLocator.SetLocatorProvider(null);
+            }
+        }
     }
 }

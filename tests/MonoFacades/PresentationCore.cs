@@ -21,4 +21,13 @@ namespace System.Windows.Media
         public static SolidColorBrush Transparent { get; } = new SolidColorBrush();
         public static SolidColorBrush LightGray { get; } = new SolidColorBrush();
     }
+
+    public struct Color
+    {
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+        public static Color FromRgb(byte r, byte g, byte b) { return new Color { A = 255, R = r, G = g, B = b }; }
+    }
 }
