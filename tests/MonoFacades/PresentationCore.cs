@@ -6,31 +6,48 @@ namespace System.Windows
 namespace System.Windows.Media
 {
     public abstract class Brush { }
-    public sealed class SolidColorBrush : Brush { }
-}
+    public sealed class SolidColorBrush : Brush
+    {
+        public SolidColorBrush() { }
+        public SolidColorBrush(Color color) { Color = color; }
+        public Color Color { get; set; }
+    }
 
-namespace System.Windows.Media
-{
+    public class BrushConverter : System.ComponentModel.TypeConverter
+    {
+        public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value) { return new SolidColorBrush(); }
+    }
+
+    public static class ColorConverter
+    {
+        public static object ConvertFromString(string value) { return new Color { A = 255 }; }
+    }
+
     public struct Color
     {
-        public byte R, G, B;
-        public static Color FromRgb(byte r, byte g, byte b) { return new Color { R = r, G = g, B = b }; }
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+        public static Color FromRgb(byte r, byte g, byte b) { return new Color { A = 255, R = r, G = g, B = b }; }
+        public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color { A = a, R = r, G = g, B = b }; }
     }
+
     public sealed class Colors
     {
-        public static Color Gray { get { return new Color { R = 128, G = 128, B = 128 }; } }
-        public static Color Blue { get { return new Color { B = 255 }; } }
-        public static Color Green { get { return new Color { G = 128 }; } }
+        public static Color Gray { get { return Color.FromRgb(128, 128, 128); } }
+        public static Color Blue { get { return Color.FromRgb(0, 0, 255); } }
+        public static Color Green { get { return Color.FromRgb(0, 128, 0); } }
+        public static Color CornflowerBlue { get { return Color.FromRgb(100, 149, 237); } }
     }
-}
 
-namespace System.Windows.Media
-{
-    public sealed class Brushes
+    public static class Brushes
     {
         public static SolidColorBrush Gray { get; } = new SolidColorBrush();
         public static SolidColorBrush Red { get; } = new SolidColorBrush();
         public static SolidColorBrush Black { get; } = new SolidColorBrush();
         public static SolidColorBrush DarkOrange { get; } = new SolidColorBrush();
+        public static SolidColorBrush Transparent { get; } = new SolidColorBrush();
+        public static SolidColorBrush LightGray { get; } = new SolidColorBrush();
     }
 }

@@ -28,16 +28,35 @@ namespace System.Windows.Data
     public interface IValueConverter { }
 }
 
+namespace System.Windows
+{
+    public abstract class FrameworkTemplate { }
+    public class DataTemplate : FrameworkTemplate { }
+    public class Window : Controls.ContentControl { }
+    public enum WindowState { Normal, Minimized, Maximized }
+    public enum ResizeMode { NoResize, CanMinimize, CanResize, CanResizeWithGrip }
+    public enum WindowStartupLocation { Manual, CenterScreen, CenterOwner }
+}
+
 namespace System.Windows.Controls
 {
     public class UserControl : ContentControl { }
+    public class ControlTemplate : FrameworkTemplate { }
+    public class Panel : FrameworkElement { }
+    public class DockPanel : Panel { }
     public class TabControl : Primitives.Selector { }
-    public class ControlTemplate { }
+    public class TabItem : HeaderedContentControl { }
+}
+
+namespace System.Windows.Controls.Primitives
+{
+    public class ButtonBase : ContentControl { }
+    public class ToggleButton : ButtonBase { }
 }
 
 namespace System.Windows.Markup
 {
-    public interface IStyleConnector { }
+    public interface IStyleConnector { void Connect(int connectionId, object target); }
 }
 
 namespace System.Windows.Data
@@ -51,13 +70,4 @@ namespace Microsoft.Win32
     public abstract class FileDialog : CommonDialog { public string DefaultExt { get; set; } public string Filter { get; set; } public string FileName { get; set; } }
     public sealed class OpenFileDialog : FileDialog { }
     public sealed class SaveFileDialog : FileDialog { }
-}
-
-namespace System.Windows
-{
-    public class Window : Controls.ContentControl { }
-    public class DataTemplate { }
-    public enum WindowState { Normal, Minimized, Maximized }
-    public enum ResizeMode { NoResize, CanMinimize, CanResize, CanResizeWithGrip }
-    public enum WindowStartupLocation { Manual, CenterScreen, CenterOwner }
 }
