@@ -107,9 +107,7 @@ namespace Tests
         #region Motion window modes (T10-T16)
 
         // A mode view model's worker enables the drive, then marshals to the WPF dispatcher, which a test host lacks
-        // (Application.Current is null): it ends there, and the test gives the set-points the worker gives next. The
-        // position, velocity and torque view models build chart brushes that cannot load under Mono: their modes take
-        // the path their workers join, from the controller.
+        // (Application.Current is null): it ends there, and the test gives the set-points the worker gives next.
 
         /// <summary>Starts a motion on the connected drive and waits until the motor has moved as asked; then the drive is
         /// disabled and back on the network command source in profile position.</summary>
@@ -154,18 +152,18 @@ namespace Tests
             }
         }
 
-        /// <summary>The operation mode, the network command source and operation enabled, as the mode's Run and worker set them.</summary>
-        private static void Enable(MotionController mc, OperationMode mode)
-        {
-            mc.ConfigHelper.MotionSettings.OperationMode = mode;
-            CategoryHelper.WriteParametersOfCategory(Category.Motion, mc, false, false, true, CategoryHelper.GetMotionFriendlyCategoryInfo(Category.Motion, mc));
-            Assert.False(mc.writeMCObjectToNetworkConfirmed("0x2430", "0x00", "0").ErrorFound);
-            mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
-        }
-
         private static void Write(MotionController mc, String index, Int64 value)
         {
             Assert.False(mc.writeMCObjectToNetworkConfirmed(index, "0x00", value.ToString()).ErrorFound);
+        }
+
+        /// <summary>The worker's next step: the view model's own set-point method (control word, target object) with the
+        /// target it holds.</summary>
+        private static void SetTarget(Object vm, MotionController mc, String method, String index, String field)
+        {
+            Type type = vm.GetType();
+            type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, new Object[] {
+                mc.getObjectByIndex("0x6040", "0x00"), mc.getObjectByIndex(index, "0x00"), type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm) });
         }
 
         [Fact]
@@ -174,11 +172,13 @@ namespace Tests
             Int64 target = 0;
             Move((mc, node) =>
             {
-                Enable(mc, OperationMode.ProfilePosition);
+                PositionViewModel vm = new PositionViewModel(mc);
+                // No chart to draw in a test host: the scope stays paused.
+                vm.PauseScopeCommand.Execute(null);
                 target = Read(node, 0x6064) + 2000;
-                Write(mc, "0x607A", target);
-                Write(mc, "0x6040", 0x3F);
-                Write(mc, "0x6040", 0x0F);
+                vm.TargetPosition = mc.UnitsConverter.GetPositionUserValue(target);
+                Run(vm.EnableMotorCommand);
+                SetTarget(vm, mc, "SetNewTargetPosition", "0x607A", "_dTargetPosition");
             }, node => Read(node, 0x6064) == target && (Read(node, 0x6041) & 0x400) != 0);
         }
 
@@ -187,8 +187,11 @@ namespace Tests
         {
             Move((mc, node) =>
             {
-                Enable(mc, OperationMode.ProfileVelocity);
-                Write(mc, "0x60FF", 3000);
+                VelocityViewModel vm = new VelocityViewModel(mc);
+                vm.PauseScopeCommand.Execute(null);
+                vm.TargetVelocity = mc.UnitsConverter.GetVelocityUserValue(3000);
+                Run(vm.EnableMotorCommand);
+                SetTarget(vm, mc, "SetNewTargetVelocity", "0x60FF", "_dTargetVelocity");
             }, node => Math.Abs(Read(node, 0x606C) - 3000) <= 10);
         }
 
@@ -197,8 +200,11 @@ namespace Tests
         {
             Move((mc, node) =>
             {
-                Enable(mc, OperationMode.ProfileTorque);
-                Write(mc, "0x6071", 300);
+                TorqueViewModel vm = new TorqueViewModel(mc);
+                vm.PauseScopeCommand.Execute(null);
+                vm.TargetTorque = mc.UnitsConverter.GetTorqueUserValue(300);
+                Run(vm.EnableMotorCommand);
+                SetTarget(vm, mc, "SetNewTargetTorque", "0x6071", "_dTargetTorque");
             }, node => Read(node, 0x6077) == 300 && Read(node, 0x606C) > 1000);
         }
 

@@ -39,6 +39,7 @@ namespace System.Windows.Media
         public static Color Blue { get { return Color.FromRgb(0, 0, 255); } }
         public static Color Green { get { return Color.FromRgb(0, 128, 0); } }
         public static Color CornflowerBlue { get { return Color.FromRgb(100, 149, 237); } }
+        public static Color GreenYellow { get { return Color.FromRgb(173, 255, 47); } }
     }
 
     public static class Brushes
