@@ -71,6 +71,7 @@ namespace Tests
         [InlineData(typeof(SensorDigitalEncoderViewModel), Category.DigitalEncoder, "IncrementalEncoderType", "0x2312", "0x00", 1, "Single ended", "Differential", 0)]
         [InlineData(typeof(SensorDigitalHallsViewModel), Category.DigitalHalls, "HallsStepOffset", "0x2321", "0x03", 2, "120º", "240º", 4)]
         [InlineData(typeof(SensorAnalogHallsViewModel), Category.AnalogHalls, "LinearGain1", "0x2342", "0x01", 1200, "1200", "1300", 1300)]
+        [InlineData(typeof(SensorSinCosViewModel), Category.SinCosEncoder, "SinCosMultiplierFactor", "0x2354", "0x00", 3, "8", "16", 4)]
         [InlineData(typeof(SensorTachometerViewModel), Category.Tachometer, "VoltagePerRpm", "0x2346", "0x01", 5, "5", "7", 7)]
         [InlineData(typeof(PositionControlViewModel), Category.PositionLoop, "ProportionalGain", "0x2500", "0x01", 1200, "1200", "1500", 1500)]
         [InlineData(typeof(VelocityControlViewModel), Category.VelocityLoop, "ProportionalGain", "0x2501", "0x01", 1200, "1200", "1500", 1500)]
@@ -80,6 +81,7 @@ namespace Tests
         public void APageShowsTheDrivesValueAndItsEditIsWrittenToTheDrive(Type page, Category category, string sProperty, string sIndex, string sSubIndex, long i64OnDrive, string sShown, string sEdited, long i64Written)
         {
             new MainRegion().Install();
+            ConfigParametersManager.Instance.LoadConfigurationParameters();   // as the program does at start (chart colours)
             MotionController mc = MCManagerClass.Instance.connectControllers()[0];
             try
             {
