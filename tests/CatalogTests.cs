@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using IxvaVex.ViewModels;
 using MCComposer.ViewModels;
 using MCLIB_NET;
@@ -76,12 +75,13 @@ namespace Tests
         {
             WithDrive((mc, node, region) =>
             {
-                // The window's view model cannot be made under Mono (each channel makes a WPF brush): its own rule is asked.
-                MethodInfo offered = typeof(AddMonitorChannelViewModel).GetMethod("IsTPDOMappable", BindingFlags.NonPublic | BindingFlags.Instance);
-                object vm = FormatterServices.GetUninitializedObject(typeof(AddMonitorChannelViewModel));
-                foreach (string sIndex in new[] { "0x6064", "0x606C", "0x6078" })
+                // The add-channel window's view model, made as the window makes it from the scope (its channels in the region's context).
+                MCManagerClass.Instance.CurrentDriveInfo.Name = mc.Name;
+                region.Context = new System.Collections.ObjectModel.ObservableCollection<MCTools.Models.IScopeChannel>();
+                AddMonitorChannelViewModel vm = new AddMonitorChannelViewModel();
+                foreach (uint index in new uint[] { 0x6064, 0x606C, 0x6078 })
                 {
-                    Assert.True((bool)offered.Invoke(vm, new object[] { mc.getObjectByIndex(sIndex, "0x00") }), sIndex);
+                    Assert.Contains(vm.MonitoringChannels, c => DataConverter.getNumericValueU32(c.Object.Index) == index);
                 }
 
                 // Mapped and recorded as the scope's monitoring does, while the motor moves.
