@@ -32,11 +32,12 @@ namespace Tests
         public void AWrittenMacroRunsUntilItEndsOrIsStopped()
         {
             new MainRegion().Install();
-            MotionController mc = MCManagerClass.Instance.connectControllers()[0];
+            // The Run and Stop buttons are there for DigitalIN4P drives: the simulated bus's node 2 is one.
+            string sNodes = Environment.GetEnvironmentVariable("MCLIB_SIM_NODES");
+            Environment.SetEnvironmentVariable("MCLIB_SIM_NODES", "2");
+            MotionController mc = MCManagerClass.Instance.connectControllers()[1];
             try
             {
-                // The Run and Stop buttons are there for DigitalIN4P drives: the simulated drive is made one.
-                typeof(MotionController).GetProperty("Type").SetValue(mc, MotionControllerType.DigitalIN4P);
                 mc.BiosDownloaded = true;
                 ComposerFile file = ComposerFileManager.Instance.GetDriveFile(mc.Name);
                 // Macro 5 enables the drive and waits 300 ms; macro 6 waits 30 s.
@@ -76,6 +77,7 @@ namespace Tests
                 mc.writeMCObjectToNetworkConfirmed("0x2c04", "0x04", "5");
                 mc.writeMCObjectToNetworkConfirmed("0x2c04", "0x04", "6");
                 ComposerFileManager.Instance.ClearFile(mc.Name);
+                Environment.SetEnvironmentVariable("MCLIB_SIM_NODES", sNodes);
                 MCManagerClass.Instance.removeAllControllers();
             }
         }
