@@ -1,15 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Input;
+using CommonServiceLocator;
 using MCLIB_NET;
 using MCManager.Models;
 using MCManager.Models.Enums;
 using MCTools.Models;
 using MCTools.ViewModels;
+using Microsoft.Practices.Prism.Regions;
+using Telerik.Windows.Controls;
 using Xunit;
 
 namespace Tests
@@ -103,6 +107,90 @@ namespace Tests
                     typeof(PropertyChangedEventHandler), vm, "CurrentDriveInfo_PropertyChanged");
             }
         }
+
+        #region Motion window (T9, T17, T18)
+
+        /// <summary>The motion window's view model, made as the window makes it for the current drive, closed after the test.</summary>
+        private static void WithMotionWindow(Action<MotionWindowViewModel, MotionController, INode> test)
+        {
+            MainRegion region = new MainRegion().Install();
+            try
+            {
+                WithDrive((mc, node) =>
+                {
+                    MCManagerClass.Instance.CurrentDriveInfo.Name = mc.Name;
+                    MotionWindowViewModel window = new MotionWindowViewModel();
+                    try { test(window, mc, node); }
+                    finally { window.OnWindowClosed(); }
+                });
+            }
+            finally
+            {
+                ServiceLocator.SetLocatorProvider(null);
+            }
+        }
+
+        [Fact]
+        public void MotionWindowOffersOscillationAndOpenLoopForTheSimulatedDrive()
+        {
+            WithMotionWindow((window, mc, node) =>
+            {
+                Assert.Contains(MotionModes.Oscillation, window.MotionModeValues);
+                Assert.Contains(MotionModes.OpenLoop, window.MotionModeValues);
+                window.MotionMode = MotionModes.OpenLoop;
+                Assert.Same(((OpenLoopViewModel)window.MotionViewModel).EnableMotorCommand, window.EnableMotorCommand);
+            });
+        }
+
+        /// <summary>
+        /// T17: RESTORE offers the motion values the window opened with for review, and its OK writes them back to the
+        /// drive. (The oscillation mode's function type is among them: it is unboxed as a byte.)
+        /// </summary>
+        [Fact]
+        public void MotionWindowRestoreWritesBackTheValuesItOpenedWith()
+        {
+            WithMotionWindow((window, mc, node) =>
+            {
+                Int64 amplitude = Read(node, 0x2436, 2);
+                window.MotionMode = MotionModes.Oscillation;
+                ((OscillationViewModel)window.MotionViewModel).OscillationAmplitude = mc.UnitsConverter.GetPositionUserValue(amplitude + 1000);
+                Assert.Equal(amplitude + 1000, Read(node, 0x2436, 2));
+
+                // The review window cannot be made under Mono (no WPF): RESTORE stops there, the review handed over.
+                Assert.ThrowsAny<TypeLoadException>(() => window.RestoreParametersCommand.Execute(null));
+                RestoreParametersReview review = (RestoreParametersReview)ServiceLocator.Current.GetInstance<IRegionManager>().Regions["MainRegion"].Context;
+                RestoreMotionValuesWindowViewModel dialog = new RestoreMotionValuesWindowViewModel();
+                Assert.Contains(dialog.MotionParametersInfo, c => c.Category == Category.CommandSource);
+                // Its OK closes the dialog, then hands the choice to the review's command.
+                review.SaveCommand.Execute(new List<Object> { false, dialog.MotionParametersInfo });
+                Assert.Equal(amplitude, Read(node, 0x2436, 2));
+            });
+        }
+
+        /// <summary>T18: STORE, once its confirmation is answered OK, has the drive save all parameters (0x1010:01 "save").</summary>
+        [Fact]
+        public void MotionWindowStoreSavesTheParametersOnceConfirmed()
+        {
+            WithMotionWindow((window, mc, node) =>
+            {
+                Int64 before = Read(node, 0x1010, 1);
+                // The confirmation window cannot be made under Mono; its Closed handler gets the answer.
+                MethodInfo closed = typeof(MotionWindowViewModel).GetMethod("OnClosedCommit", BindingFlags.NonPublic | BindingFlags.Instance);
+                try
+                {
+                    closed.Invoke(window, new Object[] { null, new WindowClosedEventArgs { DialogResult = false } });
+                    Assert.Equal(before, Read(node, 0x1010, 1));
+                    closed.Invoke(window, new Object[] { null, new WindowClosedEventArgs { DialogResult = true } });
+                    Assert.Equal(0x65766173, Read(node, 0x1010, 1));
+                }
+                finally
+                {
+                    node.WriteObject(0x1010, 1, 4, before);
+                }
+            });
+        }
+
+        #endregion
 
         #region Motion window modes (T10-T16)
 

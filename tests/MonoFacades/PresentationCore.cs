@@ -39,6 +39,7 @@ namespace System.Windows.Media
         public static Color Blue { get { return Color.FromRgb(0, 0, 255); } }
         public static Color Green { get { return Color.FromRgb(0, 128, 0); } }
         public static Color CornflowerBlue { get { return Color.FromRgb(100, 149, 237); } }
+        public static Color GreenYellow { get { return Color.FromRgb(173, 255, 47); } }
     }
 
     public static class Brushes
@@ -50,4 +51,11 @@ namespace System.Windows.Media
         public static SolidColorBrush Transparent { get; } = new SolidColorBrush();
         public static SolidColorBrush LightGray { get; } = new SolidColorBrush();
     }
+}
+
+namespace System.Windows.Input
+{
+    public sealed class Cursor { }
+    public static class Cursors { public static Cursor Wait { get { return null; } } }
+    public static class Mouse { public static Cursor OverrideCursor { get; set; } }
 }

@@ -12,7 +12,7 @@ namespace System.Windows.Controls
 {
     public class Control : FrameworkElement { }
     public class ContentControl : Control { }
-    public class HeaderedContentControl : ContentControl { }
+    public class HeaderedContentControl : ContentControl { public object Header { get; set; } }
     public class ItemsControl : Control { }
     public class DataGrid : Primitives.MultiSelector { }
 }
@@ -70,4 +70,16 @@ namespace Microsoft.Win32
     public abstract class FileDialog : CommonDialog { public string DefaultExt { get; set; } public string Filter { get; set; } public string FileName { get; set; } }
     public sealed class OpenFileDialog : FileDialog { }
     public sealed class SaveFileDialog : FileDialog { }
+}
+
+namespace System.Windows
+{
+    public enum MessageBoxImage { None = 0, Hand = 16, Stop = 16, Error = 16, Question = 32, Exclamation = 48, Warning = 48, Asterisk = 64, Information = 64 }
+}
+
+namespace System.Windows.Controls
+{
+    public class Button : Primitives.ButtonBase { }
+    public class TextBlock : FrameworkElement { }
+    public class TreeView : ItemsControl { }
 }
