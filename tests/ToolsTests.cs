@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using CommonServiceLocator;
 using MCManager.Models;
 using MCManager.Models.Enums;
+using MCTools.Models;
 using MCTools.Models.Scope;
 using MCTools.ViewModels;
 using Microsoft.Practices.Prism.Regions;
@@ -147,11 +149,10 @@ namespace Tests
 
         /// <summary>
         /// T5: the add-channel dialog, opened from the scope with its channel list, offers the drive's registers for
-        /// polling, each with a colour of the palette. (Its OK makes the scope's channels with WPF brushes, which the
-        /// Mono stand-ins cannot make.)
+        /// polling; its OK hands back the channels chosen, and a channel unchosen when it opens again is removed.
         /// </summary>
         [Fact]
-        public void AddChannelDialogOffersTheDrivesRegisters()
+        public void AddChannelDialogAddsAndRemovesAPollingChannel()
         {
             MainRegion region = new MainRegion().Install();
             object developer = ConfigurationManager.Instance.GetValue("DEVELOPER_ENABLED");
@@ -160,10 +161,25 @@ namespace Tests
             {
                 MotionController mc = MCManagerClass.Instance.connectControllers()[0];
                 MCManagerClass.Instance.CurrentDriveInfo.Name = mc.Name;
-                region.Context = new System.Collections.ObjectModel.ObservableCollection<MCTools.Models.IScopeChannel>();
+                region.Context = new ObservableCollection<IScopeChannel>();
                 AddChannelWindowViewModel dialog = new AddChannelWindowViewModel();
                 Assert.Null(region.Context);
-                Assert.Contains(dialog.AvailableChannels, c => c.MCObj == mc.getObjectByIndex("0x6064", "0x00") && !c.IsSelected);
+                AvailableChannel position = dialog.AvailableChannels.Single(c => c.MCObj == mc.getObjectByIndex("0x6064", "0x00"));
+                Assert.False(position.IsSelected);
+
+                // OK hands the new list back, then closes the dialog's window, which there is none of under Mono.
+                position.IsSelected = true;
+                Assert.Throws<NullReferenceException>(() => dialog.OnOk(null));
+                ScopeRegisterChannel channel = (ScopeRegisterChannel)Assert.Single((ObservableCollection<IScopeChannel>)region.Context);
+                Assert.Same(position.MCObj, channel.Object);
+
+                // Opened again with the scope's channels, the dialog shows it chosen; unchosen, OK removes it.
+                dialog = new AddChannelWindowViewModel();
+                position = dialog.AvailableChannels.Single(c => c.MCObj == channel.Object);
+                Assert.True(position.IsSelected);
+                position.IsSelected = false;
+                Assert.Throws<NullReferenceException>(() => dialog.OnOk(null));
+                Assert.Empty((ObservableCollection<IScopeChannel>)region.Context);
             }
             finally
             {
