@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using CommonServiceLocator;
@@ -143,6 +144,35 @@ namespace Tests
             finally
             {
                 MCManagerClass.Instance.removeAllControllers();
+                ServiceLocator.SetLocatorProvider(null);
+            }
+        }
+
+        /// <summary>T22: an option saved with the options window's OK is there when the options open again and after a restart.</summary>
+        [Fact]
+        public void OptionsSavedAreKept()
+        {
+            string path = ConfigurationManager.FilePath;
+            byte[] before = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            object pollingBefore = ConfigurationManager.Instance.GetValue("MacrosPollingTime");
+            ConfigParametersManager.Instance.LoadConfigurationParameters();
+            new MainRegion().Install();
+            try
+            {
+                OptionsWindowViewModel options = new OptionsWindowViewModel();
+                uint polling = options.MacrosPollingTime + 50;
+                options.MacrosPollingTime = polling;
+                // OK saves, then closes the options' window, which there is none of under Mono.
+                Assert.Throws<NullReferenceException>(() => options.OnOk(null));
+
+                Assert.Equal(polling, new OptionsWindowViewModel().MacrosPollingTime);
+                // A new instance reads the file, as the next start of the program does.
+                Assert.Equal(polling, ((ConfigurationManager)Activator.CreateInstance(typeof(ConfigurationManager), true)).GetValue("MacrosPollingTime"));
+            }
+            finally
+            {
+                ConfigurationManager.Instance.SetValue("MacrosPollingTime", pollingBefore);
+                if (before != null) File.WriteAllBytes(path, before); else File.Delete(path);
                 ServiceLocator.SetLocatorProvider(null);
             }
         }
