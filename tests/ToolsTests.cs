@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using CommonServiceLocator;
 using MCManager.Models;
 using MCManager.Models.Enums;
+using MCTools.Models;
 using MCTools.Models.Scope;
 using MCTools.ViewModels;
 using Microsoft.Practices.Prism.Regions;
@@ -145,13 +148,41 @@ namespace Tests
             }
         }
 
+        /// <summary>T22: an option saved with the options window's OK is there when the options open again and after a restart.</summary>
+        [Fact]
+        public void OptionsSavedAreKept()
+        {
+            string path = ConfigurationManager.FilePath;
+            byte[] before = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            object pollingBefore = ConfigurationManager.Instance.GetValue("MacrosPollingTime");
+            ConfigParametersManager.Instance.LoadConfigurationParameters();
+            new MainRegion().Install();
+            try
+            {
+                OptionsWindowViewModel options = new OptionsWindowViewModel();
+                uint polling = options.MacrosPollingTime + 50;
+                options.MacrosPollingTime = polling;
+                // OK saves, then closes the options' window, which there is none of under Mono.
+                Assert.Throws<NullReferenceException>(() => options.OnOk(null));
+
+                Assert.Equal(polling, new OptionsWindowViewModel().MacrosPollingTime);
+                // A new instance reads the file, as the next start of the program does.
+                Assert.Equal(polling, ((ConfigurationManager)Activator.CreateInstance(typeof(ConfigurationManager), true)).GetValue("MacrosPollingTime"));
+            }
+            finally
+            {
+                ConfigurationManager.Instance.SetValue("MacrosPollingTime", pollingBefore);
+                if (before != null) File.WriteAllBytes(path, before); else File.Delete(path);
+                ServiceLocator.SetLocatorProvider(null);
+            }
+        }
+
         /// <summary>
         /// T5: the add-channel dialog, opened from the scope with its channel list, offers the drive's registers for
-        /// polling, each with a colour of the palette. (Its OK makes the scope's channels with WPF brushes, which the
-        /// Mono stand-ins cannot make.)
+        /// polling; its OK hands back the channels chosen, and a channel unchosen when it opens again is removed.
         /// </summary>
         [Fact]
-        public void AddChannelDialogOffersTheDrivesRegisters()
+        public void AddChannelDialogAddsAndRemovesAPollingChannel()
         {
             MainRegion region = new MainRegion().Install();
             object developer = ConfigurationManager.Instance.GetValue("DEVELOPER_ENABLED");
@@ -160,10 +191,25 @@ namespace Tests
             {
                 MotionController mc = MCManagerClass.Instance.connectControllers()[0];
                 MCManagerClass.Instance.CurrentDriveInfo.Name = mc.Name;
-                region.Context = new System.Collections.ObjectModel.ObservableCollection<MCTools.Models.IScopeChannel>();
+                region.Context = new ObservableCollection<IScopeChannel>();
                 AddChannelWindowViewModel dialog = new AddChannelWindowViewModel();
                 Assert.Null(region.Context);
-                Assert.Contains(dialog.AvailableChannels, c => c.MCObj == mc.getObjectByIndex("0x6064", "0x00") && !c.IsSelected);
+                AvailableChannel position = dialog.AvailableChannels.Single(c => c.MCObj == mc.getObjectByIndex("0x6064", "0x00"));
+                Assert.False(position.IsSelected);
+
+                // OK hands the new list back, then closes the dialog's window, which there is none of under Mono.
+                position.IsSelected = true;
+                Assert.Throws<NullReferenceException>(() => dialog.OnOk(null));
+                ScopeRegisterChannel channel = (ScopeRegisterChannel)Assert.Single((ObservableCollection<IScopeChannel>)region.Context);
+                Assert.Same(position.MCObj, channel.Object);
+
+                // Opened again with the scope's channels, the dialog shows it chosen; unchosen, OK removes it.
+                dialog = new AddChannelWindowViewModel();
+                position = dialog.AvailableChannels.Single(c => c.MCObj == channel.Object);
+                Assert.True(position.IsSelected);
+                position.IsSelected = false;
+                Assert.Throws<NullReferenceException>(() => dialog.OnOk(null));
+                Assert.Empty((ObservableCollection<IScopeChannel>)region.Context);
             }
             finally
             {

@@ -52,3 +52,10 @@ namespace System.Windows.Media
         public static SolidColorBrush LightGray { get; } = new SolidColorBrush();
     }
 }
+
+namespace System.Windows.Input
+{
+    public sealed class Cursor { }
+    public static class Cursors { public static Cursor Wait { get { return null; } } }
+    public static class Mouse { public static Cursor OverrideCursor { get; set; } }
+}
