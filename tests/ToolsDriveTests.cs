@@ -110,15 +110,19 @@ namespace Tests
 
         #region Motion window (T9, T17, T18)
 
-        /// <summary>The motion window's view model, made as the window makes it for the current drive, closed after the test.</summary>
+        /// <summary>
+        /// The motion window's view model, made as the window makes it for the current drive, closed after the test. The
+        /// window takes the drive's values the program knows: all are read first (READ ALL, or the connection's upload).
+        /// </summary>
         private static void WithMotionWindow(Action<MotionWindowViewModel, MotionController, INode> test)
         {
-            MainRegion region = new MainRegion().Install();
+            new MainRegion().Install();
             try
             {
                 WithDrive((mc, node) =>
                 {
                     MCManagerClass.Instance.CurrentDriveInfo.Name = mc.Name;
+                    CategoryHelper.ReadParametersOfAllCategories(mc);
                     MotionWindowViewModel window = new MotionWindowViewModel();
                     try { test(window, mc, node); }
                     finally { window.OnWindowClosed(); }

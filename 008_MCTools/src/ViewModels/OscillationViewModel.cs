@@ -1655,9 +1655,9 @@ namespace MCTools.ViewModels
                 RadObservableCollection<ChartPoint> motionPoints = new RadObservableCollection<ChartPoint>();
                 SolidColorBrush channelsColorBrush = new SolidColorBrush((System.Windows.Media.Color)ConfigParametersManager.Instance.GetValue("quick_test_color"));
 
-                // This is the x step in ms per sample. For example, a product of 2 with a 100 ms
-                // period gives 51 points at 0, 2, …, 100.
-                double samplingRate = InterpolationPeriod * (double)InterpolationPeriodIndex * 1000; //in x values unit
+                // This is the x step in ms per sample: the period value times ten to the index, in
+                // seconds. For example, 2 at index -3 with a 100 ms period gives 51 points at 0, 2, …, 100.
+                double samplingRate = InterpolationPeriod * Math.Pow(10, (double)InterpolationPeriodIndex) * 1000; //in x values unit
                 // This is the period in ms. For example, 10 Hz gives 100 ms.
                 double oscillationPeriod = 1000.0 / OscillationFrequency; //in x values unit
 
