@@ -20,11 +20,6 @@ namespace Tests
     [Collection("SimulatedDrive")]
     public class CatalogTests
     {
-        private static NavigationContext Nav(string sDrive)
-        {
-            return (NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + sDrive }, null);
-        }
-
         /// <summary>Connects the channel's drive (the main region installed) and runs the test on it; the drive is closed afterwards.</summary>
         private static void WithDrive(Action<MotionController, INode, MainRegion> test)
         {
@@ -55,14 +50,14 @@ namespace Tests
                 node.WriteObject(0x2370, 1, 1, 17);
                 CategoryHelper.ReadParametersFromCategory(Category.SSIAbsoluteEncoder, mc);
                 SensorAbsoluteEncoderViewModel vm = new SensorAbsoluteEncoderViewModel();
-                vm.OnNavigatedTo(Nav(mc.Name));
+                vm.OnNavigatedTo(MainRegion.Nav(mc.Name));
                 Assert.Equal(17u, vm.SSISingleTurnResolution);
 
                 List<string> raised = new List<string>();
                 vm.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
                 vm.SSISingleTurnResolution = 25;
                 Assert.Contains("SSISingleTurnResolutionColor", raised);
-                vm.OnNavigatedFrom(Nav(mc.Name));
+                vm.OnNavigatedFrom(MainRegion.Nav(mc.Name));
 
                 // The tree node's write of the category.
                 CategoryHelper.WriteParametersOfCategory(Category.SSIAbsoluteEncoder, mc, false, false, true, null);
@@ -114,7 +109,7 @@ namespace Tests
             WithDrive((mc, node, region) =>
             {
                 PDOSettingsViewModel vm = new PDOSettingsViewModel();
-                vm.OnNavigatedTo(Nav(mc.Name));
+                vm.OnNavigatedTo(MainRegion.Nav(mc.Name));
                 Func<PDOType, bool> offered = type =>
                 {
                     vm.CurrentPDO = mc.ConfigHelper.PDOsSettings.SettingPDOCollection.First(pdo => pdo.PDOType == type);
@@ -122,7 +117,7 @@ namespace Tests
                 };
                 Assert.True(offered(PDOType.TPDO));
                 Assert.False(offered(PDOType.RPDO));
-                vm.OnNavigatedFrom(Nav(mc.Name));
+                vm.OnNavigatedFrom(MainRegion.Nav(mc.Name));
             });
         }
 

@@ -243,7 +243,7 @@ namespace Tests
                 // The page reads the drive when it is shown (its worker, below); that window cannot open under Mono.
                 mc.MacrosInfoUpdated = true;
                 DriveMacrosViewModel page = new DriveMacrosViewModel();
-                NavigationContext nav = (NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + mc.Name }, null);
+                NavigationContext nav = MainRegion.Nav(mc.Name);
                 page.OnNavigatedTo(nav);
                 mc.MacrosInfoUpdated = false;
                 Invoke(page, "WorkerDoRefreshMacroInfo");

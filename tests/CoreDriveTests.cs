@@ -188,7 +188,7 @@ namespace Tests
             WithDrive((mc, node) =>
             {
                 new MainRegion().Install();
-                NavigationContext nav = (NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + mc.Name }, null);
+                NavigationContext nav = MainRegion.Nav(mc.Name);
                 IOSettingsViewModel vm = new IOSettingsViewModel();
                 vm.OnNavigatedTo(nav);
                 vm.AutoUpdateDOs = true;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using CommonServiceLocator;
 using Microsoft.Practices.Prism.Regions;
 using Xunit;
@@ -15,6 +16,12 @@ namespace Tests
         public IRegion this[string regionName] { get { Assert.Equal("MainRegion", regionName); return this; } }
         public object Context { get; set; }
         public void RequestNavigate(string target) { Targets.Add(target); }
+
+        /// <summary>The navigation to a drive's page, as the region hands it on: "ID=" and the drive's name.</summary>
+        public static NavigationContext Nav(string sDrive)
+        {
+            return (NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + sDrive }, null);
+        }
 
         public MainRegion Install()
         {

@@ -90,7 +90,7 @@ namespace Tests
             try
             {
                 PDOSettingsViewModel vm = new PDOSettingsViewModel();
-                vm.OnNavigatedTo((NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + mc.Name }, null));
+                vm.OnNavigatedTo(MainRegion.Nav(mc.Name));
                 vm.ChangeCurrentPDO(PDOSettingsViewModel.AvailablePDOs.TPDO2);
                 // The drop on the first placeholder row puts a copy of the dragged row's object in its place.
                 MCObject position = vm.MappableObjects.Single(o => o.Index.ToUpper() == "0X6064");

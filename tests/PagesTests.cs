@@ -14,11 +14,6 @@ namespace Tests
     [Collection("SimulatedDrive")]
     public class PagesTests
     {
-        private static NavigationContext Nav(string sDrive)
-        {
-            return (NavigationContext)Activator.CreateInstance(typeof(NavigationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "ID=" + sDrive }, null);
-        }
-
         // Visibility is read by name: the tests compile against the Mono stand-in of PresentationCore.
         private static string Shown(object vm, string sProperty)
         {
@@ -43,7 +38,7 @@ namespace Tests
                 MCObject obj = mc.getObjectByIndex("0x6081", "0x00");
                 obj.Value = obj.SyncValue = "1500";
                 ProfilerSettingsViewModel vm = new ProfilerSettingsViewModel();
-                vm.OnNavigatedTo(Nav("Drive P"));
+                vm.OnNavigatedTo(MainRegion.Nav("Drive P"));
                 Assert.Equal("Drive P", MCManagerClass.Instance.CurrentDriveInfo.Name);
                 Assert.Equal(mc.UnitsConverter.GetVelocityUserValue(1500), vm.ProfileVelocity);
 
@@ -53,7 +48,7 @@ namespace Tests
                 Assert.Contains("ProfileVelocityColor", raised);
                 Assert.NotEqual(mc.ConfigHelperSync.ProfilerSettings.ProfileVelocity, mc.ConfigHelper.ProfilerSettings.ProfileVelocity);
 
-                vm.OnNavigatedFrom(Nav("Drive P"));
+                vm.OnNavigatedFrom(MainRegion.Nav("Drive P"));
                 Assert.Equal("2000", obj.Value);
                 Assert.Equal("1500", obj.SyncValue);
                 Assert.Null(Toolbar.Instance.AfterReadParametersDelegate);
@@ -91,7 +86,7 @@ namespace Tests
                 CategoryHelper.ReadParametersFromCategory(category, mc);
 
                 object vm = Activator.CreateInstance(page);
-                ((INavigationAware)vm).OnNavigatedTo(Nav(mc.Name));
+                ((INavigationAware)vm).OnNavigatedTo(MainRegion.Nav(mc.Name));
                 PropertyInfo property = vm.GetType().GetProperty(sProperty);
                 Assert.Equal(sShown, Convert.ToString(property.GetValue(vm), CultureInfo.InvariantCulture));
 
@@ -99,7 +94,7 @@ namespace Tests
                 ((System.ComponentModel.INotifyPropertyChanged)vm).PropertyChanged += (s, e) => raised.Add(e.PropertyName);
                 property.SetValue(vm, Convert.ChangeType(sEdited, property.PropertyType, CultureInfo.InvariantCulture));
                 Assert.Contains(sProperty + "Color", raised);
-                ((INavigationAware)vm).OnNavigatedFrom(Nav(mc.Name));
+                ((INavigationAware)vm).OnNavigatedFrom(MainRegion.Nav(mc.Name));
                 Assert.NotEqual(obj.Value.getNumericValue64(), obj.SyncValue.getNumericValue64());
 
                 CategoryHelper.WriteParametersOfCategory(category, mc, false, true, true, CategoryHelper.GetFriendlyCategoryInfo(category, mc, true));
@@ -120,14 +115,14 @@ namespace Tests
             OnDrive("Drive L", (mc, region) =>
             {
                 ActuatorSettingsViewModel actuator = new ActuatorSettingsViewModel();
-                actuator.OnNavigatedTo(Nav("Drive L"));
+                actuator.OnNavigatedTo(MainRegion.Nav("Drive L"));
                 actuator.MotorNavigationCommand.Execute(null);
                 actuator.PositionSensor = PositionFeedbacks.SINCOS;
                 actuator.PositionSensorNavigationCommand.Execute(null);
-                actuator.OnNavigatedFrom(Nav("Drive L"));
+                actuator.OnNavigatedFrom(MainRegion.Nav("Drive L"));
 
                 BrakeSettingsViewModel brake = new BrakeSettingsViewModel();
-                brake.OnNavigatedTo(Nav("Drive L"));
+                brake.OnNavigatedTo(MainRegion.Nav("Drive L"));
                 brake.IONavigationCommand.Execute(null);
                 Assert.Equal(new[] { "MotorSettings?ID=Drive L", "SensorSinCos?ID=Drive L", "IOSettings?ID=Drive L" }, region.Targets);
             });
@@ -139,7 +134,7 @@ namespace Tests
             OnDrive("Drive B", (mc, region) =>
             {
                 BrakeSettingsViewModel vm = new BrakeSettingsViewModel();
-                vm.OnNavigatedTo(Nav("Drive B"));
+                vm.OnNavigatedTo(MainRegion.Nav("Drive B"));
                 Assert.Equal("Collapsed", Shown(vm, "BrakeWarningVisibility"));
 
                 vm.IsBrakeAvailable = "Yes";
@@ -149,7 +144,7 @@ namespace Tests
                 mc.ConfigHelper.IOSettings.Brake = "GPO 2";
                 Assert.Equal("Collapsed", Shown(vm, "BrakeWarningVisibility"));
                 Assert.Equal("GPO 2", vm.BrakeGPO);
-                vm.OnNavigatedFrom(Nav("Drive B"));
+                vm.OnNavigatedFrom(MainRegion.Nav("Drive B"));
                 Assert.Equal("1", mc.getObjectByIndex("0x2307", "0x00").Value);
             });
         }
@@ -165,7 +160,7 @@ namespace Tests
                 mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "2000");
                 mc.setStateMachine(MCLIB_NET.EStateMachineStatusManaged.OperationEnabled);
                 SensorAnalogSignalViewModel vm = new SensorAnalogSignalViewModel();
-                vm.OnNavigatedTo(Nav(mc.Name));
+                vm.OnNavigatedTo(MainRegion.Nav(mc.Name));
                 System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
                 HashSet<string> shown = new HashSet<string>();
                 while (shown.Count < 3 && watch.ElapsedMilliseconds < 5000)
@@ -173,7 +168,7 @@ namespace Tests
                     shown.Add(vm.ActualPosition ?? "");
                     System.Threading.Thread.Sleep(50);
                 }
-                vm.OnNavigatedFrom(Nav(mc.Name));
+                vm.OnNavigatedFrom(MainRegion.Nav(mc.Name));
                 Assert.True(shown.Count >= 3, "the position shown does not follow the motor");
                 mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "0");
             }
