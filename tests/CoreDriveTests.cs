@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using MCLIB_NET;
 using MCManager.Models;
 using MCManager.Models.Enums;
 using MCSettings.ViewModels;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
+using NavigationManager.ViewModels;
 using Xunit;
 
 namespace Tests
@@ -137,29 +137,45 @@ namespace Tests
         }
 
         [Fact]
-        public void WriteAllAndACategoryWriteSendEveryModifiedObjectTheyCover()
+        public void WriteAllAndATreeNodesReadAndWriteCoverEveryObjectTheirSettingsBind()
         {
             WithDrive((mc, node) =>
             {
-                // WRITE all (the toolbar's review, then its write): an object no settings model binds, as a loaded file leaves it.
+                // WRITE all as the toolbar's command does it: the models into the objects, the review, then its write; an
+                // object no settings model binds, as a loaded file leaves it.
                 mc.getObjectByIndex("0x2702", "0x03").Value = "3";
-                ObservableCollection<ReviewParameterInfo> review = (ObservableCollection<ReviewParameterInfo>)typeof(CategoryHelper)
-                    .GetMethod("GetParametersInfo", BindingFlags.NonPublic | BindingFlags.Static)
-                    .Invoke(null, new object[] { mc, Enum.GetValues(typeof(Category)).Cast<Category>().Where(c => c != Category.GenericMCObjects) });
+                foreach (Category category in CategoryHelper.PageCategories)
+                {
+                    CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(category, mc);
+                }
+                ObservableCollection<ReviewParameterInfo> review = CategoryHelper.GetParametersInfo(mc, CategoryHelper.PageCategories);
                 Assert.Contains(review.SelectMany(c => c.ParametersInfoValues), p => p.Name == "Continuous torque" && p.NewValue == "3");
                 CategoryHelper.WriteParametersOfAllCategories(mc, false, false, true, review);
                 Assert.Equal(3, Read(node, 0x2702, 3));
 
-                // The SinCos write takes the motor revolutions its model binds in the DigitalEncoder category.
+                // The SinCos node's Write and Read (the tree's commands) take the motor revolutions its model binds in the
+                // DigitalEncoder category, and the marks of both nodes follow.
+                new MainRegion().Install();
+                TreeViewModel tree = new TreeViewModel();
+                ITreeItem sinCos = Tree.GetDescendants(mc).First(n => n.AssociatedCategory == Category.SinCosEncoder);
+                ITreeItem digitalEncoder = Tree.GetDescendants(mc).First(n => n.AssociatedCategory == Category.DigitalEncoder);
+                Func<string> mark = () => typeof(ITreeItem).GetProperty("NotSyncImageVisibility").GetValue(digitalEncoder).ToString();
                 mc.ConfigHelper.SensorsSettings.SinCosResolution = 20480;
                 mc.ConfigHelper.SensorsSettings.MotorRevolution = 10;
-                CategoryHelper.WriteParametersOfCategory(Category.SinCosEncoder, mc, false, false, true, "SinCos");
+                CategoryHelper.UpdateDictionaryFromApplicationModelFromCategory(Category.SinCosEncoder, mc);
+                CategoryHelper.UpdateNodeNotSyncImageVisibilityFromAllCategories(mc);
+                Assert.Equal("Visible", mark());
+                tree.WriteCategoryCommand.Execute(sinCos);
                 Assert.Equal(20480, Read(node, 0x2355));
                 Assert.Equal(10, Read(node, 0x608F, 2));
-                foreach (string[] write in new[] { new[] { "0x2702", "0x03", "1000" }, new[] { "0x2355", "0x00", "1024" }, new[] { "0x608F", "0x02", "1" } })
-                {
-                    mc.writeMCObjectToNetworkConfirmed(write[0], write[1], write[2]);
-                }
+                Assert.Equal("Collapsed", mark());
+
+                node.WriteObject(0x2355, 0, 4, 4096);
+                node.WriteObject(0x608F, 2, 4, 1);
+                tree.ReadCategoryCommand.Execute(sinCos);
+                Assert.Equal(4096u, mc.ConfigHelper.SensorsSettings.SinCosResolution / mc.ConfigHelper.SensorsSettings.MotorRevolution);
+                mc.writeMCObjectToNetworkConfirmed("0x2702", "0x03", "1000");
+                mc.writeMCObjectToNetworkConfirmed("0x2355", "0x00", "1024");
             });
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using CommonServiceLocator;
 using Microsoft.Practices.Prism.Regions;
+using Unity;
 using Xunit;
 
 namespace Tests
@@ -33,7 +34,7 @@ namespace Tests
         {
             private readonly object _regionManager;
             public Locator(object regionManager) { _regionManager = regionManager; }
-            protected override object DoGetInstance(Type serviceType, string key) { return _regionManager; }
+            protected override object DoGetInstance(Type serviceType, string key) { return serviceType == typeof(IUnityContainer) ? new UnityContainer() : _regionManager; }
             protected override IEnumerable<object> DoGetAllInstances(Type serviceType) { yield return _regionManager; }
         }
     }

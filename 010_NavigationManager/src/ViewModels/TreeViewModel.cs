@@ -135,9 +135,9 @@ namespace NavigationManager.ViewModels
                         // Writes every parameter of the node's category to the controller, passing
                         // the category's display info.
                         CategoryHelper.WriteParametersOfCategory(treeItem.AssociatedCategory.Value, motionController, false, true, true, CategoryHelper.GetFriendlyCategoryInfo(treeItem.AssociatedCategory.Value, motionController, true));
-                        // Refreshes the out-of-sync markers along the category's path after the
-                        // write.
-                        MCManager.Models.Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(treeItem.AssociatedCategory.Value, motionController), motionController);
+                        // Refreshes the out-of-sync markers of every category after the write,
+                        // as it also writes the objects the category's models bind in others.
+                        CategoryHelper.UpdateNodeNotSyncImageVisibilityFromAllCategories(motionController);
                     }
                }
             }
@@ -170,7 +170,7 @@ namespace NavigationManager.ViewModels
                         // Reads the category from the controller and then refreshes the
                         // out-of-sync markers the same way as a write.
                         CategoryHelper.ReadParametersFromCategory(treeItem.AssociatedCategory.Value, motionController);
-                        MCManager.Models.Tree.Instance.UpdateNodeNotSyncImageVisibility(CategoryHelper.GetNodeCategoryPath(treeItem.AssociatedCategory.Value, motionController), motionController);
+                        CategoryHelper.UpdateNodeNotSyncImageVisibilityFromAllCategories(motionController);
                     }
                 }
             }

@@ -11,12 +11,13 @@ namespace MCManager.Models
     public static partial class CategoryHelper
     {
         /// <summary>
-        /// Reads every readable object of the category from the drive, then takes them into both
-        /// models. Objects the drive refuses keep their values.
+        /// Reads every readable object of the category, and those its models bind in other
+        /// categories, from the drive, then takes them into both models. Objects the drive
+        /// refuses keep their values.
         /// </summary>
         public static void ReadParametersFromCategory(Category category, MotionController motionController)
         {
-            foreach (MCObject obj in GetObjects(category, motionController).Where(o => o.AccessType != AccessTypeValue.WriteOnly))
+            foreach (MCObject obj in GetObjects(category, motionController).Union(GetBoundObjects(category, motionController)).Where(o => o.AccessType != AccessTypeValue.WriteOnly))
             {
                 motionController.readMCObjectFromNetworkConfirmed(obj);
             }
@@ -48,9 +49,7 @@ namespace MCManager.Models
             UpdateDictionaryFromApplicationModelFromCategory(category, motionController);
             List<MCObject> objects = GetObjects(category, motionController)
                 .Where(o => o.AccessType != AccessTypeValue.ReadOnly && (!bOnlyModified || IsModified(o)))
-                .Union(GetModels(category, motionController.ConfigHelper).SelectMany(m => m.Bindings)
-                    .Select(b => motionController.getObjectByIndex(b.Index, b.SubIndex))
-                    .Where(o => o != null && o.AccessType != AccessTypeValue.ReadOnly && IsModified(o))).ToList();
+                .Union(GetBoundObjects(category, motionController).Where(o => o.AccessType != AccessTypeValue.ReadOnly && IsModified(o))).ToList();
             Write(motionController, objects, new[] { category }, bCommit, bShowErrors, categoryInfo);
         }
 
@@ -70,6 +69,12 @@ namespace MCManager.Models
                 }
             }
             Write(motionController, objects.Distinct().ToList(), reviewParametersInfo.Select(c => c.Category).Distinct(), bCommit, bShowErrors, String.Empty);
+        }
+
+        private static IEnumerable<MCObject> GetBoundObjects(Category category, MotionController motionController)
+        {
+            return GetModels(category, motionController.ConfigHelper).SelectMany(m => m.Bindings)
+                .Select(b => motionController.getObjectByIndex(b.Index, b.SubIndex)).Where(o => o != null);
         }
 
         private static bool IsModified(MCObject obj)
