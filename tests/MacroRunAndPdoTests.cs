@@ -91,7 +91,11 @@ namespace Tests
             {
                 PDOSettingsViewModel vm = new PDOSettingsViewModel();
                 vm.OnNavigatedTo(MainRegion.Nav(mc.Name));
+                vm.ChangeCurrentPDO(PDOSettingsViewModel.AvailablePDOs.RPDO1);
+                // A sub-object is offered by its own mark, not its parent's.
+                Assert.Contains(vm.MappableObjects, o => o.Index.ToUpper() == "0X60FE" && o.SubIndex == "0x01");
                 vm.ChangeCurrentPDO(PDOSettingsViewModel.AvailablePDOs.TPDO2);
+                Assert.Contains(vm.MappableObjects, o => o.Index.ToUpper() == "0X2601" && o.SubIndex == "0x02");
                 // The drop on the first placeholder row puts a copy of the dragged row's object in its place.
                 MCObject position = vm.MappableObjects.Single(o => o.Index.ToUpper() == "0X6064");
                 vm.MappedObjects[vm.MappedObjects.ToList().FindIndex(o => o.Index == "")] = new MCObject(position);

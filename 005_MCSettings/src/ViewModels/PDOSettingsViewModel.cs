@@ -985,8 +985,8 @@ namespace MCSettings.ViewModels
                             //Evaluate only mappable objects and sub objects
                             if (subObject.IsPDOMappable != Enums.PDOmapping.PDOMappable_NoMappable)
                             {
-                                if (((_currentPDO.PDOType == PDOType.TPDO) && IsTPDOMappable(masterObject)) ||
-                                    ((_currentPDO.PDOType == PDOType.RPDO) && IsRPDOMappable(masterObject)))
+                                if (((_currentPDO.PDOType == PDOType.TPDO) && IsTPDOMappable(subObject)) ||
+                                    ((_currentPDO.PDOType == PDOType.RPDO) && IsRPDOMappable(subObject)))
                                 {
                                     // Sub-objects are shown with their parent's name in brackets
                                     // on a first line, so entries with the same sub-name stay
@@ -1135,7 +1135,7 @@ namespace MCSettings.ViewModels
         /// A placeholder is recognised only when Index, SubIndex and Name are all empty. A real
         /// object with all three blank would be treated the same way.
         /// </summary>
-        private bool IsDummyObject(MCObject mcObject)
+        public bool IsDummyObject(MCObject mcObject)
         {
             return (mcObject.Index == "") && (mcObject.SubIndex == "") && (mcObject.Name == "");
         }

@@ -170,26 +170,21 @@ namespace MCSettings.Views
                 return;
             }
             GridViewRow row = ((DependencyObject)e.OriginalSource).ParentOfType<GridViewRow>();
-            MCManager.Models.MCObject target = row != null ? row.Item as MCManager.Models.MCObject : _vm.MappedObjects.FirstOrDefault(IsPlaceholder);
+            MCManager.Models.MCObject target = row != null ? row.Item as MCManager.Models.MCObject : _vm.MappedObjects.FirstOrDefault(_vm.IsDummyObject);
             int index = target != null ? _vm.MappedObjects.IndexOf(target) : _vm.MappedObjects.Count;
-            if (target != null && IsPlaceholder(target))
+            if (target != null && _vm.IsDummyObject(target))
             {
                 _vm.MappedObjects[index] = new MCManager.Models.MCObject(dropped);
             }
             else
             {
                 _vm.MappedObjects.Insert(index, new MCManager.Models.MCObject(dropped));
-                MCManager.Models.MCObject last = _vm.MappedObjects.LastOrDefault(IsPlaceholder);
+                MCManager.Models.MCObject last = _vm.MappedObjects.LastOrDefault(_vm.IsDummyObject);
                 if (last != null)
                 {
                     _vm.MappedObjects.Remove(last);
                 }
             }
-        }
-
-        private static bool IsPlaceholder(MCManager.Models.MCObject mcObject)
-        {
-            return mcObject.Index == "" && mcObject.SubIndex == "" && mcObject.Name == "";
         }
 
         #endregion
