@@ -19,16 +19,21 @@ namespace Tests
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
         }
 
-        private static void WithDrive(Action<MotionController> test)
+        /// <summary>Runs the test on the simulated bus's node of that number (2: a DigitalIN4P drive, 3: a Jallanex drive).</summary>
+        private static void WithDrive(Action<MotionController> test, int iNode = 1)
         {
+            string sNodes = Environment.GetEnvironmentVariable("MCLIB_SIM_NODES");
+            Environment.SetEnvironmentVariable("MCLIB_SIM_NODES", iNode.ToString());
             try
             {
-                MotionController mc = MCManagerClass.Instance.connectControllers()[0];
+                MotionController mc = MCManagerClass.Instance.connectControllers()[iNode - 1];
+                MCManagerClass.Instance.CurrentDriveInfo.Name = mc.Name;   // the custom application's window is the current drive's
                 mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                 test(mc);
             }
             finally
             {
+                Environment.SetEnvironmentVariable("MCLIB_SIM_NODES", sNodes);
                 MCManagerClass.Instance.removeAllControllers();
             }
         }
@@ -114,7 +119,7 @@ namespace Tests
                 Assert.Equal(56, loaded.HomingOffset1);
                 Assert.True(loaded.OutputsViewModel.IsType9Checked);
                 Assert.Equal(0, OnDrive(mc, "0x2C10", "0x01"));
-            });
+            }, 2);
         }
 
         [Fact]
@@ -149,7 +154,7 @@ namespace Tests
                 MCObject output = mc.getObjectByIndex("0x2C00", "0x01");
                 SaveAndLoad(pump, new PeristalticPumpViewModel(mc), () => output.Value = "0");
                 Assert.Equal("11", output.Value);
-            });
+            }, 3);
         }
     }
 }
