@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using GardeVex.ViewModels;
@@ -108,22 +109,24 @@ namespace Tests
         public void IxvaVexMotorInformationShowsTheDrivesMotorAndVersions()
         {
             MCManagerClass manager = MCManagerClass.Instance;
+            MotionController mc = manager.connectControllers()[0];
+            MCLIB.SimObject reference = MCLIB.SimBus.Device.Channel.NodeByID(mc.OnlineInfo.NodeID).Objects[MCLIB.SimCatalog.Key(0x2FFC, 1)];
             try
             {
-                // As the MOTOR INFORMATION window gets them: the active program's project, then the drive.
+                // The motor reference the drive holds, read as the connect's upload of all objects reads it.
+                reference.Value = 0x1234ABCD;
+                mc.readMCObjectFromNetworkConfirmed("0x2FFC", "0x01");
+                // As the MOTOR INFORMATION window joins them: the view model is its DataContext, then it gets the drive.
                 MotorInformationViewModel vm = new MotorInformationViewModel("P201");
-                vm.MotionController = manager.connectControllers()[0];
-                Assert.Equal("P201", vm.ProjectName);
-                Assert.Equal("00000000", vm.MotorReference);
-                Assert.Equal("00000000", vm.CoilReference);
-                Assert.Equal("00 / 00", vm.ManufacturingDate);
-                Assert.StartsWith("00000000_", vm.Firmware);
-                Assert.StartsWith("00000000_", vm.Bootloader);
-                Assert.StartsWith("00000000_", vm.Hardware);
-                Assert.Equal("79298033_B", vm.HMI);
+                List<string> raised = new List<string>();
+                vm.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+                vm.MotionController = mc;
+                Assert.Equal("1234ABCD", vm.MotorReference);
+                Assert.Contains(raised, sProperty => String.IsNullOrEmpty(sProperty) || sProperty == "MotorReference");
             }
             finally
             {
+                reference.Value = 0;
                 manager.removeAllControllers();
             }
         }

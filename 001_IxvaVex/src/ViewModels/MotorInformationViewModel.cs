@@ -50,8 +50,10 @@ namespace IxvaVex.ViewModels
             set
             {
                 this._motionController = value;
-                // Assigning the controller, including null, rereads every value.
+                // Assigning the controller, including null, rereads every value and tells the
+                // window's bindings.
                 this.UpdateMotorInformation();
+                this.OnPropertyChanged(string.Empty);
             }
         }
 
