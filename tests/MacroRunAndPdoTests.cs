@@ -66,11 +66,14 @@ namespace Tests
                 Assert.True(Shows(vm, "STOPPED"));
                 Assert.Equal(EStateMachineStatusManaged.OperationEnabled, mc.getCurrentState());
 
+                // Stop halts a macro in any state, and leaves the state as it was.
+                mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                 vm.SetToolbarMacroNumberCommand.Execute("6");
                 vm.RunMacroCommand.Execute(null);
                 Assert.True(Shows(vm, "RUNNING..."));
                 vm.StopMacroCommand.Execute(null);
                 Assert.True(Shows(vm, "STOPPED"));
+                Assert.Equal(EStateMachineStatusManaged.SwitchOnDisabled, mc.getCurrentState());
             }
             finally
             {

@@ -342,16 +342,14 @@ namespace MCManager.Models
         }
 
         /// <summary>
-        /// Stops the motor's movement (halt, bit 8 of the controlword); the drive stays enabled.
+        /// Stops the motor's movement, and a running macro, in any state (halt, bit 8 of the
+        /// controlword); the controlword's other bits are kept, so the state does not change.
         /// </summary>
         public void StopMovement()
         {
-            if (getCurrentState() == EStateMachineStatusManaged.OperationEnabled)
-            {
-                MCObject controlword = getObjectByIndex("0x6040", "0x00");
-                controlword.Value = FormatValue(0x010F, controlword.DataType);
-                writeMCObjectToNetwork(controlword);
-            }
+            MCObject controlword = readMCObjectFromNetwork(getObjectByIndex("0x6040", "0x00"));
+            controlword.Value = FormatValue(controlword.Value.getNumericValueU16() | 0x0100, controlword.DataType);
+            writeMCObjectToNetwork(controlword);
         }
         #endregion
 
