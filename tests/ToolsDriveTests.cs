@@ -316,6 +316,19 @@ namespace Tests
         }
 
         [Fact]
+        public void HomingOnTheCurrentPositionMakesItTheHomeOffset()
+        {
+            Move((mc, node) =>
+            {
+                CategoryHelper.ReadParametersFromCategory(Category.Homing, mc);   // the drive's method, as READ ALL reads it
+                HomingViewModel vm = new HomingViewModel(mc);
+                vm.HomingMethod = HomingMethods.HomePosition;
+                vm.HomingOffset = mc.UnitsConverter.GetPositionUserValue(500);
+                Run(vm.EnableMotorCommand);
+            }, node => Read(node, 0x6064) == 500 && (Read(node, 0x6041) & 0x1000) != 0);
+        }
+
+        [Fact]
         public void MultiPointReachesItsPointsInOrder()
         {
             Int64[] points = null;

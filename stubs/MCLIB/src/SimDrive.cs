@@ -283,7 +283,8 @@ namespace MCLIB
             _pd = position;
         }
 
-        /// <summary>Methods 35/37 take the current position; the others search the home switch edge.</summary>
+        /// <summary>Methods 35/37 take the current position (from their start edge, in any state); the others search the home
+        /// switch edge.</summary>
         private void Homing()
         {
             if (!_homing) { _vd = _ad = 0; return; }
@@ -364,8 +365,8 @@ namespace MCLIB
         {
             UInt16[] bits = { 0x00, 0x40, 0x21, 0x33, 0x37, 0x17, 0x1F, 0x08 };
             Int32 sw = bits[(Int32)State] | 0x200 | (_limitActive ? 0x800 : 0);
-            if (State != Sm.OperationEnabled) return (UInt16)sw;
             SByte mode = Mode;
+            if (State != Sm.OperationEnabled && mode != 6) return (UInt16)sw;   // homing's bits tell of a home taken in any state
             Double velocity = Omega * SimMotor.CountsPerRevolution / (2 * Math.PI);
             if (mode == 1)
             {
@@ -522,6 +523,9 @@ namespace MCLIB
 
             Boolean newSetPoint = (u16Controlword & 0x10) != 0 && (old & 0x10) == 0;
             if ((u16Controlword & 0x10) == 0) _setPointAck = false;
+            SByte method = (SByte)Get(0x6098, 0);
+            // Homing on the current position needs no motion: its start edge takes it in any state.
+            if (newSetPoint && Mode == 6 && (method == 35 || method == 37)) { _homing = true; Homing(); return; }
             if (State != Sm.OperationEnabled || !newSetPoint) return;
             if (Mode == 1)
             {
