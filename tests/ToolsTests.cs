@@ -97,11 +97,17 @@ namespace Tests
             vm.DeletePositionFromMultipoint(vm.MultiPointList[1]);
             WaitFor(() => vm.MotionChannel.Count == 2 && vm.MotionChannel[1].YValue == vm.MultiPointList[1].Position);
 
-            while (vm.MultiPointList.Count > 1)
+            // The grid's Clear (its view deletes each position through the view model): the list is as when the mode
+            // opened, and a new sequence can be entered.
+            foreach (MultiPoint point in vm.MultiPointList.ToList())
             {
-                vm.MultiPointList.RemoveAt(0);
+                vm.DeletePositionFromMultipoint(point);
             }
             WaitFor(() => vm.MotionChannel.Count == 0);
+            Assert.Equal(15, vm.MultiPointList.Count);
+            Assert.Equal(new[] { true, false }, vm.MultiPointList.Take(2).Select(p => p.CanCapturePosition));
+            vm.CapturePositionToMultipoint(vm.MultiPointList.First(p => p.CanCapturePosition));
+            Assert.True(vm.MultiPointList[0].Position.HasValue && vm.MultiPointList[1].CanCapturePosition);
         }
 
         /// <summary>

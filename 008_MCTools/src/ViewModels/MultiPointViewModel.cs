@@ -797,8 +797,8 @@ namespace MCTools.ViewModels
         }
 
         /// <summary>
-        /// Points taken out of the list by the grid (Clear) change the preview too; the list's own
-        /// reordering above is left out.
+        /// Points taken out of the list and put back (a units change) change the preview too; the
+        /// list's own reordering above is left out.
         /// </summary>
         private void multiPointList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {

@@ -150,11 +150,12 @@ namespace MCTools.Views
         {
             if (MultiPointGridView.Items != null)
             {
-                // Removes from the front until one item is left, so the grid always keeps its last
-                // row.
-                while (MultiPointGridView.Items.Count > 1)
+                // Deletes every position through the view model, so the list is as when the mode
+                // opened: its empty slots, the first able to capture.
+                MultiPointViewModel multiPointWithMotor = (MultiPointViewModel)this.DataContext;
+                foreach (MCTools.ViewModels.MultiPoint refMultiPoint in multiPointWithMotor.MultiPointList.ToList())
                 {
-                    MultiPointGridView.Items.RemoveAt(0);
+                    multiPointWithMotor.DeletePositionFromMultipoint(refMultiPoint);
                 }
             }
             MultiPointGridView.Items.Refresh();
