@@ -9,8 +9,7 @@ namespace System.Windows.Media
     public sealed class SolidColorBrush : Brush
     {
         public SolidColorBrush() { }
-        public SolidColorBrush(Color color) { Color = color; }
-        public Color Color { get; set; }
+        public SolidColorBrush(Color color) { }
     }
 
     public class BrushConverter : System.ComponentModel.TypeConverter
@@ -30,7 +29,6 @@ namespace System.Windows.Media
         public byte G { get; set; }
         public byte B { get; set; }
         public static Color FromRgb(byte r, byte g, byte b) { return new Color { A = 255, R = r, G = g, B = b }; }
-        public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color { A = a, R = r, G = g, B = b }; }
     }
 
     public sealed class Colors
@@ -45,9 +43,7 @@ namespace System.Windows.Media
     public static class Brushes
     {
         public static SolidColorBrush Gray { get; } = new SolidColorBrush();
-        public static SolidColorBrush Red { get; } = new SolidColorBrush();
         public static SolidColorBrush Black { get; } = new SolidColorBrush();
-        public static SolidColorBrush DarkOrange { get; } = new SolidColorBrush();
         public static SolidColorBrush Transparent { get; } = new SolidColorBrush();
         public static SolidColorBrush LightGray { get; } = new SolidColorBrush();
     }
