@@ -488,7 +488,14 @@ namespace MCComposer.Models
                 {
                     if (func.Active)
                     {
-                        try { func.getMacroCode(); } catch (System.Exception) { }
+                        try
+                        {
+                            func.getMacroCode();
+                        }
+                        catch (System.Exception)
+                        {
+                            // A step that cannot compile keeps its last size.
+                        }
                         _memoryInfo.UsedMemory += func.Size;
                         _memoryInfo.FreeMemory -= func.Size;
                         func.Instruction = u16Instruction;
