@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Threading;
+using System.Windows.Input;
 using CommonServiceLocator;
 using MCLIB_NET;
 using MCManager.Models;
@@ -160,7 +162,58 @@ namespace Tests
                 Assert.EndsWith(" degrees", vm.PhaseMarginValue);
                 Assert.Equal("Yes", vm.IsCloseLoopStable);
                 Assert.EndsWith(" Hz", vm.AchievedBandwidth);
+
+                // The verification, as the user starts it, first writes the gains to 0x2501 at the scale 16 the velocity
+                // loop reads them at (the gain times 65536; Ki per sample of the loop's frequency 0x2A0B:03).
+                long i64Kp = Read(node, 0x2501, 1), i64Ki = Read(node, 0x2501, 2);
+                try
+                {
+                    vm.ProportionalGain = 1.5;
+                    vm.IntegralGain = 300;
+                    // Stopped (the Stop button) at the drive test's first status, so the motor is left where it stood.
+                    vm.PropertyChanged += (s, e) => { if (e.PropertyName == "VerificationStatusMessage") vm.StopVerificationCommand.Execute(null); };
+                    RunToItsEnd(vm.StartVerificationCommand);
+                    Assert.Equal(98304, Read(node, 0x2501, 1));
+                    Assert.Equal(Math.Round(300.0 / Read(node, 0x2A0B, 3) * 65536), Read(node, 0x2501, 2));
+                }
+                finally
+                {
+                    node.WriteObject(0x2501, 1, 4, i64Kp);
+                    node.WriteObject(0x2501, 2, 4, i64Ki);
+                    // The view model's handlers stay on the drive's test: its later runs are not to reach them.
+                    test.AttachTestStatusEventHandler(status => { });
+                    test.AttachCollectedDataBodeReadyEventHandler(() => { });
+                }
             });
+        }
+
+        private static long Read(INode node, uint index, byte sub)
+        {
+            long value;
+            Assert.Equal(0u, node.ReadObject(index, sub, out value));
+            return value;
+        }
+
+        /// <summary>A command that starts a view model's worker; the worker's completion, which goes through the dispatcher
+        /// (none under Mono), is posted here and ends there. Waits until it has, so the drive's test is over.</summary>
+        private static void RunToItsEnd(ICommand command)
+        {
+            WorkerEnd context = new WorkerEnd();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try { command.Execute(null); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+            Assert.True(context.Completed.Wait(10000), "the worker did not end");
+        }
+
+        private sealed class WorkerEnd : SynchronizationContext
+        {
+            public readonly ManualResetEventSlim Completed = new ManualResetEventSlim();
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { d(state); } catch (NullReferenceException) { }
+                Completed.Set();
+            }
         }
 
         /// <summary>

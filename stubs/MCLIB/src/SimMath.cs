@@ -236,7 +236,7 @@ namespace MCLIB
         }
 
         /// <summary>The drive's fixed-point gains Kp and Ki Ts times 2^scale, at the finest scale where both fit 16 bits, at most
-        /// 16 (the velocity loop, which has no scale of its own, reads its gains at 16).</summary>
+        /// 16 (the velocity loop, which has no scale of its own, gets them from its caller shifted back to scale 16).</summary>
         internal static void DriveValues(Double kp, Double ki, Double ts, out Byte scale, out UInt16 u16Kp, out UInt16 u16Ki)
         {
             scale = 16;

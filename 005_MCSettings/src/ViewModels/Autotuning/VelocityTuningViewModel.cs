@@ -1400,8 +1400,8 @@ namespace MCSettings.ViewModels.Autotuning
 
                 // update the motor settings
                 CurrentLoopControlDriveValues currentLoopControlDriveValues = TuningUtils.Instance.GetCurrentLoopControlDriveValuesFromEMCLValues(ProportionalGain, IntegralGain, 1.0 / _myMC.ConfigHelper.VelocityLoopSettings.VelocityLoopFrecuency);
-                _myMC.ConfigHelper.VelocityLoopSettings.ProportionalGain = (uint)currentLoopControlDriveValues.u16Kp;
-                _myMC.ConfigHelper.VelocityLoopSettings.IntegralGain = (uint)currentLoopControlDriveValues.u16Ki;
+                _myMC.ConfigHelper.VelocityLoopSettings.ProportionalGain = (uint)currentLoopControlDriveValues.u16Kp << (16 - currentLoopControlDriveValues.u8Scale);
+                _myMC.ConfigHelper.VelocityLoopSettings.IntegralGain = (uint)currentLoopControlDriveValues.u16Ki << (16 - currentLoopControlDriveValues.u8Scale);
                 CategoryHelper.WriteParametersOfCategory(Category.VelocityLoop, _myMC, false, false, true,
                                                             CategoryHelper.GetMotionFriendlyCategoryInfo(Category.VelocityLoop, _myMC));
 
