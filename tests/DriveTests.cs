@@ -111,23 +111,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TorqueTuningGainsGoToTheDriveAtTheScaleTheyFit()
-        {
-            OnlineIdentificationMultisinusTest test = Node().OnlineIdentificationMultisinusTest;
-            test.TestType = EMultisinusTestTypeManaged.Identification;
-            test.Run();
-            // The torque tuning's gains at 1 kHz (Kp = L wc, Ki = R wc) for the current loop's 20 kHz, as the wizard applies them.
-            Double wc = 2 * Math.PI * 1000, ts = 1 / 20000.0;
-            Double kp = test.ProposedObjects[1].i64ObjectValue / 1e6 * wc, ki = test.ProposedObjects[0].i64ObjectValue / 1000.0 * wc;
-            CurrentLoopControlDriveValues values = TuningUtils.Instance.GetCurrentLoopControlDriveValuesFromEMCLValues(kp, ki, ts);
-            Assert.Equal(Math.Round(kp * (1 << values.u8Scale)), values.u16Kp);
-            Assert.Equal(Math.Round(ki * ts * (1 << values.u8Scale)), values.u16Ki);
-            Assert.InRange(values.u16Kp, 32768, 65535);
-            // Gains below one, as the velocity loop's, keep the scale 16 that loop reads them at.
-            Assert.Equal(16, TuningUtils.Instance.GetCurrentLoopControlDriveValuesFromEMCLValues(0.07, 70, 1e-4).u8Scale);
-        }
-
-        [Fact]
         public void WizardTestsProposeWhatTheyMeasureOnTheMotor()
         {
             INode node = Node();

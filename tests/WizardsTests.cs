@@ -187,6 +187,43 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// W7: the torque tuning identifies the motor's resistance and inductance and applies Kp = L wc and Ki = R wc at the
+        /// desired bandwidth to the current loop: 0x2502:01/02 get Kp and Ki Ts (Ts = 1/0x2A0B:02) times 2^scale at the
+        /// finest scale at which both fit 16 bits, and 0x2502:03 that scale. The identification's completion runs through
+        /// the WPF dispatcher: the test runs the worker's own method.
+        /// </summary>
+        [Fact]
+        public void TorqueTuningGainsGoToTheDriveAtTheScaleTheyFit()
+        {
+            OnCurrentDrive((mc, node) =>
+            {
+                long[] before = { Read(node, 0x2502, 1), Read(node, 0x2502, 2), Read(node, 0x2502, 3) };
+                try
+                {
+                    TorqueTuningViewModel vm = new TorqueTuningViewModel();
+                    RunWorker(vm, "WorkerIdentificationDoWork");
+                    vm.DesiredBandwidth = 1000;
+                    vm.ApplyGainsCommand.Execute(null);
+
+                    List<tProposedObjectManaged> proposed = node.OnlineIdentificationMultisinusTest.ProposedObjects;
+                    double wc = 2 * Math.PI * 1000, ts = 1.0 / Read(node, 0x2A0B, 2);
+                    double kp = proposed[1].i64ObjectValue / 1e6 * wc, kiTs = proposed[0].i64ObjectValue / 1000.0 * wc * ts;
+                    int scale = (int)Read(node, 0x2502, 3);
+                    Assert.Equal(Math.Round(kp * (1 << scale)), Read(node, 0x2502, 1));
+                    Assert.Equal(Math.Round(kiTs * (1 << scale)), Read(node, 0x2502, 2));
+                    // The finest scale: the larger gain fits 16 bits and would not at the next scale.
+                    Assert.InRange(Math.Max(Read(node, 0x2502, 1), Read(node, 0x2502, 2)), 32768, 65535);
+                }
+                finally
+                {
+                    node.WriteObject(0x2502, 1, 2, before[0]);
+                    node.WriteObject(0x2502, 2, 2, before[1]);
+                    node.WriteObject(0x2502, 3, 1, before[2]);
+                }
+            });
+        }
+
         private static long Read(INode node, uint index, byte sub)
         {
             long value;
