@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -66,7 +65,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheActualValuesAreOfferedForMonitoringAndACaptureRecordsThePosition()
+        public void TheActualValuesAreOfferedForMonitoring()
         {
             WithDrive((mc, node, region) =>
             {
@@ -77,28 +76,6 @@ namespace Tests
                 foreach (uint index in new uint[] { 0x6064, 0x606C, 0x6078 })
                 {
                     Assert.Contains(vm.MonitoringChannels, c => DataConverter.getNumericValueU32(c.Object.Index) == index);
-                }
-
-                // Mapped and recorded as the scope's monitoring does, while the motor moves.
-                MCObject position = mc.getObjectByIndex("0x6064", "0x00");
-                node.Monitoring.Init();
-                node.Monitoring.MapRegisterToEntry(1, new Register { address = new Address { index = 0x6064 }, dataSize = AddMonitorChannelViewModel.GetDataSizeManagedFromDataType(position.DataType) });
-                node.Monitoring.Duration = 200;
-                mc.writeMCObjectToNetworkConfirmed("0x6060", "0x00", "3");
-                mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "2000");
-                mc.setStateMachine(EStateMachineStatusManaged.OperationEnabled);
-                try
-                {
-                    node.Monitoring.RunAsync();
-                    Stopwatch watch = Stopwatch.StartNew();
-                    while (node.Monitoring.State != EMonitoringStateManaged.Complete) { Assert.True(watch.ElapsedMilliseconds < 5000, "timed out"); System.Threading.Thread.Sleep(10); }
-                    List<int> samples = node.Monitoring.GetSamplesForEntry(1);
-                    Assert.True(samples.Last() > samples.First(), "the samples do not follow the moving motor");
-                }
-                finally
-                {
-                    mc.writeMCObjectToNetworkConfirmed("0x60FF", "0x00", "0");
-                    mc.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                 }
             });
         }

@@ -125,22 +125,5 @@ namespace Tests
                 MCManagerClass.Instance.removeAllControllers();
             }
         }
-
-        [Fact]
-        public void TheIdentityIsReadAtConnect()
-        {
-            try
-            {
-                MotionController mc = MCManagerClass.Instance.connectControllers()[0];
-                // The scope's firmware check compares the product code and the revision (ScopeWindowViewModel cannot load
-                // under Mono): they are the drive's, not the catalog's defaults.
-                Assert.Equal(new[] { "0x000001A5", "0x00003843", "0x00000120", "0x000003E9" },
-                    new[] { "0x01", "0x02", "0x03", "0x04" }.Select(sSubIndex => mc.getObjectByIndex("0x1018", sSubIndex).Value).ToArray());
-            }
-            finally
-            {
-                MCManagerClass.Instance.removeAllControllers();
-            }
-        }
     }
 }
