@@ -223,15 +223,16 @@ namespace Tests
             });
         }
 
-        /// <summary>A mode view model's Run command; its worker's completion is posted here and fails at the dispatcher too.</summary>
-        private static void Run(ICommand enableMotor)
+        /// <summary>A view model's command that starts its worker (a mode's Run, the tuning's verification); the worker's
+        /// completion is posted here and fails at the dispatcher too. Waits until it has, so the worker is over.</summary>
+        internal static void Run(ICommand startWorker)
         {
             NoDispatcher context = new NoDispatcher();
             SynchronizationContext previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(context);
-            try { enableMotor.Execute(null); }
+            try { startWorker.Execute(null); }
             finally { SynchronizationContext.SetSynchronizationContext(previous); }
-            Assert.True(context.Completed.Wait(5000));
+            Assert.True(context.Completed.Wait(10000), "the worker did not end");
         }
 
         private sealed class NoDispatcher : SynchronizationContext

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
-using System.Threading;
-using System.Windows.Input;
 using CommonServiceLocator;
 using MCLIB_NET;
 using MCManager.Models;
@@ -172,7 +170,7 @@ namespace Tests
                     vm.IntegralGain = 300;
                     // Stopped (the Stop button) at the drive test's first status, so the motor is left where it stood.
                     vm.PropertyChanged += (s, e) => { if (e.PropertyName == "VerificationStatusMessage") vm.StopVerificationCommand.Execute(null); };
-                    RunToItsEnd(vm.StartVerificationCommand);
+                    ToolsDriveTests.Run(vm.StartVerificationCommand);
                     Assert.Equal(98304, Read(node, 0x2501, 1));
                     Assert.Equal(Math.Round(300.0 / Read(node, 0x2A0B, 3) * 65536), Read(node, 0x2501, 2));
                 }
@@ -229,28 +227,6 @@ namespace Tests
             long value;
             Assert.Equal(0u, node.ReadObject(index, sub, out value));
             return value;
-        }
-
-        /// <summary>A command that starts a view model's worker; the worker's completion, which goes through the dispatcher
-        /// (none under Mono), is posted here and ends there. Waits until it has, so the drive's test is over.</summary>
-        private static void RunToItsEnd(ICommand command)
-        {
-            WorkerEnd context = new WorkerEnd();
-            SynchronizationContext previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(context);
-            try { command.Execute(null); }
-            finally { SynchronizationContext.SetSynchronizationContext(previous); }
-            Assert.True(context.Completed.Wait(10000), "the worker did not end");
-        }
-
-        private sealed class WorkerEnd : SynchronizationContext
-        {
-            public readonly ManualResetEventSlim Completed = new ManualResetEventSlim();
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                try { d(state); } catch (NullReferenceException) { }
-                Completed.Set();
-            }
         }
 
         /// <summary>
