@@ -308,8 +308,9 @@ namespace Tests
             {
                 HomingViewModel vm = new HomingViewModel(mc);
                 vm.HomingMethod = HomingMethods.HomeSwitchNegativeSpeedPositiveSwitchOnly;
-                // Fast enough to reach the switch from wherever an earlier test left the motor.
+                // Fast enough to reach the switch soon from wherever an earlier test left the motor.
                 vm.SpeedSwitchSearch = mc.UnitsConverter.GetVelocityUserValue(100000);
+                vm.HomingAcceleration = mc.UnitsConverter.GetAccelerationUserValue(200000);
                 Run(vm.EnableMotorCommand);
                 Write(mc, "0x6040", 0x0F);
                 Write(mc, "0x6040", 0x1F);
