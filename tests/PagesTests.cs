@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
@@ -90,8 +91,9 @@ namespace Tests
                 PropertyInfo property = vm.GetType().GetProperty(sProperty);
                 Assert.Equal(sShown, Convert.ToString(property.GetValue(vm), CultureInfo.InvariantCulture));
 
-                List<string> raised = new List<string>();
-                ((System.ComponentModel.INotifyPropertyChanged)vm).PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+                // The page's polling worker raises its live value from its own thread meanwhile.
+                ConcurrentQueue<string> raised = new ConcurrentQueue<string>();
+                ((System.ComponentModel.INotifyPropertyChanged)vm).PropertyChanged += (s, e) => raised.Enqueue(e.PropertyName);
                 property.SetValue(vm, Convert.ChangeType(sEdited, property.PropertyType, CultureInfo.InvariantCulture));
                 Assert.Contains(sProperty + "Color", raised);
                 ((INavigationAware)vm).OnNavigatedFrom(MainRegion.Nav(mc.Name));
