@@ -35,7 +35,7 @@ namespace Tests
             }
         }
 
-        private static Int64 Read(INode node, UInt32 index, Byte sub = 0)
+        internal static Int64 Read(INode node, UInt32 index, Byte sub = 0)
         {
             Int64 value;
             Assert.Equal(0u, node.ReadObject(index, sub, out value));

@@ -163,7 +163,7 @@ namespace Tests
 
                 // The verification, as the user starts it, first writes the gains to 0x2501 at the scale 16 the velocity
                 // loop reads them at (the gain times 65536; Ki per sample of the loop's frequency 0x2A0B:03).
-                long i64Kp = Read(node, 0x2501, 1), i64Ki = Read(node, 0x2501, 2);
+                long i64Kp = ToolsDriveTests.Read(node, 0x2501, 1), i64Ki = ToolsDriveTests.Read(node, 0x2501, 2);
                 try
                 {
                     vm.ProportionalGain = 1.5;
@@ -171,8 +171,8 @@ namespace Tests
                     // Stopped (the Stop button) at the drive test's first status, so the motor is left where it stood.
                     vm.PropertyChanged += (s, e) => { if (e.PropertyName == "VerificationStatusMessage") vm.StopVerificationCommand.Execute(null); };
                     ToolsDriveTests.Run(vm.StartVerificationCommand);
-                    Assert.Equal(98304, Read(node, 0x2501, 1));
-                    Assert.Equal(Math.Round(300.0 / Read(node, 0x2A0B, 3) * 65536), Read(node, 0x2501, 2));
+                    Assert.Equal(98304, ToolsDriveTests.Read(node, 0x2501, 1));
+                    Assert.Equal(Math.Round(300.0 / ToolsDriveTests.Read(node, 0x2A0B, 3) * 65536), ToolsDriveTests.Read(node, 0x2501, 2));
                 }
                 finally
                 {
@@ -196,7 +196,7 @@ namespace Tests
         {
             OnCurrentDrive((mc, node) =>
             {
-                long[] before = { Read(node, 0x2502, 1), Read(node, 0x2502, 2), Read(node, 0x2502, 3) };
+                long[] before = { ToolsDriveTests.Read(node, 0x2502, 1), ToolsDriveTests.Read(node, 0x2502, 2), ToolsDriveTests.Read(node, 0x2502, 3) };
                 try
                 {
                     TorqueTuningViewModel vm = new TorqueTuningViewModel();
@@ -205,13 +205,13 @@ namespace Tests
                     vm.ApplyGainsCommand.Execute(null);
 
                     List<tProposedObjectManaged> proposed = node.OnlineIdentificationMultisinusTest.ProposedObjects;
-                    double wc = 2 * Math.PI * 1000, ts = 1.0 / Read(node, 0x2A0B, 2);
+                    double wc = 2 * Math.PI * 1000, ts = 1.0 / ToolsDriveTests.Read(node, 0x2A0B, 2);
                     double kp = proposed[1].i64ObjectValue / 1e6 * wc, kiTs = proposed[0].i64ObjectValue / 1000.0 * wc * ts;
-                    int scale = (int)Read(node, 0x2502, 3);
-                    Assert.Equal(Math.Round(kp * (1 << scale)), Read(node, 0x2502, 1));
-                    Assert.Equal(Math.Round(kiTs * (1 << scale)), Read(node, 0x2502, 2));
+                    int scale = (int)ToolsDriveTests.Read(node, 0x2502, 3);
+                    Assert.Equal(Math.Round(kp * (1 << scale)), ToolsDriveTests.Read(node, 0x2502, 1));
+                    Assert.Equal(Math.Round(kiTs * (1 << scale)), ToolsDriveTests.Read(node, 0x2502, 2));
                     // The finest scale: the larger gain fits 16 bits and would not at the next scale.
-                    Assert.InRange(Math.Max(Read(node, 0x2502, 1), Read(node, 0x2502, 2)), 32768, 65535);
+                    Assert.InRange(Math.Max(ToolsDriveTests.Read(node, 0x2502, 1), ToolsDriveTests.Read(node, 0x2502, 2)), 32768, 65535);
                 }
                 finally
                 {
@@ -220,13 +220,6 @@ namespace Tests
                     node.WriteObject(0x2502, 3, 1, before[2]);
                 }
             });
-        }
-
-        private static long Read(INode node, uint index, byte sub)
-        {
-            long value;
-            Assert.Equal(0u, node.ReadObject(index, sub, out value));
-            return value;
         }
 
         /// <summary>
