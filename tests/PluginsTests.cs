@@ -109,13 +109,13 @@ namespace Tests
         public void IxvaVexMotorInformationShowsTheDrivesMotorAndVersions()
         {
             MCManagerClass manager = MCManagerClass.Instance;
-            MotionController mc = manager.connectControllers()[0];
-            MCLIB.SimObject reference = MCLIB.SimBus.Device.Channel.NodeByID(mc.OnlineInfo.NodeID).Objects[MCLIB.SimCatalog.Key(0x2FFC, 1)];
+            MCLIB.SimBus.Scan();
+            MCLIB.SimObject reference = MCLIB.SimBus.Device.Channel.NodeByID(1).Objects[MCLIB.SimCatalog.Key(0x2FFC, 1)];
             try
             {
-                // The motor reference the drive holds, read as the connect's upload of all objects reads it.
+                // The motor reference the drive holds before the connect, with the default options.
                 reference.Value = 0x1234ABCD;
-                mc.readMCObjectFromNetworkConfirmed("0x2FFC", "0x01");
+                MotionController mc = manager.connectControllers()[0];
                 // As the MOTOR INFORMATION window joins them: the view model is its DataContext, then it gets the drive.
                 MotorInformationViewModel vm = new MotorInformationViewModel("P201");
                 List<string> raised = new List<string>();

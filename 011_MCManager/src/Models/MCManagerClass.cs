@@ -122,10 +122,15 @@ namespace MCManager.Models
                 }
             };
             // The identity, and the product code older firmwares keep in 0x2FF2, are read at once:
-            // the drive's type and the scope's firmware check compare them.
+            // the drive's type and the scope's firmware check compare them. So are the motor and the
+            // versions (0x2FFC) that the motor information window shows.
             foreach (String sSubIndex in new[] { "0x01", "0x02", "0x03", "0x04" })
             {
                 mc.readMCObjectFromNetworkConfirmed("0x1018", sSubIndex);
+            }
+            for (Int32 i = 1; i <= 9; i++)
+            {
+                mc.readMCObjectFromNetworkConfirmed("0x2FFC", "0x0" + i);
             }
             mc.readMCObjectFromNetworkConfirmed("0x2FF2", "0x00");
             mc.Type = GetTypeFromIdentity(mc);
