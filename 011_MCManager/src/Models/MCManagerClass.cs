@@ -128,9 +128,9 @@ namespace MCManager.Models
             {
                 mc.readMCObjectFromNetworkConfirmed("0x1018", sSubIndex);
             }
-            for (Int32 i = 1; i <= 9; i++)
+            foreach (MCObject obj in mc.getObjectByIndex("0x2FFC", "0x00").SubObjects)
             {
-                mc.readMCObjectFromNetworkConfirmed("0x2FFC", "0x0" + i);
+                mc.readMCObjectFromNetworkConfirmed(obj);
             }
             mc.readMCObjectFromNetworkConfirmed("0x2FF2", "0x00");
             mc.Type = GetTypeFromIdentity(mc);
