@@ -555,9 +555,9 @@ namespace IxvaVex.ViewModels
                 {
                     //When loading program we want to set the motor in Sync State
                     EStateMachineStatusManaged state = _motionController.getCurrentState();
-                    // Only a drive that is neither operation-enabled nor moving gets the
-                    // brake-motion command. A drive in either of those states is left as it is.
-                    if (state != EStateMachineStatusManaged.SM_STATUS_OPERATION_ENABLED && state != EStateMachineStatusManaged.SM_STATUS_MOVING)
+                    // Only a drive that is operation-enabled or moving gets the
+                    // brake-motion command. A drive in any other state is left as it is.
+                    if (state == EStateMachineStatusManaged.SM_STATUS_OPERATION_ENABLED || state == EStateMachineStatusManaged.SM_STATUS_MOVING)
                         _motionController.setStateMachine(EStateMachineStatusManaged.SM_CMD_BRAKE_MOTION);
 
                     /******** SPEED WINDOW SPEED WINDOW TIME ********/
@@ -717,6 +717,9 @@ namespace IxvaVex.ViewModels
             xmlWriter.WriteElementString("MaximumSWTemperature", MaximumSWTemperature.ToString());
             xmlWriter.WriteElementString("ProportionalGain", ProportionalGain.ToString());
             xmlWriter.WriteElementString("IntegralGain", IntegralGain.ToString());
+            xmlWriter.WriteElementString("ConstantScaling", ConstantScaling.ToString());
+            xmlWriter.WriteElementString("OutputT2O1S1Velocity", _outputsViewModel.T2O1S1Velocity.ToString());
+            xmlWriter.WriteElementString("OutputT10O1S1Velocity", _outputsViewModel.T10O1S1Velocity.ToString());
             #endregion
         }
 
@@ -859,6 +862,18 @@ namespace IxvaVex.ViewModels
                 else if (xmlReader.Name == "IntegralGain")
                 {
                     IntegralGain = UInt32.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "ConstantScaling")
+                {
+                    ConstantScaling = UInt32.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT2O1S1Velocity")
+                {
+                    _outputsViewModel.T2O1S1Velocity = double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT10O1S1Velocity")
+                {
+                    _outputsViewModel.T10O1S1Velocity = double.Parse(GetValueForNode(xmlReader));
                 }
             }
         }
