@@ -535,7 +535,7 @@ namespace IxvaVex.ViewModels
                 warningSWVoltage = this._motionController.readMCObjectFromNetwork(warningSWVoltage);
                 // The drive value is in thousandths, and SWVoltage holds it divided by 1000;
                 // LoadProgram multiplies it back by 1000 when writing.
-                this.SWVoltage = MCManager.Models.DataConverter.getNumericValueU32(warningSWVoltage.Value) / 1000;
+                this.SWVoltage = MCManager.Models.DataConverter.getNumericValueU32(warningSWVoltage.Value) / 1000.0;
 
                 MCManager.Models.MCObject warningMinSWTemperature = _motionController.getObjectByIndex("0x20C2", "0x03");
                 warningMinSWTemperature = this._motionController.readMCObjectFromNetwork(warningMinSWTemperature);
