@@ -1740,11 +1740,11 @@ namespace IxvaVex.ViewModels
 
                                             if (dVolNegSpeed > dVolPosSpeed)
                                             {
-                                                IN6Value = (int)Math.Max(Math.Min((double)IN6Value, dVolNegSpeed), iIN6NegValueSpeed);
+                                                IN6Value = (int)Math.Max(Math.Min((double)IN6Value, dVolNegSpeed), dVolPosSpeed);
                                             }
                                             else
                                             {
-                                                IN6Value = (int)Math.Max(Math.Min((double)IN6Value, dVolPosSpeed), iIN6NegValueSpeed);
+                                                IN6Value = (int)Math.Max(Math.Min((double)IN6Value, dVolPosSpeed), dVolNegSpeed);
 
                                                 if (IN6Value < dVolNegSpeed)
                                                 {
