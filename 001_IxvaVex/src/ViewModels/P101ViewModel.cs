@@ -315,12 +315,12 @@ namespace IxvaVex.ViewModels
 
                 MCObject temp10 = _motionController.getObjectByIndex("0x2101", "0x02");
                 temp10 = _motionController.readMCObjectFromNetwork(temp10);
-                // The register value is an unsigned integer, so dividing it by the integer 1000 is
-                // integer division and the fraction is dropped before the double is stored. For
-                // example, 48500 becomes 48, and LoadProgram later writes that back as 48000.
+                // The register value holds thousandths and is divided by 1000.0, so the fraction
+                // is kept when the double is stored. For example, 48500 becomes 48.5, and
+                // LoadProgram later writes that back as 48500.
                 // Unlike the minimum and maximum voltage fields, which hold thousandths, SWVoltage
                 // holds whole units.
-                SWVoltage = (DataConverter.getNumericValueU32(temp10.Value) / 1000);
+                SWVoltage = (DataConverter.getNumericValueU32(temp10.Value) / 1000.0);
 
                 MCObject temp11 = _motionController.getObjectByIndex("0x20C2", "0x03");
                 temp11 = _motionController.readMCObjectFromNetwork(temp11);
