@@ -1015,6 +1015,7 @@ namespace IxvaVex.ViewModels {
             xmlWriter.WriteElementString("HomingOffset2", HomingOffset2.ToString());
             xmlWriter.WriteElementString("HomingSpeed", HomingSpeed.ToString());
             xmlWriter.WriteElementString("HomingTorque", HomingTorque.ToString());
+            xmlWriter.WriteElementString("ApproachSpeed", ApproachSpeed.ToString());
             xmlWriter.WriteElementString("HomingMaxTime", HomingMaxTime.ToString());
             xmlWriter.WriteElementString("HomingDirectionRotation", HomingDirectionRotation.ToString());
 
@@ -1112,6 +1113,10 @@ namespace IxvaVex.ViewModels {
                 else if (xmlReader.Name == "HomingTorque")
                 {
                     HomingTorque = double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "ApproachSpeed")
+                {
+                    ApproachSpeed = double.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "HomingMaxTime")
                 {
