@@ -626,7 +626,6 @@ namespace IxvaVex.ViewModels
         {
             get
             {
-				_u32ContinuousTorque = _motor.MotorRatedTorque;
 				return _u32ContinuousTorque;
             }
             set
@@ -2121,7 +2120,8 @@ namespace IxvaVex.ViewModels
                 }
 				else if (xmlReader.Name == "ShuntEnabled")
 				{
-					_bIsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+					IsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+					IsShuntDisabled = !IsShuntEnabled;
 				}
 				else if (xmlReader.Name == "ShuntBallastThreshold")
 				{
