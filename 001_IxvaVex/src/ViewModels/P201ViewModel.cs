@@ -268,10 +268,10 @@ namespace IxvaVex.ViewModels
 
                 mcObject = _motionController.getObjectByIndex("0x2101", "0x02");
                 mcObject = _motionController.readMCObjectFromNetwork(mcObject);
-                // The U32 reading is divided by 1000 with integer division, so the remainder is
-                // dropped: 24500 becomes 24. The minimum read from 0x2101/0x03 above is stored
+                // The U32 reading is divided by 1000 as a double, so the remainder is
+                // kept: 24500 becomes 24.5. The minimum read from 0x2101/0x03 above is stored
                 // undivided.
-                SWVoltage = DataConverter.getNumericValueU32(mcObject.Value) / 1000;
+                SWVoltage = DataConverter.getNumericValueU32(mcObject.Value) / 1000.0;
 
                 mcObject = _motionController.getObjectByIndex("0x20C2", "0x03");
                 mcObject = _motionController.readMCObjectFromNetwork(mcObject);
@@ -805,7 +805,6 @@ namespace IxvaVex.ViewModels
         {
             get
             {
-                _u32ContinuousTorque = (uint)_motor.MotorRatedTorque;
                 return _u32ContinuousTorque;
             }
 
