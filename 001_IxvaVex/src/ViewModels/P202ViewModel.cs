@@ -293,10 +293,10 @@ namespace IxvaVex.ViewModels
 
                 var dataSWVoltage = _motionController.getObjectByIndex("0x2101", "0x02");
                 dataSWVoltage = _motionController.readMCObjectFromNetwork(dataSWVoltage);
-                // The raw reading is divided by the integer 1000 before it becomes a double, so
-                // the fraction is dropped: 48500 becomes 48. SWVoltage is held at this scale and
-                // multiplied by 1000 again in LoadProgram.
-                SWVoltage = DataConverter.getNumericValueU32(dataSWVoltage.Value) / 1000;
+                // The raw reading is divided by 1000.0 as a double, so the fraction is kept:
+                // 48500 becomes 48.5. SWVoltage is held at this scale and multiplied by 1000
+                // again in LoadProgram.
+                SWVoltage = DataConverter.getNumericValueU32(dataSWVoltage.Value) / 1000.0;
 
                 var dataMinimumSWTemperature = _motionController.getObjectByIndex("0x20C2", "0x03");
                 dataMinimumSWTemperature = _motionController.readMCObjectFromNetwork(dataMinimumSWTemperature);
