@@ -869,6 +869,12 @@ namespace IxvaVex.ViewModels
             xmlWriter.WriteElementString("OutputT2O1PWMFreq", _outputsViewModel.T2O1PWMFreq.ToString());
             xmlWriter.WriteElementString("OutputT2O2PWMFreq", _outputsViewModel.T2O2PWMFreq.ToString());
             xmlWriter.WriteElementString("OutputT2O2S2Torque", _outputsViewModel.T2O2S2Torque.ToString());
+            xmlWriter.WriteElementString("OutputT2O1S1Velocity", _outputsViewModel.T2O1S1Velocity.ToString());
+            xmlWriter.WriteElementString("OutputT3O1Frequency", _outputsViewModel.T3O1Frequency.ToString());
+            xmlWriter.WriteElementString("OutputT4O1PWMFreq", _outputsViewModel.T4O1PWMFreq.ToString());
+            xmlWriter.WriteElementString("OutputT4O1S1Velocity", _outputsViewModel.T4O1S1Velocity.ToString());
+            xmlWriter.WriteElementString("OutputT4O2PWMFreq", _outputsViewModel.T4O2PWMFreq.ToString());
+            xmlWriter.WriteElementString("OutputT4O2S2Torque", _outputsViewModel.T4O2S2Torque.ToString());
             xmlWriter.WriteElementString("ContinuousTorque", ContinuousTorque.ToString());
             xmlWriter.WriteElementString("PeakTorque", PeakTorque.ToString());
             xmlWriter.WriteElementString("PeakTime", PeakTime.ToString());
@@ -1003,6 +1009,30 @@ namespace IxvaVex.ViewModels
                 else if (xmlReader.Name == "OutputT2O2S2Torque")
                 {
                     _outputsViewModel.T2O2S2Torque = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT2O1S1Velocity")
+                {
+                    _outputsViewModel.T2O1S1Velocity = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT3O1Frequency")
+                {
+                    _outputsViewModel.T3O1Frequency = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT4O1PWMFreq")
+                {
+                    _outputsViewModel.T4O1PWMFreq = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT4O1S1Velocity")
+                {
+                    _outputsViewModel.T4O1S1Velocity = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT4O2PWMFreq")
+                {
+                    _outputsViewModel.T4O2PWMFreq = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT4O2S2Torque")
+                {
+                    _outputsViewModel.T4O2S2Torque = Double.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "ContinuousTorque")
                 {
