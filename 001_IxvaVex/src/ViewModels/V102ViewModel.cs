@@ -1446,7 +1446,8 @@ namespace IxvaVex.ViewModels
                 }
                 else if (xmlReader.Name == "ShuntEnabled")
                 {
-                    _bIsShuntEnabled = bool.Parse(GetValueForNode(xmlReader));
+                    IsShuntEnabled = bool.Parse(GetValueForNode(xmlReader));
+                    IsShuntDisabled = !_bIsShuntEnabled;
                 }
                 else if (xmlReader.Name == "ShuntBallastThreshold")
                 {
