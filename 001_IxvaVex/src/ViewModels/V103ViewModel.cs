@@ -213,9 +213,9 @@ namespace IxvaVex.ViewModels
                 // 0x2101:02
                 Register = _motionController.getObjectByIndex("0x2101", "0x02");
                 Register = _motionController.readMCObjectFromNetwork(Register);
-                // Integer division of the unsigned reading, so a reading of 24500 becomes 24.
-                // LoadProgram multiplies by 1000 again, which sends back 24000.
-                SWVoltage=DataConverter.getNumericValueU32(Register.Value) / 1000;
+                // Division of the unsigned reading into whole units, so a reading of 24500 becomes 24.5.
+                // LoadProgram multiplies by 1000 again, which sends back 24500.
+                SWVoltage=DataConverter.getNumericValueU32(Register.Value) / 1000.0;
 
                 // 0x20C2:03
                 Register = _motionController.getObjectByIndex("0x20C2", "0x03");
@@ -431,7 +431,6 @@ namespace IxvaVex.ViewModels
         {
             get
             {
-                _u32ContinuousTorque = _motor.MotorRatedTorque;
                 return _u32ContinuousTorque;
             }
             set
