@@ -958,7 +958,15 @@ namespace IxvaVex.ViewModels
             xmlWriter.WriteElementString("OutputT2O1PWMFreq", _outputsViewModel.T2O1PWMFreq.ToString());
             xmlWriter.WriteElementString("OutputT2O2PWMFreq", _outputsViewModel.T2O2PWMFreq.ToString());
             xmlWriter.WriteElementString("OutputT2O2S2Torque", _outputsViewModel.T2O2S2Torque.ToString());
+            xmlWriter.WriteElementString("OutputT3O1Frequency", _outputsViewModel.T3O1Frequency.ToString());
+            xmlWriter.WriteElementString("OutputT4O1PWMFreq", _outputsViewModel.T4O1PWMFreq.ToString());
+            xmlWriter.WriteElementString("OutputT4O1S1Velocity", _outputsViewModel.T4O1S1Velocity.ToString());
+            xmlWriter.WriteElementString("OutputT4O2PWMFreq", _outputsViewModel.T4O2PWMFreq.ToString());
+            xmlWriter.WriteElementString("OutputT4O2S2Torque", _outputsViewModel.T4O2S2Torque.ToString());
 
+            xmlWriter.WriteElementString("ContinuousTorque", ContinuousTorque.ToString());
+            xmlWriter.WriteElementString("PeakTorque", PeakTorque.ToString());
+            xmlWriter.WriteElementString("PeakTime", PeakTime.ToString());
             xmlWriter.WriteElementString("VelocityWindow", VelocityWindow.ToString());
             xmlWriter.WriteElementString("VelocityWindowTime", VelocityWindowTime.ToString());
             xmlWriter.WriteElementString("VelocityThreshold", VelocityThreshold.ToString());
@@ -1082,6 +1090,38 @@ namespace IxvaVex.ViewModels
                 else if (xmlReader.Name == "OutputT2O2S2Torque")
                 {
                     _outputsViewModel.T2O2S2Torque = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT3O1Frequency")
+                {
+                    _outputsViewModel.T3O1Frequency = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT4O1PWMFreq")
+                {
+                    _outputsViewModel.T4O1PWMFreq = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT4O1S1Velocity")
+                {
+                    _outputsViewModel.T4O1S1Velocity = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT4O2PWMFreq")
+                {
+                    _outputsViewModel.T4O2PWMFreq = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT4O2S2Torque")
+                {
+                    _outputsViewModel.T4O2S2Torque = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "ContinuousTorque")
+                {
+                    ContinuousTorque = UInt32.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "PeakTorque")
+                {
+                    PeakTorque = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "PeakTime")
+                {
+                    PeakTime = UInt16.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "VelocityWindow")
                 {
