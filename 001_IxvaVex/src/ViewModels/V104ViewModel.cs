@@ -1415,9 +1415,11 @@ namespace IxvaVex.ViewModels
                 }
                 else if (xmlReader.Name == "ShuntEnabled")
                 {
-                    // The shunt fields are set directly, so no change notification is raised for
-                    // them.
-                    _bIsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    // The two shunt flags are set as complements through their properties. The
+                    // threshold and hysteresis fields below are set directly, so no change
+                    // notification is raised for them.
+                    IsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    IsShuntDisabled = !IsShuntEnabled;
                 }
                 else if (xmlReader.Name == "ShuntBallastThreshold")
                 {
