@@ -238,7 +238,7 @@ namespace IxvaVex.ViewModels
                 obj11 = _motionController.readMCObjectFromNetwork(obj11);
                 // This assignment goes through the SWVoltage property, so it raises a change
                 // notification. LoadProgram multiplies the value by 1000 again before writing it.
-                SWVoltage = DataConverter.getNumericValueU32(obj11.Value) / 1000;
+                SWVoltage = DataConverter.getNumericValueU32(obj11.Value) / 1000.0;
                 MCObject obj13 = _motionController.getObjectByIndex("0x20C2", "0x03");
                 obj13 = _motionController.readMCObjectFromNetwork(obj13);
                 _dMinimumSWTemperature = DataConverter.getNumericValue32(obj13.Value);
@@ -609,7 +609,6 @@ namespace IxvaVex.ViewModels
         {
             get
             {
-                _u32ContinuousTorque = _motor.MotorRatedTorque;
                 return _u32ContinuousTorque;
             }
             set
