@@ -16,13 +16,12 @@ namespace IxvaVex.Views
         }
 
         /// <summary>
-        /// For each ProgramViewModel context, creates a fresh C101ViewModel on the same controller.
-        /// It becomes the related expert program, and the cast below requires an
-        /// ApplicativeProgramViewModel.
+        /// For each ApplicativeProgramViewModel context, creates a fresh C101ViewModel on the same
+        /// controller and makes it the related expert program.
         /// </summary>
         private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (DataContext is ProgramViewModel)
+            if (DataContext is ApplicativeProgramViewModel)
             {
                 var mc = ((ProgramViewModel)DataContext).MotionController;
 
