@@ -953,9 +953,9 @@ namespace IxvaVex.Views
                         xmlWriter.WriteAttributeString(@"ID", GetProgramIdentifier());
                         _viewModel.ActiveProgram.SaveApplicationSettings(xmlWriter);
                         xmlWriter.WriteEndElement();
+                        xmlWriter.WriteEndDocument();
                     }
 
-                    xmlWriter.WriteEndDocument();
                     xmlWriter.Flush();
                     xmlWriter.Close();
 
