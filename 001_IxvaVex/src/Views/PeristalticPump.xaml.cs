@@ -28,7 +28,7 @@ namespace IxvaVex.Views
         /// </summary>
         private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (DataContext is ProgramViewModel)
+            if (DataContext is ApplicativeProgramViewModel)
             {
                 MotionController motionController = (DataContext as ProgramViewModel).MotionController;
 
