@@ -135,6 +135,11 @@ namespace MCComposer.Models
         {
       _undoList.Clear();
             _redoList.Clear();
+
+            _bFirstUndo = true;
+      _bFirstRedo = true;
+
+      _bFirstOperation = true;
         }
   }
 }
