@@ -573,10 +573,10 @@ namespace MCComposer.Models
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", "0x5B2C0040FFFFFFFF"));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", "0x22C044000000000", "RETURN ERROR"));
                         macro.Instructions.Add(EndJumpInstruction);
-                        // The counter must equal the 21 instructions added above, counting the
+                        // The counter must equal the 22 instructions added above, counting the
                         // shared EndJumpInstruction. The inner relative jumps in this block depend
                         // on the exact order of its instructions, so insert nothing inside it.
-                        u32ThenInstructionCounter += 21;
+                        u32ThenInstructionCounter += 22;
                         break;
                 }
             }
