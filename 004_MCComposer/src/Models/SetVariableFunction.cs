@@ -666,7 +666,7 @@ namespace MCComposer.Models
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        write = (ulong)(0x012C014000000000 | constantValue);
+                        write = (ulong)(0x012C014000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Add Acc with Constant"));
                     }
                     else
@@ -697,7 +697,7 @@ namespace MCComposer.Models
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        ulong write = (ulong)(0x012C004000000000 | constantValue);
+                        ulong write = (ulong)(0x012C004000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Write Acc with Constant"));
 
                         write = ((ulong)sourceVarSubIndex << 16) | (ulong)sourceVarIndex | 0x102C014000000000;
@@ -711,7 +711,7 @@ namespace MCComposer.Models
 
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        write = (ulong)(0x072C014000000000 | constantValue);
+                        write = (ulong)(0x072C014000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Substract Constant from Acc"));
                     }
                     else if (_subtractOperands == ESetVariableSubtractOperands.VariableVariable)
@@ -745,7 +745,7 @@ namespace MCComposer.Models
                     if (_divideOperands == ESetVariableDivideOperands.ConstantVariable)
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
-                        ulong write = (ulong)(0x012C004000000000 | constantValue);
+                        ulong write = (ulong)(0x012C004000000000 | (constantValue & 0xFFFFFFFF));
 
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Write Acc with Constant"));
 
@@ -760,7 +760,7 @@ namespace MCComposer.Models
 
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        write = (ulong)(0x022C014000000000 | constantValue);
+                        write = (ulong)(0x022C014000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Divide Constant from Acc"));
                     }
                     else if (_divideOperands == ESetVariableDivideOperands.VariableVariable)
@@ -794,7 +794,7 @@ namespace MCComposer.Models
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        ulong write = (ulong)(0x012C004000000000 | constantValue);
+                        ulong write = (ulong)(0x012C004000000000 | (constantValue & 0xFFFFFFFF));
 
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Write Acc with Constant"));
 
@@ -842,7 +842,7 @@ namespace MCComposer.Models
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        ulong write = (ulong)(0x012C004000000000 | constantValue);
+                        ulong write = (ulong)(0x012C004000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Write Acc with Constant"));
 
                     }
@@ -871,7 +871,7 @@ namespace MCComposer.Models
                     if (_andOperands == ESetVariableAndOperands.ConstantVariable)
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
-                        write = (ulong)(0x052C014000000000 | constantValue);
+                        write = (ulong)(0x052C014000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "AND Constant from Acc"));
                     }
                     else if (_andOperands == ESetVariableAndOperands.VariableVariable)
@@ -904,7 +904,7 @@ namespace MCComposer.Models
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        write = (ulong)(0x062C014000000000 | constantValue);
+                        write = (ulong)(0x062C014000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "OR Constant from Acc"));
                     }
                     else if (_orOperands == ESetVariableOrOperands.VariableVariable)
@@ -936,7 +936,7 @@ namespace MCComposer.Models
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        write = (ulong)(0x032C014000000000 | constantValue);
+                        write = (ulong)(0x032C014000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "XOR Constant from Acc"));
                     }
                     else if (_xorOperands == ESetVariableXorOperands.VariableVariable)
@@ -967,7 +967,7 @@ namespace MCComposer.Models
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        ulong write = (ulong)(0x012C004000000000 | constantValue);
+                        ulong write = (ulong)(0x012C004000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Write Acc with Constant"));
 
                         write = ((ulong)sourceVarSubIndex << 16) | (ulong)sourceVarIndex | 0x112C014000000000;
@@ -981,7 +981,7 @@ namespace MCComposer.Models
 
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        write = (ulong)(0x082C014000000000 | constantValue);
+                        write = (ulong)(0x082C014000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Shift Acc by constant"));
                     }
                     else if (_sleftOperands == ESetVariableShiftLeftOperands.VariableVariable)
@@ -1015,7 +1015,7 @@ namespace MCComposer.Models
                     {
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        ulong write = (ulong)(0x012C004000000000 | constantValue);
+                        ulong write = (ulong)(0x012C004000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Write Acc with Constant"));
 
                         write = ((ulong)sourceVarSubIndex << 16) | (ulong)sourceVarIndex | 0x122C014000000000;
@@ -1029,7 +1029,7 @@ namespace MCComposer.Models
 
                         long constantValue = DataConverter.getNumericValue64(this._sConstantValue);
 
-                        write = (ulong)(0x092C014000000000 | constantValue);
+                        write = (ulong)(0x092C014000000000 | (constantValue & 0xFFFFFFFF));
                         macro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", write.ToString(), "Shift Acc by constant"));
                     }
                     else if (_srightOperands == ESetVariableShiftRightOperands.VariableVariable)
