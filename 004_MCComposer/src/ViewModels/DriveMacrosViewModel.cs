@@ -255,6 +255,7 @@ namespace MCComposer.ViewModels
                 _myMC = _mcManager.getOnlineMCByName(sCurrentDrive);
                 _mcManager.CurrentDriveInfo.Name = sCurrentDrive;
                 addToolbarIcons();
+                if (_myMC == null) return;
 
                 // The drive is read only when this controller has no complete macro data yet. The
                 // status check that follows may start the polling worker if a macro is already
@@ -706,11 +707,13 @@ namespace MCComposer.ViewModels
             {
                 // This refresh opens its own modal loading window. The error from the reset is
                 // shown after that window closes.
+                bool bResetErrorFound = _bErrorFound;
+                string sResetErrorDescription = _sErrorDescription;
                 OnRefreshMacros(null);
 
-                if (_bErrorFound)
+                if (bResetErrorFound)
                 {
-                    MCManager.Models.MCManagerClass.ShowError(TOOLBAR_ITEM_RESET_ALL_MACROS_BUTTON_TOOLTIP_TEXT, _sErrorDescription);
+                    MCManager.Models.MCManagerClass.ShowError(TOOLBAR_ITEM_RESET_ALL_MACROS_BUTTON_TOOLTIP_TEXT, sResetErrorDescription);
                 }
             }));
         }
