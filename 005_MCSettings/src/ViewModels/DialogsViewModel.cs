@@ -50,6 +50,7 @@ namespace MCSettings.ViewModels
         const UInt32 TEST_STATUS_FACILITY_MASK = 0xF0000000;
         const UInt32 FACILITY_GENERIC_TEST_STATUS = 0x10000000;
         const UInt32 TEST_STATUS_PREPARING = (FACILITY_GENERIC_TEST_STATUS | 0x00000001);
+        const UInt32 TEST_STATUS_RUNNING = (FACILITY_GENERIC_TEST_STATUS | 0x00000002);
         const UInt32 FACILITY_SINCOS_CALIBRATION_TEST_STATUS = 0x20000000;
         const UInt32 SINCOS_CALIBRATION_TEST_STATUS_COLLECTING_SENSOR_DATA = (FACILITY_SINCOS_CALIBRATION_TEST_STATUS | 0x00000001);
         #endregion
@@ -346,6 +347,7 @@ namespace MCSettings.ViewModels
                         case TEST_STATUS_PREPARING:
                             updateStatusMessage(null, "Preparing test ...");
                             break;
+                        case TEST_STATUS_RUNNING:
                         case SINCOS_CALIBRATION_TEST_STATUS_COLLECTING_SENSOR_DATA:
                             updateStatusMessage(null, "Collecting data from motor movements ...");
                             break;
