@@ -416,9 +416,9 @@ namespace MCSettings.ViewModels
                 // Force the CancelAsync method here if its worker is still running so it doesn't wait to be closed to end the worker.
                 _bWorkerIO.CancelAsync();
             }
-            // This dereferences _myMC without the null check used above, so leaving the page
-            // without having loaded a drive throws here.
-            _myMC.removeCloseSettingDelegate(OnCloseSetting);
+            // The close delegate is removed only when a drive was loaded.
+            if (null != _myMC)
+                _myMC.removeCloseSettingDelegate(OnCloseSetting);
         }
 
         /// <summary>
