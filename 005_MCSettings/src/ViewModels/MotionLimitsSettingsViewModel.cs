@@ -965,6 +965,7 @@ namespace MCSettings.ViewModels
                 }
                 this._myMC.UnitsConverter.PropertyChanged -= UnitsConverter_PropertyChanged;
                 this._myMC.ConfigHelper.MotionSettings.PropertyChanged -= MotionSettings_PropertyChanged;
+                this._myMC.ConfigHelper.MotorSettings.PropertyChanged -= this._settings_PropertyChanged;
             }
 
             // The toolbar callbacks are cleared so a later read or write does not call into a page
@@ -1162,8 +1163,8 @@ namespace MCSettings.ViewModels
 
                 this._motionLimitsSynch = this._myMC.ConfigHelperSync.MotionLimitsSettings;
                 this._motionLimitsSynch.PropertyChanged += this._settings_PropertyChanged;
-                // MotorSettings handlers are added here but never removed in
-                // ResetLocalModelSettingsVariables.
+                // MotorSettings handlers are added here and removed in OnNavigatedFrom.
+                this._myMC.ConfigHelper.MotorSettings.PropertyChanged -= this._settings_PropertyChanged;
                 this._myMC.ConfigHelper.MotorSettings.PropertyChanged += this._settings_PropertyChanged;
 
                 this.AfterReadWriteParameters();
