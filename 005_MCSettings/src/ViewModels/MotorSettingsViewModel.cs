@@ -1524,12 +1524,11 @@ namespace MCSettings.ViewModels
 
                             // Rated current = 1000 × torque / constant, rounded. For example,
                             // torque 500 and constant 250 give 2000. A zero constant produces
-                            // infinity or NaN before the cast to uint, and the value the cast
-                            // gives in that case is not defined by C#.
-                            _motor.MotorRatedCurrent = (uint)Math.Round(1000.0 * u32MotorRatedTorque / u32TorqueConstant, 0);
+                            // infinity or NaN, which is stored as 0 instead of being cast to uint.
+                            double dMotorRatedCurrent = Math.Round(1000.0 * u32MotorRatedTorque / u32TorqueConstant, 0);
+                            _motor.MotorRatedCurrent = (Double.IsNaN(dMotorRatedCurrent) || Double.IsInfinity(dMotorRatedCurrent)) ? 0 : (uint)dMotorRatedCurrent;
 
-                            // This compares a uint, which is never NaN, so only the catch handles
-                            // bad input.
+                            // This compares a uint, which is never NaN, so the branch never runs.
                             if (Double.IsNaN(_motor.MotorRatedCurrent))
                             { 
                                 _motor.MotorRatedCurrent = 0; 
