@@ -242,9 +242,11 @@ namespace MCSettings.ViewModels
                 _bWorker.CancelAsync();
             }
 
-            // Runs outside the null check above, so leaving a page that never loaded a drive
-            // throws here.
-            _myMC.removeCloseSettingDelegate(OnCloseSetting);
+            // Skipped when leaving a page that never loaded a drive.
+            if (_myMC != null)
+            {
+                _myMC.removeCloseSettingDelegate(OnCloseSetting);
+            }
         }
 
         public bool KeepAlive
