@@ -210,7 +210,7 @@ namespace MCSettings.ViewModels
                     // Keep the scale of the typed value when motor revolutions can be used.
                     // decimal.GetBits puts the scale (count of decimal places) in byte 2 of the
                     // fourth int. Example: 256.25 * 4 = 1025.00 has scale 2, so exponent is 2.
-                    int[] bits = decimal.GetBits(value * 4.0m);
+                    int[] bits = decimal.GetBits(value * 4m);
                     byte[] bytes = BitConverter.GetBytes(bits[3]);
                     exponent = bytes[2];
                 }
