@@ -775,7 +775,8 @@ namespace MCSettings.ViewModels
                 _bWorkerActualPosition.CancelAsync();
             }
 
-            _myMC.removeCloseSettingDelegate(OnCloseSetting);
+            if (_myMC != null)
+                _myMC.removeCloseSettingDelegate(OnCloseSetting);
         }
 
         #endregion
