@@ -45,8 +45,12 @@ namespace MCSettings.Views.Wizards
         {
             try
             {
-                // Unlike the settings views, this handler does not check for Enter: every key
-                // press commits and reselects the current text.
+                // Like the settings views, this handler commits and reselects the current text
+                // only when Enter is pressed.
+                if (e.Key != Key.Enter)
+                {
+                    return;
+                }
                 if (String.IsNullOrEmpty((sender as RadNumericUpDown).ContentText))
                 {
                     (sender as RadNumericUpDown).Value = null;
@@ -56,7 +60,7 @@ namespace MCSettings.Views.Wizards
                     (sender as RadNumericUpDown).Value = DataConverter.getNumericValueDouble((sender as RadNumericUpDown).ContentText);
                 }
                 (sender as RadNumericUpDown).ChildrenOfType<TextBox>().FirstOrDefault().SelectAll();
-                // Every key is marked handled after a successful commit, which stops it from
+                // Enter is marked handled after a successful commit, which stops it from
                 // bubbling further.
                 e.Handled = true;
             }
