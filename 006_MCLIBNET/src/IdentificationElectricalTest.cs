@@ -97,7 +97,8 @@ namespace MCLIB_NET
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                MCLIB.IdentificationElectricalTestPrimitivesWrapper.setOpenLoopMeasurement(_identificationElectricalTest);
+                if (value)
+                    MCLIB.IdentificationElectricalTestPrimitivesWrapper.setOpenLoopMeasurement(_identificationElectricalTest);
             }
         }
         /// <summary>
