@@ -103,7 +103,8 @@ namespace MCLIB_NET
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-              MCLIB.IdentificationMechanicalTestPrimitivesWrapper.setCenterValueActual(_identificationMechanicalTest);
+              if (value)
+                  MCLIB.IdentificationMechanicalTestPrimitivesWrapper.setCenterValueActual(_identificationMechanicalTest);
             }
         }
 
