@@ -210,8 +210,8 @@ namespace MCTools.Models.Motion {
 
 		/// <summary>
 		/// Main sampling loop. It runs until cancellation is seen or an exception escapes, and it
-		/// swallows every exception, so a failed network read or a null object ends the scope
-		/// silently without raising ScopeWorkerCancelled.
+		/// swallows every exception; a failed network read or a null object ends the scope and
+		/// still raises ScopeWorkerCancelled.
 		/// </summary>
 		private void WorkerScopePositionDoWork(object sender, DoWorkEventArgs e) {
             BackgroundWorker bWorker = sender as BackgroundWorker;
@@ -432,6 +432,11 @@ namespace MCTools.Models.Motion {
                 }
             }
             catch (Exception) {
+                AnnotationsGroup = "g1";
+                if (ScopeWorkerCancelled != null)
+                {
+                    ScopeWorkerCancelled(this, null);
+                }
                 
             }
 		}
