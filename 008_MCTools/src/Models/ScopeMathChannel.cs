@@ -258,10 +258,14 @@ namespace MCTools.Models
             get { return _sSelectedChart; }
             set
             {
-                // Unlike the register and monitor channels, changing the chart here never runs the
-                // chart view delegate command.
+                // As with the register and monitor channels, changing the chart runs the chart view
+                // delegate command once one has been assigned.
                 _sSelectedChart = value;
                 OnPropertyChanged("SelectedChart");
+                if (_callChartViewDelegateCommand != null)
+                {
+                    _callChartViewDelegateCommand.Execute(ChartDelegates.UpdateChannels);
+                }
             }
         }
 
