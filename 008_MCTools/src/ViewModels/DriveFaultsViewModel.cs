@@ -61,6 +61,11 @@ namespace MCTools.ViewModels
 
                                 UpdateErrorsList();
                             }
+                            else
+                            {
+                                m_preDefineErrorFieldObject = null;
+                                UpdateErrorsList();
+                            }
                         }
                         catch
                         {
@@ -206,7 +211,7 @@ namespace MCTools.ViewModels
                     byte dNumberOfFaults = DataConverter.getNumericValueU8(ioReadResult.Object.Value);
 
                     // Faults sit at sub-indices 1 to count; for example ii = 10 requests "0x0A".
-                    for (byte ii = 1; ii <= dNumberOfFaults; ii++)
+                    for (int ii = 1; ii <= dNumberOfFaults; ii++)
                     {
                         MCObjectIOResult ioReadSingleFaultResult = m_myMC.readMCObjectFromNetworkConfirmed("0x1003", "0x0" + ii.ToString("X"));
 
