@@ -1344,8 +1344,13 @@ namespace MCTools.ViewModels
             for (int i = 0; i < numberOfMaxPositions; i++)
             {
                 // Each point raises PropertyChanged, so the list is reordered after every load
-                // step; slots past the count keep their previous positions.
+                // step; slots past the count are emptied below.
                 _multiPointList[i].Position = GetUserPositionValue(double.Parse(streamWriter.ReadLine()));
+            }
+
+            for (int i = _multiPointList.Count - 1; i >= numberOfMaxPositions; i--)
+            {
+                _multiPointList[i].Position = null;
             }
 
             UpdateUI();
