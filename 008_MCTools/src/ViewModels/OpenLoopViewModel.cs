@@ -635,6 +635,10 @@ namespace MCTools.ViewModels
                 {
                     objDriveTarget.Value = appliedVoltageValue.ToString();
                     answer = _motionController.writeMCObjectToNetworkConfirmed(objDriveTarget);
+                    if (answer.ErrorFound == true)
+                    {
+                        throw new Exception();
+                    }
                 }
                 else
                 {
