@@ -1208,12 +1208,12 @@ namespace MCTools.ViewModels
 
                     // The first target is sent right after enabling, so the drive moves to
                     // whatever TargetPosition held when the motor was enabled.
-                    SetNewTargetPosition(controlWordObject, targetPositionObject, _dTargetPosition);
+                    double dPreviousTargetPosition = _dTargetPosition;
+                    SetNewTargetPosition(controlWordObject, targetPositionObject, dPreviousTargetPosition);
 
                     // The loop compares against the last value it sent, not against each setter
                     // call. Several setter changes within one 150 ms poll collapse into a single
                     // write of the latest value.
-                    double dPreviousTargetPosition = _dTargetPosition;
 
                     while (!worker.CancellationPending)
                     {
