@@ -95,7 +95,8 @@ namespace MCTools.ViewModels
                 if (arg != null)
                 {
                     regValue = (RegisterWatchValue)arg;
-                    ReadRegisterValue(regValue);
+                    MCObjectIOResult obj = ReadRegisterValue(regValue);
+                    _myMC.setControllerNetworkValue(obj.Object);
 
                     RecalcWatcherValues();
                 }
