@@ -926,7 +926,7 @@ namespace MCTools.ViewModels
             OnPropertyChanged("IsMotorEnabled");
             OnPropertyChanged("IsEnableMotorEnabled");
             OnPropertyChanged("IsDisableMotorEnabled");
-            OnPropertyChanged("TargetPosition");
+            OnPropertyChanged("TargetTorque");
             OnPropertyChanged("ActualTorque");
             OnPropertyChanged("TargetPositionReachedBackground");
             OnPropertyChanged("MotorDisabledBackground");
