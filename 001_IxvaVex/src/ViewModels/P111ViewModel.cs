@@ -262,11 +262,10 @@ namespace IxvaVex.ViewModels
 
 				MCObject swVoltageObj = _motionController.getObjectByIndex("0x2101", "0x02");
 				swVoltageObj = _motionController.readMCObjectFromNetwork(swVoltageObj);
-				// The register holds thousandths, and this uses unsigned integer division before
-				// the value reaches the double. 48500 therefore becomes 48, and 48999 also becomes
-				// 48. It goes through the property, so bound controls are notified, unlike the
+				// The register holds thousandths and is divided by 1000.0, so 48500 becomes 48.5.
+				// It goes through the property, so bound controls are notified, unlike the
 				// other reads in this constructor.
-				SWVoltage = DataConverter.getNumericValueU32(swVoltageObj.Value) / 1000;
+				SWVoltage = DataConverter.getNumericValueU32(swVoltageObj.Value) / 1000.0;
 
 				MCObject minTemperatureObj = _motionController.getObjectByIndex("0x20C2", "0x03");
 				minTemperatureObj = _motionController.readMCObjectFromNetwork(minTemperatureObj);

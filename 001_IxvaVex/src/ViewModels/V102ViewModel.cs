@@ -207,10 +207,10 @@ namespace IxvaVex.ViewModels
 
                 MCObject mc2101_2 = _motionController.getObjectByIndex("0x2101", "0x02");
                 mc2101_2 = _motionController.readMCObjectFromNetwork(mc2101_2);
-                // Divided by 1000 to get volts, for example 48000 gives 48. This goes through the
+                // Divided by 1000.0 to get volts, for example 48500 gives 48.5. This goes through the
                 // property, so a change notification is raised. LoadProgram multiplies by 1000
                 // again before writing.
-                SWVoltage = DataConverter.getNumericValueU32(mc2101_2.Value) / 1000;
+                SWVoltage = DataConverter.getNumericValueU32(mc2101_2.Value) / 1000.0;
 
                 MCObject mc20C2_3 = _motionController.getObjectByIndex("0x20C2", "0x03");
                 mc20C2_3 = _motionController.readMCObjectFromNetwork(mc20C2_3);
