@@ -886,11 +886,6 @@ namespace IxvaVex.ViewModels
         {
             get
             {
-                // Every read reloads the field from the motor settings, so this getter always
-                // returns MotorRatedTorque. A value assigned through the setter or loaded from XML
-                // lasts only until the next get. SaveApplicationSettings reads through this
-                // getter, so it stores the rated torque.
-                _u32ContinuousTorque = _motor.MotorRatedTorque;
                 return _u32ContinuousTorque;
             }
             set

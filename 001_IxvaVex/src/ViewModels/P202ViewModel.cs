@@ -680,12 +680,6 @@ namespace IxvaVex.ViewModels
         {
             get 
             { 
-                // Every read replaces the stored value with the motor's rated torque. A value
-                // given through the setter or loaded from XML therefore lasts only until the next
-                // read. LoadProgram sends the field, which holds whatever was stored last. _motor
-                // is taken from ConfigHelper.MotorSettings in the constructor and must be set
-                // before the first read.
-                _u32ContinuousTorque = _motor.MotorRatedTorque;
                 return _u32ContinuousTorque; 
             }
             set { _u32ContinuousTorque = value; OnPropertyChanged(() => ContinuousTorque); }

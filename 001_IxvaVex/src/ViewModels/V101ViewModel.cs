@@ -576,15 +576,10 @@ namespace IxvaVex.ViewModels
             }
         }
 
-        /// <summary>
-        /// The getter reloads the motor's rated torque on every read. A value given to the setter
-        /// or restored from a file therefore lasts only until the next read.
-        /// </summary>
         public uint ContinuousTorque
         {
             get
             {
-                _u32ContinuousTorque = _motor.MotorRatedTorque;
                 return _u32ContinuousTorque;
             }
 
