@@ -1009,9 +1009,11 @@ namespace IxvaVex.ViewModels
                 }
                 else if (xmlReader.Name == "ShuntEnabled")
                 {
-                    // These three fields are set directly, so no change notification is raised.
-                    // LoadProgram writes the shunt activation from _bIsShuntEnabled.
-                    _bIsShuntEnabled = bool.Parse(GetValueForNode(xmlReader));
+                    // The threshold and hysteresis fields below are set directly, so no change
+                    // notification is raised for them. LoadProgram writes the shunt activation
+                    // from _bIsShuntEnabled.
+                    IsShuntEnabled = bool.Parse(GetValueForNode(xmlReader));
+                    IsShuntDisabled = !IsShuntEnabled;
                 }
                 else if (xmlReader.Name == "ShuntBallastThreshold")
                 {

@@ -1286,8 +1286,8 @@ namespace IxvaVex.ViewModels
 
             set
             {
-                // Setting this does not change IsShuntDisabled; only the constructor sets the two
-                // as opposites.
+                // Setting this does not change IsShuntDisabled; the constructor and the file load
+                // set the two as opposites.
                 _bIsShuntEnabled = value;
                 OnPropertyChanged("IsShuntEnabled");
             }
@@ -2143,9 +2143,9 @@ namespace IxvaVex.ViewModels
                 }
                 else if(xmlReader.Name == "ShuntEnabled")
                 {
-                    // Only the enabled flag is stored in the file, and it is assigned directly to
-                    // the field. IsShuntDisabled is not changed here.
-                    _bIsShuntEnabled = bool.Parse(GetValueForNode(xmlReader));
+                    // Only the enabled flag is stored in the file; IsShuntDisabled is set to its opposite.
+                    IsShuntEnabled = bool.Parse(GetValueForNode(xmlReader));
+                    IsShuntDisabled = !IsShuntEnabled;
                 }
                 else if (xmlReader.Name == "ShuntBallastThreshold")
                 {

@@ -2009,9 +2009,10 @@ namespace IxvaVex.ViewModels
                 //Shunt
                 else if (xmlReader.Name == "ShuntEnabled")
                 {
-                    // These three are assigned to fields rather than properties, so no
-                    // PropertyChanged is raised for them.
-                    _bIsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    // The threshold and hysteresis below are assigned to fields rather than
+                    // properties, so no PropertyChanged is raised for them.
+                    IsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    IsShuntDisabled = !IsShuntEnabled;
                 }
                 //Ballast Threshold
                 else if (xmlReader.Name == "ShuntBallastThreshold")

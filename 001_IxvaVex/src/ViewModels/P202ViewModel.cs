@@ -1772,9 +1772,10 @@ namespace IxvaVex.ViewModels
                 }
                 else if (xmlReader.Name == "ShuntEnabled")
                 {
-                    // These three are assigned to fields, not properties. No change notification
-                    // is raised, and _bIsShuntDisabled keeps its previous value.
-                    _bIsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    // The threshold and hysteresis below are assigned to fields, not properties,
+                    // so no change notification is raised for them.
+                    IsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    IsShuntDisabled = !IsShuntEnabled;
                 }
                 else if (xmlReader.Name == "ShuntBallastThreshold")
                 {

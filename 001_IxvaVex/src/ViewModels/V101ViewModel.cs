@@ -1458,7 +1458,7 @@ namespace IxvaVex.ViewModels
                 else if (xmlReader.Name == "OutputT4O2PWMFreq")                      { _outputsViewModel.T4O2PWMFreq                = double.Parse(GetValueForNode(xmlReader)); }
                 else if (xmlReader.Name == "OutputT4O2S2Torque")                     { _outputsViewModel.T4O2S2Torque               = double.Parse(GetValueForNode(xmlReader)); }
                 else if (xmlReader.Name == "SWVoltage")                              { SWVoltage                                    = double.Parse(GetValueForNode(xmlReader)); }
-                else if (xmlReader.Name == "ShuntEnabled")                           { _bIsShuntEnabled                             = bool.Parse(GetValueForNode(xmlReader)); }
+                else if (xmlReader.Name == "ShuntEnabled")                           { IsShuntEnabled = bool.Parse(GetValueForNode(xmlReader)); IsShuntDisabled = !IsShuntEnabled; }
                 else if (xmlReader.Name == "ShuntBallastThreshold")                  { _shuntBallastThreshold                       = int.Parse(GetValueForNode(xmlReader)); }
                 else if (xmlReader.Name == "ShuntHysteresis")                        { _shuntHysteresis                             = int.Parse(GetValueForNode(xmlReader)); }
             }

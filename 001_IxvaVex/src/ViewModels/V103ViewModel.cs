@@ -1453,9 +1453,10 @@ namespace IxvaVex.ViewModels
                 }
                 else if (xmlReader.Name == "ShuntEnabled")
                 {
-                    // These three fields are set directly, so no change notification is raised for
-                    // them.
-                    _bIsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    // The threshold and hysteresis fields below are set directly, so no change
+                    // notification is raised for them.
+                    IsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    IsShuntDisabled = !IsShuntEnabled;
                 }
                 else if (xmlReader.Name == "ShuntBallastThreshold")
                 {

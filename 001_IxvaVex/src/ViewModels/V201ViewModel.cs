@@ -1950,7 +1950,7 @@ namespace IxvaVex.ViewModels
                 else if (xmlReader.Name == "PeakTime") PeakTime = ushort.Parse(GetValueForNode(xmlReader));
                 else if (xmlReader.Name == "AnalogInputHisteresis") AnalogInputHisteresis = uint.Parse(GetValueForNode(xmlReader));
                 else if (xmlReader.Name == "SWVoltage") SWVoltage = double.Parse(GetValueForNode(xmlReader));
-                else if (xmlReader.Name == "ShuntEnabled") _bIsShuntEnabled = bool.Parse(GetValueForNode(xmlReader));
+                else if (xmlReader.Name == "ShuntEnabled") { IsShuntEnabled = bool.Parse(GetValueForNode(xmlReader)); IsShuntDisabled = !IsShuntEnabled; }
                 else if (xmlReader.Name == "ShuntBallastThreshold") _shuntBallastThreshold = int.Parse(GetValueForNode(xmlReader));
                 else if (xmlReader.Name == "ShuntHysteresis") _shuntHysteresis = int.Parse(GetValueForNode(xmlReader));
             }
