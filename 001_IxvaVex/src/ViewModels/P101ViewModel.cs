@@ -1836,7 +1836,7 @@ namespace IxvaVex.ViewModels
 
             xmlWriter.WriteElementString("HomingSpeed", HomingSpeed.ToString());
             xmlWriter.WriteElementString("HomingTorque", HomingTorque.ToString());
-
+            xmlWriter.WriteElementString("ApproachSpeed", ApproachSpeed.ToString());
             xmlWriter.WriteElementString("HomingMaxTime", HomingMaxTime.ToString());
             xmlWriter.WriteElementString("HomingDirectionRotation", HomingDirectionRotation.ToString());
 
@@ -2024,6 +2024,10 @@ namespace IxvaVex.ViewModels
                 else if (xmlReader.Name == "HomingTorque")
                 {
                     HomingTorque = double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "ApproachSpeed")
+                {
+                    ApproachSpeed = double.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "HomingMaxTime")
                 {
