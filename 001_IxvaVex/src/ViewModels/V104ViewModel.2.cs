@@ -957,6 +957,7 @@ namespace IxvaVex.ViewModels
             xmlWriter.WriteElementString("OutputT1O2S2Torque", _outputsViewModel.T1O2S2Torque.ToString());
             xmlWriter.WriteElementString("OutputT2O1PWMFreq", _outputsViewModel.T2O1PWMFreq.ToString());
             xmlWriter.WriteElementString("OutputT2O2PWMFreq", _outputsViewModel.T2O2PWMFreq.ToString());
+            xmlWriter.WriteElementString("OutputT2O1S1Velocity", _outputsViewModel.T2O1S1Velocity.ToString());
             xmlWriter.WriteElementString("OutputT2O2S2Torque", _outputsViewModel.T2O2S2Torque.ToString());
             xmlWriter.WriteElementString("OutputT3O1Frequency", _outputsViewModel.T3O1Frequency.ToString());
             xmlWriter.WriteElementString("OutputT4O1PWMFreq", _outputsViewModel.T4O1PWMFreq.ToString());
@@ -1086,6 +1087,10 @@ namespace IxvaVex.ViewModels
                 else if (xmlReader.Name == "OutputT2O2PWMFreq")
                 {
                     _outputsViewModel.T2O2PWMFreq = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "OutputT2O1S1Velocity")
+                {
+                    _outputsViewModel.T2O1S1Velocity = Double.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "OutputT2O2S2Torque")
                 {

@@ -1190,6 +1190,9 @@ namespace IxvaVex.ViewModels
             xmlWriter.WriteElementString("OutputT4O1S1Velocity", _outputsViewModel.T4O1S1Velocity.ToString());
             xmlWriter.WriteElementString("OutputT4O2PWMFreq", _outputsViewModel.T4O2PWMFreq.ToString());
             xmlWriter.WriteElementString("OutputT4O2S2Torque", _outputsViewModel.T4O2S2Torque.ToString());
+            xmlWriter.WriteElementString("ContinuousTorque", ContinuousTorque.ToString());
+            xmlWriter.WriteElementString("PeakTorque", PeakTorque.ToString());
+            xmlWriter.WriteElementString("PeakTime", PeakTime.ToString());
             xmlWriter.WriteElementString("SWVoltage", SWVoltage.ToString());
 
             // Only the enabled flag is saved; IsShuntDisabled is not written to the file.
@@ -1408,6 +1411,18 @@ namespace IxvaVex.ViewModels
                 else if (xmlReader.Name == "OutputT4O2S2Torque")
                 {
                     _outputsViewModel.T4O2S2Torque = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "ContinuousTorque")
+                {
+                    ContinuousTorque = UInt32.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "PeakTorque")
+                {
+                    PeakTorque = Double.Parse(GetValueForNode(xmlReader));
+                }
+                else if (xmlReader.Name == "PeakTime")
+                {
+                    PeakTime = UInt16.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "SWVoltage")
                 {
