@@ -619,9 +619,9 @@ namespace IxvaVex.Views
                         xmlWriter.WriteAttributeString("ID", GetProgramIdentifier());
                         _viewModel.ActiveProgram.SaveApplicationSettings(xmlWriter);
                         xmlWriter.WriteEndElement();
+                        xmlWriter.WriteEndDocument();
                     }
 
-                    xmlWriter.WriteEndDocument();
                     xmlWriter.Flush();
                     // The writer is closed before the toolbar save command runs, so the file is
                     // complete on disk when that command sees it.
