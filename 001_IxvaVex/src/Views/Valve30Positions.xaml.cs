@@ -32,18 +32,17 @@ namespace IxvaVex.Views
 
 
         /// <summary>
-        /// Each ProgramViewModel data context creates a new P111ViewModel and MonitoringViewModel;
-        /// nothing is kept in fields.
+        /// Each ApplicativeProgramViewModel data context creates a new P111ViewModel and
+        /// MonitoringViewModel; nothing is kept in fields.
         /// </summary>
         private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (this.DataContext is ProgramViewModel)
+            if (this.DataContext is ApplicativeProgramViewModel)
             {
                 MotionController mc = ((ProgramViewModel)DataContext).MotionController;
 
-                // This object is also assumed to be an ApplicativeProgramViewModel, and the cast
-                // on the next line throws otherwise. The load and stop buttons need
-                // RelatedExpertProgramViewModel to be set here first.
+                // The load and stop buttons need RelatedExpertProgramViewModel to be set here
+                // first.
                 P111ViewModel p111ViewModel = new P111ViewModel(mc);
 
                 ((ApplicativeProgramViewModel)DataContext).RelatedExpertProgramViewModel = p111ViewModel;
