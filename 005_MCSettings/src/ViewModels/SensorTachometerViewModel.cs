@@ -281,9 +281,8 @@ namespace MCSettings.ViewModels
                 _bWorker.CancelAsync();
             }
 
-            // This dereferences _myMC without the null check used above, so it assumes
-            // OnNavigatedTo has set it.
-            _myMC.removeCloseSettingDelegate(OnCloseSetting);
+            if (_myMC != null)
+                _myMC.removeCloseSettingDelegate(OnCloseSetting);
         }
 
         #endregion
