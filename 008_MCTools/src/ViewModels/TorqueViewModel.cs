@@ -1293,7 +1293,7 @@ namespace MCTools.ViewModels
                 // lastTorque starts equal to the value just sent, so the loop writes again only
                 // when _dTargetTorque changes. For example, a target that stays at 100 causes no
                 // further traffic.
-                double lastTorque = _dTargetTorque;
+                double lastTorque = currentTorque;
                 while (_bWorker.CancellationPending == false)
                 {
                     try

@@ -1384,8 +1384,8 @@ namespace MCTools.ViewModels
                 // The first target is written without condition. Later writes happen only when
                 // _dTargetVelocity differs from the last value sent, so the loop does not flood
                 // the bus with repeats.
-                SetNewTargetVelocity(controlWordObject, targetVelocityObject, _dTargetVelocity);
                 double previousTargetVelocity = _dTargetVelocity;
+                SetNewTargetVelocity(controlWordObject, targetVelocityObject, previousTargetVelocity);
 
                 while (!worker.CancellationPending)
                 {
