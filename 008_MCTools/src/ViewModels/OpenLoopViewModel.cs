@@ -647,11 +647,14 @@ namespace MCTools.ViewModels
 
                 // Target frequency is written only in scalar mode. In vector mode the angle comes
                 // from the commutation source instead.
+                // Only the frequency written before the loop is cached. Later changes are written
+                // when they differ from this copy.
+                ushort tempTargetFrequency = TargetFrequency;
                 if (_motionController.ConfigHelperSync.MotionSettings.OperationMode == Enums.OperationMode.OpenLoopScalar)
                 {
                     if (objTargetFrequency != null)
                     {
-                        objTargetFrequency.Value = TargetFrequency.ToString();
+                        objTargetFrequency.Value = tempTargetFrequency.ToString();
                         answer = _motionController.writeMCObjectToNetworkConfirmed(objTargetFrequency);
                     }
                     else
@@ -699,9 +702,6 @@ namespace MCTools.ViewModels
                 // Store the current value of the target frequency
                 // If this value changes, write the object in the MC
                 short tempTargetVoltage = appliedVoltageValue;
-                // Only the frequency written before the loop is cached. Later changes are written
-                // when they differ from this copy.
-                ushort tempTargetFrequency = TargetFrequency;
                 byte u8BusVoltageReadCounter = BUS_VOLTAGE_OPEN_LOOP_POLLING_MAX_COUNTER_VALUE;
                 bool IsBusVoltageReadingPending = false;
 
