@@ -424,7 +424,7 @@ namespace MCTools.ViewModels
                 {
                     Byte u8NumberOfActiveADCs = DataConverter.getNumericValueU8(aObj.Value);
 
-                    for (Byte adcs = 1; adcs <= u8NumberOfActiveADCs; adcs++)
+                    for (int adcs = 1; adcs <= u8NumberOfActiveADCs; adcs++)
                     {
                         String sAuxSubIndex;
                         // Lowercase two-digit hex keeps the same "0x0c" style as the other table
