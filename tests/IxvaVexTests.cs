@@ -107,16 +107,22 @@ namespace Tests
         {
             WithDrive(mc =>
             {
-                P101ViewModel p101 = new P101ViewModel(mc) { E1Position = 1234, HomingOffset1 = 56 };
+                mc.writeMCObjectToNetworkConfirmed("0x2101", "0x02", "48500");   // a warning level of 48.5 V
+                uint u32Torque = mc.ConfigHelper.MotorSettings.MotorRatedTorque + 10;
+                P101ViewModel p101 = new P101ViewModel(mc) { E1Position = 1234, HomingOffset1 = 56, ApproachSpeed = 60, ContinuousTorque = u32Torque, IsShuntEnabled = true, IsShuntDisabled = false };
                 p101.OutputsViewModel.IsType9Checked = true;
+                P101ViewModel loaded = new P101ViewModel(mc) { IsShuntDisabled = true };   // showing the shunt off
                 p101.LoadProgram();
                 Assert.Equal(3, OnDrive(mc, "0x2C10", "0x01"));
                 Assert.Equal(1234, OnDrive(mc, "0x2C00", "0x1F"));
+                Assert.Equal(48500, OnDrive(mc, "0x2101", "0x02"));
 
-                P101ViewModel loaded = new P101ViewModel(mc);
                 SaveAndLoad(p101, loaded);
                 Assert.Equal(1234, loaded.E1Position);
                 Assert.Equal(56, loaded.HomingOffset1);
+                Assert.Equal(60, loaded.ApproachSpeed);
+                Assert.Equal(u32Torque, loaded.ContinuousTorque);
+                Assert.False(loaded.IsShuntDisabled);
                 Assert.True(loaded.OutputsViewModel.IsType9Checked);
                 Assert.Equal(0, OnDrive(mc, "0x2C10", "0x01"));
             }, 2);
