@@ -103,6 +103,38 @@ namespace Tests
             macro.CreateUnDo();
             macro.UnDo();
             Assert.Equal(new[] { "" }, macro.Functions.Select(f => f.Comment ?? ""));
+
+            // The macro's page is closed after an undo and opened again (it clears the history, then keeps the steps).
+            macro.ClearMemento();
+            macro.CreateUnDo();
+            ((MotorFunction)macro.Functions[0]).Comment = "reopened";
+            macro.CreateUnDo();
+            macro.UnDo();
+            Assert.Equal(new[] { "" }, macro.Functions.Select(f => f.Comment ?? ""));
+        }
+
+        [Fact]
+        public void NegativeConstantsElseBranchesAndConditionalWaitsCompileToTheirWords()
+        {
+            // Acc += -1: the constant fills the word's low 32 bits and leaves its command intact.
+            SetVariableFunction set = (SetVariableFunction)Step(EFunctionType.SetVariable);
+            set.Operation = ESetVariableOperationType.Add;
+            set.ConstantValue = "-1";
+            Assert.Contains(0x012C0140FFFFFFFFUL, set.getMacroCode().Instructions.Select(i => DataConverter.getNumericValueU64(i.Value)));
+
+            // If the motor is in fault, reset it, else continue: the jump to the else branch lands on its (last) word.
+            IfFunction test = (IfFunction)Step(EFunctionType.If);
+            test.Condition = EIfFunctionCondition.MotorStatus;
+            test.ConditionMotor = EIfFunctionMotorOptions.Error;
+            List<MacroInstruction> code = test.getMacroCode().Instructions.Where(i => i.Subindex == "0x03").ToList();
+            int iElse = code.FindIndex(i => i.Comment == "Jump to Else");
+            Assert.Equal(code.Count - 1, iElse + (int)(DataConverter.getNumericValueU64(code[iElse].Value) & 0xFFFFFFFF));
+
+            // A wait for a position counts every word it writes, as jumps past it rely on.
+            WaitFunction wait = (WaitFunction)Step(EFunctionType.Wait);
+            wait.WaitType = EWaitFunctionType.Conditional;
+            wait.Condition = EWaitFunctionCondition.ActualPosition;
+            Assert.Equal(wait.getMacroCode().Instructions.Count(i => i.Subindex == "0x03"), (int)wait.Size);
         }
 
         [Fact]
