@@ -108,6 +108,17 @@ namespace Tests
             Assert.Equal(new[] { true, false }, vm.MultiPointList.Take(2).Select(p => p.CanCapturePosition));
             vm.CapturePositionToMultipoint(vm.MultiPointList.First(p => p.CanCapturePosition));
             Assert.True(vm.MultiPointList[0].Position.HasValue && vm.MultiPointList[1].CanCapturePosition);
+
+            // That one-point sequence, saved and then loaded over two more captured points, leaves one point.
+            MemoryStream saved = new MemoryStream();
+            StreamWriter writer = new StreamWriter(saved);
+            vm.SaveConfiguration(writer);
+            writer.Flush();
+            vm.CapturePositionToMultipoint(vm.MultiPointList[1]);
+            vm.CapturePositionToMultipoint(vm.MultiPointList[2]);
+            saved.Position = 0;
+            vm.LoadConfiguration(new StreamReader(saved));
+            Assert.Single(vm.MultiPointList, p => p.Position.HasValue);
         }
 
         /// <summary>
