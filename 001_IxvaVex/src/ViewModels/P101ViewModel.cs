@@ -315,12 +315,12 @@ namespace IxvaVex.ViewModels
 
                 MCObject temp10 = _motionController.getObjectByIndex("0x2101", "0x02");
                 temp10 = _motionController.readMCObjectFromNetwork(temp10);
-                // The register value is an unsigned integer, so dividing it by the integer 1000 is
-                // integer division and the fraction is dropped before the double is stored. For
-                // example, 48500 becomes 48, and LoadProgram later writes that back as 48000.
+                // The register value holds thousandths and is divided by 1000.0, so the fraction
+                // is kept when the double is stored. For example, 48500 becomes 48.5, and
+                // LoadProgram later writes that back as 48500.
                 // Unlike the minimum and maximum voltage fields, which hold thousandths, SWVoltage
                 // holds whole units.
-                SWVoltage = (DataConverter.getNumericValueU32(temp10.Value) / 1000);
+                SWVoltage = (DataConverter.getNumericValueU32(temp10.Value) / 1000.0);
 
                 MCObject temp11 = _motionController.getObjectByIndex("0x20C2", "0x03");
                 temp11 = _motionController.readMCObjectFromNetwork(temp11);
@@ -886,11 +886,6 @@ namespace IxvaVex.ViewModels
         {
             get
             {
-                // Every read reloads the field from the motor settings, so this getter always
-                // returns MotorRatedTorque. A value assigned through the setter or loaded from XML
-                // lasts only until the next get. SaveApplicationSettings reads through this
-                // getter, so it stores the rated torque.
-                _u32ContinuousTorque = _motor.MotorRatedTorque;
                 return _u32ContinuousTorque;
             }
             set
@@ -1291,8 +1286,8 @@ namespace IxvaVex.ViewModels
 
             set
             {
-                // Setting this does not change IsShuntDisabled; only the constructor sets the two
-                // as opposites.
+                // Setting this does not change IsShuntDisabled; the constructor and the file load
+                // set the two as opposites.
                 _bIsShuntEnabled = value;
                 OnPropertyChanged("IsShuntEnabled");
             }
@@ -1841,7 +1836,7 @@ namespace IxvaVex.ViewModels
 
             xmlWriter.WriteElementString("HomingSpeed", HomingSpeed.ToString());
             xmlWriter.WriteElementString("HomingTorque", HomingTorque.ToString());
-
+            xmlWriter.WriteElementString("ApproachSpeed", ApproachSpeed.ToString());
             xmlWriter.WriteElementString("HomingMaxTime", HomingMaxTime.ToString());
             xmlWriter.WriteElementString("HomingDirectionRotation", HomingDirectionRotation.ToString());
 
@@ -2030,6 +2025,10 @@ namespace IxvaVex.ViewModels
                 {
                     HomingTorque = double.Parse(GetValueForNode(xmlReader));
                 }
+                else if (xmlReader.Name == "ApproachSpeed")
+                {
+                    ApproachSpeed = double.Parse(GetValueForNode(xmlReader));
+                }
                 else if (xmlReader.Name == "HomingMaxTime")
                 {
                     HomingMaxTime = double.Parse(GetValueForNode(xmlReader));
@@ -2148,9 +2147,9 @@ namespace IxvaVex.ViewModels
                 }
                 else if(xmlReader.Name == "ShuntEnabled")
                 {
-                    // Only the enabled flag is stored in the file, and it is assigned directly to
-                    // the field. IsShuntDisabled is not changed here.
-                    _bIsShuntEnabled = bool.Parse(GetValueForNode(xmlReader));
+                    // Only the enabled flag is stored in the file; IsShuntDisabled is set to its opposite.
+                    IsShuntEnabled = bool.Parse(GetValueForNode(xmlReader));
+                    IsShuntDisabled = !IsShuntEnabled;
                 }
                 else if (xmlReader.Name == "ShuntBallastThreshold")
                 {

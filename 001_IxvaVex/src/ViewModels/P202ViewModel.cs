@@ -293,10 +293,10 @@ namespace IxvaVex.ViewModels
 
                 var dataSWVoltage = _motionController.getObjectByIndex("0x2101", "0x02");
                 dataSWVoltage = _motionController.readMCObjectFromNetwork(dataSWVoltage);
-                // The raw reading is divided by the integer 1000 before it becomes a double, so
-                // the fraction is dropped: 48500 becomes 48. SWVoltage is held at this scale and
-                // multiplied by 1000 again in LoadProgram.
-                SWVoltage = DataConverter.getNumericValueU32(dataSWVoltage.Value) / 1000;
+                // The raw reading is divided by 1000.0 as a double, so the fraction is kept:
+                // 48500 becomes 48.5. SWVoltage is held at this scale and multiplied by 1000
+                // again in LoadProgram.
+                SWVoltage = DataConverter.getNumericValueU32(dataSWVoltage.Value) / 1000.0;
 
                 var dataMinimumSWTemperature = _motionController.getObjectByIndex("0x20C2", "0x03");
                 dataMinimumSWTemperature = _motionController.readMCObjectFromNetwork(dataMinimumSWTemperature);
@@ -680,12 +680,6 @@ namespace IxvaVex.ViewModels
         {
             get 
             { 
-                // Every read replaces the stored value with the motor's rated torque. A value
-                // given through the setter or loaded from XML therefore lasts only until the next
-                // read. LoadProgram sends the field, which holds whatever was stored last. _motor
-                // is taken from ConfigHelper.MotorSettings in the constructor and must be set
-                // before the first read.
-                _u32ContinuousTorque = _motor.MotorRatedTorque;
                 return _u32ContinuousTorque; 
             }
             set { _u32ContinuousTorque = value; OnPropertyChanged(() => ContinuousTorque); }
@@ -1778,9 +1772,10 @@ namespace IxvaVex.ViewModels
                 }
                 else if (xmlReader.Name == "ShuntEnabled")
                 {
-                    // These three are assigned to fields, not properties. No change notification
-                    // is raised, and _bIsShuntDisabled keeps its previous value.
-                    _bIsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    // The threshold and hysteresis below are assigned to fields, not properties,
+                    // so no change notification is raised for them.
+                    IsShuntEnabled = Boolean.Parse(GetValueForNode(xmlReader));
+                    IsShuntDisabled = !IsShuntEnabled;
                 }
                 else if (xmlReader.Name == "ShuntBallastThreshold")
                 {
