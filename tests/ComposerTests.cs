@@ -238,14 +238,14 @@ namespace Tests
 
                 // "Write reserved memory" reads macros\bios.mlm beside the program: the file 009 ships.
                 string sDir = AppDomain.CurrentDomain.BaseDirectory;
-                while (!Directory.Exists(Path.Combine(sDir, "009_MotionLab")))
+                while (!Directory.Exists(Path.Combine(sDir, "MotionLab")))
                 {
                     sDir = Path.GetDirectoryName(sDir.TrimEnd('/', '\\'));
                 }
                 // The path as the worker joins it (with backslashes, one folder name under Mono).
                 string sBios = Path.Combine(manager.GetCurrentDirectory() + "\\macros\\", "bios.mlm");
                 Directory.CreateDirectory(Path.GetDirectoryName(sBios));
-                File.Copy(Path.Combine(sDir, "009_MotionLab", "macros", "bios.mlm"), sBios, true);
+                File.Copy(Path.Combine(sDir, "MotionLab", "macros", "bios.mlm"), sBios, true);
                 mc.BiosDownloaded = false;
                 typeof(ComposerViewModel).GetField("_loadingViewModel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(composer, new LoadingViewModel());
                 Invoke(composer, "WorkerDoDownloadBIOS");
