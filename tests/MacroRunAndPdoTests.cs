@@ -13,8 +13,8 @@ using Xunit;
 
 namespace Tests
 {
-    // C6: a macro written by the composer runs on the simulated drive from the composer's Run, with its status;
-    // P23: an object dropped on a PDO's mapped list is mapped and written.
+    // A macro written by the composer runs on the simulated drive from the composer's Run, with its status;
+    // an object dropped on a PDO's mapped list is mapped and written.
     [Collection("SimulatedDrive")]
     public class MacroRunAndPdoTests
     {

@@ -147,7 +147,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// T17: RESTORE offers the motion values the window opened with for review, and its OK writes them back to the
+        /// RESTORE offers the motion values the window opened with for review, and its OK writes them back to the
         /// drive. (The oscillation mode's function type is among them: it is unboxed as a byte.)
         /// </summary>
         [Fact]
@@ -171,7 +171,7 @@ namespace Tests
             });
         }
 
-        /// <summary>T18: STORE, once its confirmation is answered OK, has the drive save all parameters (0x1010:01 "save").</summary>
+        /// <summary>STORE, once its confirmation is answered OK, has the drive save all parameters (0x1010:01 "save").</summary>
         [Fact]
         public void MotionWindowStoreSavesTheParametersOnceConfirmed()
         {

@@ -79,7 +79,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// T14: the multi-point preview shows one point per captured position, in the list's order, once points are
+        /// The multi-point preview shows one point per captured position, in the list's order, once points are
         /// captured, deleted or cleared (the grid's Clear takes all rows but the last out of the list).
         /// </summary>
         [Fact]
@@ -122,7 +122,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// T7: the monitoring and polling dialogs edit a copy, but the drive's monitoring (duration, trigger delay) and
+        /// The monitoring and polling dialogs edit a copy, but the drive's monitoring (duration, trigger delay) and
         /// the cursor dot are shared: Cancel puts back what was there when the dialog opened, and returns nothing.
         /// </summary>
         [Fact]
@@ -165,7 +165,7 @@ namespace Tests
             }
         }
 
-        /// <summary>T22: an option saved with the options window's OK is there when the options open again and after a restart.</summary>
+        /// <summary>An option saved with the options window's OK is there when the options open again and after a restart.</summary>
         [Fact]
         public void OptionsSavedAreKept()
         {
@@ -195,7 +195,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// T5: the add-channel dialog, opened from the scope with its channel list, offers the drive's registers for
+        /// The add-channel dialog, opened from the scope with its channel list, offers the drive's registers for
         /// polling; its OK hands back the channels chosen, and a channel unchosen when it opens again is removed.
         /// </summary>
         [Fact]

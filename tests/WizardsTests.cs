@@ -87,7 +87,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// W1: the motor phases check takes its highest current level from the drive (0x2701:01: the simulated drive's
+        /// The motor phases check takes its highest current level from the drive (0x2701:01: the simulated drive's
         /// max current 0x6073 in percent) and runs the drive's electrical verification at its current level: it fails
         /// while 0x2331 holds another motor's resistance and inductance, and passes with the motor's.
         /// </summary>
@@ -120,7 +120,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6: the velocity tuning window identifies the motor with the drive's test, proposes Kp and Ki by pole
+        /// The velocity tuning window identifies the motor with the drive's test, proposes Kp and Ki by pole
         /// placement and plots the open loop, the controller and the closed loop with their margins. The test's Bode
         /// and model handlers run through the WPF dispatcher: the test hands the view model what they hand it.
         /// </summary>
@@ -186,7 +186,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// W7: the torque tuning identifies the motor's resistance and inductance and applies Kp = L wc and Ki = R wc at the
+        /// The torque tuning identifies the motor's resistance and inductance and applies Kp = L wc and Ki = R wc at the
         /// desired bandwidth to the current loop: 0x2502:01/02 get Kp and Ki Ts (Ts = 1/0x2A0B:02) times 2^scale at the
         /// finest scale at which both fit 16 bits, and 0x2502:03 that scale. The identification's completion runs through
         /// the WPF dispatcher: the test runs the worker's own method.
@@ -223,7 +223,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// W8: the thresholds page opens ImageWindow with "../Resources/motionsettings_N.png", which the image resolves
+        /// The thresholds page opens ImageWindow with "../Resources/motionsettings_N.png", which the image resolves
         /// against ImageWindow.xaml's place in MCSettings: the diagrams are resources there.
         /// </summary>
         [Fact]
