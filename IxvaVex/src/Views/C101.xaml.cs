@@ -20,14 +20,14 @@ namespace IxvaVex.Views
             // Outputs.
             mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
 
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += C101_DataContextChanged;
         }
 
         /// <summary>
         /// Runs on every DataContext change but acts only on a ProgramViewModel. The cast below
         /// also requires that context to be a C101ViewModel, or it throws.
         /// </summary>
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void C101_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (DataContext is ProgramViewModel)
             {

@@ -12,14 +12,14 @@ namespace IxvaVex.Views
         {
             InitializeComponent();
 
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += Clamp_DataContextChanged;
         }
 
         /// <summary>
         /// For each ApplicativeProgramViewModel context, creates a fresh C101ViewModel on the same
         /// controller and makes it the related expert program.
         /// </summary>
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void Clamp_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (DataContext is ApplicativeProgramViewModel)
             {

@@ -12,14 +12,14 @@ namespace IxvaVex.Views
         {
             InitializeComponent();
 
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += ConveyorBelt010V_DataContextChanged;
         }
 
         /// <summary>
         /// The type check is for ApplicativeProgramViewModel, while the line below casts to
         /// ProgramViewModel. Both must therefore hold for the same object.
         /// </summary>
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void ConveyorBelt010V_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (DataContext is ApplicativeProgramViewModel)
             {

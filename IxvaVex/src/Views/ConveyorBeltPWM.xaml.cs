@@ -12,10 +12,10 @@ namespace IxvaVex.Views
         {
             InitializeComponent();
 
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += ConveyorBeltPWM_DataContextChanged;
         }
 
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void ConveyorBeltPWM_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Checks for ApplicativeProgramViewModel, then casts to ProgramViewModel, so the
             // context must be both.

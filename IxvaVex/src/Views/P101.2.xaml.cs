@@ -24,10 +24,10 @@ namespace IxvaVex.Views
             // Horizontal scrolling starts as Auto. tabControl_SelectionChanged turns it off only
             // while the outputs tab is selected.
             mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += P101_DataContextChanged;
         }
 
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void P101_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // This runs on every DataContext change. A null or non-program DataContext leaves the
             // current wiring as it is.

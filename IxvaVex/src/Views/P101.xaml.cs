@@ -20,10 +20,10 @@ namespace IxvaVex.Views
 
             mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
 
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += P101_DataContextChanged;
         }
 
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void P101_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (DataContext is ProgramViewModel)
             {

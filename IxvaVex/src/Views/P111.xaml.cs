@@ -20,10 +20,10 @@ namespace IxvaVex.Views
 
             mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
 
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += P111_DataContextChanged;
         }
 
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void P111_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (DataContext is ProgramViewModel)
             {

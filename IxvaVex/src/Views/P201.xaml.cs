@@ -44,7 +44,7 @@ namespace IxvaVex.Views
             // Default parameters when user control loads
             this.mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             // DataContextChange delegate handler             
-            this.DataContextChanged += Valve4Positions_DataContextChanged;
+            this.DataContextChanged += P201_DataContextChanged;
           
 
         }
@@ -58,7 +58,7 @@ namespace IxvaVex.Views
         /// </summary>
         /// <param name="sender">Caller</param>
         /// <param name="e">DataContextChanged Event Arguments</param>
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void P201_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Check if datacontext is not null and object is ProgramViewModel type
             if (DataContext is ProgramViewModel)

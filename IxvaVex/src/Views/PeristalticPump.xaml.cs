@@ -19,14 +19,14 @@ namespace IxvaVex.Views
         public PeristalticPump()
         {
             InitializeComponent();
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += PeristalticPump_DataContextChanged;
         }
 
         /// <summary>
         /// Runs on every data context change, so each new context gets a fresh expert model and a
         /// fresh monitor model, both driving the same MotionController.
         /// </summary>
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void PeristalticPump_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (DataContext is ApplicativeProgramViewModel)
             {

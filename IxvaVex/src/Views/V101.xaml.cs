@@ -33,7 +33,7 @@ namespace IxvaVex.Views
             // Wiring happens on every DataContext change rather than once at construction, because
             // the monitoring, output and I/O panels all depend on the view model's motion
             // controller.
-            this.DataContextChanged += Valve4Positions_DataContextChanged;
+            this.DataContextChanged += V101_DataContextChanged;
         }
         #endregion
 
@@ -43,7 +43,7 @@ namespace IxvaVex.Views
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void V101_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Only a ProgramViewModel context is wired. Any other context, null included, leaves
             // the panels bound to whatever they had before.

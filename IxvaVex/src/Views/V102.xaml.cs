@@ -33,7 +33,7 @@ namespace IxvaVex.Views
             mainScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             // The wiring below needs the DataContext, which is not yet set when the constructor
             // runs, so it waits for DataContextChanged.
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += V102_DataContextChanged;
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace IxvaVex.Views
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
-        void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void V102_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // The test is for ProgramViewModel, but the same object is later cast to
             // V102ViewModel. Any other ProgramViewModel throws InvalidCastException at that cast.

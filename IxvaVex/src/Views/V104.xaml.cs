@@ -41,14 +41,14 @@ namespace IxvaVex.Views
 
             // Nothing is wired here because the view model and controller only arrive later
             // through the DataContext.
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += V104_DataContextChanged;
         }
 
         /// <summary>
         /// Runs on every DataContext change; a value that is not a ProgramViewModel is ignored and
         /// the earlier state stays.
         /// </summary>
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void V104_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (this.DataContext is ProgramViewModel)
             {

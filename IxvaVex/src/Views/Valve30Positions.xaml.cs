@@ -26,7 +26,7 @@ namespace IxvaVex.Views
 
             // Nothing is wired here because the controller only arrives later through the
             // DataContext.
-            DataContextChanged += Valve4Positions_DataContextChanged;
+            DataContextChanged += Valve30Positions_DataContextChanged;
 
         }
 
@@ -35,7 +35,7 @@ namespace IxvaVex.Views
         /// Each ApplicativeProgramViewModel data context creates a new P111ViewModel and
         /// MonitoringViewModel; nothing is kept in fields.
         /// </summary>
-        private void Valve4Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void Valve30Positions_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (this.DataContext is ApplicativeProgramViewModel)
             {
