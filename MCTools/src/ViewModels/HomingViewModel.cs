@@ -1625,12 +1625,12 @@ namespace MCTools.ViewModels
             }
         }
 
-        public void LoadConfiguration(StreamReader streamWriter)
+        public void LoadConfiguration(StreamReader streamReader)
         {
             // This reads one line written by SaveConfiguration. Boolean.Parse throws on an empty
             // or non-boolean line, so the file must contain exactly what SaveConfiguration wrote,
             // in the same order.
-            _isAdditionalHomingParametetersExpanded = Boolean.Parse(streamWriter.ReadLine());
+            _isAdditionalHomingParametetersExpanded = Boolean.Parse(streamReader.ReadLine());
 
             UpdateUI();
         }

@@ -1332,20 +1332,20 @@ namespace MCTools.ViewModels
         /// throw. A count above 15 runs past the end of the list and throws, after the earlier
         /// slots have already been filled.
         /// </summary>
-        public void LoadConfiguration(StreamReader streamWriter)
+        public void LoadConfiguration(StreamReader streamReader)
         {
-            _isAdditionalPositionParametetersExpanded = bool.Parse(streamWriter.ReadLine());
-            _isRepeatSequenceChecked = bool.Parse(streamWriter.ReadLine());
+            _isAdditionalPositionParametetersExpanded = bool.Parse(streamReader.ReadLine());
+            _isRepeatSequenceChecked = bool.Parse(streamReader.ReadLine());
             // The pause is set without the property setter, so the PropertyChanged notification
             // only comes from the UpdateUI call at the end.
-            _u32PauseBeforeRepeating = uint.Parse(streamWriter.ReadLine());
+            _u32PauseBeforeRepeating = uint.Parse(streamReader.ReadLine());
 
-            int numberOfMaxPositions = int.Parse(streamWriter.ReadLine());
+            int numberOfMaxPositions = int.Parse(streamReader.ReadLine());
             for (int i = 0; i < numberOfMaxPositions; i++)
             {
                 // Each point raises PropertyChanged, so the list is reordered after every load
                 // step; slots past the count are emptied below.
-                _multiPointList[i].Position = GetUserPositionValue(double.Parse(streamWriter.ReadLine()));
+                _multiPointList[i].Position = GetUserPositionValue(double.Parse(streamReader.ReadLine()));
             }
 
             for (int i = _multiPointList.Count - 1; i >= numberOfMaxPositions; i--)

@@ -160,14 +160,14 @@ namespace MCTools.ViewModels
         /// The four lines must be read in the same order SaveConfiguration writes them. A missing
         /// line or an unparsable value throws from Parse.
         /// </summary>
-        public void LoadConfiguration(StreamReader streamWriter)
+        public void LoadConfiguration(StreamReader streamReader)
         {
-            _isAdditionalPositionParametetersExpanded = bool.Parse(streamWriter.ReadLine());
-            _isAdditionalOscillationParametetersExpanded = bool.Parse(streamWriter.ReadLine());
-            _useCustomInitialPosition = bool.Parse(streamWriter.ReadLine());
+            _isAdditionalPositionParametetersExpanded = bool.Parse(streamReader.ReadLine());
+            _isAdditionalOscillationParametetersExpanded = bool.Parse(streamReader.ReadLine());
+            _useCustomInitialPosition = bool.Parse(streamReader.ReadLine());
             // The stored value is in drive units, the same as the backing field, so no unit
             // conversion is applied.
-            _customInitialPosition = double.Parse(streamWriter.ReadLine());
+            _customInitialPosition = double.Parse(streamReader.ReadLine());
 
             UpdateUI();
         }

@@ -1447,13 +1447,13 @@ namespace MCTools.ViewModels
         /// units, then turns, then the expanded flag. A missing or malformed line throws from
         /// Parse.
         /// </summary>
-        public void LoadConfiguration(System.IO.StreamReader streamWriter)//load
+        public void LoadConfiguration(System.IO.StreamReader streamReader)//load
         {
             // The increment is kept in drive units and is not converted, so a value saved under
             // one unit setting still means the same distance after the unit changes.
-            _dPositionIncrement = Double.Parse(streamWriter.ReadLine());
-            _dPositionTurns = Double.Parse(streamWriter.ReadLine());
-            _isAdditionalPositionParametetersExpanded = Boolean.Parse(streamWriter.ReadLine());
+            _dPositionIncrement = Double.Parse(streamReader.ReadLine());
+            _dPositionTurns = Double.Parse(streamReader.ReadLine());
+            _isAdditionalPositionParametetersExpanded = Boolean.Parse(streamReader.ReadLine());
             UpdateUI();
         }
 

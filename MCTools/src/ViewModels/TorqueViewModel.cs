@@ -1560,12 +1560,12 @@ namespace MCTools.ViewModels
         /// units, then the expanded flag. A missing or malformed line makes Parse throw to the
         /// caller.
         /// </summary>
-        public void LoadConfiguration(StreamReader streamWriter)
+        public void LoadConfiguration(StreamReader streamReader)
         {
             // The increment is stored in native units, as saved, not converted through the current
             // user units.
-            _dTorqueIncrement = Double.Parse(streamWriter.ReadLine());
-            _isAdditionalTorqueParametetersExpanded = Boolean.Parse(streamWriter.ReadLine());
+            _dTorqueIncrement = Double.Parse(streamReader.ReadLine());
+            _isAdditionalTorqueParametetersExpanded = Boolean.Parse(streamReader.ReadLine());
 
             UpdateUI();
         }

@@ -1621,12 +1621,12 @@ namespace MCTools.ViewModels
         /// Reads two lines in the order SaveConfiguration writes them: first the native increment,
         /// then the expanded flag. A missing or malformed line throws from Parse.
         /// </summary>
-        public void LoadConfiguration(StreamReader streamWriter)
+        public void LoadConfiguration(StreamReader streamReader)
         {
             // The increment is stored in native units without conversion, matching what
             // SaveConfiguration writes.
-            _dVelocityIncrement = double.Parse(streamWriter.ReadLine());
-            _isAdditionalVelocityParametetersExpanded = bool.Parse(streamWriter.ReadLine());
+            _dVelocityIncrement = double.Parse(streamReader.ReadLine());
+            _isAdditionalVelocityParametetersExpanded = bool.Parse(streamReader.ReadLine());
 
             UpdateUI();
         }
