@@ -458,7 +458,7 @@ namespace MCTools.ViewModels
         }
 
         /// <summary>
-        /// Exact string comparison, so "0x2A0A" and "0x2a0a" are different keys. With duplicates,
+        /// Case is ignored, so "0x2A0A" and "0x2a0a" are the same key. With duplicates,
         /// the last match wins. Returns null when nothing matches.
         /// </summary>
         private RegisterInfo GetRegisterInfo(string sIndex, string sSubIndex)
