@@ -14,8 +14,6 @@ namespace MCManager.Models
     /// </summary>
     public static partial class CategoryHelper
     {
-        private const String DRIVES_NODE = "Drives";
-
         private class CategoryInfo
         {
             public String PageKey;
@@ -99,7 +97,7 @@ namespace MCManager.Models
         /// </summary>
         public static String GetNodeCategoryPath(Category category, MotionController motionController)
         {
-            return DRIVES_NODE + "/" + motionController.Name + GetTreeURIFromCategory(category);
+            return Tree.ROOT_PATH + "/" + motionController.Name + GetTreeURIFromCategory(category);
         }
 
         /// <summary>
@@ -116,7 +114,7 @@ namespace MCManager.Models
         }
 
         /// <summary>
-        /// The category's name as shown to the user (the 007 "&lt;category&gt;CategoryText").
+        /// The category's name as shown to the user (the ResourceTexts "&lt;category&gt;CategoryText").
         /// </summary>
         public static Object GetMotionFriendlyCategoryInfo(Category category, MotionController motionController)
         {

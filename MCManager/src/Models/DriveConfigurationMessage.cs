@@ -13,8 +13,8 @@ namespace MCManager.Models
     }
 
     /// <summary>
-    /// The configuration rules a drive's settings may break; the text of each is its 007 text
-    /// where 007 has one.
+    /// The configuration rules a drive's settings may break; the text of each is its ResourceTexts text
+    /// where ResourceTexts has one.
     /// </summary>
     public enum MessageContent
     {

@@ -11,7 +11,7 @@ using MCLocalization.Resources;
 namespace MCManager.Models
 {
     /// <summary>
-    /// The drive's objects read from and written to the drive through 006. Value is the working
+    /// The drive's objects read from and written to the drive through MCLIB_NET. Value is the working
     /// value, SyncValue the value last read from or written to the drive; numbers read from the
     /// drive are written "0x.." in hex with the object's size. A drive opened from a file has no
     /// node, so every network call fails for it.
@@ -376,7 +376,7 @@ namespace MCManager.Models
         }
 
         /// <summary>
-        /// CiA 301/402 emergency codes that 007 has a text for.
+        /// CiA 301/402 emergency codes that ResourceTexts has a text for.
         /// </summary>
         private static readonly Dictionary<UInt16, String> _faultTextKeys = new Dictionary<UInt16, String>
         {

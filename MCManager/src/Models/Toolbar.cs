@@ -94,10 +94,6 @@ namespace MCManager.Models
         public ICommand DocumentationCommand { get; private set; }
 
         /// <summary>
-        /// Load a configuration file into the current drive / save the current drive's
-        /// configuration to a file; the parameter is the file's path.
-        /// </summary>
-        /// <summary>
         /// Load and save the current drive's configuration file; the parameter is the file's name,
         /// or null to ask the user for one.
         /// </summary>

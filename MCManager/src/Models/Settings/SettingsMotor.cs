@@ -140,8 +140,7 @@ namespace MCManager.Models
 
         public static Byte getValueFromStepperMicroStepBits(String sText)
         {
-            int iIndex = _microstepTexts.IndexOf(sText);
-            return (Byte)Math.Max(0, iIndex);
+            return (Byte)Math.Max(0, _microstepTexts.IndexOf(sText));
         }
         #endregion
     }

@@ -34,8 +34,8 @@ namespace MCManager.Models
     }
 
     /// <summary>
-    /// The drive's PDOs: transmit PDOs 1-4 (0x1800+n communication, 0x1A00+n mapping) then
-    /// receive PDOs 1-4 (0x1400+n, 0x1600+n). A mapping entry is index &lt;&lt; 16 | sub-index
+    /// The drive's PDOs: transmit PDOs 1-4 (0x1800-0x1803 communication, 0x1A00-0x1A03 mapping) then
+    /// receive PDOs 1-4 (0x1400-0x1403, 0x1600-0x1603). A mapping entry is index &lt;&lt; 16 | sub-index
     /// &lt;&lt; 8 | length in bits. A change of any PDO is reported under the PDO's property name.
     /// </summary>
     public class SettingsPDOs : SettingsBase
