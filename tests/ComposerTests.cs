@@ -236,7 +236,7 @@ namespace Tests
                 Assert.Same(ComposerFileManager.Instance.GetDriveFile(mc.Name), composer.ComposerFile);
                 Assert.Same(composer.DownloadBiosCommand, composer.ToolbarItems.OfType<ToolbarButton>().Single(b => b.Text == "Write reserved memory").ToolbarCommand);
 
-                // "Write reserved memory" reads macros\bios.mlm beside the program: the file 009 ships.
+                // "Write reserved memory" reads macros\bios.mlm beside the program: the file MotionLab ships.
                 string sDir = AppDomain.CurrentDomain.BaseDirectory;
                 while (!Directory.Exists(Path.Combine(sDir, "MotionLab")))
                 {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>006 (MCLIB_NET) against the simulated drive (stubs/MCLIB). Tests that drive node 1 share this collection.</summary>
+    /// <summary>MCLIB_NET against the simulated drive (stubs/MCLIB). Tests that drive node 1 share this collection.</summary>
     [Collection("SimulatedDrive")]
     public class DriveTests
     {

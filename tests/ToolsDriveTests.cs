@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>008 tools against the simulated drive, connected through the core.</summary>
+    /// <summary>The tools (MCTools) against the simulated drive, connected through the core.</summary>
     [Collection("SimulatedDrive")]
     public class ToolsDriveTests
     {

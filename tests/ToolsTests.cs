@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>008 tools through their view models.</summary>
+    /// <summary>The tools (MCTools) through their view models.</summary>
     public class ToolsTests
     {
         [Fact]

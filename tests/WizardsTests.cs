@@ -17,7 +17,7 @@ using SimMotor = MCLIB.SimMotor;
 
 namespace Tests
 {
-    /// <summary>005 wizards against the simulated drive: through their view models where Mono can run them, else the path
+    /// <summary>MCSettings wizards against the simulated drive: through their view models where Mono can run them, else the path
     /// the wizards join, from the drive test to the controller. The WPF dispatcher does not run under Mono.</summary>
     [Collection("SimulatedDrive")]
     public class WizardsTests

@@ -1,6 +1,6 @@
-// Stand-in for the native MCLIB library (the drive library 006 wraps): the native object types 006 points at,
+// Stand-in for the native MCLIB library (the drive library MCLIBNET wraps): the native object types MCLIBNET points at,
 // the callback types and the handle registry. Each native object is a small unmanaged block (its id) whose
-// address maps to a managed simulator object, so the pointers 006 keeps stay valid.
+// address maps to a managed simulator object, so the pointers MCLIBNET keeps stay valid.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Stand-in for the native MCLIB library: the per-object primitives 006 calls (names as 006 spells them),
+// Stand-in for the native MCLIB library: the per-object primitives MCLIBNET calls (names as MCLIBNET spells them),
 // answered by the simulated drive, its tests and its mathematics.
 using System;
 using System.Collections.Generic;
