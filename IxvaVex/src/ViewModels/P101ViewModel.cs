@@ -238,8 +238,7 @@ namespace IxvaVex.ViewModels
 
             _dMaximumSWVoltage = double.Parse(parametersConverter.getParametersById(ProductCodeValue.ToString(), "MaximumOverVoltageWarningLevel"));
 
-            // _motor must be assigned before the real-drive branch reads MotorRatedTorque and
-            // before any get of ContinuousTorque.
+            // _motor must be assigned before the real-drive branch reads MotorRatedTorque.
             _motor = _motionController.ConfigHelper.MotorSettings;
 
             // On a virtual node nothing is read from the drive; values come from the product table
@@ -1852,8 +1851,6 @@ namespace IxvaVex.ViewModels
             xmlWriter.WriteElementString("OutputT8O2S2Torque", _outputsViewModel.T8O2S2Torque.ToString());
             xmlWriter.WriteElementString("OutputT9O1Pulse", _outputsViewModel.T9O1Pulse.ToString());
 
-            // ContinuousTorque is read through its getter, so the motor's rated torque is what
-            // gets saved.
             xmlWriter.WriteElementString("ContinuousTorque", ContinuousTorque.ToString());
             xmlWriter.WriteElementString("PeakTorque", PeakTorque.ToString());
 
@@ -2081,8 +2078,6 @@ namespace IxvaVex.ViewModels
                 }
                 else if (xmlReader.Name == "ContinuousTorque")
                 {
-                    // This value is replaced by the rated torque on the next get of
-                    // ContinuousTorque.
                     ContinuousTorque = uint.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "PeakTorque")

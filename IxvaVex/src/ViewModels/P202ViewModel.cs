@@ -673,7 +673,7 @@ namespace IxvaVex.ViewModels
         }
 
         /// <summary>
-        /// ContinuousTorque read from the motor rated torque.
+        /// ContinuousTorque, starting from the motor rated torque.
         /// Written in SDO 2702 03
         /// </summary>
         public UInt32 ContinuousTorque
@@ -1692,8 +1692,6 @@ namespace IxvaVex.ViewModels
                 }
                 else if (xmlReader.Name == "ContinuousTorque")
                 {
-                    // The loaded value lasts only until ContinuousTorque is next read, because its
-                    // getter reloads the motor's rated torque.
                     ContinuousTorque = UInt32.Parse(GetValueForNode(xmlReader));
                 }
                 else if (xmlReader.Name == "PeakTorque")

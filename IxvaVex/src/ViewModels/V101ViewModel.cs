@@ -1207,8 +1207,6 @@ namespace IxvaVex.ViewModels
                         _motionController.setStateMachine(EStateMachineStatusManaged.SwitchOnDisabled);
                     }
 
-                    // Continuous torque is taken from the field, not from the ContinuousTorque
-                    // property, whose getter would reload the motor's rated torque.
                     WriteRegister("0x2702", "0x03", GetNativeCurrentFrom_mNm(_u32ContinuousTorque)); //Motor continuous rated current
                     WriteRegister("0x2702", "0x01", GetNativeCurrentFrom_mNm(PeakTorque)); //Motor peak current
                     WriteRegister("0x2702", "0x02", PeakTime.ToString()); //Motor peak current duration time ms
@@ -1355,8 +1353,6 @@ namespace IxvaVex.ViewModels
             xmlWriter.WriteElementString("OutputT2O1PWMFreq",                           _outputsViewModel.T2O1PWMFreq.ToString());          //NODE24
             xmlWriter.WriteElementString("OutputT2O2PWMFreq",                           _outputsViewModel.T2O2PWMFreq.ToString());          //NODE25
             xmlWriter.WriteElementString("OutputT2O2S2Torque",                          _outputsViewModel.T2O2S2Torque.ToString());         //NODE26
-            // Reading ContinuousTorque reloads the motor's rated torque first, so the saved value
-            // is the rated torque at save time.
             xmlWriter.WriteElementString("ContinuousTorque",                            ContinuousTorque.ToString());           //NODE27
             xmlWriter.WriteElementString("PeakTorque",                                  PeakTorque.ToString());                 //NODE28
             xmlWriter.WriteElementString("PeakTime",                                    PeakTime.ToString());                   //NODE29
