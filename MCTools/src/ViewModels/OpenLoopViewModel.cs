@@ -699,7 +699,7 @@ namespace MCTools.ViewModels
                 }));
 
 
-                // Store the current value of the target frequency
+                // Store the current value of the target voltage
                 // If this value changes, write the object in the MC
                 short tempTargetVoltage = appliedVoltageValue;
                 byte u8BusVoltageReadCounter = BUS_VOLTAGE_OPEN_LOOP_POLLING_MAX_COUNTER_VALUE;

@@ -70,8 +70,8 @@ namespace MCTools.Models.Motion {
             _motionActualChannel = new ScopeRegisterChannel(objActual, registerType, "c", "s");
 			_motionTargetChannel = new ScopeRegisterChannel(objTarget, registerType, "c", "s");
             _motionDemandChannel = new ScopeRegisterChannel(objDemand, registerType, "c", "s");
-            // An empty annotations group is the running state; the loop switches it to "g1" only
-            // when it stops on cancellation.
+            // An empty annotations group is the running state; the loop switches it to "g1" when
+            // it stops, whether on cancellation or on an exception.
             _annotationsGroup = "";
 
             IsResetActive = false;
