@@ -228,7 +228,7 @@ namespace IxvaVex.ViewModels
 
                 //Reading  parameters from drive
                 //Torque parameters
-                _u32ContinuousTorque = (uint)_motor.MotorRatedTorque;
+                _u32ContinuousTorque = _motor.MotorRatedTorque;
 
                 // Peak torque arrives in native units, is converted to mNm and rounded to a whole
                 // number, then parsed back to double.

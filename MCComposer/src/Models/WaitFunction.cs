@@ -739,8 +739,7 @@ namespace MCComposer.Models
                     Size += 1;
                     i16CondNumber -= 1;
 
-                    int cValue2 = Convert.ToInt32(i16CondNumber);
-                    UInt64 cMacroLin2 = 0x062C044000000000UL | (((UInt32)cValue2) & 0xFFFFFFFF);
+                    UInt64 cMacroLin2 = 0x062C044000000000UL | (((UInt32)i16CondNumber) & 0xFFFFFFFF);
                     cMacro.Instructions.Add(new MacroInstruction("0x2c05", "0x03", cMacroLin2.ToString(), "Loop until Condition"));
                     Size += 1;
 

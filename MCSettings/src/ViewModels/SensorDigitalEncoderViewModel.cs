@@ -196,7 +196,7 @@ namespace MCSettings.ViewModels
                 // The channel resolution is a quarter of the counts per revolution. The factor of
                 // 4 matches the setter. Example: 102500 counts over 100 revolutions gives 1025 per
                 // revolution and 256.25 per channel.
-                return (decimal)_digitalEncoder.DigitalEncoderTotalResolution / ((decimal)(4.0m * _digitalEncoder.MotorRevolution));
+                return (decimal)_digitalEncoder.DigitalEncoderTotalResolution / (4.0m * _digitalEncoder.MotorRevolution);
             }
             set
             {

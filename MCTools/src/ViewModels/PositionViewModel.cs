@@ -1202,7 +1202,7 @@ namespace MCTools.ViewModels
                     // Control word 0x000F is sent before the first target. SetNewTargetPosition
                     // raises it to 0x003F and then lowers it back to 0x000F, so every new target
                     // is a rising edge from this value.
-                    UInt16 controlWord = (UInt16)0x000f;
+                    UInt16 controlWord = 0x000f;
                     controlWordObject.Value = "0x" + controlWord.ToString("X");
                     _motionController.writeMCObjectToNetwork(controlWordObject);
 

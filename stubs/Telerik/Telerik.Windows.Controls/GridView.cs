@@ -154,7 +154,7 @@ namespace Telerik.Windows.Controls
             EventHandler<GridViewDeletingEventArgs> handler = RowDeleting;
             if (e.Command != DataGrid.DeleteCommand || handler == null)
                 return;
-            GridViewDeletingEventArgs args = new GridViewDeletingEventArgs { Items = SelectedItems.Cast<object>().ToList() };
+            GridViewDeletingEventArgs args = new GridViewDeletingEventArgs { Items = SelectedItems.ToList() };
             handler(this, args);
             e.Handled = args.Cancel;
         }
