@@ -108,7 +108,7 @@ namespace Tests
             }
         }
 
-        #region Motion window (T9, T17, T18)
+        #region Motion window
 
         /// <summary>
         /// The motion window's view model, made as the window makes it for the current drive, closed after the test. The
@@ -196,7 +196,7 @@ namespace Tests
 
         #endregion
 
-        #region Motion window modes (T10-T16)
+        #region Motion window modes
 
         // A mode view model's worker enables the drive, then marshals to the WPF dispatcher, which a test host lacks
         // (Application.Current is null): it ends there, and the test gives the set-points the worker gives next.

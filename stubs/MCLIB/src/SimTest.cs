@@ -27,7 +27,7 @@ namespace MCLIB
         internal readonly List<Int64[]> Proposed = new List<Int64[]>();
         internal readonly SimBode CollectedBode = new SimBode();
         internal readonly SimTF EstimatedTF = new SimTF();
-        internal readonly Dictionary<String, Double> Settings = new Dictionary<String, Double>();  // kept, not used by the model
+        internal readonly Dictionary<String, Double> Settings = new Dictionary<String, Double>();  // by name; TorqueCheck, VelocityCheck, DisturbanceAmplitude and StepTargetVelocity steer the model
         private volatile Boolean _stop;
         private Boolean _running;
         private Double _start;
