@@ -134,15 +134,39 @@ namespace Tests
             WithDrive(mc =>
             {
                 // Joined as its screen joins them: the P201 expert program, given the monitoring shown beside it.
-                WormGearProportionalViewModel worm = new WormGearProportionalViewModel(mc) { Stroke = 50 };
+                WormGearProportionalViewModel worm = new WormGearProportionalViewModel(mc) { Stroke = 50, OffsetPosition1 = 0.5 };
                 worm.RelatedExpertProgramViewModel = new P201ViewModel(mc) { monitoringViewModel = new MonitoringViewModel(mc) };
                 worm.RelatedExpertProgramViewModel.LoadProgram();
                 Assert.Equal(9, OnDrive(mc, "0x2C10", "0x01"));
                 Assert.Equal((long)Math.Round(50 * worm.MechanicalRatioNumerator / worm.MechanicalRatioDenominator * 4096 / worm.ScrewStep), OnDrive(mc, "0x2C00", "0x28"));
+                // Half a millimetre's offset, in counts: 0.5 × 2 / 1 × 4096 / 2.
+                Assert.Equal(2048, OnDrive(mc, "0x2C00", "0x0B"));
 
                 WormGearProportionalViewModel loaded = new WormGearProportionalViewModel(mc);
                 SaveAndLoad(worm, loaded);
                 Assert.Equal(50, loaded.Stroke);
+            });
+        }
+
+        [Fact]
+        public void Valve4PositionsTurnsItsLoadButtonsOffWhenTheValveTorqueGoesOverItsLimit()
+        {
+            WithDrive(mc =>
+            {
+                Valve4PositionsViewModel valve = new Valve4PositionsViewModel(mc) { HomingTorque = 10000 };   // 2 × 10000 × 50 / 1000: at the limit
+                bool bEnabled = valve.AreLoadProgramAndExpertModeButtonsEnabled;
+                // As the screen's bindings do: each property raised is read then.
+                valve.PropertyChanged += (s, e) =>
+                {
+                    object value = typeof(Valve4PositionsViewModel).GetProperty(e.PropertyName).GetValue(valve);
+                    if (e.PropertyName == "AreLoadProgramAndExpertModeButtonsEnabled")
+                    {
+                        bEnabled = (bool)value;
+                    }
+                };
+                Assert.True(bEnabled);
+                valve.RatioValveMotor = 60;
+                Assert.False(bEnabled);
             });
         }
 

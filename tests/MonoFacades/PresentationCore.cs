@@ -46,6 +46,7 @@ namespace System.Windows.Media
         public static SolidColorBrush Black { get; } = new SolidColorBrush();
         public static SolidColorBrush Transparent { get; } = new SolidColorBrush();
         public static SolidColorBrush LightGray { get; } = new SolidColorBrush();
+        public static SolidColorBrush Red { get; } = new SolidColorBrush();
     }
 }
 

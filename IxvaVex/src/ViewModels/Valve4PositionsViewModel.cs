@@ -101,8 +101,8 @@ namespace IxvaVex.ViewModels
                 OnPropertyChanged(() => Position2Value);
                 OnPropertyChanged(() => Position3Value);
                 OnPropertyChanged(() => Position4Value);
-                OnPropertyChanged(() => AreLoadProgramAndExpertModeButtonsEnabled);
 				OnPropertyChanged(() => ValveTorque);
+                OnPropertyChanged(() => AreLoadProgramAndExpertModeButtonsEnabled);
                 UpdateExpertProgramParameters();
             }
         }

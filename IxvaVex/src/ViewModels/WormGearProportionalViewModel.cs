@@ -466,7 +466,7 @@ namespace IxvaVex.ViewModels
                 // throws OverflowException on NaN, Infinity or out-of-range input.
                 try
                 {
-                    ((P201ViewModel)_relatedExpertProgramViewModel).HomingOffset1 = Convert.ToInt32(OffsetPosition1) * Convert.ToInt32((MechanicalRatioNumerator / MechanicalRatioDenominator) * 4096d / ScrewStep * (IsRotationClockwise ? 1 : -1));
+                    ((P201ViewModel)_relatedExpertProgramViewModel).HomingOffset1 = Convert.ToInt32(OffsetPosition1 * (MechanicalRatioNumerator / MechanicalRatioDenominator) * 4096d / ScrewStep * (IsRotationClockwise ? 1 : -1));
                     ((P201ViewModel)_relatedExpertProgramViewModel).HomingDirectionRotation = !IsRotationClockwise;
                     ((P201ViewModel)_relatedExpertProgramViewModel).TotalApplicationStroke = Math.Round(Stroke * (MechanicalRatioNumerator / MechanicalRatioDenominator) * (4096d / ScrewStep));
                     ((P201ViewModel)_relatedExpertProgramViewModel).ContinuousTorque = (uint)(TorqueMax / 2);
