@@ -152,6 +152,37 @@ namespace Tests
         }
 
         [Fact]
+        public void TheCommandSourcePageKeepsEitherInputsReferenceWarningAndMapsTheDualPWMQuickTestAsItsChart()
+        {
+            OnDrive("Drive C", (mc, region) =>
+            {
+                SourcesSettingsViewModel vm = new SourcesSettingsViewModel();
+                vm.OnNavigatedTo(MainRegion.Nav("Drive C"));
+
+                // The analog range goes past the system limit while the PWM range stays within it; the page then
+                // reads both warning images, the analog one first.
+                vm.AnalogInputMotionOffset = vm.MotionMaxSystemLimit - vm.AnalogInputMotionRange / 2;
+                vm.PWMMotionOffset = 0;
+                Assert.Equal("Visible", Shown(vm, "AnalogInputMotionRangeWarningImageVisibility"));
+                Assert.Equal("Collapsed", Shown(vm, "PWMMotionRangeWarningImageVisibility"));
+                Assert.Contains(mc.ConfigHelper.Warnings, w => w.MessageContent == MessageContent.ExcessiveReferenceLimited);
+                vm.AnalogInputMotionOffset = 0;
+                Assert.Equal("Collapsed", Shown(vm, "AnalogInputMotionRangeWarningImageVisibility"));
+                Assert.DoesNotContain(mc.ConfigHelper.Warnings, w => w.MessageContent == MessageContent.ExcessiveReferenceLimited);
+
+                // In dual input mode the quick test's selection runs over the chart's -100..100, which is -range/2..range/2.
+                vm.PwmMode = "Dual Input";
+                vm.PWMMotionRange = 200;
+                vm.PWMQuickTestSelectionStart = -100;
+                vm.PWMQuickTestSelectionEnd = 50;
+                vm.UpdatePWMQuickTest();
+                Assert.Equal(-100, vm.QuickTestPWMMinimumMotionValue);
+                Assert.Equal(50, vm.QuickTestPWMMaximumMotionValue);
+                vm.OnNavigatedFrom(MainRegion.Nav("Drive C"));
+            });
+        }
+
+        [Fact]
         public void ASensorPageShowsTheMovingMotorsPositionWhileShown()
         {
             new MainRegion().Install();

@@ -120,6 +120,13 @@ namespace MCSettings.ViewModels
         /// </summary>
         private double dVelocityDeadbandMaxPWMValue;
 
+        /// <summary>
+        /// Whether the analog input and the PWM motion ranges, as last read, exceed the system limits
+        /// </summary>
+        private bool _isAnalogInputMotionRangeExcessive;
+
+        private bool _isPWMMotionRangeExcessive;
+
         #endregion
 
         #region Constructors
@@ -972,11 +979,15 @@ namespace MCSettings.ViewModels
             {
                 Visibility result = Visibility.Collapsed;
 
-                // Reading this getter changes the warning list: it always removes the warning
-                // first and adds it back only if the range exceeds the limit. The PWM getter uses
-                // the same warning, so whichever of the two is evaluated last decides whether it
-                // is present.
-                this._myMC.ConfigHelper.RemoveWarning(MessageContent.ExcessiveReferenceLimited);
+                // Reading this getter changes the warning list: it removes the warning first,
+                // unless the PWM range, which shares it, still exceeds its limit, and adds it back
+                // if the range exceeds the limit.
+                if (!this._isPWMMotionRangeExcessive)
+                {
+                    this._myMC.ConfigHelper.RemoveWarning(MessageContent.ExcessiveReferenceLimited);
+                }
+
+                this._isAnalogInputMotionRangeExcessive = false;
 
                 if (this.NewAnalogInputConfigurationVisibility == Visibility.Collapsed)
                 {
@@ -1004,6 +1015,7 @@ namespace MCSettings.ViewModels
                     }
                 }
 
+                this._isAnalogInputMotionRangeExcessive = result == Visibility.Visible;
                 return result;
             }
         }
@@ -1040,8 +1052,13 @@ namespace MCSettings.ViewModels
                 Visibility result = Visibility.Collapsed;
 
                 // This getter shares the ExcessiveReferenceLimited warning with the analog getter,
-                // so it can remove a warning that the analog check added.
-                this._myMC.ConfigHelper.RemoveWarning(MessageContent.ExcessiveReferenceLimited);
+                // so it leaves a warning that the analog check still needs.
+                if (!this._isAnalogInputMotionRangeExcessive)
+                {
+                    this._myMC.ConfigHelper.RemoveWarning(MessageContent.ExcessiveReferenceLimited);
+                }
+
+                this._isPWMMotionRangeExcessive = false;
 
                 if (this.NewPWMConfigurationVisibility == Visibility.Collapsed)
                 {
@@ -1068,6 +1085,7 @@ namespace MCSettings.ViewModels
                     }
                 }
 
+                this._isPWMMotionRangeExcessive = result == Visibility.Visible;
                 return result;
             }
         }
@@ -2636,20 +2654,18 @@ namespace MCSettings.ViewModels
             }
             else
             {
-                // In dual input mode the maximum is range * end / 100 - range / 2, which puts 0 %
-                // at -range/2 and 100 % at +range/2. For example, range 200 and an end of 75 give
-                // 150 - 100 = 50.
+                // In dual input mode the selection runs from -100 to 100 and maps onto
+                // -range/2..+range/2, as on the chart. For example, range 200 and an end of 50
+                // give 50.
                 this.QuickTestPWMMaximumMotionValue =
                     Math.Round(
                         Math.Max(
                             Math.Min(
-                                ((this.IsPWMMotionRangeReverse ? -1 : 1) * this.PWMMotionRange) * this.PWMQuickTestSelectionEnd / 100 + ((this.IsPWMMotionRangeReverse ? 1 : -1) * this.PWMMotionRange / 2),
+                                (this.IsPWMMotionRangeReverse ? -1 : 1) * (this.PWMMotionRange / 2) * this.PWMQuickTestSelectionEnd / 100,
                                 this.MotionMaxSystemLimit),
                                  this.MotionMinSystemLimit),
                         2);
 
-                // The minimum uses (range / 2) * start / 100, which is a different mapping from
-                // the one used for the maximum above.
                 this.QuickTestPWMMinimumMotionValue =
                     Math.Round(
                         Math.Max(
